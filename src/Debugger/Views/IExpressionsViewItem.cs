@@ -1,0 +1,11 @@
+using RhinoCodeEditor.Controls;
+
+namespace RhinoCodeEditor.Debugger.Views;
+
+/// <summary>
+/// Tree grid item whose Expandables are items of the same result type.
+/// </summary>
+internal interface IExpressionsViewItem<TResult> : IExpandable<IExpressionsViewItem<TResult>>, ITreeGridItem
+{
+    void Expand();
+}

@@ -1,0 +1,40 @@
+using RhinoCodeEditor.Attributes;
+
+namespace RhinoCodeEditor.Editor.Commands;
+
+[CommandId("editor.projectClose")]
+sealed class ProjectCloseCommand : WithProjectCommand
+{
+  public ProjectCloseCommand()
+  {
+    Title = Localize("Close Project");
+    Description = Localize("Close active project");
+  }
+
+  public override async Task ExecuteWith(RCE rce)
+  {
+    var project = rce.ActiveState.ActiveProject;
+    // Only prompts when the last stored status is below a save; otherwise the project closes
+    // directly.
+    if (project.LastStoredStatus < IStateProject.Change.Save)
+      switch (rce.PromptQuestion(string.Format(Localize("Save changes to {0}?"), project.Project.Identity.Name),
+                                 Localize("Save Project Changes?"),
+                                 MessageBoxType.Question,
+                                 true,
+                                 useActionButtons: true))
+      {
+        // The project is closed even if the save did not complete, because the save command's
+        // result is not checked.
+        case DialogResult.Yes:
+          await rce.ActiveCommands.Execute<ProjectSaveCommand>();
+          rce.ActiveState.CloseProject();
+          break;
+        case DialogResult.No:
+          rce.ActiveState.CloseProject();
+          // Any other answer, such as cancel, leaves the project open.
+          break;
+      }
+    else
+      rce.ActiveState.CloseProject();
+  }
+}

@@ -1,0 +1,24 @@
+using System.Threading.Tasks;
+using Eto.Forms;
+using RhinoCodeEditor.Attributes;
+
+
+namespace RhinoCodeEditor.Editor.Commands;
+
+[DeactivatedCommand]
+[CommandId("editor.deleteWorkspace", Keys.None, true, false)]
+sealed class WorkspaceDeleteCommand : WithWorkspaceArgsCommand {
+
+  /// <summary>
+  /// Arguments are present only while an args provider has set them. Without them the command does
+  /// nothing.
+  /// </summary>
+  public override Task ExecuteWith (RCE rce) {
+    var args = ((ICommandWithArgs<WithWorkspaceArgsCommand.WithWorkspaceArgs>) this).Arguments;
+    if (args.HasValue) {
+      RCE.DeleteWorkspace (args.Value.TargetWorkspace.Id);
+    }
+
+    return Task.CompletedTask;
+  }
+}

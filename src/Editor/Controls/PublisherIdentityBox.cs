@@ -1,0 +1,152 @@
+namespace RhinoCodeEditor.Editor.Controls
+{
+	/// <summary>
+	/// Represents a panel for managing a publisher identity.
+	/// </summary>
+	sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext, IStyledControl
+	{
+		#region Fields
+
+		readonly PublisherEmailBox _email;
+		readonly PublisherTextBox _name;
+		readonly PublisherTextBox _company;
+		readonly PublisherTextBox _phone;
+		readonly PublisherTextBox _address;
+		readonly PublisherTextBox _country;
+		readonly PublisherWebsiteBox _website;
+
+		PublisherViewModel _vm;
+
+		#region IValidatedContext
+
+		public Result Result
+		{
+			get
+			{
+				// Only email and website take part, since the other fields never fail Validate.
+				// When both fail, the website message wins because it is assigned last.
+				bool isValid = _email.Result.Success && _website.Result.Success;
+				string validationMessage = string.Empty;
+				if (_email.Result.Failure)
+					validationMessage = _email.Result.Message;
+				if (_website.Result.Failure)
+					validationMessage = _website.Result.Message;
+
+				return isValid ? Result.Ok : Result.Fail(validationMessage);
+			}
+		}
+
+		public event ValidatedContextHandler Edited;
+
+		#endregion
+
+		#region IStyledControl
+
+		StyleScope IStyledControl.StyleScope { get; }
+
+		void IStyledControl.UpdateStyle(RCE rce)
+		{
+			UpdateTheme();
+
+			((IStyledControl)_email).UpdateStyle(rce);
+			((IStyledControl)_name).UpdateStyle(rce);
+			((IStyledControl)_company).UpdateStyle(rce);
+			((IStyledControl)_phone).UpdateStyle(rce);
+			((IStyledControl)_address).UpdateStyle(rce);
+			((IStyledControl)_country).UpdateStyle(rce);
+			((IStyledControl)_website).UpdateStyle(rce);
+		}
+
+		#endregion
+
+		#endregion
+
+		#region Properties
+
+		public PublisherViewModel Publisher
+		{
+			get
+			{
+				return _vm;
+			}
+			set
+			{
+				// A null publisher is ignored, so the previous model and field texts stay in
+				// place.
+				if (value == null)
+					return;
+
+				// The edit handlers write into _vm without a null check, so a model must be set
+				// before any field edit reaches them.
+				_vm = value;
+				_email.Text = _vm.Email;
+				_name.Text = _vm.Name;
+				_company.Text = _vm.Company;
+				_phone.Text = _vm.Phone;
+				_address.Text = _vm.Address;
+				_country.Text = _vm.Country;
+				_website.Url = _vm.Url;
+			}
+		}
+
+		#endregion
+
+		#region Events
+
+		/// <summary>
+		/// Each handler copies one field into the model and replaces the model's ValidationResult
+		/// with that field's result alone. The model therefore carries the result of the field
+		/// edited last. Edited is raised only after the model is updated.
+		/// </summary>
+		void EmailEdited(IValidatedContext field)
+		{
+			_vm.Email = _email.Text;
+			_vm.ValidationResult = _email.Result;
+			Edited?.Invoke(this);
+		}
+
+		void NameEdited(IValidatedContext field)
+		{
+			_vm.Name = _name.Text;
+			_vm.ValidationResult = _name.Result;
+			Edited?.Invoke(this);
+		}
+
+		void CompanyEdited(IValidatedContext field)
+		{
+			_vm.Company = _company.Text;
+			_vm.ValidationResult = _company.Result;
+			Edited?.Invoke(this);
+		}
+
+		void PhoneEdited(IValidatedContext field)
+		{
+			_vm.Phone = _phone.Text;
+			_vm.ValidationResult = _phone.Result;
+			Edited?.Invoke(this);
+		}
+
+		void AddressEdited(IValidatedContext field)
+		{
+			_vm.Address = _address.Text;
+			_vm.ValidationResult = _address.Result;
+			Edited?.Invoke(this);
+		}
+
+		void CountryEdited(IValidatedContext field)
+		{
+			_vm.Country = _country.Text;
+			_vm.ValidationResult = _country.Result;
+			Edited?.Invoke(this);
+		}
+
+		void WebsiteEdited(IValidatedContext field)
+		{
+			_vm.Url = _website.Url;
+			_vm.ValidationResult = _website.Result;
+			Edited?.Invoke(this);
+		}
+
+		#endregion
+	}
+}

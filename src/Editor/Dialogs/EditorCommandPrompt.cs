@@ -1,0 +1,15 @@
+using Rhino.UI;
+using RhinoCodeEditor.Editor.Commands;
+using RhinoCodeEditor.Editor.Dialogs.Base;
+using RhinoCodeEditor.Shell;
+
+namespace RhinoCodeEditor.Editor.Dialogs
+{
+    /// <summary>
+    /// Ties the generic prompt to BaseCommand.
+    /// </summary>
+    internal sealed class EditorCommandPrompt : EditorCommandPrompt<BaseCommand>
+    {
+        public EditorCommandPrompt(RCE rce) : base(rce) {}
+    }
+}

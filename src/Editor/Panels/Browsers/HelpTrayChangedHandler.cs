@@ -1,0 +1,6 @@
+namespace RhinoCodeEditor.Editor.Panels.Browsers;
+
+/// <summary>
+/// Raised with the help criteria after its term changes.
+/// </summary>
+internal delegate void HelpTrayTermChangedHandler(HelpTrayCriteria criteria);
