@@ -1,0 +1,2 @@
+namespace RhinoCodeEditor.Tests;
+public class SmokeTests { [Xunit.Fact] public void Runs() { } }
