@@ -1,9 +1,11 @@
+using Eto.Forms;
 using RhinoCodeEditor.Extensions;
 
 namespace RhinoCodeEditor.Attributes;
 
 [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-internal sealed class CommandIdAttribute(string id, Keys shortcut = Keys.None, bool addAppKey = true, bool isPublic = true) : Attribute
+internal sealed class CommandIdAttribute(string id, Keys shortcut = Keys.None, bool addAppKey = true, bool isPublic = true,
+    bool highlight = false, bool forceId = false, bool namespacePrefix = false, bool useShortcut = true) : Attribute
 {
     public string ID { get; } = id;
     public string? IconId { get; }
@@ -17,4 +19,12 @@ internal sealed class CommandIdAttribute(string id, Keys shortcut = Keys.None, b
         shortcut;
 
     public bool IsPublicCommand { get; } = isPublic;
+
+    public bool Highlight { get; } = highlight;
+
+    public bool ForceId { get; } = forceId;
+
+    public bool NamespacePrefix { get; } = namespacePrefix;
+
+    public bool UseShortcut { get; } = useShortcut;
 }

@@ -1,3 +1,4 @@
+using Eto.Forms;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using RhinoCodeEditor.Attributes;

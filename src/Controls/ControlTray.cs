@@ -103,38 +103,38 @@ namespace RhinoCodeEditor.Controls
         /// </summary>
         public int TopBorderThickness
         {
-            get => _trayBG.Content.Padding.Top;
+            get => ((TableLayout)_trayBG.Content).Padding.Top;
             set
             {
-                var p = _trayBG.Content.Padding;
-                _trayBG.Content.Padding = new Padding(p.Left, value, p.Right, p.Bottom);
+                var p = ((TableLayout)_trayBG.Content).Padding;
+                ((TableLayout)_trayBG.Content).Padding = new Padding(p.Left, value, p.Right, p.Bottom);
             }
         }
         public int BottomBorderThickness
         {
-            get => _trayBG.Content.Padding.Bottom;
+            get => ((TableLayout)_trayBG.Content).Padding.Bottom;
             set
             {
-                var p = _trayBG.Content.Padding;
-                _trayBG.Content.Padding = new Padding(p.Left, p.Top, p.Right, value);
+                var p = ((TableLayout)_trayBG.Content).Padding;
+                ((TableLayout)_trayBG.Content).Padding = new Padding(p.Left, p.Top, p.Right, value);
             }
         }
         public int LeftBorderThickness
         {
-            get => _trayBG.Content.Padding.Left;
+            get => ((TableLayout)_trayBG.Content).Padding.Left;
             set
             {
-                var p = _trayBG.Content.Padding;
-                _trayBG.Content.Padding = new Padding(value, p.Top, p.Right, p.Bottom);
+                var p = ((TableLayout)_trayBG.Content).Padding;
+                ((TableLayout)_trayBG.Content).Padding = new Padding(value, p.Top, p.Right, p.Bottom);
             }
         }
         public int RightBorderThickness
         {
-            get => _trayBG.Content.Padding.Right;
+            get => ((TableLayout)_trayBG.Content).Padding.Right;
             set
             {
-                var p = _trayBG.Content.Padding;
-                _trayBG.Content.Padding = new Padding(p.Left, p.Top, value, p.Bottom);
+                var p = ((TableLayout)_trayBG.Content).Padding;
+                ((TableLayout)_trayBG.Content).Padding = new Padding(p.Left, p.Top, value, p.Bottom);
             }
         }
         /// <summary>

@@ -1,3 +1,5 @@
+using Eto.Forms;
+
 namespace RhinoCodeEditor.Controls;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using Eto.Drawing;
+using Eto.Forms;
+
 namespace RhinoCodeEditor.Controls;
 
 /// <summary>

@@ -8,7 +8,6 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Languages;
 
 using RhinoCodeEditor.Controls;
-using RhinoCodeEditor.Localization;
 
 namespace RhinoCodeEditor.Dialogs
 {

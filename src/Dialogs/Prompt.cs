@@ -8,7 +8,6 @@ using Eto.Forms;
 
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Forms;
-using RhinoCodeEditor.Localization;
 using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Dialogs

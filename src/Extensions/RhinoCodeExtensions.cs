@@ -191,7 +191,7 @@ namespace RhinoCodeEditor.Extensions
         /// <summary>
         /// Gets the Eto SVG bitmap for this SVG instance.
         /// </summary>
-        public static Eto.Drawing.Bitmap ToEtoBitmap(this Svg svg, Eto.Drawing.Size size, Appearance appearance)
+        public static Eto.Drawing.Bitmap ToEtoBitmap(this Svg svg, Eto.Drawing.Size size, Appearance appearance = Appearance.Light)
         {
             // Missing SVG data gives a blank bitmap of the requested size instead of a render.
             if(string.IsNullOrEmpty(svg.SvgData))

@@ -76,7 +76,7 @@ namespace RhinoCodeEditor.Menus
 
     private void UpdateImage()
     {
-      var style = m_isHigh ? IconStyle.Highlight : IconStyle.Default;
+      var style = m_isHigh ? IconStyle.Highlighted : IconStyle.Default;
       style |= Enabled ? style : IconStyle.Disabled;
       Image = m_iconSet.GetIcon(style);
     }

@@ -9,6 +9,7 @@ using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
+using Color = Eto.Drawing.Color;
 
 namespace RhinoCodeEditor.Themes
 {

@@ -6,7 +6,6 @@ using Eto.Forms;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution.Debugging;
 
-using RhinoCodeEditor.Localization;
 using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Debugger.Views

@@ -11,10 +11,6 @@ namespace RhinoCodeEditor.Debugger.Views
     using Rhino.Runtime.Code.Execution.Debugging;
     using RhinoCodeEditor.Controls;
 
-    internal interface IExpressionView : IDebuggerView
-    {
-    }
-
     /// <summary>
     /// Tree grid of expression rows. Column cells read item Values slots 0 and 1 (icon, name), 2
     /// (value) and 3 (type).
@@ -103,6 +99,8 @@ namespace RhinoCodeEditor.Debugger.Views
         protected readonly ExpressionsViewColumn m_resultValues;
 
         protected readonly ExpressionsViewColumn m_resultTypes;
+
+        protected ExecFrame m_currentFrame = ExecFrame.Empty;
 
         protected ExecFrame m_previousFrame;
 

@@ -12,10 +12,6 @@ namespace RhinoCodeEditor.Debugger.Views
     using RhinoCodeEditor.Controls;
     using RhinoCodeEditor.Themes;
 
-    internal interface IExpressionsViewItem<TResult> : IExpandable<IExpressionsViewItem<TResult>>, ITreeGridItem
-        where TResult : IDebugExpressionResult { }
-
-
     /// <summary>
     /// One row of a result tree. Values slots map to the grid: 0 icon, 1 name, 2 value, 3 type.
     /// </summary>

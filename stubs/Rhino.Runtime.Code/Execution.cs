@@ -1,0 +1,186 @@
+// Stand-in for the host's code runtime (Rhino.Runtime.Code.Execution): execution contexts,
+// threads, frames, variables and references into codes.
+using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Text;
+
+namespace Rhino.Runtime.Code.Execution;
+
+/// <summary>
+/// A position inside a code identified by URI.
+/// </summary>
+public sealed class CodeReference : IEquatable<CodeReference>
+{
+    public CodeReference(Uri uri, TextPosition position)
+    {
+        Uri = uri;
+        Position = position;
+    }
+
+    public static CodeReference Empty { get; } = new(StorageExtensions.EmptyUri, TextPosition.None);
+
+    public Uri Uri { get; }
+    public TextPosition Position { get; }
+
+    public bool References(Uri uri) => uri is not null && Uri == uri;
+
+    public bool Equals(CodeReference other) => other is not null && Uri == other.Uri && Position == other.Position;
+    public override bool Equals(object obj) => obj is CodeReference other && Equals(other);
+    public override int GetHashCode() => HashCode.Combine(Uri, Position);
+    public static bool operator ==(CodeReference a, CodeReference b) => a is null ? b is null : a.Equals(b);
+    public static bool operator !=(CodeReference a, CodeReference b) => !(a == b);
+
+    public override string ToString() => $"{Uri?.GetEndpointTitle()}:{Position}";
+}
+
+/// <summary>
+/// A named execution context; ordered by creation.
+/// </summary>
+public sealed class ContextIdentity : IComparable<ContextIdentity>, IEquatable<ContextIdentity>
+{
+    private static long s_next;
+    private readonly long _order;
+
+    public ContextIdentity(string name)
+    {
+        Name = name;
+        _order = Interlocked.Increment(ref s_next);
+    }
+
+    public static ContextIdentity Empty { get; } = new(string.Empty);
+
+    public string Name { get; }
+
+    public int CompareTo(ContextIdentity other) => other is null ? 1 : _order.CompareTo(other._order);
+    public bool Equals(ContextIdentity other) => other is not null && _order == other._order;
+    public override bool Equals(object obj) => obj is ContextIdentity other && Equals(other);
+    public override int GetHashCode() => _order.GetHashCode();
+    public static bool operator ==(ContextIdentity a, ContextIdentity b) => a is null ? b is null : a.Equals(b);
+    public static bool operator !=(ContextIdentity a, ContextIdentity b) => !(a == b);
+
+    public override string ToString() => Name;
+}
+
+public sealed class ExecFrameId
+{
+    public ExecFrameId(string name) => Name = name;
+
+    public string Name { get; }
+}
+
+/// <summary>
+/// One frame of a thread's call stack.
+/// </summary>
+public class ExecFrame
+{
+    public ExecFrame(ExecFrameId frameId, CodeReference reference)
+    {
+        FrameId = frameId;
+        Reference = reference;
+    }
+
+    public static ExecFrame Empty { get; } = new(new ExecFrameId(string.Empty), CodeReference.Empty);
+
+    public ExecFrameId FrameId { get; }
+    public CodeReference Reference { get; }
+}
+
+public enum ExecFrameStackState
+{
+    Empty,
+    Running,
+    Completed,
+    Errored,
+}
+
+public sealed class ExecFrameStack : IEnumerable<ExecFrame>
+{
+    private readonly ExecFrame[] _frames;
+
+    public ExecFrameStack(IEnumerable<ExecFrame> frames, ExecFrameStackState state)
+    {
+        _frames = frames.ToArray();
+        State = state;
+    }
+
+    public int Length => _frames.Length;
+    public ExecFrameStackState State { get; }
+
+    public IEnumerator<ExecFrame> GetEnumerator() => ((IEnumerable<ExecFrame>)_frames).GetEnumerator();
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+}
+
+public class ExecThreadId : IEquatable<ExecThreadId>
+{
+    public ExecThreadId(string name, int id)
+    {
+        Name = name;
+        Id = id;
+    }
+
+    public static ExecThreadId Empty { get; } = new(string.Empty, 0);
+
+    public string Name { get; }
+    public int Id { get; }
+
+    public bool Equals(ExecThreadId other) => other is not null && Id == other.Id && Name == other.Name;
+    public override bool Equals(object obj) => obj is ExecThreadId other && Equals(other);
+    public override int GetHashCode() => HashCode.Combine(Name, Id);
+    public static bool operator ==(ExecThreadId a, ExecThreadId b) => a is null ? b is null : a.Equals(b);
+    public static bool operator !=(ExecThreadId a, ExecThreadId b) => !(a == b);
+}
+
+public sealed class ExecThreadIdNative : ExecThreadId
+{
+    public ExecThreadIdNative(string name, int id, ulong nativeThreadId) : base(name, id) => NativeThreadId = nativeThreadId;
+
+    public ulong NativeThreadId { get; }
+}
+
+/// <summary>
+/// A thread of an execution, with its stack of frames.
+/// </summary>
+public class ExecThread
+{
+    public ExecThread(ExecThreadId id, ExecFrameStack frames)
+    {
+        Id = id;
+        Frames = frames;
+    }
+
+    public static ExecThread Empty { get; } = new(ExecThreadId.Empty, new ExecFrameStack(Array.Empty<ExecFrame>(), ExecFrameStackState.Empty));
+
+    public ExecThreadId Id { get; }
+    public ExecFrameStack Frames { get; }
+    public ExecFrame CurrentFrame => Frames.FirstOrDefault() ?? ExecFrame.Empty;
+}
+
+public sealed class ExecVariableId
+{
+    public ExecVariableId(string name, string typeIdentifier)
+    {
+        Name = name;
+        TypeIdentifier = typeIdentifier;
+    }
+
+    public string Name { get; }
+    public string TypeIdentifier { get; }
+}
+
+/// <summary>
+/// A variable of a paused frame.
+/// </summary>
+public class ExecVariable
+{
+    private readonly object _value;
+
+    public ExecVariable(ExecVariableId id, object value)
+    {
+        Id = id;
+        _value = value;
+    }
+
+    public ExecVariableId Id { get; }
+
+    public string GetValueRepr() => _value?.ToString() ?? "None";
+}
