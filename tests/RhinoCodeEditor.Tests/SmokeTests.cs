@@ -1,2 +1,0 @@
-namespace RhinoCodeEditor.Tests;
-public class SmokeTests { [Xunit.Fact] public void Runs() { } }
