@@ -150,7 +150,6 @@ public class TabControlHandler : HeadlessHandler
 {
     protected override object Call(MethodInfo method, string name, object[] args)
     {
-        var count = ((TabControl)Widget).Pages.Count;
         switch (name)
         {
             case "InsertTab":
@@ -158,6 +157,7 @@ public class TabControlHandler : HeadlessHandler
                     Set("SelectedIndex", 0);
                 return null;
             case "RemoveTab" or "ClearTabs":
+                var count = ((TabControl)Widget).Pages.Count;
                 if (Get<int>("SelectedIndex") >= count || name == "ClearTabs")
                     Set("SelectedIndex", name == "ClearTabs" ? -1 : count - 1);
                 return null;
@@ -605,7 +605,7 @@ public class HeadlessBitmapData : BitmapData
     readonly int width;
 
     public HeadlessBitmapData(Image image, nint data, int scanWidth, int[] pixels, int width)
-        : base(image, data, scanWidth, 32, null)
+        : base(image, data, scanWidth, 32, null, false)
     {
         this.pixels = pixels;
         this.width = width;

@@ -61,7 +61,10 @@ public static class HeadlessConsole
         lock (startLock)
         {
             if (UiLoop.Thread != null)
+            {
+                UseOnThisThread();
                 return;
+            }
             Exception error = null;
             using var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
@@ -70,7 +73,8 @@ public static class HeadlessConsole
                 try
                 {
                     SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext());
-                    app = new Application(new Platform());
+                    platform = new Platform();
+                    app = new Application(platform);
                     app.UIThreadCheckMode = UIThreadCheckMode.None;
                 }
                 catch (Exception ex)
@@ -92,7 +96,17 @@ public static class HeadlessConsole
                 UiLoop.Thread = null;
                 throw new InvalidOperationException("Could not start the headless Eto application.", error);
             }
+            UseOnThisThread();
         }
+    }
+
+    static Platform platform;
+
+    // Eto keeps its platform per thread (defaulting to the first one made): make it this thread's too.
+    static void UseOnThisThread()
+    {
+        if (Eto.Platform.Instance != platform)
+            Eto.Platform.Initialize(platform);
     }
 
     /// <summary>
@@ -100,6 +114,9 @@ public static class HeadlessConsole
     /// idle), or when it waits in a modal loop it opened. Its exceptions reach the caller.
     /// </summary>
     public static void Run(Action action) => UiLoop.Run(action);
+
+    /// <summary>Returns when the UI thread is idle (waiting for work, possibly inside a modal loop).</summary>
+    public static void WaitIdle() => UiLoop.Run(() => { });
 
     /// <summary>Runs <paramref name="func"/> on the UI thread and returns its result (it must not open a modal loop).</summary>
     public static T Run<T>(Func<T> func)
@@ -482,7 +499,7 @@ public static class HeadlessConsole
             var text = RowText(tree, item);
             var mark = item.Expandable ? (item.Expanded ? "v " : "> ") : "  ";
             var selected = ReferenceEquals(tree.SelectedItem, item) ? "* " : "";
-            b.Line(indent, mark + selected + text, () => ClickTreeItem(tree, item), label: text, enabled: enabled);
+            b.Line(indent, selected + mark + text, () => ClickTreeItem(tree, item), label: text, enabled: enabled);
             if (item.Expandable && item.Expanded && item is IDataStore<ITreeGridItem> children)
                 TreeLevel(b, tree, children, indent + 1, enabled);
         }
