@@ -353,7 +353,8 @@ public class MessageBoxHandler : HeadlessHandler
             MessageBoxButtons.YesNoCancel => new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel },
             _ => new[] { DialogResult.Ok },
         };
-        var prompt = $"[message box] {Get<string>("Caption")}\n  {Get<string>("Text")?.Replace("\n", "\n  ")}\n  buttons: {string.Join(" | ", choices.Select(c => c == DialogResult.Ok ? "OK" : c.ToString()))}";
+        var type = Get<MessageBoxType>("Type");
+        var prompt = $"[message box{(type == MessageBoxType.Information ? "" : ": " + type)}] {Get<string>("Caption")}\n  {Get<string>("Text")?.Replace("\n", "\n  ")}\n  buttons: {string.Join(" | ", choices.Select(c => c == DialogResult.Ok ? "OK" : c.ToString()))}";
         var answer = HeadlessConsole.TakeAnswer(prompt)?.Trim();
         foreach (var choice in choices)
             if (string.Equals(answer, choice.ToString(), StringComparison.OrdinalIgnoreCase))

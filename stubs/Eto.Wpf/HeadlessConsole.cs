@@ -216,7 +216,7 @@ public static class HeadlessConsole
                 Entries.Add(new Entry(label ?? text, click, setText, enabled));
                 Text.Append('[').Append(Entries.Count).Append("] ");
             }
-            Text.Append(text);
+            Text.Append((text ?? "").Replace("\r", "").Replace("\n", "\n" + new string(' ', indent * 2 + 2)));
             if (!enabled)
                 Text.Append(" (disabled)");
             Text.AppendLine();
@@ -306,6 +306,9 @@ public static class HeadlessConsole
                 check.Checked = !check.Checked;
                 break;
             case RadioMenuItem radio:
+                foreach (var other in (radio.Parent as ISubmenu)?.Items.OfType<RadioMenuItem>() ?? [])
+                    if (other != radio && other.Checked)
+                        other.Checked = false;
                 radio.Checked = true;
                 break;
         }
@@ -370,10 +373,19 @@ public static class HeadlessConsole
                 b.Line(indent, $"check box: {(check.Checked == true ? "[x]" : "[ ]")} {check.Text}", () => check.Checked = !(check.Checked ?? false), label: check.Text, enabled: enabled);
                 return;
             case RadioButton radio:
-                b.Line(indent, $"radio: {(radio.Checked ? "(o)" : "( )")} {radio.Text}", () => radio.Checked = true, label: radio.Text, enabled: enabled);
+                b.Line(indent, $"radio: {(radio.Checked ? "(o)" : "( )")} {radio.Text}", () =>
+                {
+                    foreach (var other in radio.Parent?.Controls.OfType<RadioButton>() ?? [])
+                        if (other != radio && other.Checked)
+                            other.Checked = false;
+                    radio.Checked = true;
+                }, label: radio.Text, enabled: enabled);
                 return;
             case TextArea area:
-                b.Line(indent, "text area:", setText: t => area.Text = t, label: "text area", enabled: enabled);
+                if (area.ReadOnly)
+                    b.Line(indent, "text area (read-only):");
+                else
+                    b.Line(indent, "text area:", setText: t => area.Text = t, label: "text area", enabled: enabled);
                 foreach (var line in (area.Text ?? "").Replace("\r", "").Split('\n'))
                     b.Line(indent + 1, "| " + line);
                 return;
@@ -382,7 +394,11 @@ public static class HeadlessConsole
                 return;
             case TextBox box:
                 var placeholder = string.IsNullOrEmpty(box.Text) && !string.IsNullOrEmpty(box.PlaceholderText) ? $" ({box.PlaceholderText})" : "";
-                b.Line(indent, $"{(box is SearchBox ? "search box" : "text box")}: \"{box.Text}\"{placeholder}", setText: t => box.Text = t, label: box.PlaceholderText ?? "", enabled: enabled);
+                var boxKind = box is SearchBox ? "search box" : "text box";
+                if (box.ReadOnly)
+                    b.Line(indent, $"{boxKind} (read-only): \"{box.Text}\"");
+                else
+                    b.Line(indent, $"{boxKind}: \"{box.Text}\"{placeholder}", setText: t => box.Text = t, label: box.PlaceholderText ?? "", enabled: enabled);
                 return;
             case NumericStepper stepper:
                 b.Line(indent, "number: " + stepper.Value, setText: t => stepper.Value = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture), label: "number", enabled: enabled);

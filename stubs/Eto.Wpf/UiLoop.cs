@@ -65,13 +65,22 @@ public static class UiLoop
             return;
         }
         ExceptionDispatchInfo error = null;
-        bool finished = false;
+        bool finished = false, returned = false;
         int startDepth = int.MaxValue;
         Post(() =>
         {
             startDepth = depth;
             try { action(); }
-            catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
+            catch (Exception ex)
+            {
+                error = ExceptionDispatchInfo.Capture(ex);
+                lock (gate)
+                {
+                    // The caller went on while the action waited in a modal loop: nobody to throw to.
+                    if (returned)
+                        ReportUnhandled(ex);
+                }
+            }
             finally
             {
                 lock (gate)
@@ -85,6 +94,7 @@ public static class UiLoop
         {
             while (!(idleDepth >= 0 && (finished || idleDepth > startDepth)) && !(quit && finished) && Thread.IsAlive)
                 Monitor.Wait(gate, 100);
+            returned = true;
         }
         error?.Throw();
     }
