@@ -638,8 +638,39 @@ public class IconHandler : HeadlessHandler
                 return null;
             case "get_Size":
                 var first = Get<IEnumerable<IconFrame>>("Frames").FirstOrDefault();
-                return first?.Bitmap.Size ?? new Size(16, 16);
+                return first?.Size ?? new Size(16, 16);
         }
         return base.Call(method, name, args);
     }
+}
+
+/// <summary>Icon frames: the frame's control object is its bitmap (or the stream loader giving it).</summary>
+public class IconFrameHandler : HeadlessHandler
+{
+    protected override object Call(MethodInfo method, string name, object[] args)
+    {
+        switch (name)
+        {
+            case "Create" when args[1] is Stream stream: return new Bitmap(stream);
+            case "Create": return args[1];
+            case "GetBitmap": return BitmapOf((IconFrame)args[0]);
+            case "GetPixelSize": return BitmapOf((IconFrame)args[0])?.Size ?? new Size(16, 16);
+        }
+        return base.Call(method, name, args);
+    }
+
+    static Bitmap BitmapOf(IconFrame frame) => frame.ControlObject switch
+    {
+        Bitmap bitmap => bitmap,
+        Func<Stream> load => LoadOnce(frame, load),
+        _ => null,
+    };
+
+    static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IconFrame, Bitmap> loaded = new();
+
+    static Bitmap LoadOnce(IconFrame frame, Func<Stream> load) => loaded.GetValue(frame, _ =>
+    {
+        using var stream = load();
+        return new Bitmap(stream);
+    });
 }

@@ -31,6 +31,7 @@ public class Platform : Eto.Platform
         (typeof(FormattedText.IHandler), typeof(FormattedTextHandler)),
         (typeof(Bitmap.IHandler), typeof(BitmapHandler)),
         (typeof(Icon.IHandler), typeof(IconHandler)),
+        (typeof(IconFrame.IHandler), typeof(IconFrameHandler)),
     ];
 
     /// <summary>The open windows (forms and dialogs), in the order they were shown or brought to front.</summary>
