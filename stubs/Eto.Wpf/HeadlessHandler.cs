@@ -85,27 +85,24 @@ public class HeadlessHandler : DispatchProxy
     /// <summary>Stores a value; raises On{name}Changed on the widget when it changed.</summary>
     public void Set(string name, object value, bool raise = true)
     {
-        var old = values.TryGetValue(name, out var o) ? o : null;
+        var old = values.TryGetValue(name, out var o) ? o : value == null ? null : DefaultValue(name, value.GetType());
         values[name] = value;
-        if (raise && Widget != null && !Equals(old, value) && (old != null || value != null))
+        if (raise && Widget != null && !Equals(old, value))
             Changed(name);
     }
 
     public void Remove(string name) => values.Remove(name);
 
-    protected virtual void Changed(string name)
-    {
-        Reflect.Raise(Widget, "On" + name + "Changed", EventArgs.Empty);
-    }
+    protected virtual void Changed(string name) => Reflect.Raise(Widget, "On" + name + "Changed", EventArgs.Empty);
 
     protected virtual object DefaultValue(string name, Type type)
     {
         switch (name)
         {
             case "Visible" or "Enabled" or "RecurseToChildren" or "ShowHeader" or "Closeable" or "Resizable"
-                or "Maximizable" or "Minimizable" or "ShowInTaskbar" or "QuitIsSupported" or "IsActive" or "AutoSelectMode"
-                or "AllowEmptySelection" or "IsMouseCaptured" when type == typeof(bool):
-                return name != "IsMouseCaptured";
+                or "Maximizable" or "Minimizable" or "ShowInTaskbar" or "QuitIsSupported" or "IsActive"
+                or "AllowEmptySelection" when type == typeof(bool):
+                return true;
             case "SelectedIndex" or "CurrentFilterIndex" when type == typeof(int):
                 return -1;
             case "Size" when type == typeof(Size):
