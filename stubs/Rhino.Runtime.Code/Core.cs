@@ -83,7 +83,7 @@ public class ParamSet : IEnumerable<CodeParam>
 /// <summary>
 /// The editable text buffer of a <see cref="Code"/>.
 /// </summary>
-public class CodeText
+public partial class CodeText
 {
     private readonly Code _code;
     private string _text;
@@ -129,7 +129,7 @@ public class CodeText
 /// A live script document: identity, title, language, text, storage binding, parameters and
 /// debugger hooks.
 /// </summary>
-public class Code : ICode
+public partial class Code : ICode
 {
     public sealed class TextChangedArgs : EventArgs { }
 
@@ -277,7 +277,7 @@ public class Code : ICode
 /// <summary>
 /// Serializable description of a script that knows how to create a <see cref="Code"/>.
 /// </summary>
-public abstract class Template : ICode, ISerializable
+public abstract partial class Template : ICode, ISerializable
 {
     protected Template()
     {
