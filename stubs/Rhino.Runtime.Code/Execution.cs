@@ -6,6 +6,25 @@ using Rhino.Runtime.Code.Text;
 namespace Rhino.Runtime.Code.Execution;
 
 /// <summary>
+/// Kind of a build or run; also the kind of an output stream (Lines: line by line).
+/// </summary>
+public enum BuildKind
+{
+    None,
+    Execute,
+    Debug,
+    Profile,
+    Lines,
+}
+
+/// <summary>
+/// Options of one run of a code.
+/// </summary>
+public partial class RunContext
+{
+}
+
+/// <summary>
 /// A position inside a code identified by URI.
 /// </summary>
 public sealed class CodeReference : IEquatable<CodeReference>

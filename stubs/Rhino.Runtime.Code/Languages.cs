@@ -122,6 +122,22 @@ public class LanguageStatus
     }
 }
 
+/// <summary>
+/// A library of codes bound to one language.
+/// </summary>
+public interface ILanguageLibrary : ILibrary
+{
+    string Name { get; }
+}
+
+/// <summary>
+/// Options of formatting a code.
+/// </summary>
+public class FormatOptions
+{
+    public bool IndentWithSpaces { get; set; } = true;
+}
+
 public class LanguageLoadProgressReport
 {
     public LanguageLoadProgressReport(string message) => Message = message;

@@ -97,3 +97,10 @@ public static class TextExtensions
         }
     }
 }
+
+/// <summary>
+/// Find criteria: a term or a regular expression, and case sensitivity.
+/// </summary>
+public partial class TextSearchCriteria
+{
+}

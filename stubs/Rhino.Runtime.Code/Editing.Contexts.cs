@@ -1,0 +1,97 @@
+// Stand-in for the host's code runtime (Rhino.Runtime.Code.Editing): how languages are edited and
+// the edit contexts that host a code in a control.
+using Rhino.Runtime.Code.Languages;
+using Rhino.Runtime.Code.Text;
+
+namespace Rhino.Runtime.Code.Editing;
+
+/// <summary>
+/// How a language is edited, ordered: from SeparateEditor up, a language can be opened.
+/// </summary>
+public enum EditorKind
+{
+    None,
+    External,
+    BrowserOnly,
+    SeparateEditor,
+    Textual,
+    Native,
+}
+
+public enum TextCasing
+{
+    Lower,
+    Upper,
+    Title,
+    Camel,
+    Snake,
+}
+
+public class EditorContextErrorExpandedArgs : EventArgs
+{
+}
+
+public interface IEditContext : IDisposable
+{
+    void SetTheme(EditorTheme theme);
+    TWidget GetWidget<TWidget>();
+}
+
+/// <summary>
+/// A live editor bound to one code.
+/// </summary>
+public interface ICodeEditContext : IEditContext
+{
+    Code Code { get; }
+    event EditContextHandler<EditorContextMenuEventArgs> ContextMenu;
+    event EditContextHandler<EditorContextOpenCodeArgs> OpenCode;
+    event EditContextHandler<EditorContextErrorExpandedArgs> ErrorExpanded;
+    void SetOptions(EditorOptions options);
+    void SetReadOnly(bool readOnly);
+    void Diagnose();
+    Task Find(TextSearchCriteria criteria);
+    Task Goto(TextPosition position);
+    Task GotoFind(TextPosition position);
+    Task<TextPosition> GetPosition();
+    Task<string> GetSelected();
+    Task TransformSelectedToCase(TextCasing casing);
+    Task Break(TextPosition position);
+    Task BreakWithException(TextPosition position, string message, string details);
+    Task ClearBreak();
+    Task FoldAll();
+    Task UnfoldAll();
+    Task FoldLevel(int level);
+    Task UnfoldLevel(int level);
+    Task FoldRegions();
+    Task UnfoldRegions();
+    Task Format();
+    Task Format(FormatOptions options);
+}
+
+/// <summary>
+/// An edit context that switches between a rendered preview and editing.
+/// </summary>
+public interface IEditContextPreview
+{
+    bool IsEditing { get; }
+    void Edit();
+    void Preview();
+}
+
+/// <summary>
+/// Edits a project item (a template) in a dialog; edits are applied explicitly.
+/// </summary>
+public interface ITemplateEditContext : IEditContext, IValidatedContext
+{
+    string Title { get; }
+    Template Template { get; }
+    void ApplyEdits();
+}
+
+public partial class EditorOptions
+{
+}
+
+public partial class EditorTheme
+{
+}
