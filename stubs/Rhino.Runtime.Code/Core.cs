@@ -126,39 +126,14 @@ public partial class CodeText
 }
 
 /// <summary>
-/// A live script document: identity, title, language, text, storage binding, parameters and
-/// debugger hooks.
+/// A live script document: identity, title, language, text and parameters. Its storage, running
+/// and editing are in the other parts of this class.
 /// </summary>
 public partial class Code : ICode
 {
     public sealed class TextChangedArgs : EventArgs { }
 
     public sealed class TextReadOnlySetEventArgs : EventArgs { }
-
-    public sealed class EnvironSetEventArgs : EventArgs { }
-
-    public sealed class DebugControlsSetEventArgs : EventArgs
-    {
-        public DebugControlsSetEventArgs(IDebugControls previous) => Previous = previous;
-        public IDebugControls Previous { get; }
-    }
-
-    public sealed class ProfilerSetEventArgs : EventArgs
-    {
-        public ProfilerSetEventArgs(IProfiler previous) => Previous = previous;
-        public IProfiler Previous { get; }
-    }
-
-    public sealed class CodeStorageSetEventArgs : EventArgs
-    {
-        public CodeStorageSetEventArgs(IStorage previous) => Previous = previous;
-        public IStorage Previous { get; }
-    }
-
-    private IDebugControls _debugControls;
-    private IProfiler _profiler;
-    private string _storedText;
-    private string _stagedText;
 
     public static string DefaultTitle => "untitled";
 
@@ -173,15 +148,6 @@ public partial class Code : ICode
         Diagnostics = new DiagnosticSet(this);
     }
 
-    public Code(ILanguage language, Guid id, IStorage storage) : this(language, id, string.Empty)
-    {
-        Storage = storage;
-        Title = storage.Title;
-        Text.Set(storage.Load().Data.GetCharacters());
-        _storedText = Text;
-        _stagedText = Text;
-    }
-
     public Guid Id { get; }
     public string Title { get; set; }
     public ILanguage Language { get; }
@@ -189,52 +155,7 @@ public partial class Code : ICode
     public ParamSet Inputs { get; }
     public ParamSet Outputs { get; }
     public DiagnosticSet Diagnostics { get; }
-    public Uri Uri => Storage?.Uri;
     public LanguageSpec LanguageSpec => Language?.Id;
-
-    public bool HasStorage => Storage is not null;
-    public IStorage Storage { get; private set; }
-    public IStorage StageStorage { get; private set; }
-
-    public StorageStatus StoredStatus => Storage is null
-        ? (Text.ToString().Length == 0 ? StorageStatus.Unset : StorageStatus.Unsaved)
-        : (_storedText == Text ? StorageStatus.Saved : StorageStatus.Dirty);
-
-    public StageStatus StoredStageStatus => StageStorage is null || _stagedText != Text
-        ? StageStatus.Unstaged
-        : StageStatus.Staged;
-
-    public bool HasEnviron => Environ is not null;
-    public IEnviron Environ { get; private set; }
-    public event CodeEventHandler<EnvironSetEventArgs> EnvironSet;
-
-    public bool HasDebugControls => _debugControls is not null;
-    public IDebugControls DebugControls
-    {
-        get => _debugControls;
-        set
-        {
-            var previous = _debugControls;
-            _debugControls = value;
-            DebugControlsSet?.Invoke(this, new DebugControlsSetEventArgs(previous));
-        }
-    }
-    public event CodeEventHandler<DebugControlsSetEventArgs> DebugControlsSet;
-
-    public bool HasProfiler => _profiler is not null;
-    public IProfiler Profiler
-    {
-        get => _profiler;
-        set
-        {
-            var previous = _profiler;
-            _profiler = value;
-            ProfilerSet?.Invoke(this, new ProfilerSetEventArgs(previous));
-        }
-    }
-    public event CodeEventHandler<ProfilerSetEventArgs> ProfilerSet;
-
-    public event CodeEventHandler<CodeStorageSetEventArgs> StorageSet;
 
     string ICode.Text => Text;
     IEnumerable<CodeParam> ICode.Inputs => Inputs;
@@ -249,26 +170,6 @@ public partial class Code : ICode
     {
         if (!string.IsNullOrEmpty(source?.Title))
             Title = source.Title;
-    }
-
-    public void SetEnviron(Template template)
-    {
-        if (!string.IsNullOrEmpty(template?.EnvironId) && Language?.Environs?.OfIdentity(template.EnvironId) is IEnviron environ)
-        {
-            Environ = environ;
-            EnvironSet?.Invoke(this, new EnvironSetEventArgs());
-        }
-    }
-
-    public void Store(IStorage storage)
-    {
-        var previous = Storage;
-        storage.Store(new StorageCharData(Text));
-        Storage = storage;
-        Title = storage.Title;
-        _storedText = Text;
-        if (!ReferenceEquals(previous, storage))
-            StorageSet?.Invoke(this, new CodeStorageSetEventArgs(previous));
     }
 
     public override string ToString() => Title;

@@ -131,6 +131,20 @@ public interface ILanguageLibrary : ILibrary
 }
 
 /// <summary>
+/// Completion options (a layer: unset values come from the layer below).
+/// </summary>
+public partial class CompleteOptions
+{
+}
+
+/// <summary>
+/// Which diagnostics to show (a layer: unset values come from the layer below).
+/// </summary>
+public partial class DiagnoseOptions
+{
+}
+
+/// <summary>
 /// Options of formatting a code.
 /// </summary>
 public class FormatOptions
