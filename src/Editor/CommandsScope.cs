@@ -11,4 +11,5 @@ internal enum CommandsScope : ulong
     /// </summary>
     None = 0,
     Any = 0xFF,
+    Editor = Any,
 }

@@ -17,4 +17,21 @@ internal enum EditorState
     DebuggingCode = 6,
 
     ProfilingCode = 7,
+
+    // Names the views test the states by; each stands for the state it is set to.
+    Uninitialized = -1,
+    Executing = PlayingCode,
+    ExecutingCode = PlayingCode,
+    EmptyDocuments = Idling,
+    Saved = EditingCode,
+    Unsaved = RestoringCode,
+    CanRun = PlayingCode,
+    CanPause = DebuggingCode,
+    Restored = EditingCode,
+    PreviewShown = EditingCode,
+    HistoryShown = RestoringCode,
+    ConsoleShown = PlayingCode,
+    FindCodeShown = PlayingForeverCode,
+    FindInCodesShown = DebuggingCode,
+    FindPreviewShown = ProfilingCode,
 }

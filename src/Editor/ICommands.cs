@@ -1,3 +1,5 @@
+using BaseCommand = RhinoCodeEditor.Editor.Commands.BaseCommand;
+using System.ComponentModel;
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.Editor.Commands;
 

@@ -1,3 +1,4 @@
+using Eto.Forms;
 using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Editor;

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Execution;

@@ -26,4 +26,11 @@ internal enum OptionsScope : ulong
     /// <see cref="Layout"/> property changed.
     /// </summary>
     LayoutOptions = 1 << 2,
+
+    // Scopes of the controls that listen to options.
+    App = Any,
+    Editor = Any,
+    Prompts = EditingOptions,
+    Branding = EditorOptions,
+    Console = LayoutOptions,
 }

@@ -1,9 +1,11 @@
+using BaseCommand = RhinoCodeEditor.Editor.Commands.BaseCommand;
+using RhinoCodeEditor.Editor.QuickAccess;
 using Eto.Drawing;
 using Eto.Forms;
 
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.Controls;
-using RhinoCodeEditor.Controls.Splitters;
+using RhinoCodeEditor.Editor.Panels.Splitters;
 using RhinoCodeEditor.Debugger.Views;
 using RhinoCodeEditor.Dialogs;
 using RhinoCodeEditor.Editor.Commands;
@@ -15,7 +17,6 @@ using RhinoCodeEditor.Editor.Panels.Consoles;
 using RhinoCodeEditor.Editor.Panels.Splitters;
 using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.Forms;
-using RhinoCodeEditor.Languages;
 using RhinoCodeEditor.Themes;
 
 using Rhino.Runtime.Code;

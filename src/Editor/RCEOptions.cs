@@ -7,7 +7,6 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor.Themes;
-using RhinoCodeEditor.Properties;
 using RhinoCodeEditor.Extensions;
 
 

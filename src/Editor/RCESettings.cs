@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Forms;
 using Eto.Forms;
 
 using RhinoCodeEditor.Commands;

@@ -475,7 +475,7 @@ namespace RhinoCodeEditor.Editor
 
     private void SetEditOrIdleState()
     {
-      CurrentState = _codeStates.Count > 0 ? EditorState.EditingCode : EditorState.Idle;
+      CurrentState = _codeStates.Count > 0 ? EditorState.EditingCode : EditorState.Idling;
     }
 
     #endregion
@@ -878,7 +878,7 @@ namespace RhinoCodeEditor.Editor
       // During Initialize the editor stays put until every editable language is ready. In any
       // other mode, including locked modes, TrySetEditOrIdleState decides.
       var allReady = RCE.EditableLanguages.All(l => l.Status.IsReady);
-      if (CurrentState != EditorState.Initialize || allReady)
+      if (CurrentState != EditorState.Initializing || allReady)
         TrySetEditOrIdleState();
 
       Trigger();
@@ -2743,7 +2743,7 @@ namespace RhinoCodeEditor.Editor
         m_state.TriggerProjectLibrariesChange(this);
       }
 
-      private void OnProjectResourcesChanged(ProjectResources _, ProjectResourcesChangedEventArgs args)
+      private void OnProjectResourcesChanged(ProjectResources _1, ProjectResourcesChangedEventArgs args)
       {
         LastStoredStatus = Project.StoredStatus;
         args.Resource.TryLoadAssembly(out _);

@@ -93,4 +93,9 @@ internal enum StateScope : ulong
     ProjectResourcesChange = 1L << 50,
     ProjectStorageChange = 1L << 51,
     ProjectReadOnlyChange = 1L << 52,
+
+    // Scopes of the controls that listen to every state change.
+    AnyState = Any,
+    ActiveApp = Any,
+    Editor = Any,
 }

@@ -26,4 +26,8 @@ internal enum StyleScope : ulong
     /// Changes to the instance of <see cref="IControlBoard"/> was made.
     /// </summary>
     ControlBoard = 1 << 2,
+
+    // Scopes of the controls that listen to styles.
+    Editor = Any,
+    Branding = Theme | ControlBoard,
 }

@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Menus;
 using Eto.Forms;
 
 using System;

@@ -1,7 +1,6 @@
 using Eto.Forms;
 using RhinoCodeEditor.Attributes;
 using RhinoCodeEditor.Commands;
-using RhinoCodeEditor.UI;
 using System.Threading.Tasks;
 using static Rhino.UI.Localization;
 

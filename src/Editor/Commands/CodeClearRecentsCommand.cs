@@ -1,3 +1,5 @@
+using RhinoCodeEditor.Attributes;
+using Eto.Forms;
 namespace RhinoCodeEditor.Editor.Commands
 {
 	[CommandId("editor.clearRecentCodes", Keys.None)]

@@ -1,3 +1,7 @@
+using RhinoCodeEditor.Commands;
+using Rhino.Runtime.Code.Storage;
+using RhinoCodeEditor.Attributes;
+using Eto.Forms;
 namespace RhinoCodeEditor.Editor.Commands
 {
 	[CommandId("editor.closeCode", Keys.W)]

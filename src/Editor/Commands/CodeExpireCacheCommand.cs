@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Attributes;
 namespace RhinoCodeEditor.Editor.Commands
 {
 	[CommandId("editor.expireCodeCache")]

@@ -13,7 +13,6 @@ using RhinoCodeEditor.Attributes;
 using RhinoCodeEditor.Editor.Dialogs;
 using RhinoCodeEditor.Editor.Panels;
 using RhinoCodeEditor.Editor.Panels.Browsers;
-using RhinoCodeEditor.Editor.Widgets;
 using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Editor.Commands;

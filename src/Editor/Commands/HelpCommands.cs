@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Dialogs;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Eto.Forms;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;

@@ -1,3 +1,5 @@
+using Rhino.Runtime.Code.Storage;
+using Eto.Forms;
 using RhinoCodeEditor.Attributes;
 
 namespace RhinoCodeEditor.Editor.Commands;
@@ -16,7 +18,7 @@ sealed class ProjectCloseCommand : WithProjectCommand
     var project = rce.ActiveState.ActiveProject;
     // Only prompts when the last stored status is below a save; otherwise the project closes
     // directly.
-    if (project.LastStoredStatus < IStateProject.Change.Save)
+    if (project.LastStoredStatus < StorageStatus.Saved)
       switch (rce.PromptQuestion(string.Format(Localize("Save changes to {0}?"), project.Project.Identity.Name),
                                  Localize("Save Project Changes?"),
                                  MessageBoxType.Question,

@@ -1,3 +1,4 @@
+using Eto.Forms;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
@@ -46,7 +47,7 @@ sealed class ProjectCreateCommand : WithEditorReadyNotEmbeddedCommand, ICommandW
       // storage title.
       if (project is not null
           && await rce.SelectStorageSiteWhereCanOpenAsync<Form>() is { } site
-          && SaveProject(rce, site, project))
+          && WithProjectCommand.SaveProject(rce, site, project))
       {
         // For example, a storage titled "Tools.rhproj" gives the name "Tools".
         project.Identity.Name = Path.GetFileNameWithoutExtension(project.Storage!.Title);

@@ -1,3 +1,4 @@
+using Eto.Forms;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Attributes;
 using RhinoCodeEditor.Editor.Dialogs;

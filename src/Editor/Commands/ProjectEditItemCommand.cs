@@ -1,3 +1,4 @@
+using Eto.Forms;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Attributes;

@@ -1,3 +1,4 @@
+using Rhino.Runtime.Code.Storage;
 using System;
 using System.Linq;
 

@@ -1,3 +1,5 @@
+using Rhino.Runtime.Code.Projects;
+using RhinoCodeEditor.Controls;
 namespace RhinoCodeEditor.Editor.Controls
 {
 	/// <summary>

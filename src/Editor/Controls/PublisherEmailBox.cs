@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Controls;
 namespace RhinoCodeEditor.Editor.Controls
 {
 	/// <summary>

@@ -1,3 +1,8 @@
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Projects;
+using Rhino.Runtime.Code.Storage;
+using RhinoCodeEditor.Controls;
+using Eto.Forms;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

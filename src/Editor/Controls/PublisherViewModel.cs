@@ -1,3 +1,6 @@
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Projects;
+using Rhino.Runtime.Code.Storage;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

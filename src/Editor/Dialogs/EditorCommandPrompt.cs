@@ -1,7 +1,5 @@
 using Rhino.UI;
 using RhinoCodeEditor.Editor.Commands;
-using RhinoCodeEditor.Editor.Dialogs.Base;
-using RhinoCodeEditor.Shell;
 
 namespace RhinoCodeEditor.Editor.Dialogs
 {

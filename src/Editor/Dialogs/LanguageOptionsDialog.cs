@@ -4,8 +4,6 @@ using Eto.Forms;
 using Rhino.Runtime.Code.Languages;
 using Rhino.UI;
 
-using RhinoCodeEditor.Editor.Controls.Options;
-using RhinoCodeEditor.Editor.Dialogs.Base;
 using RhinoCodeEditor.Extensions;
 
 namespace RhinoCodeEditor.Editor.Dialogs

@@ -13,8 +13,6 @@ using Rhino.UI;
 
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Editor.Controls;
-using RhinoCodeEditor.Editor.Dialogs.Base;
-using RhinoCodeEditor.Editor.Dialogs.Results;
 using RhinoCodeEditor.Themes;
 using System.ComponentModel;
 

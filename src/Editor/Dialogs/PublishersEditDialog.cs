@@ -10,7 +10,6 @@ using Rhino.UI;
 
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Editor.Controls;
-using RhinoCodeEditor.Editor.Dialogs.Base;
 
 namespace RhinoCodeEditor.Editor.Dialogs
 {

@@ -60,7 +60,7 @@ namespace RhinoCodeEditor.Editor.Panels
       // Previews appear only in the Idle and Restored states. Every other state clears them.
       switch (state.CurrentState)
       {
-        case EditorState.Idle:
+        case EditorState.Idling:
         case EditorState.Restored:
           setPreview();
           break;

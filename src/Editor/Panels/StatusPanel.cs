@@ -1,3 +1,5 @@
+using CommandButton = RhinoCodeEditor.Editor.Controls.CommandButton;
+using CommandTrayButton = RhinoCodeEditor.Editor.Controls.CommandTrayButton;
 using Eto.Drawing;
 using Eto.Forms;
 using RhinoCodeEditor.Controls;

@@ -1,13 +1,9 @@
+using RhinoCodeEditor.Editor.QuickAccess;
 using Eto.Drawing;
 using Eto.Forms;
-using RhinoCodeEditor.Common;
-using RhinoCodeEditor.Common.Checks.Known;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Extensions;
-using RhinoCodeEditor.Languages;
 using RhinoCodeEditor.Themes;
-using RhinoCodeEditor.UI.Shared;
-using RhinoCodeEditor.Utilities;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Interfaces;
 using Rhino.Runtime.Code.Observers;
@@ -19,8 +15,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using RhinoCodeEditor.ScriptEditor;
-using RhinoCodeEditor.WebUI;
 using System.Timers;
 
 namespace RhinoCodeEditor.Editor.Panels.Browsers

@@ -1,3 +1,4 @@
+using SearchBox = RhinoCodeEditor.Controls.SearchBox;
 namespace RhinoCodeEditor.Editor.Panels.Browsers
 {
   using System;
@@ -645,7 +646,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
         // through the file system.
         return path.TryToAbsolute(library, out var uri) &&
           uri.IsFile &&
-          Directory.Exists(Path.Combine(uri.ToPath(), ".git"));
+          Directory.Exists(System.IO.Path.Combine(uri.ToPath(), ".git"));
       }
     }
 

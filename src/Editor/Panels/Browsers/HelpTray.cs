@@ -1,3 +1,4 @@
+using SearchBox = RhinoCodeEditor.Controls.SearchBox;
 using System;
 using System.Collections.Generic;
 using System.Linq;

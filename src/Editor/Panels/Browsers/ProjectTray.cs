@@ -99,7 +99,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
 
                 // The project counts as modified while its last stored status is below Saved. When
                 // there is no active project the result is false, and the dot is hidden.
-                bool isModified = state.ActiveProject is IStateProject stateProject && stateProject.LastStoredStatus < ActiveStatus.Saved;
+                bool isModified = state.ActiveProject is IStateProject stateProject && stateProject.LastStoredStatus < StorageStatus.Saved;
                 UpdateHeader(isModified);
             }
         }

@@ -1,3 +1,4 @@
+using MarkdownPreview = RhinoCodeEditor.Editor.Panels.Codes.Previews.MarkdownPreview;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,12 +51,12 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
         /// and that's mostly because actual editors, even when they exist,
         /// are not yet mature.
         /// </summary>
-        private static readonly CodeEditor[] s_builtinEditors = new CodeEditor[] { new MonacoEditor() };
+        private static readonly Rhino.Runtime.Code.Editing.CodeEditor[] s_builtinEditors = new Rhino.Runtime.Code.Editing.CodeEditor[] { new MonacoEditor() };
 
         /// <summary>
         /// Default editor used to edit languages that have not a dedicated editor.
         /// </summary>
-        public static CodeEditor DefaultEditor { get; set; } = null;
+        public static Rhino.Runtime.Code.Editing.CodeEditor DefaultEditor { get; set; } = null;
         
         public event EventHandler<EditorContextOpenCodeArgs> OpenedCode;
         public event EventHandler<EditorContextErrorExpandedArgs> ErrorExpanded;

@@ -3,7 +3,6 @@ using Eto.Forms;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
-using RhinoCodeEditor.Application.Structs;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Debugger.Views;
 using RhinoCodeEditor.Editor.Commands;

@@ -3,7 +3,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
-using RhinoCodeEditor.Application.Structs;
 using RhinoCodeEditor.Themes;
 using RhinoCodeEditor.Controls;
 

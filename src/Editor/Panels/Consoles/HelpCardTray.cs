@@ -2,13 +2,10 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Editing;
-using RhinoCodeEditor.Application.Structs;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Editor.Commands;
-using RhinoCodeEditor.Editor.Panels.Libraries.Details;
 using RhinoCodeEditor.Menus;
 using RhinoCodeEditor.Themes;
-using RhinoCodeEditor.Utilities;
 
 namespace RhinoCodeEditor.Editor.Panels.Consoles
 {

@@ -3,10 +3,8 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Execution;
-using RhinoCodeEditor.Application.Structs;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Editor.Commands;
-using RhinoCodeEditor.Events;
 using RhinoCodeEditor.Menus;
 using RhinoCodeEditor.Themes;
 

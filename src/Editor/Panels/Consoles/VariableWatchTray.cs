@@ -4,7 +4,6 @@ using RhinoCodeEditor.Debugger.Views;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code;
-using RhinoCodeEditor.Application.Structs;
 
 namespace RhinoCodeEditor.Editor.Panels.Consoles
 {

@@ -5,7 +5,7 @@ using System;
 
 namespace RhinoCodeEditor.Editor.Panels.Codes.Editors;
 
-internal sealed class MonacoEditor : CodeEditor<Code>
+internal sealed class MonacoEditor : Rhino.Runtime.Code.Editing.CodeEditor<Code>
 {
   public override EditorIdentity Id { get; } = new("Monaco", "teltera.vscodemonaco.eto");
 

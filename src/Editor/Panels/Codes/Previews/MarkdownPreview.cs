@@ -4,7 +4,7 @@ using System;
 
 namespace RhinoCodeEditor.Editor.Panels.Codes.Previews;
 
-internal sealed class MarkdownPreview : Controls.MarkdownPreview
+internal sealed class MarkdownPreview : RhinoCodeEditor.Controls.MarkdownPreview
 {
   protected override void OnDocumentLoading(WebViewLoadingEventArgs e)
   {
