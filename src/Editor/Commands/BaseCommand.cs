@@ -39,6 +39,11 @@ abstract class BaseCommand : RhinoCodeEditor.Commands.BaseCommand, IOptionsContr
     public abstract Task ExecuteWith(RCE rce);
 
     /// <summary>
+    /// The host's text for an English title or description.
+    /// </summary>
+    protected static string Localize(string english) => Localization.LocalizeString(english, 0);
+
+    /// <summary>
     /// Holds only the bindings created by BindCommand, so RemoveBoundCommand can detach exactly
     /// those and leave any other bindings on this command in place.
     /// </summary>
