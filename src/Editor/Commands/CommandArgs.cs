@@ -45,12 +45,18 @@ namespace RhinoCodeEditor.Editor.Commands
     }
 
     /// <summary>
-    /// No constructor sets these, so both members always hold their defaults.
+    /// The code to open and whether it goes after the active code.
     /// </summary>
     readonly struct CodeOpenArgs
     {
         public ICode Code { get; }
         public bool AddAfterActive { get; }
+
+        public CodeOpenArgs(ICode code, bool addAfterActive = true)
+        {
+            Code = code;
+            AddAfterActive = addAfterActive;
+        }
     }
 
     readonly struct CodeOpenDroppedArgs

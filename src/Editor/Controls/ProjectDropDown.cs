@@ -10,6 +10,12 @@ namespace RhinoCodeEditor.Editor.Controls
 		protected readonly RCE m_rce;
 		protected readonly IProject m_project;
 
+		protected ProjectDropDown(RCE rce, IProject project)
+		{
+			m_rce = rce;
+			m_project = project;
+		}
+
 		#region Methods
 
 		public abstract void UpdateProject();

@@ -16,7 +16,13 @@ namespace RhinoCodeEditor.Editor.Controls;
 sealed class ProjectIconBox : SVGSelector, IValidatedContext, IStyledControl
 {
   private readonly IProject m_project;
-  public Result Result { get; private set; }
+  public Result Result { get; private set; } = Result.Ok;
+
+  public ProjectIconBox(RCE rce, IProject project)
+    : base(project.Identity.Image ?? ImageSet.Empty)
+  {
+    m_project = project;
+  }
 
   StyleScope IStyledControl.StyleScope { get; }
   void IStyledControl.UpdateStyle(RCE rce) { }

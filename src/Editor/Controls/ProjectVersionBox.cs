@@ -27,6 +27,37 @@ sealed class ProjectVersionBox : ValidatedTableLayout, IStyledControl
     private readonly CheckBox _preRelease;
     private readonly Label _buildVersion;
 
+    public ProjectVersionBox(RCE rce, IProject project)
+    {
+        _project = project;
+        var version = project.Identity.Version ?? ProjectVersion.Default;
+
+        _major = new VersionBox { Text = version.Major.ToString() };
+        _minor = new VersionBox { Text = version.Minor.ToString() };
+        _patch = new VersionBox { Text = version.Patch is uint patch ? patch.ToString() : string.Empty };
+        _preRelease = new CheckBox { Text = "Pre-release".Localize(), Checked = !string.IsNullOrEmpty(version.Metadata) };
+        _buildVersion = new Label { VerticalAlignment = VerticalAlignment.Center };
+
+        Rows.Add(new TableRow
+        {
+            Cells =
+            {
+                _major, new Label { Text = "." }, _minor, new Label { Text = "." }, _patch,
+                _preRelease,
+                new TableCell { ScaleWidth = true, Control = _buildVersion },
+            }
+        });
+
+        _major.TextChanged += OnTextChanged;
+        _minor.TextChanged += OnTextChanged;
+        _patch.TextChanged += OnTextChanged;
+        _preRelease.CheckedChanged += OnTextChanged;
+
+        ValidateInput();
+    }
+
+    public override void Validate() => CreateVersion();
+
     StyleScope IStyledControl.StyleScope { get; }
 
     void IStyledControl.UpdateStyle(RCE rce)

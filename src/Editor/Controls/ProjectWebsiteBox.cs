@@ -12,6 +12,12 @@ sealed class ProjectWebsiteBox : ValidatedUrlBox, IStyledControl
 {
     private readonly IProject m_project;
 
+    public ProjectWebsiteBox(RCE rce, IProject project)
+    {
+        m_project = project;
+        Url = project.Identity.Url;
+    }
+
     /// <summary>
     /// The URL is written even when it has failed validation.
     /// </summary>
