@@ -362,6 +362,16 @@ sealed class ExplorerChangeDirectoryCommand : WithEditorReadyNotEmbeddedCommand
         static readonly string s_name = Localization.LocalizeString("Explore {0}", 651);
         static readonly string s_clear = Localization.LocalizeString("Clear Explorer", 652);
 
+        /// <summary>
+        /// Switching to no folder is named as a clear.
+        /// </summary>
+        public Action(Uri? undoTo, Uri? redoTo)
+            : base(redoTo is null ? s_clear : string.Format(s_name, redoTo.GetEndpointTitle()))
+        {
+            _undoTo = undoTo;
+            _redoTo = redoTo;
+        }
+
 
         public override Task Redo(RCE rce) => SwitchTo(rce, _redoTo);
         public override Task Undo(RCE rce) => SwitchTo(rce, _undoTo);

@@ -21,6 +21,16 @@ namespace RhinoCodeEditor.Editor.Commands
             private readonly Uri? _undoTo;
             private readonly Uri? _redoTo;
 
+            /// <summary>
+            /// Switching to no folder is named as a clear.
+            /// </summary>
+            public Action(Uri? undoTo, Uri? redoTo)
+                : base(redoTo is null ? s_clear : string.Format(s_name, redoTo.GetEndpointTitle()))
+            {
+                _undoTo = undoTo;
+                _redoTo = redoTo;
+            }
+
             public override Task Redo(RCE rce) =>
                 SwitchTo(rce, _redoTo);
 
