@@ -35,6 +35,32 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
 
     public event EventHandler<DiagnosticsTraySelectionChangedArgs> SelectionChanged;
 
+    public DiagnosticsTray(ICommands cmds, CodeEditorLaunchOptions options)
+      : base(Rhino.UI.Localization.LocalizeString("Problems", 0), options)
+    {
+      _diagnostics = new List<Diagnostic>();
+      _root = new TreeGridItem();
+      _itemsColumn = new GridColumn
+      {
+        DataCell = new ImageTextCell(0, 1),
+        Editable = false,
+      };
+      _treeControl = new ControlTree
+      {
+        ShowHeader = false,
+        AllowMultipleSelection = true,
+        DataStore = _root,
+      };
+      _treeControl.Columns.Add(_itemsColumn);
+      _treeControl.SelectionChanged += OnTreeSelectionChanged;
+
+      _copyMessageMenu = new ButtonMenuItem { Text = Rhino.UI.Localization.LocalizeString("Copy Message", 0) };
+      _copyMessageMenu.Click += OnCopySelectedValue;
+      _ctxMenu = new ContextMenu { Items = { _copyMessageMenu } };
+
+      m_container.Content = _treeControl;
+    }
+
     public void BeginDiagnoseProgress()
     {
       BeginRefresh();
