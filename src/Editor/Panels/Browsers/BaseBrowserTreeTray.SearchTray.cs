@@ -48,6 +48,47 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
   StateScope IStatedControl.StateScope { get; }
   #endregion
 
+  public SearchTray(RCE rce) : base(Localization.LocalizeString("Search", 385))
+  {
+    _refreshLock = new object();
+    _root = new BrowserTreeItem();
+    _criteriaOptions = SearchTrayCriteria.None;
+
+    var commands = rce.ActiveCommands;
+    var traypad = new Padding(0, 0, Theme.LayoutPadding, 0);
+
+    _searchBox = new RhinoCodeEditor.Controls.SearchBox();
+    _searchTextTray = new ControlTray { LeftTrayFit = true };
+    _searchTextTray.LeftTray.AddToTray(_searchBox, true);
+    _searchTextTray.RightTray.Padding = traypad;
+    _searchTextTray.RightTray.AddToTray(commands.Find<SearchToggleMatchCaseCommand>().CreateButton());
+    _searchTextTray.RightTray.AddToTray(commands.Find<SearchToggleWholeCommand>().CreateButton());
+    _searchTextTray.RightTray.AddToTray(commands.Find<SearchToggleRegexCommand>().CreateButton());
+    _searchTextTray.RightTray.AddToTray(commands.Find<SearchToggleActiveOnlyCommand>().CreateButton());
+    _searchTextTray.RightTray.AddToTray(commands.Find<SearchClearCommand>().CreateButton());
+
+    _replaceBox = new FlatTextBox { PlaceholderText = Localization.LocalizeString("Replace", 0) };
+    _replaceTextTray = new ControlTray { LeftTrayFit = true };
+    _replaceTextTray.LeftTray.AddToTray(_replaceBox, true);
+    _replaceTextTray.RightTray.Padding = traypad;
+    _replaceTextTray.RightTray.AddToTray(commands.Find<ReplaceNextCommand>().CreateButton());
+    _replaceTextTray.RightTray.AddToTray(commands.Find<ReplaceAllCommand>().CreateButton());
+
+    m_treeControl.Columns.Add(new GridColumn
+    {
+      DataCell = new ImageTextCell(0, 1),
+      Editable = false,
+      Expand = true
+    });
+    m_treeControl.DataStore = _root;
+    m_container.Content = new TableLayout { Rows = { _searchTextTray, _replaceTextTray, m_treeControl } };
+
+    m_treeControl.KeyDown += OnTreeControlKeyDown;
+    _searchBox.TextChangedNoDelay += OnSearchTermChangedVerify;
+    _searchBox.TextChanged += OnSearchTermChanged;
+    _replaceBox.TextChanged += OnReplaceTermChanged;
+  }
+
   #region Events
   public event SearchTrayTermChangedHandler SearchCriteriaChanged;
 

@@ -34,6 +34,36 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
   private static readonly string s_disableSearchFilterTooltip = Localization.LocalizeString("Show all available child items. No filtering", 619);
 
   private static readonly string s_openInBrowserTitle = Localization.LocalizeString("Open Help In Browser", 620);
+  public HelpTray(RCE rce) : base(Localization.LocalizeString("Help", 387))
+  {
+    _root = new BrowserTreeItem();
+    _criteriaOptions = HelpTrayCriteria.None;
+    _searchBox = new SearchBox(500d);
+
+    var commands = rce.ActiveCommands;
+    _searchTextTray = new ControlTray { LeftTrayFit = true };
+    _searchTextTray.LeftTray.AddToTray(_searchBox, true);
+    _searchTextTray.RightTray.Padding = new Padding(0, 0, Theme.LayoutPadding, 0);
+    _searchTextTray.RightTray.AddToTray(commands.Find<HelpToggleMatchCaseCommand>().CreateButton());
+    _searchTextTray.RightTray.AddToTray(commands.Find<HelpToggleWholeWordCommand>().CreateButton());
+    _searchTextTray.RightTray.AddToTray(commands.Find<HelpToggleRegexCommand>().CreateButton());
+    _searchTextTray.RightTray.AddToTray(commands.Find<HelpClearSearchCommand>().CreateButton());
+
+    m_treeControl.Columns.Add(new GridColumn
+    {
+      DataCell = new ItemCell(FilterToggled),
+      AutoSize = true,
+      Resizable = false,
+      Editable = false,
+      Expand = true
+    });
+    m_container.Content = new TableLayout { Rows = { _searchTextTray, m_treeControl } };
+
+    _searchBox.TextChangedNoDelay += new EventHandler(OnSearchTermChangedVerify);
+    _searchBox.TextChanged += new EventHandler<EventArgs>(OnSearchTermChanged);
+    RhinoCode.Platforms.Registered += new Rhino.Runtime.Code.Registry.ItemRegisterd<IPlatform>(OnPlatformRegistered);
+  }
+
   public bool ShowLegacyLibraries
   {
     get => _showLegacyLibs;

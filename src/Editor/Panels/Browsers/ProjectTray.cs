@@ -36,6 +36,35 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
         private PointF? _grabbedPosition;
         private readonly ModifiedDot _modifiedDot;
 
+        public ProjectTray(RCE rce) : base(Localization.LocalizeString("Project", 386))
+        {
+            _rce = rce;
+            var commands = rce.ActiveCommands;
+            _saveCmd = commands.Find<ProjectSaveCommand>();
+            _openItemCmd = commands.Find<ProjectOpenItemCommand>();
+            _addItemCmd = commands.Find<ProjectAddItemCommand>();
+            _editItemCmd = commands.Find<ProjectEditItemCommand>();
+            _removeItemCmd = commands.Find<ProjectRemoveItemCommand>();
+            _addLibCmd = commands.Find<ProjectAddLibraryCommand>();
+            _addResCmd = commands.Find<ProjectAddResourceCommand>();
+            _runItemCmd = commands.Find<ProjectRunItemCommand>();
+
+            // The dot beside the title marks unsaved project changes; it shows once a project is
+            // modified.
+            _modifiedDot = new ModifiedDot { Visible = false };
+            m_header.LeftTray.AddToTray(_modifiedDot, false);
+            m_header.RightTray.AddToTray(_addItemCmd.CreateButton());
+            m_header.RightTray.AddToTray(_saveCmd.CreateButton());
+
+            m_treeControl.MouseDoubleClick += OnTreeDoubleClick;
+            m_treeControl.MouseDown += OnMouseDownOnTree;
+            m_treeControl.MouseUp += OnMouseUpOnTree;
+            m_treeControl.MouseMove += OnMouseMoveOnTree;
+
+            // Enabled once a project is adopted.
+            Enabled = false;
+        }
+
         public bool HasSelectedLibrary => SelectedLibrary is not null;
         public bool HasSelectedLibraryCode => SelectedLibraryCode is not null;
         public bool HasSelectedResource => SelectedResource is not null;
