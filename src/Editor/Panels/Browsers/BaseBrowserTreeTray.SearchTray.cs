@@ -48,7 +48,7 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
   StateScope IStatedControl.StateScope { get; }
   #endregion
 
-  public SearchTray(RCE rce) : base(Localization.LocalizeString("Search", 385))
+  public SearchTray(RCE rce) : base(Rhino.UI.Localization.LocalizeString("Search", 385))
   {
     _refreshLock = new object();
     _root = new BrowserTreeItem();
@@ -67,7 +67,7 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
     _searchTextTray.RightTray.AddToTray(commands.Find<SearchToggleActiveOnlyCommand>().CreateButton());
     _searchTextTray.RightTray.AddToTray(commands.Find<SearchClearCommand>().CreateButton());
 
-    _replaceBox = new FlatTextBox { PlaceholderText = Localization.LocalizeString("Replace", 0) };
+    _replaceBox = new FlatTextBox { PlaceholderText = Rhino.UI.Localization.LocalizeString("Replace", 0) };
     _replaceTextTray = new ControlTray { LeftTrayFit = true };
     _replaceTextTray.LeftTray.AddToTray(_replaceBox, true);
     _replaceTextTray.RightTray.Padding = traypad;
