@@ -196,7 +196,6 @@ namespace RhinoCodeEditor.Editor
 					CompactConsole = true,
 				},
 			},
-			MaxRecentFiles = 42,
 		};
 
 		public EmbeddedOptions EmbeddedOptions { get; set; } = new EmbeddedOptions();
