@@ -133,18 +133,27 @@ namespace RhinoCodeEditor.Editor
 
 		public EditorOptions EditorOptions { get; set; } = EditorOptions.Empty;
 
+		/// <summary>
+		/// Folders the language's modules are also looked up in.
+		/// </summary>
+		public string[] SearchPaths { get; set; } = Array.Empty<string>();
+
 		public void Read(IReader reader)
 		{
 			if (reader.TryRead<LanguageSpec>("language", out var spec))
 				LanguageSpec = spec;
 			if (reader.TryRead<EditorOptions>("editorOptions", out var editorOptions))
 				EditorOptions = editorOptions;
+			if (reader.TryReadArray<string>("searchPaths", out var searchPaths))
+				SearchPaths = searchPaths;
 		}
 
 		public void Write(IWriter writer)
 		{
 			writer.Write("language", LanguageSpec);
 			writer.Write("editorOptions", EditorOptions);
+			if (SearchPaths.Length > 0)
+				writer.WriteArray("searchPaths", SearchPaths);
 		}
 	}
 
@@ -251,9 +260,11 @@ namespace RhinoCodeEditor.Editor
 				result.MaxRecentFiles = other.MaxRecentFiles ?? left.MaxRecentFiles;
 				foreach (var language in other._languages)
 				{
+					var below = left.GetLanguageOptions(language.LanguageSpec);
 					result.SetLanguageOptions(new LanguageOptions(language.LanguageSpec)
 					{
-						EditorOptions = left.GetLanguageOptions(language.LanguageSpec).EditorOptions ^ language.EditorOptions
+						EditorOptions = below.EditorOptions ^ language.EditorOptions,
+						SearchPaths = language.SearchPaths.Length > 0 ? language.SearchPaths : below.SearchPaths,
 					});
 				}
 			}
