@@ -1,5 +1,7 @@
-// Stand-in for the host's code runtime (Rhino.Runtime.Code.Display): appearance, images, colors
-// and fonts as plain data.
+// Stand-in for the host's code runtime (Rhino.Runtime.Code.Display): appearance, images, colors,
+// fonts and light/dark URIs as plain data.
+using System.Text.Json.Serialization;
+
 namespace Rhino.Runtime.Code.Display;
 
 public enum Appearance
@@ -64,6 +66,7 @@ public sealed class ImageSet
 
 public readonly struct Color
 {
+    [JsonConstructor]
     public Color(byte alpha, byte red, byte green, byte blue)
     {
         Alpha = alpha;
@@ -84,6 +87,7 @@ public readonly struct Font
     {
     }
 
+    [JsonConstructor]
     public Font(string family, float size, string style)
     {
         Family = family;
@@ -95,4 +99,25 @@ public readonly struct Font
     public float Size { get; }
     public string Style { get; }
     public bool IsStyled => !string.IsNullOrEmpty(Style);
+}
+
+/// <summary>
+/// A URI for each appearance (help pages for light and dark).
+/// </summary>
+public sealed class UriSet
+{
+    public UriSet(Uri light, Uri dark)
+    {
+        Light = light;
+        Dark = dark;
+    }
+
+    public Uri Light { get; }
+    public Uri Dark { get; }
+    public bool HasUri => Light is not null || Dark is not null;
+
+    /// <summary>
+    /// The URI of the appearance, else the other one.
+    /// </summary>
+    public Uri GetUri(Appearance appearance) => appearance == Appearance.Dark ? Dark ?? Light : Light ?? Dark;
 }

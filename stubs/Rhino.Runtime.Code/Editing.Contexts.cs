@@ -88,10 +88,36 @@ public interface ITemplateEditContext : IEditContext, IValidatedContext
     void ApplyEdits();
 }
 
-public partial class EditorOptions
+/// <summary>
+/// Name and id of an editor implementation.
+/// </summary>
+public class EditorIdentity
 {
+    public EditorIdentity(string name, string id)
+    {
+        Name = name;
+        Id = id;
+    }
+
+    public string Name { get; }
+    public string Id { get; }
+
+    public override string ToString() => $"{Name} ({Id})";
 }
 
-public partial class EditorTheme
+/// <summary>
+/// An editor implementation: hosts a code in a control of a given type.
+/// </summary>
+public abstract class CodeEditor
+{
+    public abstract EditorIdentity Id { get; }
+    public abstract bool CanEdit<TControl>();
+    public abstract ICodeEditContext Edit<TControl>(Code code, EditorOptions options, EditorTheme theme);
+}
+
+/// <summary>
+/// An editor implementation for one kind of code.
+/// </summary>
+public abstract class CodeEditor<TCode> : CodeEditor where TCode : Code
 {
 }

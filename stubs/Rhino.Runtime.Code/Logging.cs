@@ -8,8 +8,9 @@ public enum LogLevel
 {
     Debug,
     Info,
-    Warn,
+    Warning,
     Error,
+    Critical,
 }
 
 public class LoggerWriteEventArgs : EventArgs
@@ -43,12 +44,12 @@ public class Logger
 
     public void Debug(string message) => Write(LogLevel.Debug, message);
     public void Info(string message) => Write(LogLevel.Info, message);
-    public void Warn(string message) => Write(LogLevel.Warn, message);
+    public void Warn(string message) => Write(LogLevel.Warning, message);
     public void Error(string message) => Write(LogLevel.Error, message);
 
     private void Write(LogLevel level, string message)
     {
-        var formatted = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} [{level.ToString().ToUpperInvariant()}] {message}{Environment.NewLine}";
+        var formatted = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} [{(level == LogLevel.Warning ? "WARN" : level.ToString().ToUpperInvariant())}] {message}{Environment.NewLine}";
         lock (_lock)
             _text.Append(formatted);
         MessageLogged?.Invoke(this, new LoggerWriteEventArgs(level, message, formatted));
