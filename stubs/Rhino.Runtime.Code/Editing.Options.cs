@@ -197,7 +197,20 @@ internal static class Layers
     public static T? Both<T>(T? a, T? b) where T : struct => Nullable.Equals(a, b) ? a : null;
 
     /// <summary>
-    /// Lays one nested option set (CompleteOptions, DiagnoseOptions) over another with its own ^.
+    /// Lays one nested option set (CompleteOptions, DiagnoseOptions, in Languages.cs) over another
+    /// with its own ^; a set without one is replaced whole.
     /// </summary>
-    public static T Over<T>(T a, T b) => a is null ? b : b is null ? a : (T)((dynamic)a ^ (dynamic)b);
+    public static T Over<T>(T a, T b)
+    {
+        if (a is null || b is null)
+            return a is null ? b : a;
+        try
+        {
+            return (T)((dynamic)a ^ (dynamic)b);
+        }
+        catch (Microsoft.CSharp.RuntimeBinder.RuntimeBinderException)
+        {
+            return b;
+        }
+    }
 }
