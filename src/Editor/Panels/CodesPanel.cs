@@ -27,6 +27,27 @@ namespace RhinoCodeEditor.Editor.Panels
 
     public CodeEditors Editors { get; }
 
+    /// <summary>
+    /// The tabs of the open codes over the editor of the active one. Files dropped on it are
+    /// opened.
+    /// </summary>
+    public CodesPanel(RCE rce)
+    {
+      _rce = rce;
+      Tabs = new CodeTabs(rce);
+      Editors = new CodeEditors(rce);
+
+      AllowDrop = true;
+      Content = new TableLayout
+      {
+        Rows =
+        {
+          Tabs,
+          new TableRow(new TableCell(Editors, true)) { ScaleHeight = true },
+        },
+      };
+    }
+
     #region Editor State
     StateScope IStatedControl.StateScope { get; }
     void IStatedControl.UpdateState(RCE rce)

@@ -35,6 +35,39 @@ namespace RhinoCodeEditor.Editor.Panels
     private bool _inDebug;
     #endregion
 
+    /// <summary>
+    /// The editor's tool bar: the file commands and the run button on the left; the host's
+    /// extra controls and the publish button on the right.
+    /// </summary>
+    public DashboardPanel(RCE rce)
+      {
+      _embedded = rce.LaunchOptions.Embedded;
+      var commands = rce.ActiveCommands;
+
+      _runButton = (CommandButton)commands.Find<CodeRunCommand>().CreateButton();
+      _runDebugButton = (CommandButton)commands.Find<CodeRunDebugCommand>().CreateButton();
+      _runDebugContinueButton = (CommandButton)commands.Find<DebugContinueCommand>().CreateButton();
+      _publishButton = (CommandButton)commands.Find<ProjectPublishCommand>().CreateButton();
+      _runContainer = new ButtonContainer(false) { Content = _runButton };
+
+      _extras = new Panel { Visible = false };
+      _extrasSeparator = new Separator { Visible = false };
+
+      Height = Theme.DashboardHeight;
+
+      LeftTray.AddToTray(commands.Find<CodeNewCommand>().CreateButton());
+      LeftTray.AddToTray(commands.Find<CodeOpenCommand>().CreateButton());
+      LeftTray.AddToTray(commands.Find<CodeSaveCommand>().CreateButton());
+      if (!_embedded)
+        LeftTray.AddToTray(commands.Find<CodesSaveAllCommand>().CreateButton());
+      LeftTray.AddToTray(new Separator());
+      LeftTray.AddToTray(_runContainer);
+
+      RightTray.AddToTray(_extras);
+      RightTray.AddToTray(_extrasSeparator);
+      RightTray.AddToTray(_publishButton);
+      }
+
     #region options
     OptionsScope IOptionsControl.OptionsScope { get; }
 

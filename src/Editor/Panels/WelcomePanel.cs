@@ -20,6 +20,43 @@ namespace RhinoCodeEditor.Editor.Panels
     private bool _showingLangStatusPanel;
     private bool _firstShow;
 
+    /// <summary>
+    /// Shown while no code is open: the commands that open one, and the status of the languages
+    /// while they load. Files dropped on it are opened.
+    /// </summary>
+    public WelcomePanel(RCE rce)
+    {
+      _rce = rce;
+      _firstShow = true;
+      _languageStatusPanel = new LanguageStatusPanel(Rhino.Runtime.Code.Languages.LanguageSpec.Any, LanguageStatusPanelFilter.NotReady);
+      _utilityPanel = new Panel { Visible = false };
+
+      var commands = rce.ActiveCommands;
+      var actions = new StackLayout
+      {
+        Orientation = Orientation.Horizontal,
+        Spacing = Theme.LayoutSpacing,
+        Items =
+        {
+          commands.Find<CodeNewCommand>().CreateButton(),
+          commands.Find<CodeOpenCommand>().CreateButton(),
+        },
+      };
+
+      AllowDrop = true;
+      Content = new TableLayout
+      {
+        Padding = Theme.LayoutPadding,
+        Spacing = new Eto.Drawing.Size(Theme.LayoutSpacing, Theme.LayoutSpacing),
+        Rows =
+        {
+          new TableRow(new TableCell(actions)),
+          new TableRow(new TableCell(_utilityPanel)),
+          null,
+        },
+      };
+    }
+
     StateScope IStatedControl.StateScope => StateScope.AnyState;
 
     void IStatedControl.UpdateState(RCE rce)

@@ -56,7 +56,7 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
         /// <summary>
         /// Default editor used to edit languages that have not a dedicated editor.
         /// </summary>
-        public static Rhino.Runtime.Code.Editing.CodeEditor DefaultEditor { get; set; } = null;
+        public static Rhino.Runtime.Code.Editing.CodeEditor DefaultEditor { get; set; } = s_builtinEditors[0];
         
         public event EventHandler<EditorContextOpenCodeArgs> OpenedCode;
         public event EventHandler<EditorContextErrorExpandedArgs> ErrorExpanded;
@@ -94,6 +94,16 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
 
 
         #endregion
+
+        public CodeEditors(RCE rce)
+        {
+            _editorMenu = new EditorContextMenu(rce);
+            _markdownPreview = new MarkdownPreview();
+            _markdownPreview.OpenCode += OnOpenCode;
+            _codePreview = new CodePreview();
+            _helpPreview = new HelpViewer();
+            _editContexts = new List<ICodeEditContext>();
+        }
 
         #region IStatedControl
 
