@@ -76,6 +76,54 @@ namespace RhinoCodeEditor.Editor.Panels
     /// </summary>
     public bool Embedded { get; }
 
+    /// <summary>
+    /// The browser: its tab strip beside the selected tray. An embedded editor has no explorer
+    /// tab; the project tab shows while a project is open.
+    /// </summary>
+    public BrowserPanel(RCE rce)
+    {
+      Embedded = rce.LaunchOptions.Embedded;
+      var commands = rce.ActiveCommands;
+
+      _toggleBrowserCommmand = commands.Find<ToggleBrowserCommand>();
+      _toggleProjectCommand = commands.Find<ToggleProjectTrayCommand>();
+      _toggleExplorerCommand = commands.Find<ToggleExplorerTrayCommand>();
+      _toggleSearchCommand = commands.Find<ToggleSearchTrayCommand>();
+      _toggleTemplatesCommand = commands.Find<ToggleTemplatesTrayCommand>();
+      _toggleExamplesCommand = commands.Find<ToggleExamplesTrayCommand>();
+      _toggleHelpCommand = commands.Find<ToggleHelpTrayCommand>();
+
+      Project = new ProjectTray(rce);
+      Explorer = new ExplorerTray(rce, !Embedded);
+      Search = new SearchTray(rce);
+      Templates = new TemplatesTray(rce, !Embedded);
+      Examples = new ExamplesTray(rce);
+      Help = new HelpTray(rce);
+
+      TrayBar = new BrowsersTabTray();
+      TrayBar.AddGroupTab(BrowsersTray.Project, Project.Title, "editor.project", PROJECT_TAB_GROUP);
+      if (!Embedded)
+        TrayBar.AddTab(BrowsersTray.Explorer, Explorer.Title, "editor.explorer");
+      TrayBar.AddTab(BrowsersTray.Search, Search.Title, "editor.search");
+      TrayBar.AddTab(BrowsersTray.Templates, Templates.Title, "editor.templates");
+      TrayBar.AddTab(BrowsersTray.Examples, Examples.Title, "editor.examples");
+      TrayBar.AddTab(BrowsersTray.Help, Help.Title, "editor.help");
+
+      _activeTray = new Panel { Content = Embedded ? Templates : Explorer };
+      TrayBar.SelectedTray = Embedded ? BrowsersTray.Templates : BrowsersTray.Explorer;
+
+      Content = new TableLayout
+      {
+        Rows =
+        {
+          new TableRow(new TableCell(TrayBar), new TableCell(_activeTray, true)) { ScaleHeight = true },
+        },
+      };
+
+      TrayBar.TrayChanged += OnTrayBarChanged;
+      TrayBar.Toggled += OnTrayBarToggled;
+    }
+
     #region RCE Panel Options
     OptionsScope IOptionsControl.OptionsScope { get; }
     void IOptionsControl.UpdateOptions(RCE rce)

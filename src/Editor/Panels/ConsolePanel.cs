@@ -73,6 +73,57 @@ namespace RhinoCodeEditor.Editor.Panels
       }
     #endregion
 
+    /// <summary>
+    /// The console: its tab strip over the selected tray. The terminal and problems tabs come
+    /// first; the debugger and help card tabs show with their groups.
+    /// </summary>
+    public ConsolePanel(RCE rce)
+      {
+      var commands = rce.ActiveCommands;
+      var options = rce.LaunchOptions;
+
+      _toggleConsoleCommmand = commands.Find<ToggleConsoleCommand>();
+      _toggleTerminalTrayCommand = commands.Find<ToggleTerminalTrayCommand>();
+      _toggleDiagsTrayCommand = commands.Find<ToggleDiagnosticsTrayCommand>();
+      _toggleDebugBreakpointsTrayCommand = commands.Find<ToggleDebuggerBreakpointsTrayCommand>();
+      _toggleDebugVarsTrayCommand = commands.Find<ToggleDebuggerVariablesTrayCommand>();
+      _toggleDebugVarWatchTrayCommand = commands.Find<ToggleDebuggerVariableWatchTrayCommand>();
+      _toggleDebugCallStackTrayCommand = commands.Find<ToggleDebuggerCallStackTrayCommand>();
+      _toggleHelpCardTrayCommand = commands.Find<ToggleHelpCardTrayCommand>();
+
+      Terminal = new TerminalTray(commands, options);
+      Diagnostics = new DiagnosticsTray(commands, options);
+      Breakpoints = new BreakpointsTray(commands, options);
+      Variables = new VariablesTray(commands, options);
+      VariableWatch = new VariableWatchTray(commands, options);
+      CallStack = new CallStackTray(commands, options);
+      HelpCard = new HelpCardTray(commands, options);
+
+      TrayBar = new ConsolesTabTray();
+      TrayBar.AddTab(ConsoleTray.Terminal, Terminal.Title, "editor.terminal", "editor.terminal.error");
+      TrayBar.AddTab(ConsoleTray.Diagnostics, Diagnostics.Title, "editor.diagnostics", "editor.diagnostics.error");
+      TrayBar.AddGroupTab(ConsoleTray.Breakpoints, Breakpoints.Title, "editor.breakpoints", DEBUG_TAB_GROUP);
+      TrayBar.AddGroupTab(ConsoleTray.Variables, Variables.Title, "editor.variables", DEBUG_TAB_GROUP);
+      TrayBar.AddGroupTab(ConsoleTray.Watch, VariableWatch.Title, "editor.watch", DEBUG_TAB_GROUP);
+      TrayBar.AddGroupTab(ConsoleTray.CallStack, CallStack.Title, "editor.callStack", DEBUG_TAB_GROUP);
+      TrayBar.AddGroupTab(ConsoleTray.HelpCard, HelpCard.Title, "editor.helpCard", HELP_TAB_GROUP);
+
+      _activeTray = new Panel { Content = Terminal };
+      TrayBar.SelectedTray = ConsoleTray.Terminal;
+
+      Content = new TableLayout
+        {
+        Rows =
+          {
+          TrayBar,
+          new TableRow(new TableCell(_activeTray, true)) { ScaleHeight = true },
+          },
+        };
+
+      TrayBar.TrayChanged += OnTrayBarChanged;
+      TrayBar.Toggled += OnTrayBarToggled;
+      }
+
     #region options
     OptionsScope IOptionsControl.OptionsScope { get; }
 

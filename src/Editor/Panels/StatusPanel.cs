@@ -66,6 +66,47 @@ namespace RhinoCodeEditor.Editor.Panels
       }
     }
 
+    /// <summary>
+    /// The status bar: the active code's language and the project's server on the left, the
+    /// notification and the logs button on the right. Tray 1 holds the markdown preview and
+    /// editor switches; tray 2 the compact browser and console toggles.
+    /// </summary>
+    public StatusPanel(RCE rce)
+    {
+      var commands = rce.ActiveCommands;
+      Height = Theme.TrayHeight;
+      DisplayPointerCursor = false;
+      TopBorderThickness = 1;
+
+      _languageId = new ControlTray.TrayLabel();
+      _languageIdSeparator = new Separator(true) { Visible = false };
+      _projectId = new ControlTray.TrayLabel();
+      LeftTray.AddToTray(_languageId, false);
+      LeftTray.AddToTray(_languageIdSeparator, false);
+      LeftTray.AddToTray(_projectId, false);
+
+      _showMarkdownPreview = commands.Find<ShowMarkdownPreviewCommand>();
+      _showMarkdownEditor = commands.Find<ShowMarkdownEditorCommand>();
+      _showMarkdownPreviewButton = new StatusButton(_showMarkdownPreview);
+      _showMarkdownEditorButton = new StatusButton(_showMarkdownEditor);
+      _markdownTray = CreateLeftTray();
+      _markdownTray.AddToTray(_showMarkdownEditorButton, false);
+      _markdownTray.AddToTray(_showMarkdownPreviewButton, false);
+
+      // Tray 2 is made by the first options update.
+      CreateLeftTray();
+
+      _statusMessageDismissButton = (CommandButton)commands.Find<DismissNotificationCommand>().CreateButton(true);
+      _statusMessageDismissButton.Visible = false;
+      RightMessageTray.AddToTray(_statusMessageDismissButton, false);
+
+      _openRhinoCodeLogsCommand = commands.Find<OpenRhinoCodeLogsCommand>();
+      _openLoggerButton = new StatusButton(_openRhinoCodeLogsCommand);
+      RightTray.AddToTray(_openLoggerButton, false);
+
+      Rhino.Runtime.Code.RhinoCode.Logger.MessageLogged += OnLogMessageLogged;
+    }
+
     private readonly ControlTray.TrayLabel _languageId;
     private readonly ControlTray.TrayLabel _projectId;
     private readonly CommandButton _statusMessageDismissButton;
