@@ -6,16 +6,17 @@ using Rhino.Runtime.Code.Text;
 namespace Rhino.Runtime.Code.Editing;
 
 /// <summary>
-/// How a language is edited, ordered: from SeparateEditor up, a language can be opened.
+/// How a language is edited: in the editor's own tabs (Native; the code also calls this kind
+/// SeparateEditor and Textual), in a browser only, in an external editor, or not at all.
 /// </summary>
 public enum EditorKind
 {
-    None,
-    External,
-    BrowserOnly,
-    SeparateEditor,
-    Textual,
-    Native,
+    None = 0,
+    Native = 1,
+    SeparateEditor = Native,
+    Textual = Native,
+    BrowserOnly = 2,
+    External = 3,
 }
 
 public enum TextCasing
