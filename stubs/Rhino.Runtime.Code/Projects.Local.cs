@@ -292,11 +292,13 @@ public sealed class LocalProject : IProject
         OnEdited();
     }
 
+    private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
     internal string ToJson()
     {
         var writer = new NodeWriter();
         Write(writer);
-        return writer.Node.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
+        return writer.Node.ToJsonString(JsonOptions);
     }
 
     private void Write(IWriter writer)
@@ -549,7 +551,7 @@ public sealed class LocalProject : IProject
             ["builtBy"] = host?.ToString(),
             ["built"] = DateTime.UtcNow,
         };
-        return manifest.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
+        return manifest.ToJsonString(JsonOptions);
     }
 
     /// <summary>
