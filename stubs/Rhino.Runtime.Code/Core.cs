@@ -68,6 +68,12 @@ public class ParamSet : IEnumerable<CodeParam>
         Changed?.Invoke(_code);
     }
 
+    public void Add(IEnumerable<CodeParam> parameters)
+    {
+        _params.AddRange(parameters ?? Array.Empty<CodeParam>());
+        Changed?.Invoke(_code);
+    }
+
     public void Set(IEnumerable<CodeParam> parameters)
     {
         _params.Clear();

@@ -217,7 +217,7 @@ public readonly struct EditorLibraryAttribute
 /// Filters the children shown when a help path is expanded: an entry passes when its title or
 /// description matches the criteria, a path when it or anything under it passes.
 /// </summary>
-public sealed class EditorLibraryFilter : IEquatable<EditorLibraryFilter>
+public sealed class EditorLibraryFilter : ILibraryFilter, IEquatable<EditorLibraryFilter>
 {
     private EditorLibraryFilter()
     {

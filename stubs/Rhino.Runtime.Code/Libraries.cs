@@ -97,13 +97,11 @@ public class LibraryFilter : ILibraryFilter
 
     public LibraryFilter(TextSearchCriteria criteria)
     {
-        // The criteria's members belong to the text stand-in; read them late-bound.
-        dynamic c = criteria;
-        string term = c?.SearchTerm;
+        string term = criteria?.SearchTerm;
         if (string.IsNullOrEmpty(term))
             return;
-        bool caseSensitive = c.IsCaseSensitive;
-        bool isRegex = c.IsRegex;
+        bool caseSensitive = criteria.IsCaseSensitive;
+        bool isRegex = criteria.IsRegex;
         var options = caseSensitive ? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase;
         try
         {
