@@ -250,14 +250,20 @@ public sealed class ProjectVersion : IEquatable<ProjectVersion>
 /// </summary>
 public sealed class HostIdentity
 {
-    public HostIdentity(string name, Version version)
+    public HostIdentity(string name, Version version, string processName = null)
     {
         Name = name;
         Version = version;
+        ProcessName = processName ?? name;
     }
 
     public string Name { get; }
     public Version Version { get; }
+
+    /// <summary>
+    /// The name of the host's process, named in messages that ask to restart it.
+    /// </summary>
+    public string ProcessName { get; }
 
     public override string ToString() => $"{Name} {Version}";
 }
