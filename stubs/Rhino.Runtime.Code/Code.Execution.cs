@@ -1,13 +1,39 @@
-// Stand-in for the host's code runtime (Rhino.Runtime.Code.Code): a code's environment, debug
-// controls and profiler.
+// Stand-in for the host's code runtime (Rhino.Runtime.Code.Code): running, debugging and
+// profiling a code, its packages, environment, libraries, debug controls and profiler.
 using Rhino.Runtime.Code.Environments;
+using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Execution.Profiling;
+using Rhino.Runtime.Code.Languages;
+using Rhino.Runtime.Code.Text;
 
 namespace Rhino.Runtime.Code;
 
+/// <summary>
+/// The libraries a code can reference (a project's libraries).
+/// </summary>
+public class CodeLibraries : IEnumerable<ILanguageLibrary>
+{
+    private ILanguageLibrary[] _libraries = Array.Empty<ILanguageLibrary>();
+
+    public void Set(IEnumerable<ILanguageLibrary> libraries) => _libraries = (libraries ?? Array.Empty<ILanguageLibrary>()).ToArray();
+
+    public IEnumerator<ILanguageLibrary> GetEnumerator() => ((IEnumerable<ILanguageLibrary>)_libraries).GetEnumerator();
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+}
+
 public partial class Code
 {
+    /// <summary>
+    /// Whether the packages the code's header names are installed in its environment.
+    /// </summary>
+    public enum RestoreStatus
+    {
+        NotRestored,
+        Restored,
+    }
+
     public sealed class EnvironSetEventArgs : EventArgs { }
 
     public sealed class DebugControlsSetEventArgs : EventArgs
@@ -24,9 +50,25 @@ public partial class Code
 
     private IDebugControls _debugControls;
     private IProfiler _profiler;
+    private IEnviron _environ;
+
+    /// <summary>
+    /// The language's compiled form of the code (C#), until <see cref="ExpireCache"/>.
+    /// </summary>
+    internal object ExecCache { get; set; }
+
+    public CodeLibraries Libraries { get; } = new();
+
+    public bool CanRun => Language?.Capabilities.CanExecute == true;
+    public bool CanDebug => Language?.Capabilities.CanDebug == true;
 
     public bool HasEnviron => Environ is not null;
-    public IEnviron Environ { get; private set; }
+
+    /// <summary>
+    /// The code's package environment: the one set from a template, else the language's default.
+    /// </summary>
+    public IEnviron Environ => _environ ?? Language?.Environs?.OfIdentity(FolderEnvirons.DefaultId);
+
     public event CodeEventHandler<EnvironSetEventArgs> EnvironSet;
 
     public bool HasDebugControls => _debugControls is not null;
@@ -59,8 +101,122 @@ public partial class Code
     {
         if (!string.IsNullOrEmpty(template?.EnvironId) && Language?.Environs?.OfIdentity(template.EnvironId) is IEnviron environ)
         {
-            Environ = environ;
+            _environ = environ;
             EnvironSet?.Invoke(this, new EnvironSetEventArgs());
         }
+    }
+
+    public RestoreStatus RestoredStatus
+    {
+        get
+        {
+            var specs = Text.GetPackageSpecs().Where(s => !s.IsAssemblyPath).ToArray();
+            if (specs.Length == 0)
+                return RestoreStatus.Restored;
+            return Environ is FolderEnviron environ && specs.All(environ.Contains) ? RestoreStatus.Restored : RestoreStatus.NotRestored;
+        }
+    }
+
+    /// <summary>
+    /// Installs the packages the header names that the code's environment lacks.
+    /// </summary>
+    public void RestorePackages(IProgress<ProgressReport> reporter)
+    {
+        var environ = Environ as FolderEnviron;
+        var missing = Text.GetPackageSpecs().Where(s => !s.IsAssemblyPath && environ?.Contains(s) != true).ToArray();
+        if (missing.Length > 0)
+        {
+            if (environ is null)
+                throw new InvalidOperationException($"{Language?.Id.Name ?? "This language"} has no package environment");
+            environ.AddPackages(missing, reporter);
+        }
+        reporter?.Report(ProgressReport.Complete);
+    }
+
+    /// <summary>
+    /// Drops the compiled form of the code: the next run compiles it again.
+    /// </summary>
+    public void ExpireCache() => ExecCache = null;
+
+    /// <summary>
+    /// A new, unsaved code of the same language, title and text, under the same debug controls and
+    /// profiler.
+    /// </summary>
+    public Code Clone()
+    {
+        var clone = Language.CreateCode(Guid.NewGuid(), Text.ToString());
+        clone.Title = Title;
+        clone.Inputs.Set(Inputs);
+        clone.Outputs.Set(Outputs);
+        clone._environ = _environ;
+        clone._debugControls = _debugControls;
+        clone._profiler = _profiler;
+        clone.Libraries.Set(Libraries);
+        return clone;
+    }
+
+    /// <summary>
+    /// Runs the code on the calling thread.
+    /// </summary>
+    public void Run(RunContext context) => Wait(ExecuteAsync(context));
+
+    /// <summary>
+    /// Runs the code on a worker thread.
+    /// </summary>
+    public Task RunAsync(RunContext context) => Task.Run(() => ExecuteAsync(context));
+
+    public void Debug(DebugContext context) => Wait(DebugCoreAsync(context));
+
+    public Task DebugAsync(DebugContext context) => Task.Run(() => DebugCoreAsync(context));
+
+    public void Profile(ProfileContext context) => Wait(ProfileCoreAsync(context));
+
+    public Task ProfileAsync(ProfileContext context) => Task.Run(() => ProfileCoreAsync(context));
+
+    /// <summary>
+    /// Runs the code under its debug controls (a plain run when it has none).
+    /// </summary>
+    private Task DebugCoreAsync(DebugContext context) =>
+        DebugControls is ScriptDebugControls controls ? controls.DebugAsync(this, context, () => ExecuteAsync(context)) : ExecuteAsync(context);
+
+    /// <summary>
+    /// Runs the code under its profiler (a plain run when it has none).
+    /// </summary>
+    private Task ProfileCoreAsync(ProfileContext context) =>
+        Profiler is ScriptProfiler profiler ? profiler.ProfileAsync(this, () => ExecuteAsync(context)) : ExecuteAsync(context);
+
+    /// <summary>
+    /// Wraps an exception raised for this code (e.g. by the platform) as an
+    /// <see cref="ExecuteException"/> at the line of the code it came from, if any.
+    /// </summary>
+    public ExecuteException Throw(RunContext context, Exception exception)
+    {
+        if (exception is null)
+            return null;
+        if (exception is ExecuteException execute)
+            return execute;
+        var path = ScriptLanguage.PathOf(this);
+        var line = new System.Diagnostics.StackTrace(exception, true).GetFrames()
+                         .Where(f => f.GetFileName() == path && f.GetFileLineNumber() > 0)
+                         .Select(f => f.GetFileLineNumber())
+                         .FirstOrDefault();
+        return new ExecuteException(exception.Message, line > 0 ? new TextPosition(line, 1) : TextPosition.None, exception);
+    }
+
+    private static void Wait(Task task) => task.GetAwaiter().GetResult();
+
+    private async Task ExecuteAsync(RunContext context)
+    {
+        context ??= new RunContext();
+        if (Language is not ScriptLanguage language || !CanRun)
+        {
+            var message = $"{Language?.Id.Name ?? "This"} code does not run";
+            throw new ExecuteException(message, TextPosition.None, new LanguageFeatureNotSupportedException(message));
+        }
+        if (context.SaveCode && HasStorage)
+            Store(Storage);
+        if (context.RestorePackages && RestoredStatus == RestoreStatus.NotRestored)
+            RestorePackages(null);
+        await language.ExecuteAsync(this, context);
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the host's code runtime (Rhino.Runtime.Code.Diagnostics): compiler and linter
 // messages of a code.
 using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Languages;
 
 namespace Rhino.Runtime.Code.Diagnostics;
 
@@ -27,6 +28,20 @@ public class Diagnostic
     public DiagnosticSeverity Severity { get; }
     public bool HasReference => Reference is not null;
     public CodeReference Reference { get; }
+
+    /// <summary>
+    /// True when the options show this diagnostic: errors always, infos and warnings unless
+    /// their flag is set to false.
+    /// </summary>
+    public bool Matches(DiagnoseOptions options) => Severity switch
+    {
+        DiagnosticSeverity.Info => options?.Infos ?? true,
+        DiagnosticSeverity.Warning => options?.Warnings ?? true,
+        DiagnosticSeverity.Hidden => false,
+        _ => true,
+    };
+
+    public override string ToString() => HasReference ? $"{Reference}: {Message}" : Message;
 }
 
 /// <summary>
@@ -43,12 +58,19 @@ public class DiagnosticSet : IEnumerable<Diagnostic>
 
     public void Set(IEnumerable<Diagnostic> diagnostics)
     {
-        _items.Clear();
-        _items.AddRange(diagnostics);
+        lock (_items)
+        {
+            _items.Clear();
+            _items.AddRange(diagnostics);
+        }
         Changed?.Invoke(_code);
     }
 
-    public IEnumerator<Diagnostic> GetEnumerator() => _items.GetEnumerator();
+    public IEnumerator<Diagnostic> GetEnumerator()
+    {
+        lock (_items)
+            return _items.ToList().GetEnumerator();
+    }
 
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 }

@@ -18,10 +18,99 @@ public enum BuildKind
 }
 
 /// <summary>
-/// Options of one run of a code.
+/// What happens to a run's output streams between runs.
+/// </summary>
+public enum ResetStreamPolicy
+{
+    Inherit,
+}
+
+/// <summary>
+/// Why execution stopped at a frame.
+/// </summary>
+public enum ExecEvent
+{
+    Line,
+    Call,
+    Returned,
+    Exception,
+}
+
+/// <summary>
+/// Options of one run of a code: its context, its output streams and what to do before it.
 /// </summary>
 public partial class RunContext
 {
+    public RunContext() : this(ContextIdentity.Empty, false, false)
+    {
+    }
+
+    /// <summary>
+    /// A run in the named context; the two host flags are accepted and not used by the stand-in.
+    /// </summary>
+    public RunContext(ContextIdentity contextId, bool hostFlag1, bool hostFlag2) => ContextId = contextId ?? ContextIdentity.Empty;
+
+    internal ContextIdentity ContextId { get; }
+
+    /// <summary>
+    /// Store the code to its storage before running.
+    /// </summary>
+    public bool SaveCode { get; set; }
+
+    /// <summary>
+    /// Restore the code's packages before running.
+    /// </summary>
+    public bool RestorePackages { get; set; }
+
+    /// <summary>
+    /// Record the run as one undo step of the host document (the stand-in host has no document).
+    /// </summary>
+    public bool RecordDocumentUndo { get; set; }
+
+    public ResetStreamPolicy ResetStreamsPolicy { get; set; }
+
+    /// <summary>
+    /// Where the script's standard output goes, as UTF-8 text.
+    /// </summary>
+    public Stream OutputStream { get; set; }
+
+    /// <summary>
+    /// Where the script's standard error goes, as UTF-8 text.
+    /// </summary>
+    public Stream ErrorStream { get; set; }
+}
+
+/// <summary>
+/// A failed run of a code, at a position of its text.
+/// </summary>
+public class ExecuteException : Exception
+{
+    public ExecuteException(string message, TextPosition position, Exception inner = null) : base(message, inner) => Position = position ?? TextPosition.None;
+
+    public TextPosition Position { get; }
+}
+
+/// <summary>
+/// A code that does not compile; its diagnostics tell why.
+/// </summary>
+public class CompileException : Exception
+{
+    public CompileException(string message, IEnumerable<Diagnostics.Diagnostic> diagnosis) : base(message) => Diagnosis = diagnosis.ToArray();
+
+    public IEnumerable<Diagnostics.Diagnostic> Diagnosis { get; }
+}
+
+public delegate void ExecTracerAttachedHandler(Guid codeId, IExecTracer tracer);
+
+public delegate void ExecTracerDetachedHandler(IExecTracer tracer);
+
+/// <summary>
+/// Something that follows the runs of codes (debug controls, profilers).
+/// </summary>
+public interface IExecTracer
+{
+    event ExecTracerAttachedHandler Attached;
+    event ExecTracerDetachedHandler Detached;
 }
 
 /// <summary>
@@ -41,6 +130,15 @@ public sealed class CodeReference : IEquatable<CodeReference>
     public TextPosition Position { get; }
 
     public bool References(Uri uri) => uri is not null && Uri == uri;
+
+    /// <summary>
+    /// Opens the code this reference points into (a stored file).
+    /// </summary>
+    public bool TryCreateCode(out Code code)
+    {
+        code = RhinoCode.TryCreateCodeOf(Uri);
+        return code is not null;
+    }
 
     public bool Equals(CodeReference other) => other is not null && Uri == other.Uri && Position == other.Position;
     public override bool Equals(object obj) => obj is CodeReference other && Equals(other);
@@ -95,7 +193,20 @@ public class ExecFrame
     {
         FrameId = frameId;
         Reference = reference;
+        ContextId = ContextIdentity.Empty;
     }
+
+    public ExecFrame(ContextIdentity contextId, ExecFrameId frameId, CodeReference reference, ExecEvent execEvent, Exception exception = null)
+        : this(frameId, reference)
+    {
+        ContextId = contextId ?? ContextIdentity.Empty;
+        Event = execEvent;
+        Exception = exception;
+    }
+
+    public ContextIdentity ContextId { get; }
+    public ExecEvent Event { get; }
+    public Exception Exception { get; }
 
     public static ExecFrame Empty { get; } = new(new ExecFrameId(string.Empty), CodeReference.Empty);
 

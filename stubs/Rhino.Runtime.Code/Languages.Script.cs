@@ -1,0 +1,170 @@
+// Stand-in for the host's code runtime (Rhino.Runtime.Code.Languages): the base of the stand-in's
+// languages (identity, status, capabilities, environments, code factory) and their folder libraries.
+using Rhino.Runtime.Code.Diagnostics;
+using Rhino.Runtime.Code.Environments;
+using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Text;
+
+namespace Rhino.Runtime.Code.Languages;
+
+/// <summary>
+/// A language of the stand-in runtime. It loads (<see cref="Start"/>) on a worker thread and then
+/// reports ready; its codes run through <see cref="ExecuteAsync"/>.
+/// </summary>
+internal abstract class ScriptLanguage : ILanguage
+{
+    private int _started;
+
+    protected ScriptLanguage(LanguageIdentity id, LanguageCapabilities capabilities, string commentMark, IEnvirons environs, params IStorageFilter[] filters)
+    {
+        Id = id;
+        Status = new LanguageStatus(this);
+        Capabilities = capabilities;
+        Support = new LanguageSupport(capabilities);
+        CommentMark = commentMark;
+        Environs = environs;
+        StorageFilters = filters;
+    }
+
+    public LanguageIdentity Id { get; }
+    public LanguageStatus Status { get; }
+    public LanguageCapabilities Capabilities { get; }
+    public LanguageSupport Support { get; }
+    public abstract LanguageRuntime Runtime { get; }
+    public IEnvirons Environs { get; }
+    public IEnumerable<IStorageFilter> StorageFilters { get; }
+
+    /// <summary>
+    /// The mark of a line comment, which also starts the header's directive lines.
+    /// </summary>
+    internal string CommentMark { get; }
+
+    /// <summary>
+    /// The text of a new script.
+    /// </summary>
+    protected abstract string DefaultText { get; }
+
+    /// <summary>
+    /// The language's environment folder under the runtime's root folder.
+    /// </summary>
+    internal static string RootOf(string folder) => Path.Combine(RhinoCode.Directory, "languages", folder);
+
+    public Code CreateCode() => CreateCode(Guid.NewGuid());
+    public Code CreateCode(Guid id) => CreateCode(id, DefaultText);
+    public Code CreateCode(Guid id, string text) => new(this, id, text);
+    public Code CreateCode(Guid id, IStorage storage) => new(this, id, storage);
+
+    public ILanguageLibrary CreateLibrary(Uri uri) => new FolderLanguageLibrary(this, uri);
+
+    /// <summary>
+    /// Loads the language once; its status reports the progress and ends ready (or failed).
+    /// </summary>
+    internal void Start()
+    {
+        if (Interlocked.Exchange(ref _started, 1) == 1)
+            return;
+        try
+        {
+            Status.Report(new ProgressReport($"Loading {Id.Name}", 0f), false);
+            Load();
+            Status.Report(new ProgressReport($"{Id.Name} is ready", 1f, true), true);
+            RhinoCode.Logger.Info($"Language loaded: {Id}");
+        }
+        catch (Exception ex)
+        {
+            Status.Report(new ProgressReport($"{Id.Name} failed to load: {ex.Message}", 1f, true), false);
+            RhinoCode.Logger.Error($"Language failed to load: {Id} | {ex}");
+        }
+    }
+
+    protected virtual void Load()
+    {
+    }
+
+    /// <summary>
+    /// Runs the code; what it prints goes to the context's streams. Compile errors are set as the
+    /// code's diagnostics; failures throw <see cref="ExecuteException"/>.
+    /// </summary>
+    internal abstract Task ExecuteAsync(Code code, RunContext context);
+
+    /// <summary>
+    /// The path a code's text is compiled under: its file, or its title.
+    /// </summary>
+    internal static string PathOf(Code code) => code.Uri is { IsAbsoluteUri: true, IsFile: true } uri ? uri.LocalPath : code.Title;
+
+    internal static CodeReference ReferenceOf(Code code, TextPosition position) => new(code.Uri ?? StorageExtensions.EmptyUri, position);
+
+    /// <summary>
+    /// Sets the compile messages as the code's diagnostics and throws for the errors.
+    /// </summary>
+    internal static void Diagnose(Code code, IReadOnlyCollection<Diagnostic> diagnostics)
+    {
+        code.Diagnostics.Set(diagnostics);
+        var errors = diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error).ToArray();
+        if (errors.Length == 0)
+            return;
+        var first = errors[0];
+        var compile = new CompileException($"{code.Title} does not compile: {first.Message}", errors);
+        throw new ExecuteException($"{first.Message} (line {first.Reference?.Position.Line})", first.Reference?.Position, compile);
+    }
+
+    public override string ToString() => Id.ToString();
+}
+
+/// <summary>
+/// A folder of a language's codes, as a library.
+/// </summary>
+internal sealed class FolderLanguageLibrary : ILanguageLibrary
+{
+    private readonly ScriptLanguage _language;
+
+    public FolderLanguageLibrary(ScriptLanguage language, Uri uri)
+    {
+        _language = language;
+        Base = uri;
+        Name = uri.GetEndpointTitle();
+    }
+
+    public string Name { get; }
+    public Uri Base { get; }
+    public LanguageSpec LanguageSpec => _language.Id;
+
+    public IEnumerable<ILibraryPath> GetPaths() => new[] { new RootPath(Base) };
+
+    public IEnumerable<ICode> GetCodes()
+    {
+        var folder = Base.ToPath();
+        if (!Directory.Exists(folder))
+            return Array.Empty<ICode>();
+        var extensions = _language.StorageFilters.OfType<IStorageExtensionFilter>().SelectMany(f => f.Extensions).ToArray();
+        return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
+                        .Where(f => extensions.Contains(Path.GetExtension(f).TrimStart('.'), StringComparer.OrdinalIgnoreCase))
+                        .Select(f => (ICode)new LibraryCode(_language, f))
+                        .ToArray();
+    }
+
+    private sealed class RootPath : ILibraryPath
+    {
+        public RootPath(Uri uri) => Uri = uri;
+
+        public Uri Uri { get; }
+    }
+
+    private sealed class LibraryCode : Template
+    {
+        private readonly ScriptLanguage _language;
+
+        public LibraryCode(ScriptLanguage language, string path)
+        {
+            _language = language;
+            Id = Guid.NewGuid();
+            Uri = new Uri(path);
+            Title = Path.GetFileName(path);
+            LanguageSpec = language.Id;
+            Text = File.ReadAllText(path);
+        }
+
+        public override Code CreateCode() => _language.CreateCode(Guid.NewGuid(), Uri.GetStorage());
+    }
+}
