@@ -158,18 +158,18 @@ public partial class Code
     /// <summary>
     /// Runs the code on the calling thread.
     /// </summary>
-    public void Run(RunContext context) => Wait(ExecuteAsync(context));
+    public void Run(RunContext context) => Wait(() => ExecuteAsync(context));
 
     /// <summary>
     /// Runs the code on a worker thread.
     /// </summary>
     public Task RunAsync(RunContext context) => Task.Run(() => ExecuteAsync(context));
 
-    public void Debug(DebugContext context) => Wait(DebugCoreAsync(context));
+    public void Debug(DebugContext context) => Wait(() => DebugCoreAsync(context));
 
     public Task DebugAsync(DebugContext context) => Task.Run(() => DebugCoreAsync(context));
 
-    public void Profile(ProfileContext context) => Wait(ProfileCoreAsync(context));
+    public void Profile(ProfileContext context) => Wait(() => ProfileCoreAsync(context));
 
     public Task ProfileAsync(ProfileContext context) => Task.Run(() => ProfileCoreAsync(context));
 
@@ -203,7 +203,23 @@ public partial class Code
         return new ExecuteException(exception.Message, line > 0 ? new TextPosition(line, 1) : TextPosition.None, exception);
     }
 
-    private static void Wait(Task task) => task.GetAwaiter().GetResult();
+    /// <summary>
+    /// Runs to the end on the calling thread. The thread's synchronization context (the UI's) is
+    /// set aside meanwhile, so a script's awaits do not wait for the blocked thread.
+    /// </summary>
+    private static void Wait(Func<Task> run)
+    {
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(null);
+        try
+        {
+            run().GetAwaiter().GetResult();
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+    }
 
     private async Task ExecuteAsync(RunContext context)
     {
@@ -217,6 +233,6 @@ public partial class Code
             Store(Storage);
         if (context.RestorePackages && RestoredStatus == RestoreStatus.NotRestored)
             RestorePackages(null);
-        await language.ExecuteAsync(this, context);
+        await language.ExecuteAsync(this, context).ConfigureAwait(false);
     }
 }

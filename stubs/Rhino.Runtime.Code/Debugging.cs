@@ -433,7 +433,7 @@ internal sealed class ScriptDebugControls : IDebugControls
         ExecFrame errorFrame = null;
         try
         {
-            await run();
+            await run().ConfigureAwait(false);
         }
         catch (ExecuteException ex)
         {

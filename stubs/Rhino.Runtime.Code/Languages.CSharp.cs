@@ -49,7 +49,7 @@ internal sealed class CSharpLanguage : ScriptLanguage
         {
             try
             {
-                await script.RunAsync();
+                await script.RunAsync().ConfigureAwait(false);
             }
             catch (Exception ex)
             {

@@ -27,7 +27,7 @@ internal sealed class PythonLanguage : ScriptLanguage
 
     private PythonLanguage(LanguageIdentity id, string folder)
         : base(id,
-               new LanguageCapabilities { EditorKind = EditorKind.Native, CanExecute = true, CanDebug = true, CanDiagnose = true },
+               new LanguageCapabilities { EditorKind = EditorKind.Native, CanExecute = true, CanDebug = true, CanDiagnose = true, CanTrace = true },
                "#",
                new FolderEnvirons(folder, () => RootOf(folder)),
                new StorageExtensionFilter($"{id.Name} Scripts", "py"))

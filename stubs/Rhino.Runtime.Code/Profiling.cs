@@ -35,7 +35,7 @@ public sealed class ScriptProfiler : IProfiler
         Attached?.Invoke(code.Id, this);
         try
         {
-            await run();
+            await run().ConfigureAwait(false);
         }
         finally
         {
