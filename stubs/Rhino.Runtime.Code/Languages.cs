@@ -1,5 +1,5 @@
-// Stand-in for the host's code runtime (Rhino.Runtime.Code.Languages): language specs and
-// identities, the language registry and load status.
+// Stand-in for the host's code runtime (Rhino.Runtime.Code.Languages): language specs, identities,
+// capabilities, support and engines, the language registry, load status and script templates.
 using System.Reflection;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Environments;
