@@ -12,23 +12,10 @@ public partial class Code
 
     public ICodeEditContext Edit<TControl>(EditorOptions options, EditorTheme theme)
     {
-        var kind = GetEditorKind();
+        var kind = Language?.Capabilities.EditorKind ?? EditorKind.None;
         if (kind is EditorKind.External or EditorKind.BrowserOnly)
             ShowEditorWindow(theme);
         return null;
-    }
-
-    // ILanguage.Capabilities comes with the languages' stand-in (Languages.cs); it is read by name.
-    private EditorKind GetEditorKind()
-    {
-        try
-        {
-            return Language is null ? EditorKind.None : (EditorKind)((dynamic)Language).Capabilities.EditorKind;
-        }
-        catch (Microsoft.CSharp.RuntimeBinder.RuntimeBinderException)
-        {
-            return EditorKind.Native;
-        }
     }
 
     /// <summary>

@@ -88,8 +88,8 @@ public partial class EditorOptions : IEquatable<EditorOptions>
             MiniMap = b.MiniMap ?? a.MiniMap,
             WhiteSpaceIndent = b.WhiteSpaceIndent ?? a.WhiteSpaceIndent,
             WhiteSpaces = b.WhiteSpaces ?? a.WhiteSpaces,
-            CompleteOptions = Layers.Over(a.CompleteOptions, b.CompleteOptions),
-            DiagnoseOptions = Layers.Over(a.DiagnoseOptions, b.DiagnoseOptions),
+            CompleteOptions = a.CompleteOptions is null || b.CompleteOptions is null ? b.CompleteOptions ?? a.CompleteOptions : a.CompleteOptions ^ b.CompleteOptions,
+            DiagnoseOptions = a.DiagnoseOptions is null || b.DiagnoseOptions is null ? b.DiagnoseOptions ?? a.DiagnoseOptions : a.DiagnoseOptions ^ b.DiagnoseOptions,
         };
     }
 
@@ -196,21 +196,4 @@ internal static class Layers
 {
     public static T? Both<T>(T? a, T? b) where T : struct => Nullable.Equals(a, b) ? a : null;
 
-    /// <summary>
-    /// Lays one nested option set (CompleteOptions, DiagnoseOptions, in Languages.cs) over another
-    /// with its own ^; a set without one is replaced whole.
-    /// </summary>
-    public static T Over<T>(T a, T b)
-    {
-        if (a is null || b is null)
-            return a is null ? b : a;
-        try
-        {
-            return (T)((dynamic)a ^ (dynamic)b);
-        }
-        catch (Microsoft.CSharp.RuntimeBinder.RuntimeBinderException)
-        {
-            return b;
-        }
-    }
 }
