@@ -103,6 +103,12 @@ namespace Rhino.Runtime.Code.Serialization
     public static class NodeSerializer
     {
         /// <summary>
+        /// An absolute URI is written in full (file:///...), so that it reads back as absolute;
+        /// a relative one as it was given.
+        /// </summary>
+        internal static string UriText(Uri uri) => uri.IsAbsoluteUri ? uri.AbsoluteUri : uri.OriginalString;
+
+        /// <summary>
         /// Options for values System.Text.Json writes, which may hold serializable objects.
         /// </summary>
         internal static readonly JsonSerializerOptions Options = new() { Converters = { new Json.SerializableConverterFactory() } };
@@ -128,7 +134,7 @@ namespace Rhino.Runtime.Code.Serialization
             return value switch
             {
                 LanguageSpec spec => JsonValue.Create(spec.ToString()),
-                Uri uri => JsonValue.Create(uri.OriginalString),
+                Uri uri => JsonValue.Create(NodeSerializer.UriText(uri)),
                 DateTime time => JsonValue.Create(ToUtc(time)),
                 Enum e => JsonValue.Create(EnumName(e)),
                 _ => JsonSerializer.SerializeToNode(value, type == typeof(object) ? value.GetType() : type, Options),
@@ -356,7 +362,7 @@ namespace Rhino.Runtime.Code.Serialization
         public void WriteString(string key, string value) => Object[key] = value;
         public void WriteGuid(string key, Guid value) => Object[key] = value;
         public void WriteDateTime(string key, DateTime value) => Object[key] = NodeSerializer.ToUtc(value);
-        public void WriteUri(string key, Uri value) => Object[key] = value?.OriginalString;
+        public void WriteUri(string key, Uri value) => Object[key] = value is null ? null : NodeSerializer.UriText(value);
         public void WriteEnum<TEnum>(string key, TEnum value) where TEnum : struct, Enum => Object[key] = NodeSerializer.EnumName(value);
 
         private static JsonArray ToArray<T>(IEnumerable<T> values) =>
