@@ -17,7 +17,7 @@ internal interface ITransaction : IDisposable
 /// </summary>
 internal abstract class PropertyChange<TScope> : IPropertyChange<TScope> where TScope : Enum
 {
-    public Guid Id { get; private set; } = Guid.NewGuid();
+    public Guid Id { get; protected set; } = Guid.NewGuid();
 
     public abstract TScope Scope { get; protected set; }
 

@@ -1398,7 +1398,7 @@ namespace RhinoCodeEditor.Editor
       {
         Orientation = Orientation.Vertical;
       }
-      public Panel EditingArea => Panel1;
+      public Panel EditingArea => (Panel)Panel1;
     }
     /// <summary>
     /// The browser tab tray sits in Panel1, with the console splitter as the other panel.

@@ -1098,6 +1098,8 @@ namespace RhinoCodeEditor.Editor
             _change.StateChanged = true;
             _change.AddCode(dependencyCode);
           }
+          else
+            dependencyCode = stateCode;
         }
         else if (dependencyCode.Code.Id != primaryId)
         {

@@ -36,6 +36,13 @@ public interface ICode
 
 public delegate void CodeEventHandler<TArgs>(Code code, TArgs args);
 
+public static class CodeExtensions
+{
+    public static bool EqualsTitle(this ICode code, ICode other) => other is not null && code.Title == other.Title;
+
+    public static bool EqualsText(this ICode code, ICode other) => other is not null && code.Text == other.Text;
+}
+
 public delegate void CodeChangedHandler(Code code);
 
 /// <summary>

@@ -210,6 +210,16 @@ public class ExecFrame
 
     public static ExecFrame Empty { get; } = new(new ExecFrameId(string.Empty), CodeReference.Empty);
 
+    /// <summary>
+    /// The variables in scope where the frame stopped.
+    /// </summary>
+    public IReadOnlyList<ExecVariable> Variables { get; init; } = Array.Empty<ExecVariable>();
+
+    /// <summary>
+    /// The value of an expression in the frame; null when it does not name a variable.
+    /// </summary>
+    public virtual ExecVariable Evaluate(string expression) => Variables.FirstOrDefault(v => v.Id.Name == expression?.Trim());
+
     public ExecFrameId FrameId { get; }
     public CodeReference Reference { get; }
 }
@@ -298,19 +308,31 @@ public sealed class ExecVariableId
 }
 
 /// <summary>
-/// A variable of a paused frame.
+/// A variable of a paused frame, or the value of a watch expression; an object's members are
+/// listed when it is expanded.
 /// </summary>
-public class ExecVariable
+public class ExecVariable : Debugging.IDebugExpressionResult
 {
     private readonly object _value;
+    private readonly Func<IEnumerable<ExecVariable>> _members;
 
-    public ExecVariable(ExecVariableId id, object value)
+    public ExecVariable(ExecVariableId id, object value, Func<IEnumerable<ExecVariable>> members = null)
     {
         Id = id;
         _value = value;
+        _members = members;
     }
 
     public ExecVariableId Id { get; }
 
+    /// <summary>
+    /// A name starting with an underscore is private.
+    /// </summary>
+    public bool IsPrivate => Id.Name.StartsWith('_');
+
     public string GetValueRepr() => _value?.ToString() ?? "None";
+
+    public bool CanExpand => _members is not null;
+
+    public IEnumerable<Debugging.IDebugExpressionResult> Expand() => _members?.Invoke() ?? Enumerable.Empty<ExecVariable>();
 }

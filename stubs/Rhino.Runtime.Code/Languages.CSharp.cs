@@ -23,7 +23,7 @@ internal sealed class CSharpLanguage : ScriptLanguage
 
     public CSharpLanguage()
         : base(new LanguageIdentity("csharp", "C#", new Version(14, 0)),
-               new LanguageCapabilities { EditorKind = EditorKind.Native, CanExecute = true, CanDebug = true, CanDiagnose = true },
+               new LanguageCapabilities { EditorKind = EditorKind.Native, CanExecute = true, CanDebug = true, CanDiagnose = true, CanFormat = true },
                "//",
                NuGetEnvirons.User,
                new StorageExtensionFilter("C# Scripts", "cs"))
@@ -31,6 +31,17 @@ internal sealed class CSharpLanguage : ScriptLanguage
     }
 
     public override LanguageRuntime Runtime => _runtime;
+
+    /// <summary>
+    /// Roslyn's whitespace formatting of the script, indented with four spaces or with tabs.
+    /// </summary>
+    protected override string FormatText(string text, FormatOptions options)
+    {
+        var tree = Microsoft.CodeAnalysis.CSharp.CSharpSyntaxTree.ParseText(text ?? string.Empty,
+            new Microsoft.CodeAnalysis.CSharp.CSharpParseOptions(kind: Microsoft.CodeAnalysis.SourceCodeKind.Script));
+        var indent = options?.IndentWithSpaces == false ? "\t" : "    ";
+        return Microsoft.CodeAnalysis.SyntaxNodeExtensions.NormalizeWhitespace(tree.GetRoot(), indent, "\n").ToFullString() + "\n";
+    }
 
     protected override string DefaultText => "// #! csharp\n\nConsole.WriteLine(\"Hello from C#\");\n";
 

@@ -21,11 +21,16 @@ internal abstract class ScriptLanguage : ILanguage
         Id = id;
         Status = new LanguageStatus(this);
         Capabilities = capabilities;
-        Support = new LanguageSupport(capabilities);
+        Support = new LanguageSupport(capabilities, FormatText);
         CommentMark = commentMark;
         Environs = environs;
         StorageFilters = filters;
     }
+
+    /// <summary>
+    /// The language's formatter; a language without one has no CanFormat.
+    /// </summary>
+    protected virtual string FormatText(string text, FormatOptions options) => text;
 
     public LanguageIdentity Id { get; }
     public LanguageStatus Status { get; }

@@ -264,9 +264,23 @@ public class LanguageCapabilities
 /// </summary>
 public class LanguageSupport
 {
-    public LanguageSupport(LanguageCapabilities capabilities) => Capabilities = capabilities;
+    private readonly Func<string, FormatOptions, string> _formatter;
+
+    public LanguageSupport(LanguageCapabilities capabilities, Func<string, FormatOptions, string> formatter = null)
+    {
+        Capabilities = capabilities;
+        _formatter = formatter;
+    }
 
     public LanguageCapabilities Capabilities { get; }
+
+    /// <summary>
+    /// The text formatted by the language's formatter.
+    /// </summary>
+    public string Format(string text, FormatOptions options) =>
+        _formatter is not null && Capabilities.CanFormat
+            ? _formatter(text, options)
+            : throw new LanguageFeatureNotSupportedException("Language does not support formatting");
 
     /// <summary>
     /// The language's help library; the stand-in has none (null).

@@ -130,4 +130,26 @@ public static class StorageExtensions
                            .Where(s => s.Length > 0 && s != ".");
         return string.Join("/", segments);
     }
+
+    /// <summary>
+    /// Whether the resource answers within the timeout: a local file or folder exists, a web
+    /// address responds.
+    /// </summary>
+    public static bool IsReachable(this Uri uri, TimeSpan timeout)
+    {
+        if (uri is null || !uri.IsAbsoluteUri)
+            return false;
+        if (uri.IsFile)
+            return File.Exists(uri.LocalPath) || Directory.Exists(uri.LocalPath);
+        try
+        {
+            using var client = new System.Net.Http.HttpClient { Timeout = timeout };
+            using var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Head, uri);
+            return client.Send(request).IsSuccessStatusCode;
+        }
+        catch (Exception e) when (e is System.Net.Http.HttpRequestException or TaskCanceledException or InvalidOperationException or NotSupportedException)
+        {
+            return false;
+        }
+    }
 }

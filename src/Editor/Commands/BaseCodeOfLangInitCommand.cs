@@ -1,3 +1,5 @@
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Languages;
 namespace RhinoCodeEditor.Editor.Commands
 {
 	abstract class BaseCodeOfLangInitCommand : BaseCommand

@@ -1,3 +1,4 @@
+using Rhino.UI;
 using RhinoCodeEditor.Attributes;
 namespace RhinoCodeEditor.Editor.Commands
 {

@@ -1,3 +1,5 @@
+using Rhino.UI;
+using Rhino.Runtime.Code;
 using RhinoCodeEditor.Commands;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Attributes;

@@ -1,3 +1,5 @@
+using Rhino.Runtime.Code;
+using Rhino.UI;
 using RhinoCodeEditor.Attributes;
 using Eto.Forms;
 namespace RhinoCodeEditor.Editor.Commands

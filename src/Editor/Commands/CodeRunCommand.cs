@@ -21,7 +21,7 @@ namespace RhinoCodeEditor.Editor.Commands
 
                 // Stops quietly when the restore step reports false. Exceptions from any step are
                 // logged and shown as a single generic error.
-                if (false == await ctx.RestoreCodeAsync(runCommand: false))
+                if (false == await ctx.RestoreCodeAsync(endRestore: false))
                     return;
 
                 // The async flag decides whether the run is awaited here or finishes synchronously

@@ -147,7 +147,7 @@ sealed class ToggleLegacyHelpTrayCommand: WithInitCommand
     {
         // The help tray is asked to show first (value true). Then legacy libraries are switched on
         // and the search box is focused, so the search box is visible when focus moves to it.
-        rce.ActiveCommands.Find<ToggleHelpTrayCommand>( ).Execute( new EditorLayoutToggleArgs( value: true ) );
+        rce.ActiveCommands.Find<ToggleHelpTrayCommand>( ).Execute( new EditorLayoutToggleArgs( show: true ) );
         // This only ever sets the flag to true. Running the command again does not hide legacy
         // libraries.
         rce.Browser.Help.ShowLegacyLibraries = true;
@@ -356,7 +356,7 @@ sealed class OpenLanguageStatusPanelCommand: WithInitCommand
     public override Task ExecuteWith( RCE rce )
     {
         // LanguageSpec.Any asks for the status of every language, not just the active one.
-        Dialogs.LanguageStatusReporter.PromptStatus( rce, LanguageSpec.Any );
+        RhinoCodeEditor.Dialogs.LanguageStatusReporter.PromptStatus( rce, LanguageSpec.Any );
         return Task.CompletedTask;
     }
 }

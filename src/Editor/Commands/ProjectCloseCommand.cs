@@ -23,7 +23,7 @@ sealed class ProjectCloseCommand : WithProjectCommand
                                  Localize("Save Project Changes?"),
                                  MessageBoxType.Question,
                                  true,
-                                 useActionButtons: true))
+                                 showCancel: true))
       {
         // The project is closed even if the save did not complete, because the save command's
         // result is not checked.

@@ -1,3 +1,4 @@
+using Rhino.UI;
 using Eto.Forms;
 using RhinoCodeEditor.Attributes;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using Rhino.UI;
 using RhinoCodeEditor.Attributes;
 using RhinoCodeEditor.Editor.Panels;
 

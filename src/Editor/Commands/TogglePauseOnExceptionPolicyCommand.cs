@@ -78,16 +78,16 @@ internal sealed class TogglePauseOnExceptionPolicyCommand : WithEditorReadyComma
       if (theme.TryGetIcon(
         "editor.togglePauseOnExceptionPolicy.pauseOnAny",
         out var icon,
-        style: IconStyle.Default,
-        size: IconSize.Compact))
+        iconStyle: IconStyle.Default,
+        iconSize: IconSize.Compact))
       {
         _pauseOnAny = icon;
       }
       if (theme.TryGetIcon(
         "editor.togglePauseOnExceptionPolicy.pauseOnAny",
         out icon,
-        style: IconStyle.Hover,
-        size: IconSize.Compact))
+        iconStyle: IconStyle.Hover,
+        iconSize: IconSize.Compact))
       {
         _pauseOnAnyHover = icon;
       }
@@ -95,16 +95,16 @@ internal sealed class TogglePauseOnExceptionPolicyCommand : WithEditorReadyComma
       if (theme.TryGetIcon(
         "editor.togglePauseOnExceptionPolicy.pauseOnUnhandled",
         out icon,
-        style: IconStyle.Default,
-        size: IconSize.Compact))
+        iconStyle: IconStyle.Default,
+        iconSize: IconSize.Compact))
       {
         _pauseOnUnh = icon;
       }
       if (theme.TryGetIcon(
         "editor.togglePauseOnExceptionPolicy.pauseOnUnhandled",
         out icon,
-        style: IconStyle.Hover,
-        size: IconSize.Compact))
+        iconStyle: IconStyle.Hover,
+        iconSize: IconSize.Compact))
       {
         _pauseOnUnhHover = icon;
       }
@@ -112,16 +112,16 @@ internal sealed class TogglePauseOnExceptionPolicyCommand : WithEditorReadyComma
       if (theme.TryGetIcon(
         "editor.togglePauseOnExceptionPolicy.pauseOnNone",
         out icon,
-        style: IconStyle.Default,
-        size: IconSize.Compact))
+        iconStyle: IconStyle.Default,
+        iconSize: IconSize.Compact))
       {
         _pauseOnNone = icon;
       }
       if (theme.TryGetIcon(
         "editor.togglePauseOnExceptionPolicy.pauseOnNone",
         out icon,
-        style: IconStyle.Hover,
-        size: IconSize.Compact))
+        iconStyle: IconStyle.Hover,
+        iconSize: IconSize.Compact))
       {
         _pauseOnNoneHover = icon;
       }
@@ -133,7 +133,7 @@ internal sealed class TogglePauseOnExceptionPolicyCommand : WithEditorReadyComma
     /// <summary>
     /// Binds only Enabled; the image comes from the policy binding set in the constructor.
     /// </summary>
-    protected override void CreateBindings(BaseCommand command)
+    protected override void CreateBindings(RhinoCodeEditor.Commands.BaseCommand command)
     {
       this.Bind(
         b => b.Enabled,

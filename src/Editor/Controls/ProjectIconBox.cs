@@ -25,7 +25,7 @@ sealed class ProjectIconBox : SVGSelector, IValidatedContext, IStyledControl
   }
 
   StyleScope IStyledControl.StyleScope { get; }
-  void IStyledControl.UpdateStyle(RCE rce) { }
+  public void UpdateStyle(RCE rce) { }
 
   public event ValidatedContextHandler Edited;
   /// <summary>

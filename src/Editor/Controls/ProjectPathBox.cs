@@ -95,7 +95,7 @@ sealed class ProjectPathBox : ProjectTextBox
                 OnEdited();
                 return;
             }
-            RCE.OpenFileBrowser(new(rootPath, path));
+            RCE.OpenFileBrowser(new Uri(rootPath, path));
         }
     }
 }

@@ -71,7 +71,7 @@ sealed class ProjectPublisherSelector : ProjectDropDown
             Owner = ParentWindow,
             SelectedPublisher = SelectedPublisher,
         };
-        _ = dlg.ShowModal();
+        dlg.ShowModal();
 
         // The list is rebuilt because the dialog may have added or removed publishers.
         Refresh(dlg.SelectedPublisher);

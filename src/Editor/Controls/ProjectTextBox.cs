@@ -30,7 +30,7 @@ namespace RhinoCodeEditor.Editor.Controls
 		/// Restyling refreshes only this box's own theme. There are no child controls to forward
 		/// to.
 		/// </summary>
-		void IStyledControl.UpdateStyle(RCE rce)
+		public void UpdateStyle(RCE rce)
 		{
 			UpdateTheme();
 		}

@@ -1,3 +1,4 @@
+using Rhino.UI;
 using RhinoCodeEditor.Controls;
 namespace RhinoCodeEditor.Editor.Controls
 {

@@ -1,3 +1,5 @@
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Editing;
 using RhinoCodeEditor.Controls;
 namespace RhinoCodeEditor.Editor.Controls
 {
@@ -45,7 +47,7 @@ namespace RhinoCodeEditor.Editor.Controls
 
 		StyleScope IStyledControl.StyleScope { get; }
 
-		void IStyledControl.UpdateStyle(RCE rce)
+		public void UpdateStyle(RCE rce)
 		{
 			UpdateTheme();
 

@@ -68,7 +68,7 @@ namespace RhinoCodeEditor.Editor.Controls
 
 		StyleScope IStyledControl.StyleScope { get; }
 
-		void IStyledControl.UpdateStyle(RCE rce)
+		public void UpdateStyle(RCE rce)
 		{
 			UpdateTheme();
 			_addItemCmd.UpdateStyle(rce);

@@ -45,7 +45,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
     }
     protected class LibraryPathItem : LibraryPathItem<TPath>
     {
-      public LibraryPathItem(TPath path, bool expanded) : base(path, expanded)
+      public LibraryPathItem(TPath path, bool expanded = false) : base(path, expanded)
       {
       }
     }

@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Editor.Commands;
 using System;
 using System.Collections.Generic;
 using System.Linq;

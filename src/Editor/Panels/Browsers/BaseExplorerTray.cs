@@ -1,4 +1,3 @@
-using SearchBox = RhinoCodeEditor.Controls.SearchBox;
 namespace RhinoCodeEditor.Editor.Panels.Browsers
 {
   using System;
@@ -17,6 +16,8 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
   using Rhino.Runtime.Code.Text;
   using Rhino.UI;
   using BrowserTreeItem = BaseBrowserTreeTray.BrowserTreeItem;
+  using SearchBox = RhinoCodeEditor.Controls.SearchBox;
+  using Theme = RhinoCodeEditor.Themes.Theme;
 
   /// <summary>
   /// Base for explorer panels that browse a library as a tree. The five command types supply the
@@ -623,7 +624,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
     protected class ExplorerPathItem : LibraryPathItem
     {
       public ExplorerPathItem(ILibrary library, ILibraryPath path)
-        : base(path, canCalculate: false)
+        : base(path, false)
       {
         // Folders holding a .git directory get the git icon when the theme has one; otherwise the
         // theme's library icon is used.

@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Menus;
 namespace RhinoCodeEditor.Editor.Panels.Browsers;
 
 using Commands;
@@ -69,9 +70,8 @@ ExplorerRemoveItemCommand>
       rce.ActiveCommands.Attach(command);
     var dlg = new EditorCommandPrompt<CodeOpenTargetCodeCommand>(rce, commands)
     { HideOnClose = true };
-    // The prompt starts with empty input, listing every gathered command; the returned task is not
-    // awaited.
-    _ = dlg.Show(string.Empty);
+    // The prompt starts with empty input, listing every gathered command.
+    dlg.Show(string.Empty);
   }
 
   /// <summary>

@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Editor.Commands;
 using SearchBox = RhinoCodeEditor.Controls.SearchBox;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Rhino.UI;
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Diagnostics;

@@ -1,3 +1,4 @@
+using Rhino.UI;
 using System;
 using Eto.Drawing;
 using Eto.Forms;
@@ -55,7 +56,7 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
 
             _container.Add(m_header, 0, 0);
             // The text area sits just under the header; OnSizeChanged keeps it at the same offset.
-            _container.Add(TextArea, 0, m_header.Height);
+            _container.Add((Control)TextArea, 0, m_header.Height);
             Content = _container;
         }
 
@@ -108,7 +109,7 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
 
             _container.Size = Size;
             m_header.Width = Size.Width;
-            TextArea.Size = new Size(Size.Width, Size.Height - m_header.Height);
+            ((Control)TextArea).Size = new Size(Size.Width, Size.Height - m_header.Height);
         }
 
 

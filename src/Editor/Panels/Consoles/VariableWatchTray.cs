@@ -1,3 +1,4 @@
+using Rhino.UI;
 using RhinoCodeEditor.Editor.Commands;
 using RhinoCodeEditor.Themes;
 using RhinoCodeEditor.Debugger.Views;
