@@ -1,8 +1,27 @@
-// The host's part: creates the Eto application on the stand-in platform, then reads standard input one
-// line at a time: ":" lines go to the console stand-in, "quit" ends.
+// The host's part: creates the Eto application on the stand-in platform, starts the runtime, opens the
+// editor with the files named on the command line, then reads standard input one line at a time:
+// ":" lines go to the console stand-in, "quit" closes the editor and ends, any other line is a command id.
 using Eto.Wpf;
+using Example;
+using Rhino.Runtime.Code;
+using RhinoCodeEditor;
 
 HeadlessConsole.Start();
+// The host's runtime has its languages loaded before the editor opens.
+RhinoCode.Start();
+while (RhinoCode.Languages.Any(l => !l.Status.IsComplete))
+    Thread.Sleep(50);
+var editor = HeadlessConsole.Run(() =>
+{
+    CodeEditor.ActiveTheme = new HostTheme();
+    var opened = CodeEditor.Open(null);
+    foreach (var file in args)
+        opened.AddCode(new Uri(Path.GetFullPath(file)));
+    // The first file named is the active one.
+    if (opened.Codes.FirstOrDefault() is Code first)
+        opened.AddCode(first);
+    return opened;
+});
 
 while (true)
 {
@@ -15,7 +34,10 @@ while (true)
     if (line.Length == 0)
         continue;
     if (line == "quit")
+    {
+        HeadlessConsole.Run(editor.EndEdit);
         return 0;
+    }
     try
     {
         var space = line.IndexOf(' ');
@@ -37,7 +59,7 @@ while (true)
                 HeadlessConsole.Answer(rest);
                 break;
             default:
-                Console.WriteLine("unknown command: " + line);
+                HeadlessConsole.Run(() => editor.TriggerCommand(line));
                 break;
         }
     }

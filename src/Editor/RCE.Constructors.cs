@@ -22,6 +22,7 @@ namespace RhinoCodeEditor.Editor
       Directory.CreateDirectory(RhinoCode.Directory);
       s_configFile = Path.Combine(RhinoCode.Directory, "editor.json");
       s_jsonOptions = new JsonSerializerOptions { WriteIndented = true };
+      s_sharedWorkspaces = new HashSet<Workspace>();
     }
 
     /// <summary>

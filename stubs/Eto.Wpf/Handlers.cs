@@ -39,7 +39,7 @@ public class ApplicationHandler : HeadlessHandler
 
 public class WindowHandler : HeadlessHandler
 {
-    bool open;
+    bool open, laidOut;
     TaskCompletionSource<bool> closed;
 
     public bool IsOpen => open;
@@ -68,6 +68,8 @@ public class WindowHandler : HeadlessHandler
                     Platform.OpenWindows.Add((Window)Widget);
                 }
                 return null;
+            case "get_Screen":
+                return Screen.PrimaryScreen;
             case "set_Visible" when open && args[0] is false:
                 Set("Visible", false);
                 return null;
@@ -85,10 +87,28 @@ public class WindowHandler : HeadlessHandler
             Platform.OpenWindows.Add(window);
         }
         Set("Visible", true, false);
+        if (!laidOut)
+        {
+            // The first layout: every control of the window gets its size.
+            laidOut = true;
+            LayOut(window.Content, window.ClientSize.Width);
+        }
         var task = closed.Task;
         Reflect.Raise(window, "TriggerLoadComplete", EventArgs.Empty);
         Reflect.Raise(window, "OnShown", EventArgs.Empty);
         return task;
+    }
+
+    /// <summary>A container (not a drawn one) whose width was never set takes the window's width.</summary>
+    static void LayOut(Control control, int width)
+    {
+        if (control is not Eto.Forms.Container container)
+            return;
+        foreach (var child in container.Controls.ToList())
+            LayOut(child, width);
+        if (control is not Drawable { Content: null } && control.Handler is HeadlessHandler handler && handler.Size.Width == HeadlessHandler.DefaultSize.Width)
+            handler.Set("Size", new Size(width, handler.Size.Height), false);
+        Reflect.Raise(control, "OnSizeChanged", EventArgs.Empty);
     }
 
     /// <summary>Closes the window as its close box would; false when Closing cancelled it.</summary>

@@ -207,6 +207,8 @@ public static class HeadlessConsole
         public readonly StringBuilder Text = new();
         public readonly List<Entry> Entries = new();
         public readonly HashSet<object> Seen = new();
+        /// <summary>Inside a collapsed splitter panel only its tab strips show.</summary>
+        public bool Collapsed;
 
         public void Line(int indent, string text, Action click = null, Action<string> setText = null, string label = null, bool enabled = true)
         {
@@ -338,6 +340,8 @@ public static class HeadlessConsole
             return;
         if (control is IConsoleView view && ViewItems(b, view, indent))
             return;
+        if (b.Collapsed && control is not (Container or TabControl))
+            return;
         var enabled = control.Enabled;
         switch (control)
         {
@@ -345,7 +349,7 @@ public static class HeadlessConsole
                 var pages = tabs.Pages.Where(p => p.Visible).ToList();
                 foreach (var page in pages)
                     b.Line(indent, $"tab: {page.Text}{(page == tabs.SelectedPage ? " *" : "")}", () => tabs.SelectedPage = page, label: page.Text, enabled: enabled);
-                if (tabs.SelectedPage != null)
+                if (tabs.SelectedPage != null && !b.Collapsed)
                     Node(b, tabs.SelectedPage, indent + 1);
                 return;
             case GroupBox group:
@@ -422,8 +426,17 @@ public static class HeadlessConsole
                 b.Line(indent, "web view: " + (web.Url?.ToString() ?? web.DocumentTitle ?? ""));
                 return;
             case Splitter splitter:
-                Node(b, splitter.Panel1, indent);
-                Node(b, splitter.Panel2, indent);
+                SplitterPanel(b, splitter, splitter.Panel1, SplitterFixedPanel.Panel1, splitter.Panel1MinimumSize, indent);
+                SplitterPanel(b, splitter, splitter.Panel2, SplitterFixedPanel.Panel2, splitter.Panel2MinimumSize, indent);
+                return;
+            case ImageView or Drawable when control is not Panel { Content: not null } && !string.IsNullOrEmpty(control.ToolTip):
+                // A drawn button: it shows its tool tip and is pressed with the mouse.
+                b.Line(indent, "button: " + control.ToolTip, () =>
+                {
+                    var press = new MouseEventArgs(MouseButtons.Primary, Keys.None, Eto.Drawing.PointF.Empty);
+                    Reflect.Raise(control, "OnMouseDown", press);
+                    Reflect.Raise(control, "OnMouseUp", press);
+                }, label: control.ToolTip, enabled: enabled);
                 return;
             case Container container:
                 foreach (var child in container.Controls.ToList())
@@ -433,6 +446,18 @@ public static class HeadlessConsole
                 b.Line(indent, $"{control.GetType().Name}: {text.Text}");
                 return;
         }
+    }
+
+    /// <summary>
+    /// A splitter's fixed panel given no more room than its minimum size is collapsed: only its
+    /// tab strips are seen.
+    /// </summary>
+    static void SplitterPanel(Builder b, Splitter splitter, Control panel, SplitterFixedPanel side, int minimum, int indent)
+    {
+        var outer = b.Collapsed;
+        b.Collapsed |= splitter.FixedPanel == side && splitter.RelativePosition <= minimum;
+        Node(b, panel, indent);
+        b.Collapsed = outer;
     }
 
     static void ListItems(Builder b, ListControl list, int indent, bool enabled)

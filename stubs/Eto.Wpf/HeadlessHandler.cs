@@ -68,6 +68,9 @@ public class HeadlessHandler : DispatchProxy
 
     public Size Size => Get<Size>("Size");
 
+    /// <summary>The size of a control that was given none.</summary>
+    public static readonly Size DefaultSize = new(100, 24);
+
     public bool Has(string name) => values.ContainsKey(name);
 
     public T Get<T>(string name) => (T)Get(name, typeof(T));
@@ -106,7 +109,7 @@ public class HeadlessHandler : DispatchProxy
             case "SelectedIndex" or "CurrentFilterIndex" when type == typeof(int):
                 return -1;
             case "Size" when type == typeof(Size):
-                return Widget is Window ? new Size(800, 600) : new Size(100, 24);
+                return Widget is Window ? new Size(800, 600) : DefaultSize;
             case "Opacity" when type == typeof(double):
                 return 1.0;
             case "MaxValue" when type == typeof(double):

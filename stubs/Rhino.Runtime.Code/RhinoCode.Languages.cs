@@ -46,9 +46,15 @@ public static partial class RhinoCode
 
     /// <summary>
     /// The code stored at the URI (a local file); its language is the one its first line names,
-    /// else the one of its file extension. Null when no language takes it.
+    /// else the one of its file extension. Null when no language takes it; a local file that is not
+    /// there throws.
     /// </summary>
-    public static Code CreateCode(Uri uri) => TryCreateCodeOf(uri);
+    public static Code CreateCode(Uri uri)
+    {
+        if (uri is { IsAbsoluteUri: true, IsFile: true } && !File.Exists(uri.LocalPath))
+            throw new FileNotFoundException("Code file not found", uri.LocalPath);
+        return TryCreateCodeOf(uri);
+    }
 
     internal static Code TryCreateCodeOf(Uri uri)
     {

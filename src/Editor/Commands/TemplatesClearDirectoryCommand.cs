@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// Clears the templates directory, reusing the change-directory action so undo restores the old
     /// folder.
     /// </summary>
-    [CommandId("editor.explorerClearDir", Eto.Forms.Keys.None, true, true)]
+    [CommandId("editor.templatesClearDir", Eto.Forms.Keys.None, true, true)]
     internal sealed class TemplatesClearDirectoryCommand : WithEditorReadyNotEmbeddedCommand
     {
         public TemplatesClearDirectoryCommand() : base()

@@ -90,7 +90,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// The command id is the same string as the lowercase command above, even though this class
     /// applies title case.
     /// </summary>
-    [CommandId("editor.transformSelectedToLower", 0, true, true)]
+    [CommandId("editor.transformSelectedToTitle", 0, true, true)]
     sealed class TransformSelectedToTitleCommand : WithCodeCommand
     {
         public TransformSelectedToTitleCommand()

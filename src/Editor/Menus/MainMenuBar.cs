@@ -25,7 +25,7 @@ namespace RhinoCodeEditor.Editor.Menus
         "editor.cutSelected", "editor.copySelected", "editor.pasteClipboard", "editor.selectAll", null,
         "editor.findReplace", "editor.findNext", "editor.replaceNext", "editor.replaceAll", "editor.gotoCodeLine", null,
         "editor.formatCode", "editor.convertIndentToSpaces", "editor.convertIndentToTabs", null,
-        "editor.transformSelectedToLower", "editor.transformSelectedToUpper", "editor.transformSelectedToCamel", "editor.transformSelectedToSnake", null,
+        "editor.transformSelectedToLower", "editor.transformSelectedToUpper", "editor.transformSelectedToTitle", "editor.transformSelectedToCamel", "editor.transformSelectedToSnake", null,
         "editor.foldAllMarkedRegions", "editor.unfoldAllMarkedRegions", "editor.unfoldAllLevels",
       }),
       (Localization.LocalizeString("View", 0), new[]
