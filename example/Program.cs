@@ -1,6 +1,6 @@
 // The host's part: creates the Eto application on the stand-in platform, starts the runtime, opens the
 // editor with the files named on the command line, then reads standard input one line at a time:
-// ":" lines go to the console stand-in, "quit" closes the editor and ends, any other line is a command id.
+// ":" lines go to the console stand-in (":enter N TEXT" types TEXT in box N and presses Enter), "quit" closes the editor and ends, any other line is a command id.
 using Eto.Wpf;
 using Example;
 using Rhino.Runtime.Code;
@@ -54,6 +54,10 @@ while (true)
             case ":set":
                 var split = rest.IndexOf(' ');
                 HeadlessConsole.Set(split < 0 ? rest : rest[..split], split < 0 ? "" : rest[(split + 1)..]);
+                break;
+            case ":enter":
+                var at = rest.IndexOf(' ');
+                HeadlessConsole.Set(at < 0 ? rest : rest[..at], (at < 0 ? "" : rest[(at + 1)..]) + "\n");
                 break;
             case ":answer":
                 HeadlessConsole.Answer(rest);

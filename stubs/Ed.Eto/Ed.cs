@@ -1,7 +1,8 @@
 // Stand-in for the code-editor control (Ed.Eto): an Eto control that holds a code's text,
-// language, read-only flag, caret, selection and a marked line, with change events. The editing
-// logic (go to, find, fold, case transforms, clipboard) is not here; the text console shows the
-// text as numbered lines whose gutter can be clicked.
+// language, read-only flag, caret, selection, a marked line, its display switches, the folded
+// lines and a rendered preview, with change events; it cuts, copies and pastes through Eto's
+// clipboard. The other editing logic (go to, find, fold, case transforms) is not here; the text
+// console shows the text as numbered lines whose gutter can be clicked.
 using global::Eto.Drawing;
 using global::Eto.Forms;
 using global::Eto.Wpf;
@@ -36,9 +37,11 @@ public class Ed : Drawable, IConsoleView
     private (int Line, int Column) _selectionStart = (1, 1);
     private (int Line, int Column) _selectionEnd = (1, 1);
     private bool _initialized;
+    private IReadOnlyCollection<int> _foldedLines = [];
 
     /// <summary>
-    /// The arguments after the tab size are the control's display switches (not kept here).
+    /// The arguments after the tab size are the control's display switches; those the console
+    /// shows are kept.
     /// </summary>
     public Ed(string languageId, string text, bool readOnly, int tabSize, bool wordWrap, string fontFamily, short? fontSize,
         bool lineNumbers, bool folding, bool miniMap, string placeholder, bool contextMenu)
@@ -50,6 +53,8 @@ public class Ed : Drawable, IConsoleView
         FontFamily = fontFamily;
         if (fontSize is { } size)
             FontSize = size;
+        LineNumbers = lineNumbers;
+        MiniMap = miniMap;
     }
 
     /// <summary>
@@ -67,6 +72,35 @@ public class Ed : Drawable, IConsoleView
     public string FontFamily { get; set; }
     public short FontSize { get; set; } = 12;
     public int TabSize { get; set; }
+
+    // Display and assistance switches: the console shows those that are not at their usual value.
+    public bool LineNumbers { get; set; } = true;
+    public bool WhiteSpaces { get; set; }
+    public bool MiniMap { get; set; }
+    public bool Completion { get; set; } = true;
+    public bool WordBasedCompletion { get; set; } = true;
+    public bool NestedCompletion { get; set; } = true;
+    public bool SnippetCompletion { get; set; } = true;
+    public bool Diagnostics { get; set; } = true;
+
+    /// <summary>
+    /// The first lines of the folded blocks: a #region line hides the lines down to its
+    /// #endregion, any other line the more indented (or blank) lines below it.
+    /// </summary>
+    public IReadOnlyCollection<int> FoldedLines
+    {
+        get => _foldedLines;
+        set
+        {
+            _foldedLines = value ?? [];
+            Invalidate();
+        }
+    }
+
+    /// <summary>
+    /// The rendered document (HTML) shown instead of the text, or null while editing.
+    /// </summary>
+    public string PreviewHtml { get; set; }
 
     public string Text
     {
@@ -153,6 +187,58 @@ public class Ed : Drawable, IConsoleView
 
     public void ClearMarkedLine() => MarkLine(0, false, null);
 
+    public void SelectAll()
+    {
+        var lines = Lines;
+        Select((1, 1), (lines.Length, lines[^1].Length + 1));
+    }
+
+    /// <summary>
+    /// Copies the selected text to the clipboard.
+    /// </summary>
+    public void Copy()
+    {
+        if (HasSelection)
+            new Clipboard().Text = SelectedText;
+    }
+
+    /// <summary>
+    /// Copies the selected text to the clipboard and removes it.
+    /// </summary>
+    public void Cut()
+    {
+        if (_readOnly || !HasSelection)
+            return;
+        Copy();
+        ReplaceSelection(string.Empty);
+    }
+
+    /// <summary>
+    /// Puts the clipboard's text in place of the selection, or at the caret.
+    /// </summary>
+    public void Paste()
+    {
+        var text = new Clipboard().Text;
+        if (_readOnly || text is null)
+            return;
+        if (!HasSelection)
+            _selectionStart = _selectionEnd = _caret;
+        ReplaceSelection(text);
+    }
+
+    private void ReplaceSelection(string replacement)
+    {
+        var (a, b) = Ordered(_selectionStart, _selectionEnd);
+        var start = OffsetOf(a);
+        var before = _text[..start] + replacement;
+        _text = before + _text[OffsetOf(b)..];
+        var lines = before.Split('\n');
+        _caret = _selectionStart = _selectionEnd = (lines.Length, lines[^1].Length + 1);
+        TextChanged?.Invoke(this, EventArgs.Empty);
+        CaretChanged?.Invoke(this, EventArgs.Empty);
+        SelectionChanged?.Invoke(this, EventArgs.Empty);
+    }
+
     /// <summary>
     /// The offset in the text of a line and column.
     /// </summary>
@@ -197,6 +283,40 @@ public class Ed : Drawable, IConsoleView
 
     protected virtual void OnGutterClicked(int line) => GutterClicked?.Invoke(this, new GutterClickedEventArgs(line));
 
+    /// <summary>
+    /// The last line hidden by folding the block that starts at the line.
+    /// </summary>
+    private static int FoldEnd(string[] lines, int line)
+    {
+        static bool IsRegion(string text, string word) =>
+            System.Text.RegularExpressions.Regex.IsMatch(text, @"^\s*(//\s*)?#\s*" + word + @"\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+        var start = lines[line - 1];
+        if (IsRegion(start, "region"))
+        {
+            var depth = 0;
+            for (var i = line; i < lines.Length; i++)
+            {
+                if (IsRegion(lines[i], "region"))
+                    depth++;
+                else if (IsRegion(lines[i], "endregion") && depth-- == 0)
+                    return i + 1;
+            }
+            return line;
+        }
+        int Indent(string text) => text.Length - text.TrimStart().Length;
+        var end = line;
+        for (var i = line; i < lines.Length; i++)
+        {
+            if (string.IsNullOrWhiteSpace(lines[i]))
+                continue;
+            if (Indent(lines[i]) <= Indent(start))
+                break;
+            end = i + 1;
+        }
+        return end;
+    }
+
     private (int Line, int Column) Clamp((int Line, int Column) position)
     {
         var lines = Lines;
@@ -216,9 +336,27 @@ public class Ed : Drawable, IConsoleView
     {
         get
         {
+            if (PreviewHtml is not null)
+            {
+                yield return new ConsoleItem($"editor: {LanguageId} preview");
+                foreach (var html in PreviewHtml.TrimEnd().Split('\n'))
+                    yield return new ConsoleItem("| " + html, indent: 1);
+                yield break;
+            }
+
             var state = $"editor: {LanguageId}{(ReadOnly ? " (read-only)" : "")}, caret {_caret.Line}:{_caret.Column}";
             if (HasSelection)
                 state += $", selection {_selectionStart.Line}:{_selectionStart.Column}-{_selectionEnd.Line}:{_selectionEnd.Column}";
+            var switches = new (bool Shown, string Name)[]
+            {
+                (!LineNumbers, "no line numbers"), (WhiteSpaces, "white space shown"), (MiniMap, "minimap"),
+                (!Completion, "no completion"), (!WordBasedCompletion, "no word-based completion"),
+                (!NestedCompletion, "no nested completion"), (!SnippetCompletion, "no snippet completion"),
+                (!Diagnostics, "no diagnostics"),
+            };
+            foreach (var (shown, name) in switches)
+                if (shown)
+                    state += ", " + name;
             if (ReadOnly)
                 yield return new ConsoleItem(state);
             else
@@ -226,13 +364,22 @@ public class Ed : Drawable, IConsoleView
 
             var lines = Lines;
             var width = lines.Length.ToString().Length;
+            var hiddenTo = 0;
             for (var i = 0; i < lines.Length; i++)
             {
                 var line = i + 1;
+                if (line <= hiddenTo)
+                    continue;
+                var folded = _foldedLines.Contains(line) ? FoldEnd(lines, line) : line;
+                if (folded > line)
+                    hiddenTo = folded;
                 var mark = line == MarkedLine
                     ? MarkedLineIsError ? $"   <- error{(string.IsNullOrEmpty(MarkedLineMessage) ? "" : ": " + MarkedLineMessage)}" : "   <- paused"
                     : "";
-                yield return new ConsoleItem($"{(line == _caret.Line ? ">" : " ")}{line.ToString().PadLeft(width)} | {lines[i]}{mark}",
+                var number = LineNumbers ? line.ToString().PadLeft(width) : "";
+                var shown = WhiteSpaces ? lines[i].Replace(' ', '·').Replace("\t", "→   ") : lines[i];
+                var fold = folded > line ? $" ... ({folded - line} lines folded)" : "";
+                yield return new ConsoleItem($"{(line == _caret.Line ? ">" : " ")}{number} | {shown}{fold}{mark}",
                     () => OnGutterClicked(line), indent: 1);
             }
         }

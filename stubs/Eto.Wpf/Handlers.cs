@@ -320,7 +320,10 @@ public class ContextMenuHandler : HeadlessHandler
 
 public class DataObjectHandler : HeadlessHandler
 {
-    readonly Dictionary<string, object> data = new();
+    // Every clipboard shares one store, as the desktop has one clipboard.
+    static readonly Dictionary<string, object> clipboard = new();
+    readonly Dictionary<string, object> own = new();
+    Dictionary<string, object> data => Interface == typeof(Clipboard.IHandler) ? clipboard : own;
 
     protected override object Call(MethodInfo method, string name, object[] args)
     {

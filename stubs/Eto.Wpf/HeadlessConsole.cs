@@ -184,6 +184,14 @@ public static class HeadlessConsole
         entry.SetText(text);
     });
 
+    /// <summary>Types the text in the box; a text ending in a new line presses Enter after it.</summary>
+    static void Type(TextBox box, string text)
+    {
+        box.Text = text.TrimEnd('\n');
+        if (text.EndsWith('\n'))
+            Reflect.Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter, KeyEventType.KeyDown));
+    }
+
     static Entry Find(string key, Func<Entry, bool> usable)
     {
         key = key?.Trim() ?? "";
@@ -402,7 +410,7 @@ public static class HeadlessConsole
                 if (box.ReadOnly)
                     b.Line(indent, $"{boxKind} (read-only): \"{box.Text}\"");
                 else
-                    b.Line(indent, $"{boxKind}: \"{box.Text}\"{placeholder}", setText: t => box.Text = t, label: box.PlaceholderText ?? "", enabled: enabled);
+                    b.Line(indent, $"{boxKind}: \"{box.Text}\"{placeholder}", setText: t => Type(box, t), label: box.PlaceholderText ?? "", enabled: enabled);
                 return;
             case NumericStepper stepper:
                 b.Line(indent, "number: " + stepper.Value, setText: t => stepper.Value = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture), label: "number", enabled: enabled);

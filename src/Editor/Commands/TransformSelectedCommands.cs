@@ -86,10 +86,6 @@ namespace RhinoCodeEditor.Editor.Commands
         #endregion
     }
 
-    /// <summary>
-    /// The command id is the same string as the lowercase command above, even though this class
-    /// applies title case.
-    /// </summary>
     [CommandId("editor.transformSelectedToTitle", 0, true, true)]
     sealed class TransformSelectedToTitleCommand : WithCodeCommand
     {

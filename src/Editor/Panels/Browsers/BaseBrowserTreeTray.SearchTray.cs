@@ -46,7 +46,7 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
   private readonly object _refreshLock;
   private SearchTrayCriteria _criteriaOptions;
 
-  StateScope IStatedControl.StateScope { get; }
+  StateScope IStatedControl.StateScope { get; } = StateScope.AnyState;
   #endregion
 
   public SearchTray(RCE rce) : base(Rhino.UI.Localization.LocalizeString("Search", 385))

@@ -934,14 +934,17 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
 
         public void CutSelected()
         {
+            ActiveEditContext?.GetWidget<Ed.Eto.Ed>()?.Cut();
         }
 
         public void CopySelected()
         {
+            ActiveEditContext?.GetWidget<Ed.Eto.Ed>()?.Copy();
         }
 
         public void PasteSelected()
         {
+            ActiveEditContext?.GetWidget<Ed.Eto.Ed>()?.Paste();
         }
 
         #endregion ICodeEditor

@@ -14,10 +14,12 @@ namespace RhinoCodeEditor.Editor.Panels.Codes.Editors;
 /// <summary>
 /// Hosts one code in the editor control. The control holds the text, caret, selection and marked
 /// line; this context keeps it and the code's text in step, and does the editing: go to, find,
-/// case transforms, indentation, folding and the paused or failed line.
+/// case transforms, indentation, folding, the paused or failed line and the Markdown preview.
 /// </summary>
-internal sealed class MonacoEditContext : ICodeEditContext
+internal sealed class MonacoEditContext : ICodeEditContext, IEditContextPreview
 {
+    private static readonly Markdig.MarkdownPipeline s_markdown = Markdig.MarkdownExtensions.UseAdvancedExtensions(new Markdig.MarkdownPipelineBuilder()).Build();
+
     private static readonly Regex s_regionStart = new(@"^\s*(#region\b|//\s*#region\b|#\s*region\b)", RegexOptions.IgnoreCase);
     private static readonly Regex s_regionEnd = new(@"^\s*(#endregion\b|//\s*#endregion\b|#\s*endregion\b)", RegexOptions.IgnoreCase);
 
@@ -34,6 +36,7 @@ internal sealed class MonacoEditContext : ICodeEditContext
 
         _editor = new Ed.Eto.Ed(code.LanguageSpec?.Id ?? "text", code.Text, code.Text.IsReadOnly, 4, false, null, null, true, true, false, string.Empty, true);
         SetTheme(theme);
+        SetOptions(options);
 
         _editor.TextChanged += OnEditorTextChanged;
         Code.Text.Changed += OnCodeTextChanged;
@@ -55,7 +58,35 @@ internal sealed class MonacoEditContext : ICodeEditContext
 
     public TWidget GetWidget<TWidget>() => _editor is TWidget widget ? widget : default;
 
-    public void SetOptions(EditorOptions options) => _options = options;
+    /// <summary>
+    /// True unless a Markdown code shows its rendered preview.
+    /// </summary>
+    public bool IsEditing => _editor.PreviewHtml is null;
+
+    public void Edit() => _editor.PreviewHtml = null;
+
+    public void Preview()
+    {
+        if (LanguageSpec.Markdown.Matches(Code.LanguageSpec))
+            _editor.PreviewHtml = Markdig.Markdown.ToHtml(Code.Text.ToString(), s_markdown);
+    }
+
+    /// <summary>
+    /// Keeps the options and hands the display and assistance switches to the control.
+    /// </summary>
+    public void SetOptions(EditorOptions options)
+    {
+        _options = options;
+        _editor.LineNumbers = options?.LineNumbers ?? true;
+        _editor.WhiteSpaces = options?.WhiteSpaces ?? false;
+        _editor.MiniMap = options?.MiniMap ?? false;
+        _editor.Completion = options?.Completion ?? true;
+        _editor.WordBasedCompletion = options?.CompleteOptions?.WordBased ?? true;
+        _editor.NestedCompletion = options?.CompleteOptions?.Nested ?? true;
+        _editor.SnippetCompletion = options?.CompleteOptions?.Snippets ?? true;
+        _editor.Diagnostics = options?.Diagnostics ?? true;
+        _editor.Invalidate();
+    }
 
     public void SetReadOnly(bool readOnly) => _editor.ReadOnly = readOnly;
 
@@ -150,6 +181,7 @@ internal sealed class MonacoEditContext : ICodeEditContext
     public Task UnfoldAll()
     {
         _foldedLines.Clear();
+        _editor.FoldedLines = _foldedLines.ToArray();
         return Task.CompletedTask;
     }
 
@@ -162,6 +194,7 @@ internal sealed class MonacoEditContext : ICodeEditContext
     {
         foreach (var block in Blocks().Where(b => b.Level == level))
             _foldedLines.Remove(block.Start);
+        _editor.FoldedLines = _foldedLines.ToArray();
         return Task.CompletedTask;
     }
 
@@ -171,6 +204,7 @@ internal sealed class MonacoEditContext : ICodeEditContext
     {
         foreach (var start in Regions())
             _foldedLines.Remove(start);
+        _editor.FoldedLines = _foldedLines.ToArray();
         return Task.CompletedTask;
     }
 
@@ -272,6 +306,7 @@ internal sealed class MonacoEditContext : ICodeEditContext
     {
         foreach (var start in starts)
             _foldedLines.Add(start);
+        _editor.FoldedLines = _foldedLines.ToArray();
         return Task.CompletedTask;
     }
 
