@@ -6,6 +6,15 @@ using Example;
 using Rhino.Runtime.Code;
 using RhinoCodeEditor;
 
+// The system file browser the editor starts (explorer.exe) is a stand-in script in stubs/Explorer.
+for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+{
+    if (Directory.Exists(Path.Combine(dir.FullName, "stubs", "Explorer")))
+    {
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(dir.FullName, "stubs", "Explorer") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        break;
+    }
+}
 HeadlessConsole.Start();
 // The host's runtime has its languages loaded before the editor opens.
 RhinoCode.Start();
@@ -59,7 +68,8 @@ while (true)
                 HeadlessConsole.Answer(rest);
                 break;
             default:
-                HeadlessConsole.Run(() => editor.TriggerCommand(line));
+                // A block, so that a command opening a modal dialog returns to this loop.
+                HeadlessConsole.Run(() => { editor.TriggerCommand(line); });
                 break;
         }
     }

@@ -438,6 +438,16 @@ public static class HeadlessConsole
                     Reflect.Raise(control, "OnMouseUp", press);
                 }, label: control.ToolTip, enabled: enabled);
                 return;
+            case Panel entry when entry.Parent is StackLayout && HandlesMouseDown(entry):
+                // An entry of a list that picks itself on a mouse press; the press bubbles up to its list.
+                var entryText = string.Join(" ", entry.Children.OfType<Label>().Where(l => l.Visible && !string.IsNullOrEmpty(l.Text)).Select(l => l.Text));
+                b.Line(indent, "item: " + entryText, () =>
+                {
+                    var press = new MouseEventArgs(MouseButtons.Primary, Keys.None, Eto.Drawing.PointF.Empty);
+                    for (Control c = entry; c != null && !press.Handled; c = c.Parent)
+                        Reflect.Raise(c, "OnMouseDown", press);
+                }, label: entryText, enabled: enabled);
+                return;
             case Container container:
                 foreach (var child in container.Controls.ToList())
                     Node(b, child, indent);
@@ -447,6 +457,9 @@ public static class HeadlessConsole
                 return;
         }
     }
+
+    static bool HandlesMouseDown(Control control) =>
+        control.GetType().GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, [typeof(MouseEventArgs)])?.DeclaringType?.Assembly != typeof(Control).Assembly;
 
     /// <summary>
     /// A splitter's fixed panel given no more room than its minimum size is collapsed: only its
