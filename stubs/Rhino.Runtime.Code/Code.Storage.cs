@@ -94,8 +94,18 @@ public partial class Code
     {
         if (Storage is null)
             throw new CodeException($"Code \"{Title}\" has no storage");
-        Storage.Store(new StorageCharData(Text));
+        // Saved before the storage tells its listeners of the save.
+        var previous = _storedText;
         _storedText = Text;
+        try
+        {
+            Storage.Store(new StorageCharData(Text));
+        }
+        catch
+        {
+            _storedText = previous;
+            throw;
+        }
     }
 
     public void Store(IStorage storage)

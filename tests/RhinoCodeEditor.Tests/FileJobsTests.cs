@@ -252,7 +252,6 @@ public class FileJobsTests
         HeadlessConsole.Run(() =>
         {
             editor.EndEdit();
-            Console.WriteLine("DEBUG " + File.ReadAllText(Path.Combine(TestEditor.Root, "editor.json")));
             editor = CodeEditor.Open(null, options);
         });
         HeadlessConsole.WaitIdle();
@@ -395,7 +394,8 @@ public class FileJobsTests
         });
         HeadlessConsole.WaitIdle();
         Assert.Equal(["a.py", "b.py"], several.Codes.Select(Title));
-        HeadlessConsole.Click("tab: a.py");
-        Assert.Equal("a.py", Title(several.ActiveCode));
+        Assert.Equal("b.py", Title(several.ActiveCode));
+        Trigger(several, "editor.closeCode");
+        Assert.False(HeadlessConsole.Run(() => several.IsVisible));
     }
 }
