@@ -503,6 +503,8 @@ namespace RhinoCodeEditor.Editor
     public void Show()
     {
       base.Show();
+      // Controls bind to the state as the window loads, so changes made before are told again.
+      ActiveState.ForceRefresh();
       ActiveState.Refresh();
     }
     /// <summary>

@@ -379,6 +379,7 @@ public class FileJobsTests
         HeadlessConsole.WaitIdle();
         Assert.Equal(["a.py"], editor.Codes.Select(Title));
         Assert.Equal("a.py", Title(editor.ActiveCode));
+        Assert.Contains("tab: a.py *", HeadlessConsole.Screen());
         Assert.NotNull(editor.GetEditingOptions());
         Assert.NotNull(editor.GetEditingOptions(editor.ActiveCode.Language.Id));
 
@@ -395,6 +396,7 @@ public class FileJobsTests
         HeadlessConsole.WaitIdle();
         Assert.Equal(["a.py", "b.py"], several.Codes.Select(Title));
         Assert.Equal("b.py", Title(several.ActiveCode));
+        Assert.Contains("tab: a.py\n", HeadlessConsole.Screen());
         Trigger(several, "editor.closeCode");
         Assert.False(HeadlessConsole.Run(() => several.IsVisible));
     }
