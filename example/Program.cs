@@ -24,10 +24,12 @@ var editor = HeadlessConsole.Run(() =>
 {
     CodeEditor.ActiveTheme = new HostTheme();
     var opened = CodeEditor.Open(null);
-    foreach (var file in args)
-        opened.AddCode(new Uri(Path.GetFullPath(file)));
+    var uris = args.Select(file => new Uri(Path.GetFullPath(file))).ToList();
+    // A file still open from the last run (kept in the workspace) is not opened twice.
+    foreach (var uri in uris.Where(u => !opened.Codes.Any(c => c.Uri == u)))
+        opened.AddCode(uri);
     // The first file named is the active one.
-    if (opened.Codes.FirstOrDefault() is Code first)
+    if (opened.Codes.FirstOrDefault(c => uris.Count > 0 && c.Uri == uris[0]) is Code first)
         opened.AddCode(first);
     return opened;
 });
