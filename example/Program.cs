@@ -6,6 +6,15 @@ using Example;
 using Rhino.Runtime.Code;
 using RhinoCodeEditor;
 
+// The system file browser the editor starts (explorer.exe) is a stand-in script in stubs/Explorer.
+for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+{
+    if (Directory.Exists(Path.Combine(dir.FullName, "stubs", "Explorer")))
+    {
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(dir.FullName, "stubs", "Explorer") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        break;
+    }
+}
 HeadlessConsole.Start();
 // The host's runtime has its languages loaded before the editor opens.
 RhinoCode.Start();
@@ -15,10 +24,12 @@ var editor = HeadlessConsole.Run(() =>
 {
     CodeEditor.ActiveTheme = new HostTheme();
     var opened = CodeEditor.Open(null);
-    foreach (var file in args)
-        opened.AddCode(new Uri(Path.GetFullPath(file)));
+    var uris = args.Select(file => new Uri(Path.GetFullPath(file))).ToList();
+    // A file still open from the last run (kept in the workspace) is not opened twice.
+    foreach (var uri in uris.Where(u => !opened.Codes.Any(c => c.Uri == u)))
+        opened.AddCode(uri);
     // The first file named is the active one.
-    if (opened.Codes.FirstOrDefault() is Code first)
+    if (opened.Codes.FirstOrDefault(c => uris.Count > 0 && c.Uri == uris[0]) is Code first)
         opened.AddCode(first);
     return opened;
 });
@@ -63,7 +74,8 @@ while (true)
                 HeadlessConsole.Answer(rest);
                 break;
             default:
-                HeadlessConsole.Run(() => editor.TriggerCommand(line));
+                // A block, so that a command opening a modal dialog returns to this loop.
+                HeadlessConsole.Run(() => { editor.TriggerCommand(line); });
                 break;
         }
     }
