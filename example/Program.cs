@@ -14,7 +14,7 @@ while (RhinoCode.Languages.Any(l => !l.Status.IsComplete))
 var editor = HeadlessConsole.Run(() =>
 {
     CodeEditor.ActiveTheme = new HostTheme();
-    var opened = CodeEditor.Open(null);
+    var opened = CodeEditor.Open(null, new CodeEditorLaunchOptions { MinimizeOnExecute = true, RecordUndoOnExecute = true });
     foreach (var file in args)
         opened.AddCode(new Uri(Path.GetFullPath(file)));
     // The first file named is the active one.

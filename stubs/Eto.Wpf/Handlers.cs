@@ -64,6 +64,9 @@ public class WindowHandler : HeadlessHandler
             case "BringToFront" or "Focus":
                 if (open)
                 {
+                    // Brought up, a minimized window is restored.
+                    if (Get<WindowState>("WindowState") == WindowState.Minimized)
+                        Set("WindowState", WindowState.Normal);
                     Platform.OpenWindows.Remove((Window)Widget);
                     Platform.OpenWindows.Add((Window)Widget);
                 }

@@ -232,7 +232,7 @@ public static class HeadlessConsole
         {
             if (!window.Visible)
                 continue;
-            b.Line(0, $"{(window is Dialog ? "dialog" : "window")}: {window.Title}");
+            b.Line(0, $"{(window is Dialog ? "dialog" : "window")}: {window.Title}{(window.WindowState == WindowState.Minimized ? " (minimized)" : "")}");
             if (window is IConsoleView view && ViewItems(b, view, 1))
                 continue;
             if (window.Menu != null)

@@ -233,6 +233,17 @@ public partial class Code
             Store(Storage);
         if (context.RestorePackages && RestoredStatus == RestoreStatus.NotRestored)
             RestorePackages(null);
-        await language.ExecuteAsync(this, context).ConfigureAwait(false);
+        try
+        {
+            await language.ExecuteAsync(this, context).ConfigureAwait(false);
+        }
+        catch (ExecuteException ex) when (context.ErrorStream is { } error)
+        {
+            // The error goes to the run's error stream as an interpreter prints it, then to the caller.
+            var bytes = System.Text.Encoding.UTF8.GetBytes(ex.Message + Environment.NewLine);
+            error.Write(bytes, 0, bytes.Length);
+            error.Flush();
+            throw;
+        }
     }
 }

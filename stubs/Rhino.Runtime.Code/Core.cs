@@ -159,6 +159,7 @@ public partial class Code : ICode
         Inputs = new ParamSet(this);
         Outputs = new ParamSet(this);
         Diagnostics = new DiagnosticSet(this);
+        OnTextChanged();
     }
 
     public Guid Id { get; }
@@ -175,9 +176,10 @@ public partial class Code : ICode
     IEnumerable<CodeParam> ICode.Outputs => Outputs;
     Code ICode.CreateCode() => this;
 
-    internal void OnTextChanged()
-    {
-    }
+    /// <summary>
+    /// The language checks the new text, as its language service would while the user types.
+    /// </summary>
+    internal void OnTextChanged() => (Language as ScriptLanguage)?.DiagnoseText(this);
 
     public void SetTitle(ICode source)
     {

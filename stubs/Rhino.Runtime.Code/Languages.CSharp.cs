@@ -74,6 +74,20 @@ internal sealed class CSharpLanguage : ScriptLanguage
     }
 
     /// <summary>
+    /// The compiler's errors and warnings for the text, without emitting it.
+    /// </summary>
+    internal override void DiagnoseText(Code code)
+    {
+        var text = code.Text.ToString();
+        if (text.Length == 0)
+            return;
+        var missing = new List<Diagnostic>();
+        var options = ScriptOptions.Default.WithReferences(References(code, missing)).WithImports(s_imports).WithFilePath(PathOf(code));
+        var diagnostics = CSharpScript.Create(text, options).GetCompilation().GetDiagnostics().Select(d => Convert(code, d)).Where(d => d is not null);
+        code.Diagnostics.Set(missing.Concat(diagnostics).ToArray());
+    }
+
+    /// <summary>
     /// The code's compiled script: from its cache when the text and the runtime did not change.
     /// </summary>
     private Script<object> Compile(Code code)

@@ -20,6 +20,7 @@ namespace Rhino.Runtime.Code.Languages;
 internal sealed class PythonLanguage : ScriptLanguage
 {
     private static readonly Encoding s_utf8 = new UTF8Encoding(false);
+    internal static Encoding Utf8 => s_utf8;
     private readonly object _runLock = new();
     private readonly PythonRuntime _runtime;
     private ScriptEngine _engine;
@@ -66,6 +67,15 @@ internal sealed class PythonLanguage : ScriptLanguage
         return Task.CompletedTask;
     }
 
+    internal override void DiagnoseText(Code code)
+    {
+        if (_engine is not { } engine)
+            return;
+        var errors = new ErrorCollector(code);
+        engine.CreateScriptSourceFromString(code.Text, PathOf(code), SourceCodeKind.File).Compile(errors);
+        code.Diagnostics.Set(errors.Diagnostics);
+    }
+
     private void Execute(ScriptEngine engine, Code code, RunContext context)
     {
         var path = PathOf(code);
@@ -80,6 +90,9 @@ internal sealed class PythonLanguage : ScriptLanguage
         var error = context.ErrorStream ?? Stream.Null;
         engine.Runtime.IO.SetOutput(output, s_utf8);
         engine.Runtime.IO.SetErrorOutput(error, s_utf8);
+        // print() writes through to the run's streams, unbuffered.
+        IronPython.Hosting.Python.GetSysModule(engine).SetVariable("stdout", new PythonStreamWriter(output));
+        IronPython.Hosting.Python.GetSysModule(engine).SetVariable("stderr", new PythonStreamWriter(error));
         try
         {
             var scope = engine.CreateScope();
@@ -184,3 +197,28 @@ internal sealed class PythonLanguage : ScriptLanguage
         }
     }
 }
+
+/// <summary>
+/// Python's sys.stdout/sys.stderr over a run's stream: each write goes straight to the stream.
+/// </summary>
+public sealed class PythonStreamWriter
+{
+    private readonly Stream _stream;
+
+    public PythonStreamWriter(Stream stream) => _stream = stream;
+
+    public void write(string text)
+    {
+        var bytes = PythonLanguage.Utf8.GetBytes(text ?? string.Empty);
+        _stream.Write(bytes, 0, bytes.Length);
+    }
+
+    public void writelines(IEnumerable<object> lines)
+    {
+        foreach (var line in lines)
+            write(line?.ToString());
+    }
+
+    public void flush() => _stream.Flush();
+}
+

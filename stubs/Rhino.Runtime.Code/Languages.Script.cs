@@ -94,6 +94,13 @@ internal abstract class ScriptLanguage : ILanguage
     internal abstract Task ExecuteAsync(Code code, RunContext context);
 
     /// <summary>
+    /// Sets the code's syntax errors as its diagnostics, when the language checks text as it changes.
+    /// </summary>
+    internal virtual void DiagnoseText(Code code)
+    {
+    }
+
+    /// <summary>
     /// The path a code's text is compiled under: its file, or its title.
     /// </summary>
     internal static string PathOf(Code code) => code.Uri is { IsAbsoluteUri: true, IsFile: true } uri ? uri.LocalPath : code.Title;
