@@ -153,6 +153,17 @@ public class Ed : Drawable, IConsoleView
 
     public void ClearMarkedLine() => MarkLine(0, false, null);
 
+    private Dictionary<int, bool> _breakpoints = new();
+
+    /// <summary>
+    /// The lines whose gutter shows a breakpoint, enabled or not.
+    /// </summary>
+    public void SetBreakpoints(IEnumerable<(int Line, bool Enabled)> breakpoints)
+    {
+        _breakpoints = breakpoints.GroupBy(b => b.Line).ToDictionary(g => g.Key, g => g.First().Enabled);
+        Invalidate();
+    }
+
     /// <summary>
     /// The offset in the text of a line and column.
     /// </summary>
@@ -232,6 +243,8 @@ public class Ed : Drawable, IConsoleView
                 var mark = line == MarkedLine
                     ? MarkedLineIsError ? $"   <- error{(string.IsNullOrEmpty(MarkedLineMessage) ? "" : ": " + MarkedLineMessage)}" : "   <- paused"
                     : "";
+                if (_breakpoints.TryGetValue(line, out var enabled))
+                    mark = (enabled ? "   (breakpoint)" : "   (breakpoint, disabled)") + mark;
                 yield return new ConsoleItem($"{(line == _caret.Line ? ">" : " ")}{line.ToString().PadLeft(width)} | {lines[i]}{mark}",
                     () => OnGutterClicked(line), indent: 1);
             }

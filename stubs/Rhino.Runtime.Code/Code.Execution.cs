@@ -165,7 +165,22 @@ public partial class Code
     /// </summary>
     public Task RunAsync(RunContext context) => Task.Run(() => ExecuteAsync(context));
 
-    public void Debug(DebugContext context) => Wait(() => DebugCoreAsync(context));
+    /// <summary>
+    /// Debugs the code to its end. Called on the UI thread, the script runs on a thread of its own,
+    /// which waits while paused, and the UI's loop goes on until the script ends.
+    /// </summary>
+    public void Debug(DebugContext context)
+    {
+        if (!Eto.Wpf.UiLoop.IsUIThread)
+        {
+            Wait(() => DebugCoreAsync(context));
+            return;
+        }
+        var run = Task.Run(() => DebugCoreAsync(context));
+        run.ContinueWith(_ => Eto.Wpf.UiLoop.Post(() => { }));
+        Eto.Wpf.UiLoop.Loop(() => run.IsCompleted);
+        run.GetAwaiter().GetResult();
+    }
 
     public Task DebugAsync(DebugContext context) => Task.Run(() => DebugCoreAsync(context));
 

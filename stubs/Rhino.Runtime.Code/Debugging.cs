@@ -80,6 +80,12 @@ public sealed class DebugBreakpointSet : IEnumerable<DebugBreakpoint>, ISerializ
     /// </summary>
     public void Add(IEnumerable<DebugBreakpoint> breakpoints) => Change(() => _breakpoints.AddRange(breakpoints.Where(b => !_breakpoints.Contains(b)).ToArray()));
 
+    public void Remove(IEnumerable<DebugBreakpoint> breakpoints)
+    {
+        var removed = breakpoints.ToArray();
+        Change(() => _breakpoints.RemoveAll(b => removed.Contains(b)));
+    }
+
     public IEnumerable<CodeReferenceBreakpoint> WhereReferences(ICode code) =>
         Items().OfType<CodeReferenceBreakpoint>()
                .Where(b => b.Reference.References(code?.Uri))
@@ -336,6 +342,26 @@ internal sealed class DebugData : IDebugData
         CurrentThread = ExecThread.Empty;
     }
 
+    /// <summary>
+    /// The thread of the last run stopped at <paramref name="frames"/> (innermost first).
+    /// </summary>
+    internal void Pause(ContextIdentity context, ExecThreadId threadId, IEnumerable<ExecFrame> frames)
+    {
+        var paused = CreateThread(threadId, frames, ExecFrameStackState.Running);
+        lock (_lock)
+        {
+            if (_runs.Count > 0)
+                foreach (var entry in _runs[^1].Where(c => c.Context == context))
+                {
+                    var i = entry.Threads.FindIndex(t => t.Id == threadId);
+                    if (i >= 0)
+                        entry.Threads[i] = paused;
+                }
+        }
+        CurrentContext = context;
+        CurrentThread = paused;
+    }
+
     internal void Clear()
     {
         lock (_lock)
@@ -356,14 +382,25 @@ internal sealed class DebugData : IDebugData
 
 /// <summary>
 /// The debug controls of the stand-in platform: hold breakpoints, watch expressions and the pause
-/// policy, record the runs of the codes debugged under them and raise Attached/Detached around
-/// each. Pausing and stepping (IronPython's trace hook) are not there yet: a run goes to its end,
-/// and Stop ends it with <see cref="DebugStopException"/> once it has finished.
+/// policy, and record the runs of the codes debugged under them. The language reports each line,
+/// return and exception of a debugged run (IronPython's trace hook); where a breakpoint, a step or
+/// the exception policy says so, the run's thread waits until the user continues, steps or stops.
+/// The events reach the editor on the UI thread.
 /// </summary>
 internal sealed class ScriptDebugControls : IDebugControls
 {
+    private enum StepMode { Run, StepIn, StepOver, StepOut }
+
     private readonly DebugData _results = new();
+    private readonly object _gate = new();
     private volatile bool _stopRequested;
+    private bool _paused;
+    private StepMode _mode;
+    private int _stepDepth;
+    private int _pausedDepth;
+    private ContextIdentity _runContext = ContextIdentity.Empty;
+    private ExecThreadId _runThread = ExecThreadId.Empty;
+    private Uri _runUri;
 
     public event ExecTracerAttachedHandler Attached;
     public event ExecTracerDetachedHandler Detached;
@@ -384,15 +421,18 @@ internal sealed class ScriptDebugControls : IDebugControls
 
     public void ResetPauseOnExceptionPolicy() => PauseOnExceptionPolicy = DebugPauseOnExceptionPolicy.Default;
 
-    // Nothing pauses yet, so there is nothing to resume or step.
-    public void Continue() { }
-    public void ContinueWith(ContextIdentityGroup contexts) { }
-    public void StepIn() { }
-    public void StepInWith(ContextIdentityGroup contexts) { }
-    public void StepOver() { }
-    public void StepOverWith(ContextIdentityGroup contexts) { }
-    public void StepOut() { }
-    public void StepOutWith(ContextIdentityGroup contexts) { }
+    public void Continue() => Resume(StepMode.Run, Continued);
+    public void StepIn() => Resume(StepMode.StepIn, SteppedIn);
+    public void StepOver() => Resume(StepMode.StepOver, SteppedOver);
+    public void StepOut() => Resume(StepMode.StepOut, SteppedOut);
+
+    // The run is followed only when its context is one of those locked.
+    public void ContinueWith(ContextIdentityGroup contexts) { if (Follows(contexts)) Continue(); }
+    public void StepInWith(ContextIdentityGroup contexts) { if (Follows(contexts)) StepIn(); }
+    public void StepOverWith(ContextIdentityGroup contexts) { if (Follows(contexts)) StepOver(); }
+    public void StepOutWith(ContextIdentityGroup contexts) { if (Follows(contexts)) StepOut(); }
+
+    private bool Follows(ContextIdentityGroup contexts) => contexts is null || contexts.Count == 0 || contexts.Contains(_runContext);
 
     /// <summary>
     /// Stops the debugged run: its Debug call ends with <see cref="DebugStopException"/>.
@@ -403,6 +443,7 @@ internal sealed class ScriptDebugControls : IDebugControls
             return;
         _stopRequested = true;
         State = DebugControlsState.Stopped;
+        Release(StepMode.Run);
     }
 
     /// <summary>
@@ -410,14 +451,141 @@ internal sealed class ScriptDebugControls : IDebugControls
     /// </summary>
     public void Disconnect()
     {
-        if (State == DebugControlsState.Attached)
-            State = DebugControlsState.Disconnected;
+        if (State != DebugControlsState.Attached)
+            return;
+        State = DebugControlsState.Disconnected;
+        Release(StepMode.Run);
     }
 
     public void Reset()
     {
         _results.Clear();
         Resetted?.Invoke(this);
+    }
+
+    private void Resume(StepMode mode, DebugControlsEventHandler resumed)
+    {
+        if (Release(mode))
+            resumed?.Invoke(this);
+    }
+
+    /// <summary>
+    /// Lets the paused run go on in the mode; false when it was not paused.
+    /// </summary>
+    private bool Release(StepMode mode)
+    {
+        lock (_gate)
+        {
+            if (!_paused)
+                return false;
+            _mode = mode;
+            _stepDepth = _pausedDepth;
+            _paused = false;
+            Monitor.PulseAll(_gate);
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// The controls following a debugged run of the code in this context, or null.
+    /// </summary>
+    internal static ScriptDebugControls Of(Code code, RunContext context) =>
+        context is DebugContext && code.DebugControls is ScriptDebugControls controls && controls.State != DebugControlsState.Detatched ? controls : null;
+
+    /// <summary>
+    /// The context the run is recorded under.
+    /// </summary>
+    internal ContextIdentity RunContext => _runContext;
+
+    private bool Following => State == DebugControlsState.Attached;
+
+    private void ThrowIfStopped()
+    {
+        if (_stopRequested)
+            throw new DebugStopException();
+    }
+
+    /// <summary>
+    /// A line of <paramref name="uri"/> is about to run, <paramref name="depth"/> frames deep.
+    /// </summary>
+    internal void OnLine(Uri uri, int line, int depth, Func<IReadOnlyList<ExecFrame>> frames)
+    {
+        ThrowIfStopped();
+        if (!Following)
+            return;
+        bool pause;
+        lock (_gate)
+            pause = _mode switch
+            {
+                StepMode.StepIn => uri is not null && uri == _runUri,
+                StepMode.StepOver => depth <= _stepDepth,
+                StepMode.StepOut => depth < _stepDepth,
+                _ => false,
+            };
+        if (pause || Breakpoints.BreaksAt(uri, line))
+            Pause(depth, frames());
+    }
+
+    /// <summary>
+    /// A frame <paramref name="depth"/> deep returns: a step that ends there pauses in its caller.
+    /// </summary>
+    internal void OnReturn(int depth, Func<IReadOnlyList<ExecFrame>> callerFrames)
+    {
+        ThrowIfStopped();
+        if (!Following || depth <= 1)
+            return;
+        bool pause;
+        lock (_gate)
+            pause = _mode == StepMode.StepIn || (_mode is StepMode.StepOver or StepMode.StepOut && depth <= _stepDepth);
+        if (pause)
+            Pause(depth - 1, callerFrames());
+    }
+
+    /// <summary>
+    /// An exception is raised: the run pauses there when the policy is to pause on any.
+    /// </summary>
+    internal void OnException(int depth, Func<IReadOnlyList<ExecFrame>> frames)
+    {
+        ThrowIfStopped();
+        if (Following && PauseOnExceptionPolicy == DebugPauseOnExceptionPolicy.PauseOnAny)
+            Pause(depth, frames());
+    }
+
+    /// <summary>
+    /// An exception ends the run: it pauses where it was raised under the default policy.
+    /// </summary>
+    internal void OnUnhandled(int depth, IReadOnlyList<ExecFrame> frames)
+    {
+        if (Following && PauseOnExceptionPolicy == DebugPauseOnExceptionPolicy.Default && frames is { Count: > 0 })
+            Pause(depth, frames);
+        ThrowIfStopped();
+    }
+
+    /// <summary>
+    /// Records where the run stopped, tells the editor and waits until the user lets it go on.
+    /// </summary>
+    private void Pause(int depth, IReadOnlyList<ExecFrame> frames)
+    {
+        _results.Pause(_runContext, _runThread, frames);
+        lock (_gate)
+        {
+            _paused = true;
+            _pausedDepth = depth;
+            _mode = StepMode.Run;
+        }
+        OnUi(() => Paused?.Invoke(this));
+        lock (_gate)
+            while (_paused)
+                Monitor.Wait(_gate);
+        ThrowIfStopped();
+    }
+
+    private static void OnUi(Action action)
+    {
+        if (Eto.Forms.Application.Instance is { } app)
+            app.Invoke(action);
+        else
+            action();
     }
 
     /// <summary>
@@ -427,9 +595,16 @@ internal sealed class ScriptDebugControls : IDebugControls
     {
         var contextId = context.ContextId == ContextIdentity.Empty ? new ContextIdentity($"{code.Title} (Debug)") : context.ContextId;
         _stopRequested = false;
+        lock (_gate)
+        {
+            _mode = StepMode.Run;
+            _paused = false;
+        }
+        _runContext = contextId;
+        _runUri = code.Uri;
         State = DebugControlsState.Attached;
-        var threadId = _results.Begin(contextId);
-        Attached?.Invoke(code.Id, this);
+        _runThread = _results.Begin(contextId);
+        OnUi(() => Attached?.Invoke(code.Id, this));
         ExecFrame errorFrame = null;
         try
         {
@@ -443,9 +618,9 @@ internal sealed class ScriptDebugControls : IDebugControls
         }
         finally
         {
-            _results.End(contextId, threadId, errorFrame);
+            _results.End(contextId, _runThread, errorFrame);
             State = DebugControlsState.Detatched;
-            Detached?.Invoke(this);
+            OnUi(() => Detached?.Invoke(this));
         }
         if (_stopRequested)
             throw new DebugStopException();

@@ -9,6 +9,7 @@ using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Text;
 
@@ -48,7 +49,8 @@ internal sealed class PythonLanguage : ScriptLanguage
 
     private void CreateEngine()
     {
-        var engine = IronPython.Hosting.Python.CreateEngine();
+        // Tracing: scripts are compiled so that a debugger's trace hook sees every line.
+        var engine = IronPython.Hosting.Python.CreateEngine(new Dictionary<string, object> { ["Tracing"] = true });
         lock (_runLock)
         {
             _engine = engine;
@@ -93,6 +95,10 @@ internal sealed class PythonLanguage : ScriptLanguage
         // print() writes through to the run's streams, unbuffered.
         IronPython.Hosting.Python.GetSysModule(engine).SetVariable("stdout", new PythonStreamWriter(output));
         IronPython.Hosting.Python.GetSysModule(engine).SetVariable("stderr", new PythonStreamWriter(error));
+        var debugger = ScriptDebugControls.Of(code, context);
+        var trace = debugger is null ? null : new PythonTrace(engine, code, debugger);
+        if (trace is not null)
+            IronPython.Hosting.Python.SetTrace(engine, trace.Hook);
         try
         {
             var scope = engine.CreateScope();
@@ -111,8 +117,9 @@ internal sealed class PythonLanguage : ScriptLanguage
             var position = new TextPosition(syntax.Line, syntax.Column);
             Diagnose(code, new[] { new Diagnostic($"PY{syntax.ErrorCode}", syntax.Message, DiagnosticSeverity.Error, ReferenceOf(code, position)) });
         }
-        catch (Exception ex) when (ex is not ExecuteException)
+        catch (Exception ex) when (ex is not ExecuteException and not DebugStopException)
         {
+            trace?.OnUnhandled();
             var operations = engine.GetService<ExceptionOperations>();
             var line = operations.GetStackFrames(ex)
                                  .Where(f => f.GetFileName() == path)
@@ -122,6 +129,8 @@ internal sealed class PythonLanguage : ScriptLanguage
         }
         finally
         {
+            if (trace is not null)
+                IronPython.Hosting.Python.SetTrace(engine, null);
             Flush(engine.Runtime.IO.OutputWriter);
             Flush(engine.Runtime.IO.ErrorWriter);
             engine.Runtime.IO.SetOutput(Stream.Null, s_utf8);
@@ -222,3 +231,128 @@ public sealed class PythonStreamWriter
     public void flush() => _stream.Flush();
 }
 
+
+/// <summary>
+/// IronPython's trace hook for a debugged run: reports each line, return and exception of the
+/// run's frames to the debug controls, which may pause the run's thread there.
+/// </summary>
+internal sealed class PythonTrace
+{
+    private readonly ScriptEngine _engine;
+    private readonly Code _code;
+    private readonly string _path;
+    private readonly ScriptDebugControls _debugger;
+    private object _raised;
+    private int _raisedDepth;
+    private IReadOnlyList<ExecFrame> _raisedFrames;
+
+    public PythonTrace(ScriptEngine engine, Code code, ScriptDebugControls debugger)
+    {
+        _engine = engine;
+        _code = code;
+        _path = ScriptLanguage.PathOf(code);
+        _debugger = debugger;
+        Hook = OnTrace;
+    }
+
+    public IronPython.Runtime.Exceptions.TracebackDelegate Hook { get; }
+
+    private IronPython.Runtime.Exceptions.TracebackDelegate OnTrace(IronPython.Runtime.Exceptions.TraceBackFrame frame, string result, object payload)
+    {
+        var depth = 0;
+        for (var f = frame; f is not null; f = f.f_back)
+            depth++;
+        switch (result)
+        {
+            case "line":
+                _debugger.OnLine(UriOf(frame), LineOf(frame), depth, () => Frames(frame, ExecEvent.Line, null));
+                break;
+            case "return":
+                _debugger.OnReturn(depth, () => Frames(frame.f_back, ExecEvent.Returned, null));
+                break;
+            case "exception":
+                var value = payload is IronPython.Runtime.PythonTuple { Count: > 1 } info ? info[1] : payload;
+                var error = new Exception(_engine.Operations.Format(value));
+                // The frames where an exception was raised, for a pause when nothing catches it.
+                if (!ReferenceEquals(value, _raised))
+                {
+                    _raised = value;
+                    _raisedDepth = depth;
+                    _raisedFrames = Frames(frame, ExecEvent.Exception, error);
+                }
+                _debugger.OnException(depth, () => Frames(frame, ExecEvent.Exception, error));
+                break;
+        }
+        return Hook;
+    }
+
+    /// <summary>
+    /// The run ends with an exception: the debugger may pause where it was raised.
+    /// </summary>
+    public void OnUnhandled() => _debugger.OnUnhandled(_raisedDepth, _raisedFrames);
+
+    private static int LineOf(IronPython.Runtime.Exceptions.TraceBackFrame frame) => Convert.ToInt32(frame.f_lineno);
+
+    private Uri UriOf(IronPython.Runtime.Exceptions.TraceBackFrame frame)
+    {
+        var file = frame.f_code.co_filename;
+        if (file == _path)
+            return _code.Uri ?? StorageExtensions.EmptyUri;
+        return Path.IsPathRooted(file) ? new Uri(file) : null;
+    }
+
+    private IReadOnlyList<ExecFrame> Frames(IronPython.Runtime.Exceptions.TraceBackFrame frame, ExecEvent execEvent, Exception error)
+    {
+        var frames = new List<ExecFrame>();
+        for (var f = frame; f is not null; f = f.f_back, execEvent = ExecEvent.Line, error = null)
+            frames.Add(new PythonExecFrame(_engine, _debugger.RunContext, f, UriOf(f) ?? StorageExtensions.EmptyUri, execEvent, error));
+        return frames;
+    }
+}
+
+/// <summary>
+/// A paused Python frame: its variables as they were, and watch expressions evaluated over them.
+/// </summary>
+internal sealed class PythonExecFrame : ExecFrame
+{
+    private readonly ScriptEngine _engine;
+    private readonly Dictionary<string, object> _names = new();
+
+    public PythonExecFrame(ScriptEngine engine, ContextIdentity contextId, IronPython.Runtime.Exceptions.TraceBackFrame frame, Uri uri, ExecEvent execEvent, Exception error)
+        : base(contextId, new ExecFrameId(frame.f_code.co_name), new CodeReference(uri, new TextPosition(Convert.ToInt32(frame.f_lineno), 1)), execEvent, error)
+    {
+        _engine = engine;
+        foreach (var pair in frame.f_globals)
+            _names[pair.Key.ToString()] = pair.Value;
+        var locals = new List<ExecVariable>();
+        if (frame.f_locals is IDictionary<object, object> names)
+            foreach (var pair in names)
+            {
+                var name = pair.Key.ToString();
+                _names[name] = pair.Value;
+                locals.Add(Variable(name, pair.Value));
+            }
+        Variables = locals;
+    }
+
+    public override ExecVariable Evaluate(string expression)
+    {
+        if (string.IsNullOrWhiteSpace(expression))
+            return null;
+        try
+        {
+            var value = _engine.Execute(expression.Trim(), _engine.CreateScope(new Dictionary<string, object>(_names)));
+            return Variable(expression.Trim(), (object)value);
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
+
+    private string TypeName(object value) =>
+        value is null ? "NoneType" : _engine.Operations.GetMember<string>(_engine.Operations.GetMember(value, "__class__"), "__name__");
+
+    private ExecVariable Variable(string name, object value) =>
+        new(new ExecVariableId(name, TypeName(value)), _engine.Operations.Format(value));
+}

@@ -274,7 +274,7 @@ public class RunJobsTests
 
     internal static void Trigger(CodeEditor editor, string id)
     {
-        HeadlessConsole.Run(() => editor.TriggerCommand(id));
+        HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
         HeadlessConsole.WaitIdle();
     }
 

@@ -6,6 +6,8 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Display;
 using Rhino.Runtime.Code.Editing;
+using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Text;
 
@@ -38,6 +40,9 @@ internal sealed class MonacoEditContext : ICodeEditContext
         _editor.TextChanged += OnEditorTextChanged;
         Code.Text.Changed += OnCodeTextChanged;
         Code.Text.ReadOnlySet += OnCodeReadOnlySet;
+        _editor.GutterClicked += OnGutterClicked;
+        Code.DebugControlsSet += OnCodeDebugControlsSet;
+        WatchBreakpoints(Code.DebugControls, true);
     }
 
     public EditorIdentity Identity { get; }
@@ -212,6 +217,9 @@ internal sealed class MonacoEditContext : ICodeEditContext
         _editor.TextChanged -= OnEditorTextChanged;
         Code.Text.Changed -= OnCodeTextChanged;
         Code.Text.ReadOnlySet -= OnCodeReadOnlySet;
+        _editor.GutterClicked -= OnGutterClicked;
+        Code.DebugControlsSet -= OnCodeDebugControlsSet;
+        WatchBreakpoints(Code.DebugControls, false);
         _editor.Dispose();
     }
 
@@ -331,4 +339,44 @@ internal sealed class MonacoEditContext : ICodeEditContext
     }
 
     private void OnCodeReadOnlySet(Code code, Code.TextReadOnlySetEventArgs args) => _editor.ReadOnly = code.Text.IsReadOnly;
+
+    /// <summary>
+    /// A click in the gutter sets a breakpoint at the line, or removes the one there.
+    /// </summary>
+    private void OnGutterClicked(object sender, Ed.Eto.GutterClickedEventArgs e)
+    {
+        if (!Code.HasDebugControls || Code.Language?.Capabilities.CanTrace != true || Code.Uri is null)
+            return;
+        var breakpoints = Code.DebugControls.Breakpoints;
+        var existing = breakpoints.WhereReferences(Code).Where(b => b.Reference.Position.Line == e.Line).ToArray();
+        if (existing.Length > 0)
+            breakpoints.Remove(existing);
+        else
+            breakpoints.Add(new[] { new CodeReferenceBreakpoint(new CodeReference(Code.Uri, new TextPosition(e.Line, 1))) });
+    }
+
+    private void OnCodeDebugControlsSet(Code code, Code.DebugControlsSetEventArgs e)
+    {
+        WatchBreakpoints(e.Previous, false);
+        WatchBreakpoints(code.DebugControls, true);
+    }
+
+    private void WatchBreakpoints(IDebugControls controls, bool watch)
+    {
+        if (controls is null)
+            return;
+        if (watch)
+        {
+            controls.Breakpoints.Changed += OnBreakpointsChanged;
+            OnBreakpointsChanged(controls.Breakpoints);
+        }
+        else
+            controls.Breakpoints.Changed -= OnBreakpointsChanged;
+    }
+
+    /// <summary>
+    /// The gutter shows the code's breakpoints, enabled or not.
+    /// </summary>
+    private void OnBreakpointsChanged(DebugBreakpointSet breakpoints) =>
+        _editor.SetBreakpoints(breakpoints.WhereReferences(Code).Select(b => (b.Reference.Position.Line, b.IsActive)));
 }
