@@ -234,6 +234,9 @@ public class GridHandler : HeadlessHandler
                     selectedItem = rows.Count > 0 && rows[0] < Rows().Count ? (ITreeGridItem)Rows()[rows[0]] : null;
                 SelectionChanged();
                 return null;
+            case "BeginEdit":
+                Editing = ((int)args[0], (int)args[1]);
+                return null;
             case "get_SelectedItem": return selectedItem;
             case "set_SelectedItem":
                 if (!Equals(selectedItem, args[0]))
@@ -259,6 +262,9 @@ public class GridHandler : HeadlessHandler
         }
         return base.Call(method, name, args);
     }
+
+    /// <summary>The row and column of the cell being edited (BeginEdit), until its text is set.</summary>
+    public (int Row, int Column)? Editing { get; set; }
 
     void SelectionChanged()
     {

@@ -540,10 +540,39 @@ public static class HeadlessConsole
             var text = RowText(tree, item);
             var mark = item.Expandable ? (item.Expanded ? "v " : "> ") : "  ";
             var selected = ReferenceEquals(tree.SelectedItem, item) ? "* " : "";
-            b.Line(indent, selected + mark + text, () => ClickTreeItem(tree, item), label: text, enabled: enabled);
+            if (EditedColumn(tree, item) is int column)
+                b.Line(indent, $"cell: \"{CellText(tree.Columns[column], item)}\"", setText: t => EndEdit(tree, item, column, t), label: "cell", enabled: enabled);
+            else
+                b.Line(indent, selected + mark + text, () => ClickTreeItem(tree, item), label: text, enabled: enabled);
             if (item.Expandable && item.Expanded && item is IDataStore<ITreeGridItem> children)
                 TreeLevel(b, tree, children, indent + 1, enabled);
         }
+    }
+
+    /// <summary>The column of the item's cell being edited, if any.</summary>
+    static int? EditedColumn(TreeGridView tree, ITreeGridItem item) =>
+        tree.Handler is Eto.Wpf.Forms.GridHandler { Editing: var (row, column) } handler && ReferenceEquals(handler.Rows().ElementAtOrDefault(row), item) ? column : null;
+
+    static string CellText(GridColumn column, object item) => column.DataCell switch
+    {
+        TextBoxCell t => t.Binding?.GetValue(item),
+        ImageTextCell t => t.TextBinding?.GetValue(item),
+        _ => null,
+    };
+
+    /// <summary>Typing in the edited cell: its text is set and the edit ends.</summary>
+    static void EndEdit(TreeGridView tree, ITreeGridItem item, int column, string text)
+    {
+        var handler = (Eto.Wpf.Forms.GridHandler)tree.Handler;
+        var row = handler.Editing.Value.Row;
+        handler.Editing = null;
+        var gridColumn = tree.Columns[column];
+        switch (gridColumn.DataCell)
+        {
+            case TextBoxCell t: t.Binding?.SetValue(item, text); break;
+            case ImageTextCell t: t.TextBinding?.SetValue(item, text); break;
+        }
+        Reflect.Raise(tree, "OnCellEdited", new GridViewCellEventArgs(gridColumn, row, column, item));
     }
 
     /// <summary>A click on a tree item selects it; an expandable item toggles, a leaf is activated.</summary>

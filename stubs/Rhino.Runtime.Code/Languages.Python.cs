@@ -273,14 +273,14 @@ internal sealed class PythonTrace
             case "exception":
                 var value = payload is IronPython.Runtime.PythonTuple { Count: > 1 } info ? info[1] : payload;
                 var error = new Exception(_engine.Operations.Format(value));
-                // The frames where an exception was raised, for a pause when nothing catches it.
-                if (!ReferenceEquals(value, _raised))
-                {
-                    _raised = value;
-                    _raisedDepth = depth;
-                    _raisedFrames = Frames(frame, ExecEvent.Exception, error);
-                }
-                _debugger.OnException(depth, () => Frames(frame, ExecEvent.Exception, error));
+                // Where an exception is raised (not each frame it passes through): a pause on any
+                // exception, and the frames for a pause when nothing catches it.
+                if (ReferenceEquals(value, _raised))
+                    break;
+                _raised = value;
+                _raisedDepth = depth;
+                _raisedFrames = Frames(frame, ExecEvent.Exception, error);
+                _debugger.OnException(depth, () => _raisedFrames);
                 break;
         }
         return Hook;

@@ -18,4 +18,10 @@ internal abstract class WithDebugResultsCommand : WithCodeCommand
       Enabled &= code.DebugControls.Results.GetRunCount() > 0;
     }
   }
+
+  /// <summary>
+  /// The run count changes with the debugger (a run recorded, the results reset).
+  /// </summary>
+  public override StateScope StateScope { get; protected set; } =
+    StateScope.AnyEditor | StateScope.CodeDebuggerChange;
 }
