@@ -23,7 +23,7 @@ while (RhinoCode.Languages.Any(l => !l.Status.IsComplete))
 var editor = HeadlessConsole.Run(() =>
 {
     CodeEditor.ActiveTheme = new HostTheme();
-    var opened = CodeEditor.Open(null);
+    var opened = CodeEditor.Open(null, new CodeEditorLaunchOptions { MinimizeOnExecute = true, RecordUndoOnExecute = true });
     var uris = args.Select(file => new Uri(Path.GetFullPath(file))).ToList();
     // A file still open from the last run (kept in the workspace) is not opened twice.
     foreach (var uri in uris.Where(u => !opened.Codes.Any(c => c.Uri == u)))

@@ -239,6 +239,17 @@ public class Ed : Drawable, IConsoleView
         SelectionChanged?.Invoke(this, EventArgs.Empty);
     }
 
+    private Dictionary<int, bool> _breakpoints = new();
+
+    /// <summary>
+    /// The lines whose gutter shows a breakpoint, enabled or not.
+    /// </summary>
+    public void SetBreakpoints(IEnumerable<(int Line, bool Enabled)> breakpoints)
+    {
+        _breakpoints = breakpoints.GroupBy(b => b.Line).ToDictionary(g => g.Key, g => g.First().Enabled);
+        Invalidate();
+    }
+
     /// <summary>
     /// The offset in the text of a line and column.
     /// </summary>
@@ -376,6 +387,8 @@ public class Ed : Drawable, IConsoleView
                 var mark = line == MarkedLine
                     ? MarkedLineIsError ? $"   <- error{(string.IsNullOrEmpty(MarkedLineMessage) ? "" : ": " + MarkedLineMessage)}" : "   <- paused"
                     : "";
+                if (_breakpoints.TryGetValue(line, out var enabled))
+                    mark = (enabled ? "   (breakpoint)" : "   (breakpoint, disabled)") + mark;
                 var number = LineNumbers ? line.ToString().PadLeft(width) : "";
                 var shown = WhiteSpaces ? lines[i].Replace(' ', '·').Replace("\t", "→   ") : lines[i];
                 var fold = folded > line ? $" ... ({folded - line} lines folded)" : "";
