@@ -341,7 +341,7 @@ namespace RhinoCodeEditor.Editor
     private const string ConfigSchemaV1 = "https://schemas.example/rhinocode/editor.schema.v1.json";
     public static Options DefaultOptions { get; } = Options.Default;
     public static Options SharedOptions { get; private set; } = Options.Default;
-    public static PublishersRegistry Publishers { get; set; }
+    public static PublishersRegistry Publishers { get; set; } = new PublishersRegistry();
     /// <summary>
     /// Stores first, then notifies synchronously on the UI thread.
     /// </summary>

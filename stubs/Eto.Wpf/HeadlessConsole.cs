@@ -342,7 +342,8 @@ public static class HeadlessConsole
             return;
         if (b.Collapsed && control is not (Container or TabControl))
             return;
-        var enabled = control.Enabled;
+        // As on the desktop, a control inside a disabled container is disabled too.
+        var enabled = control.Enabled && control.Parents.OfType<Control>().All(p => p.Enabled);
         switch (control)
         {
             case TabControl tabs:

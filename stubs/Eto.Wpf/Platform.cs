@@ -18,6 +18,7 @@ public class Platform : Eto.Platform
         (typeof(UITimer.IHandler), typeof(UITimerHandler)),
         (typeof(TabControl.IHandler), typeof(TabControlHandler)),
         (typeof(Grid.IHandler), typeof(GridHandler)),
+        (typeof(ListControl.IHandler), typeof(ListControlHandler)),
         (typeof(ContextMenu.IHandler), typeof(ContextMenuHandler)),
         (typeof(Scrollable.IHandler), typeof(ScrollableHandler)),
         (typeof(IDataObject), typeof(DataObjectHandler)),

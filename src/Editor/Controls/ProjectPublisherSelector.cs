@@ -98,6 +98,7 @@ sealed class ProjectPublisherSelector : ProjectDropDown
 
         Items.Clear();
         Items.AddRange(RCE.Publishers.Select(p => new PublisherSelectorItem(p)));
+        Enabled = true;
 
         if (!Items.Any())
         {

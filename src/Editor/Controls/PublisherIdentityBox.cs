@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editing;
 using RhinoCodeEditor.Controls;
@@ -61,6 +63,53 @@ namespace RhinoCodeEditor.Editor.Controls
 		}
 
 		#endregion
+
+		#endregion
+
+		#region Constructors
+
+		/// <summary>
+		/// One labeled row per field; each field writes its edits into the bound model.
+		/// </summary>
+		public PublisherIdentityBox()
+		{
+			_email = new PublisherEmailBox();
+			_name = new PublisherTextBox();
+			_company = new PublisherTextBox();
+			_phone = new PublisherTextBox();
+			_address = new PublisherTextBox();
+			_country = new PublisherTextBox();
+			_website = new PublisherWebsiteBox();
+
+			_email.Edited += EmailEdited;
+			_name.Edited += NameEdited;
+			_company.Edited += CompanyEdited;
+			_phone.Edited += PhoneEdited;
+			_address.Edited += AddressEdited;
+			_country.Edited += CountryEdited;
+			_website.Edited += WebsiteEdited;
+
+			Style = "dialogs.tableContent";
+			AddRow("Email".Localize(), _email, true);
+			AddRow("Name".Localize(), _name, false);
+			AddRow("Company".Localize(), _company, false);
+			AddRow("Phone".Localize(), _phone, false);
+			AddRow("Address".Localize(), _address, false);
+			AddRow("Country".Localize(), _country, false);
+			AddRow("Website".Localize(), _website, false);
+		}
+
+		void AddRow(string label, Control field, bool required)
+		{
+			Rows.Add(new TableRow
+			{
+				Cells =
+				{
+					new Label { Text = label, Font = required ? SystemFonts.Bold() : SystemFonts.Default(), Style = "publishDialog.leftLabel" },
+					new TableCell { ScaleWidth = true, Control = field }
+				}
+			});
+		}
 
 		#endregion
 

@@ -79,6 +79,38 @@ namespace RhinoCodeEditor.Editor.Controls
 
 		#endregion
 
+		#region Constructors
+
+		/// <summary>
+		/// Lists the publishers of the editor's configs, with add and remove buttons in the header.
+		/// </summary>
+		public PublisherListBox()
+		{
+			_publishers = new PublishersCollection();
+			foreach (var publisher in RCE.Publishers)
+				_publishers.Add(new PublisherViewModel(publisher));
+
+			_addItemCmd = new IconButton("editor.controls.addItem") { ToolTip = "Add Author".Localize() };
+			_removeItemCmd = new IconButton("editor.controls.removeItem") { ToolTip = "Remove Author".Localize() };
+			_addItemCmd.Click += OnAddItem;
+			_removeItemCmd.Click += OnRemoveItem;
+			m_header.RightTray.AddToTray(_addItemCmd, false);
+			m_header.RightTray.AddToTray(_removeItemCmd, false);
+
+			_publishersList = new ListBox
+			{
+				ItemTextBinding = Binding.Delegate<PublisherViewModel, string>(p => string.IsNullOrWhiteSpace(p.Name) ? p.Email : $"{p.Name} ({p.Email})"),
+				DataStore = _publishers,
+			};
+			_publishersList.SelectedIndexChanged += OnSelectedPublisherChanged;
+
+			Title = "Authors".Localize();
+			m_container.Content = _publishersList;
+			Width = 250;
+		}
+
+		#endregion
+
 		#region Properties
 
 		public PublisherViewModel SelectedPublisher

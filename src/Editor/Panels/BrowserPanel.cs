@@ -133,7 +133,7 @@ namespace RhinoCodeEditor.Editor.Panels
     #endregion
 
     #region Editor State
-    StateScope IStatedControl.StateScope { get; }
+    StateScope IStatedControl.StateScope { get; } = StateScope.Editor;
     void IStatedControl.UpdateState(RCE rce)
     {
       var state = rce.ActiveState;

@@ -1,0 +1,147 @@
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Eto.Wpf;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Projects;
+using Rhino.Runtime.Code.Projects.Local;
+using RhinoCodeEditor.Editor;
+using Xunit;
+
+namespace RhinoCodeEditor.Tests;
+
+/// <summary>
+/// The project jobs (P1–P13): projects created, opened, edited, filled, run, saved, closed and
+/// published through the editor's commands and dialogs, on the runtime stand-in's project server.
+/// </summary>
+public class ProjectJobsTests : IDisposable
+{
+    public void Dispose() => HeadlessConsole.Run(() =>
+    {
+        foreach (var window in HeadlessConsole.Windows.ToList())
+            window.Close();
+    });
+
+    /// <summary>Triggers the command as the host's command line does (dialogs it opens stay open).</summary>
+    private static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
+
+    /// <summary>A new empty folder of the root.</summary>
+    private static string NewFolder() => Directory.CreateDirectory(Path.Combine(TestEditor.Root, Guid.NewGuid().ToString("N"))).FullName;
+
+    /// <summary>The number of the first screen line containing <paramref name="text"/> that comes after lines containing each of <paramref name="after"/>, in turn.</summary>
+    private static string Number(string screen, string text, params string[] after)
+    {
+        var lines = screen.Split('\n');
+        var start = 0;
+        foreach (var a in after)
+            start = Array.FindIndex(lines, start, l => l.Contains(a)) + 1;
+        var line = lines.Skip(start).First(l => l.Contains(text));
+        return Regex.Match(line, @"\[(\d+)\]").Groups[1].Value;
+    }
+
+    private static readonly PublisherIdentity Ann = new("ann@example.com", "Ann", null, null, null, null, null);
+
+    /// <summary>Creates the project Tools in a new folder through P1, saving its Edit Project dialog (an author is known).</summary>
+    private static (CodeEditor Editor, string File) CreateTools(params string[] files)
+    {
+        RCE.Publishers.Register(Ann);
+        var editor = TestEditor.Open(files);
+        var file = Path.Combine(NewFolder(), "Tools." + LocalProjectServer.Extension);
+        HeadlessConsole.Answer(file);
+        Trigger(editor, "editor.projectCreate");
+        HeadlessConsole.Click("Save Changes");
+        return (editor, file);
+    }
+
+    private static JsonObject Read(string file) => JsonNode.Parse(File.ReadAllText(file))!.AsObject();
+
+    [Fact]
+    public void CreateSavesTheFileShowsTheTrayAndOpensEditProject()
+    {
+        RCE.Publishers.Register(Ann);
+        var editor = TestEditor.Open();
+        var file = Path.Combine(NewFolder(), "Tools." + LocalProjectServer.Extension);
+        HeadlessConsole.Answer(file);
+
+        Trigger(editor, "editor.projectCreate");
+
+        Assert.True(File.Exists(file));
+        var screen = HeadlessConsole.Screen();
+        Assert.Contains("dialog: Edit Project", screen);
+        Assert.Contains("text box: \"Tools\"", screen);
+        HeadlessConsole.Click("Save Changes");
+        screen = HeadlessConsole.Screen();
+        Assert.DoesNotContain("dialog: Edit Project", screen);
+        Assert.Contains("tab: Project *", screen);
+        Assert.Contains("label: Tools\n", screen);
+        Assert.Equal("Tools", editor.ActiveProject.Identity.Name);
+    }
+
+    [Fact]
+    public void OpenShowsTheTreeAndTheServer()
+    {
+        var (_, file) = CreateTools();
+        var editor = TestEditor.Open();
+        HeadlessConsole.Answer(file);
+
+        Trigger(editor, "editor.projectOpen");
+
+        Assert.Equal(file, editor.ActiveProject.Storage.Uri.LocalPath);
+        var screen = HeadlessConsole.Screen();
+        Assert.Contains("label: Tools\n", screen);
+        Assert.Matches(@"\] .*scripts\n.*\] .*Libraries\n.*\] .*Shared\n", screen);
+        Assert.Contains("label: Script Project", screen);
+    }
+
+    [Fact]
+    public void EditSavesAValidVersionAndRefusesAnInvalidOne()
+    {
+        var (editor, file) = CreateTools();
+        Trigger(editor, "editor.projectEdit");
+        var screen = HeadlessConsole.Screen();
+        var major = Number(screen, "text box", "label: Version");
+
+        HeadlessConsole.Set(major, "x");
+        screen = HeadlessConsole.Screen();
+        Assert.Contains("label: ???", screen);
+        Assert.Contains("Bad Major format", screen);
+        Assert.Contains("button: Save Changes (disabled)", screen);
+
+        HeadlessConsole.Set(major, "1");
+        HeadlessConsole.Set((int.Parse(major) + 1).ToString(), "2");
+        HeadlessConsole.Set((int.Parse(major) + 2).ToString(), "0");
+        Assert.Contains("label: 1.2.0\n", HeadlessConsole.Screen());
+        HeadlessConsole.Click("Save Changes");
+
+        Assert.Equal("1.2.0", Read(file)["identity"]!["version"]!.GetValue<string>());
+    }
+
+    [Fact]
+    public void AnAuthorAddedInTheAuthorsDialogIsSelectableAndStored()
+    {
+        RCE.Publishers = new RCE.PublishersRegistry();
+        var editor = TestEditor.Open();
+        var file = Path.Combine(NewFolder(), "Tools." + LocalProjectServer.Extension);
+        HeadlessConsole.Answer(file);
+        Trigger(editor, "editor.projectCreate");
+        var screen = HeadlessConsole.Screen();
+        Assert.Contains("* No Author (disabled)", screen);
+        Assert.Contains("label: Author is required", screen);
+        Assert.Contains("button: Save Changes (disabled)", screen);
+
+        HeadlessConsole.Click(Number(screen, "button: Edit", "label: Author"));
+        HeadlessConsole.Click("Add Author");
+        HeadlessConsole.Click("Author (author@company.com)");
+        screen = HeadlessConsole.Screen();
+        HeadlessConsole.Set(Number(screen, "text box", "dialog: Edit Authors", "label: Name"), "Ann");
+        HeadlessConsole.Set(Number(screen, "text box", "dialog: Edit Authors", "label: Email"), "ann@example.com");
+        HeadlessConsole.Click("OK");
+
+        screen = HeadlessConsole.Screen();
+        Assert.DoesNotContain("dialog: Edit Authors", screen);
+        Assert.Contains("* Ann (ann@example.com)\n", screen);
+        var configs = Read(Path.Combine(TestEditor.Root, "editor.json"));
+        Assert.Contains(configs["publishers"]!.AsArray(), p => p!["email"]!.GetValue<string>() == "ann@example.com" && p["name"]!.GetValue<string>() == "Ann");
+        HeadlessConsole.Click("Save Changes");
+        Assert.Equal("ann@example.com", Read(file)["identity"]!["publisher"]!["email"]!.GetValue<string>());
+    }
+}
