@@ -144,4 +144,38 @@ public class ProjectJobsTests : IDisposable
         HeadlessConsole.Click("Save Changes");
         Assert.Equal("ann@example.com", Read(file)["identity"]!["publisher"]!["email"]!.GetValue<string>());
     }
+
+    [Fact]
+    public void AddedScriptsAreListedAndOpenedAndAScriptIsAddedOnce()
+    {
+        var a = TestEditor.WriteFile("a.py", "print('a')\n");
+        var b = TestEditor.WriteFile("b.py", "print('b')\n");
+        var c = TestEditor.WriteFile("c.py", "print('c')\n");
+        var (editor, _) = CreateTools(c);
+
+        Trigger(editor, "editor.projectAddItem");
+        HeadlessConsole.Answer(a + "|" + b);
+        HeadlessConsole.Click("Add scripts");
+        HeadlessConsole.Click("c.py");
+        Trigger(editor, "editor.projectAddCode");
+        Trigger(editor, "editor.projectAddCode");
+
+        Assert.Contains("label: Script already exists in project", HeadlessConsole.Screen());
+        Assert.Equal(["a.py", "b.py", "c.py"], editor.ActiveProject.GetCodes().Select(code => Path.GetFileName(code.Uri.LocalPath)).Order());
+        Assert.Equal(["a.py", "b.py", "c.py"], editor.Codes.Select(code => Path.GetFileName(code.Uri.LocalPath)).Order());
+        WaitFor(@"v .*scripts\n.*a\.py\n.*b\.py\n.*c\.py\n");
+    }
+
+    /// <summary>The screen once it matches <paramref name="pattern"/> (the project tray refreshes on a timer).</summary>
+    private static string WaitFor(string pattern)
+    {
+        var screen = HeadlessConsole.Screen();
+        for (var i = 0; i < 50 && !Regex.IsMatch(screen, pattern); i++)
+        {
+            Thread.Sleep(100);
+            screen = HeadlessConsole.Screen();
+        }
+        Assert.Matches(pattern, screen);
+        return screen;
+    }
 }
