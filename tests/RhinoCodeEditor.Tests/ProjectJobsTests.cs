@@ -5,6 +5,8 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Projects.Local;
 using RhinoCodeEditor.Editor;
+using RhinoCodeEditor.Editor.Commands;
+using RhinoCodeEditor.Extensions;
 using Xunit;
 
 namespace RhinoCodeEditor.Tests;
@@ -164,6 +166,35 @@ public class ProjectJobsTests : IDisposable
         Assert.Equal(["a.py", "b.py", "c.py"], editor.ActiveProject.GetCodes().Select(code => Path.GetFileName(code.Uri.LocalPath)).Order());
         Assert.Equal(["a.py", "b.py", "c.py"], editor.Codes.Select(code => Path.GetFileName(code.Uri.LocalPath)).Order());
         WaitFor(@"v .*scripts\n.*a\.py\n.*b\.py\n.*c\.py\n");
+    }
+
+    /// <summary>The editor window behind the public editor.</summary>
+    private static RCE Window(CodeEditor editor) => (RCE)typeof(CodeEditor).GetField("_rce", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(editor)!;
+
+    [Fact]
+    public void ALibraryAndSharedFilesAreListedUnderLibrariesAndShared()
+    {
+        var (editor, file) = CreateTools();
+        var library = Directory.CreateDirectory(Path.Combine(NewFolder(), "helpers")).FullName;
+        File.WriteAllText(Path.Combine(library, "util.py"), "def f():\n    return 1\n");
+        var one = TestEditor.WriteFile("one.png", "1");
+        var two = TestEditor.WriteFile("two.png", "2");
+
+        // As the Libraries folder's menu entry "Add Python 3 Library" hands it over.
+        HeadlessConsole.Answer(library);
+        HeadlessConsole.Run(() =>
+        {
+            var rce = Window(editor);
+            var python = RCE.EditableLanguages.First(l => l.Id.GetTitle() == "Python 3");
+            ((ICommandWithArgs<ProjectAddLibraryCommandArgs>)rce.ActiveCommands.Find<ProjectAddLibraryCommand>()).Execute(new ProjectAddLibraryCommandArgs(editor.ActiveProject, python));
+        });
+        HeadlessConsole.Answer(one + "|" + two);
+        Trigger(editor, "editor.projectAddResource");
+
+        WaitFor(@"v .*Libraries\n.*helpers\n.*v .*Shared\n.*one\.png\n.*two\.png\n");
+        Assert.Equal(library, editor.ActiveProject.Libraries.Single().Base.LocalPath.TrimEnd('/'));
+        Trigger(editor, "editor.projectSave");
+        Assert.Equal(2, Read(file)["resources"]!.AsArray().Count);
     }
 
     /// <summary>The screen once it matches <paramref name="pattern"/> (the project tray refreshes on a timer).</summary>
