@@ -547,9 +547,13 @@ public static class HeadlessConsole
         }
     }
 
-    /// <summary>A click on a tree item selects it; an expandable item toggles, a leaf is activated.</summary>
+    /// <summary>
+    /// A click on a tree item selects it; an expandable item toggles, a leaf is activated. A click
+    /// on the leaf already selected is also the second click of a double click.
+    /// </summary>
     static void ClickTreeItem(TreeGridView tree, ITreeGridItem item)
     {
+        var again = ReferenceEquals(tree.SelectedItem, item);
         tree.SelectedItem = item;
         if (item.Expandable)
         {
@@ -563,5 +567,7 @@ public static class HeadlessConsole
             return;
         }
         Reflect.Raise(tree, "OnActivated", new TreeGridViewItemEventArgs(item));
+        if (again)
+            Reflect.Raise(tree, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Primary, Keys.None, Eto.Drawing.PointF.Empty));
     }
 }

@@ -197,6 +197,81 @@ public class ProjectJobsTests : IDisposable
         Assert.Equal(2, Read(file)["resources"]!.AsArray().Count);
     }
 
+    /// <summary>Tools with the script <paramref name="name"/> added (P5) and saved, its tab closed and the scripts folder expanded.</summary>
+    private static (CodeEditor Editor, string File, string Script) ToolsWithScript(string name, string text)
+    {
+        var script = TestEditor.WriteFile(name, text);
+        var (editor, file) = CreateTools(script);
+        Trigger(editor, "editor.projectAddCode");
+        Trigger(editor, "editor.projectSave");
+        HeadlessConsole.Run(editor.RemoveAllCodes);
+        if (Regex.IsMatch(WaitFor(@"[>v] .*scripts\n"), @"> .*scripts\n"))
+            HeadlessConsole.Click("scripts");
+        WaitFor(@"v .*scripts\n.*" + Regex.Escape(name) + "\n");
+        return (editor, file, script);
+    }
+
+    [Fact]
+    public void ProjectScriptsOpenFromTheCommandAndByActivation()
+    {
+        var (editor, _, script) = ToolsWithScript("a.py", "print('a')\n");
+
+        HeadlessConsole.Click("a.py");
+        Assert.Empty(editor.Codes);
+        Trigger(editor, "editor.projectOpenItem");
+        Assert.Equal(script, editor.ActiveCode?.Uri.LocalPath);
+
+        HeadlessConsole.Run(editor.RemoveAllCodes);
+        HeadlessConsole.Click(Number(HeadlessConsole.Screen(), "a.py", "tree:"));
+        Assert.Equal(script, editor.ActiveCode?.Uri.LocalPath);
+        Assert.Contains("tab: a.py", HeadlessConsole.Screen());
+    }
+
+    [Fact]
+    public void EditingAnItemRetitlesItInTheTreeAndItsTab()
+    {
+        var (editor, _, _) = ToolsWithScript("a.py", "print('a')\n");
+        HeadlessConsole.Click("a.py");
+        HeadlessConsole.Click("a.py");
+
+        Trigger(editor, "editor.projectEditItem");
+        var screen = HeadlessConsole.Screen();
+        Assert.Contains("dialog: Edit a.py", screen);
+        HeadlessConsole.Set(Number(screen, "text box", "dialog: Edit a.py"), "Tool A");
+        HeadlessConsole.Click("OK");
+
+        Assert.Equal("Tool A", editor.ActiveProject.GetCodes().Single().Title);
+        screen = WaitFor(@"v .*scripts\n.*Tool A\n");
+        Assert.Contains("tab: Tool A", screen);
+    }
+
+    [Fact]
+    public void RemovingAnItemAfterYesTakesItOutOfTheTreeAndTheFile()
+    {
+        var (editor, file, _) = ToolsWithScript("a.py", "print('a')\n");
+        Assert.Single(Read(file)["codes"]!.AsArray());
+        HeadlessConsole.Click("a.py");
+
+        HeadlessConsole.Answer("Yes");
+        Trigger(editor, "editor.projectRemoveItem");
+
+        Assert.Empty(editor.ActiveProject.GetCodes());
+        WaitFor(@"  .*scripts\n");
+        Trigger(editor, "editor.projectSave");
+        Assert.Empty(Read(file)["codes"]!.AsArray());
+    }
+
+    [Fact]
+    public void RunningAnItemPrintsToTheTerminal()
+    {
+        var (editor, _, _) = ToolsWithScript("x.py", "print('x')\n");
+        HeadlessConsole.Click("x.py");
+
+        Trigger(editor, "editor.projectRunItem");
+
+        WaitFor(@"\| x\n");
+    }
+
     /// <summary>The screen once it matches <paramref name="pattern"/> (the project tray refreshes on a timer).</summary>
     private static string WaitFor(string pattern)
     {
@@ -206,7 +281,7 @@ public class ProjectJobsTests : IDisposable
             Thread.Sleep(100);
             screen = HeadlessConsole.Screen();
         }
-        Assert.Matches(pattern, screen);
+        Assert.True(Regex.IsMatch(screen, pattern), screen);
         return screen;
     }
 }
