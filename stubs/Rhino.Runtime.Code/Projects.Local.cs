@@ -238,6 +238,8 @@ public sealed class LocalProject : IProject
         var json = ToJson();
         storage.Store(new StorageCharData(json));
         _storedJson = json;
+        // Listeners see the stored status change.
+        OnEdited();
     }
 
     public bool TryUnstore()

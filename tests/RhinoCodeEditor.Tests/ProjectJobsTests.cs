@@ -4,6 +4,7 @@ using Eto.Wpf;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Projects.Local;
+using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Editor;
 using RhinoCodeEditor.Editor.Commands;
 using RhinoCodeEditor.Extensions;
@@ -205,6 +206,8 @@ public class ProjectJobsTests : IDisposable
         Trigger(editor, "editor.projectAddCode");
         Trigger(editor, "editor.projectSave");
         HeadlessConsole.Run(editor.RemoveAllCodes);
+        // The tray rebuilds its tree 250 ms after the project's last change (the save).
+        Thread.Sleep(700);
         if (Regex.IsMatch(WaitFor(@"[>v] .*scripts\n"), @"> .*scripts\n"))
             HeadlessConsole.Click("scripts");
         WaitFor(@"v .*scripts\n.*" + Regex.Escape(name) + "\n");
@@ -222,6 +225,8 @@ public class ProjectJobsTests : IDisposable
         Assert.Equal(script, editor.ActiveCode?.Uri.LocalPath);
 
         HeadlessConsole.Run(editor.RemoveAllCodes);
+        // A double click: its first click selects the row again if the tray rebuilt its tree.
+        HeadlessConsole.Click(Number(HeadlessConsole.Screen(), "a.py", "tree:"));
         HeadlessConsole.Click(Number(HeadlessConsole.Screen(), "a.py", "tree:"));
         Assert.Equal(script, editor.ActiveCode?.Uri.LocalPath);
         Assert.Contains("tab: a.py", HeadlessConsole.Screen());
@@ -270,6 +275,55 @@ public class ProjectJobsTests : IDisposable
         Trigger(editor, "editor.projectRunItem");
 
         WaitFor(@"\| x\n");
+    }
+
+    /// <summary>Whether the project tray shows its modified dot (drawn, so not on the console).</summary>
+    private static bool ModifiedMark(CodeEditor editor) => HeadlessConsole.Run(() =>
+        ((Eto.Forms.Control)typeof(RhinoCodeEditor.Editor.Panels.Browsers.ProjectTray).GetField("_modifiedDot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(Window(editor).Browser.Project)!).Visible);
+
+    [Fact]
+    public void SaveClearsTheModifiedMarkAndSaveAsWritesANewFile()
+    {
+        var (editor, file, _) = ToolsWithScript("a.py", "print('a')\n");
+        var b = TestEditor.WriteFile("b.py", "print('b')\n");
+        HeadlessConsole.Run(() => editor.AddCode(new Uri(b)));
+        Trigger(editor, "editor.projectAddCode");
+        Assert.Equal(StorageStatus.Dirty, Window(editor).ActiveState.ActiveProject!.LastStoredStatus);
+        Assert.True(ModifiedMark(editor));
+
+        Trigger(editor, "editor.projectSave");
+
+        Assert.Equal(StorageStatus.Saved, Window(editor).ActiveState.ActiveProject!.LastStoredStatus);
+        Assert.False(ModifiedMark(editor));
+        Assert.Equal(2, Read(file)["codes"]!.AsArray().Count);
+
+        var copy = Path.Combine(NewFolder(), "Copy." + LocalProjectServer.Extension);
+        HeadlessConsole.Answer(copy);
+        Trigger(editor, "editor.projectSaveAs");
+        Assert.Equal(2, Read(copy)["codes"]!.AsArray().Count);
+        Assert.Equal(copy, editor.ActiveProject.Storage.Uri.LocalPath);
+    }
+
+    [Fact]
+    public void ClosingAModifiedProjectAsksToSave()
+    {
+        var (editor, file, _) = ToolsWithScript("a.py", "print('a')\n");
+        HeadlessConsole.Click("a.py");
+        HeadlessConsole.Answer("Yes");
+        Trigger(editor, "editor.projectRemoveItem");
+
+        HeadlessConsole.Answer("Cancel");
+        Trigger(editor, "editor.projectClose");
+        Assert.NotNull(editor.ActiveProject);
+        Assert.Contains("tab: Project *", HeadlessConsole.Screen());
+
+        HeadlessConsole.Answer("No");
+        Trigger(editor, "editor.projectClose");
+        Assert.Null(editor.ActiveProject);
+        var screen = HeadlessConsole.Screen();
+        Assert.DoesNotContain("tab: Project", screen);
+        Assert.Contains("tab: Explorer *", screen);
+        Assert.Single(Read(file)["codes"]!.AsArray());
     }
 
     /// <summary>The screen once it matches <paramref name="pattern"/> (the project tray refreshes on a timer).</summary>
