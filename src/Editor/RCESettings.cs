@@ -709,18 +709,8 @@ namespace RhinoCodeEditor.Editor
     }
     public static async Task<bool> IsInternetConnectedAsync()
     {
-      // Waits at most 1000 ms. Any failure, including a timeout, returns false, and only status
-      // 200 counts as connected.
-      using (HttpClient client = new HttpClient() { Timeout = TimeSpan.FromMilliseconds(1000) })
-      {
-        try
-        {
-          var response = await client.GetAsync("https://www.google.com");
-          return response.StatusCode == HttpStatusCode.OK;
-        }
-        catch { }
-      }
-      return false;
+      // Answered from this machine's network interfaces, without a request to the network.
+      return await Task.Run(System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable);
     }
     #endregion
   }

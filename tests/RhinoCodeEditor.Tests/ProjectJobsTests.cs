@@ -326,6 +326,52 @@ public class ProjectJobsTests : IDisposable
         Assert.Single(Read(file)["codes"]!.AsArray());
     }
 
+    [Fact]
+    public void PublishBuildsThePackageAndCopiesItToThePublishFolder()
+    {
+        var publish = NewFolder();
+        Environment.SetEnvironmentVariable(LocalProjectServer.PublishVariable, publish);
+        var (editor, file, _) = ToolsWithScript("a.py", "print('a')\n");
+
+        Trigger(editor, "editor.projectPublish");
+        var screen = WaitFor(@"\* Zip Package\n(.*\n)*.*button: Build Package\n");
+        Assert.Contains("dialog: Publish Project", screen);
+        HeadlessConsole.Click("Build Package");
+
+        WaitFor(@"label: Built ");
+        var archive = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(file)!, "build", "Tools"), "Tools-0.1.*.zip").Single();
+        using (var zip = System.IO.Compression.ZipFile.OpenRead(archive))
+            Assert.Contains(zip.Entries, e => e.FullName == "codes/scripts/a.py");
+
+        HeadlessConsole.Click("Build and Publish Package");
+        WaitFor(@"label: Published ");
+        Assert.True(File.Exists(Path.Combine(publish, Path.GetFileName(archive))));
+    }
+
+    [Fact]
+    public void AProjectWhoseFileIsGoneMustBeSavedBeforePublishing()
+    {
+        var (editor, file, _) = ToolsWithScript("a.py", "print('a')\n");
+        File.Delete(file);
+        for (var i = 0; i < 50 && editor.ActiveProject.HasStorage; i++)
+            Thread.Sleep(100);
+        Assert.False(editor.ActiveProject.HasStorage);
+
+        var shown = new StringWriter();
+        var (@out, readLine) = (HeadlessConsole.Out, HeadlessConsole.ReadLine);
+        (HeadlessConsole.Out, HeadlessConsole.ReadLine) = (shown, () => "OK");
+        try
+        {
+            Trigger(editor, "editor.projectPublish");
+        }
+        finally
+        {
+            (HeadlessConsole.Out, HeadlessConsole.ReadLine) = (@out, readLine);
+        }
+        Assert.Contains("Project must be saved before publishing", shown.ToString());
+        Assert.DoesNotContain("dialog: Publish Project", HeadlessConsole.Screen());
+    }
+
     /// <summary>The screen once it matches <paramref name="pattern"/> (the project tray refreshes on a timer).</summary>
     private static string WaitFor(string pattern)
     {

@@ -57,9 +57,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
         {
             _saveButton = new Button { Text = Localization.LocalizeString("Save Changes", 482), Width = 100, Style = "dialogs.button" };
             _buildButton = new Button { Text = Localization.LocalizeString("Build Package", 483), Width = 100, Style = "dialogs.button" };
-            // Created disabled and never placed in the button row, so it has no effect unless
-            // added to the layout.
-            _publishButton = new Button { Text = Localization.LocalizeString("Build and Publish Package", 484), Width = 200, Style = "dialogs.button", Enabled = false };
+            _publishButton = new Button { Text = Localization.LocalizeString("Build and Publish Package", 484), Width = 200, Style = "dialogs.button" };
             _validatedFields = new System.Collections.Generic.List<IValidatedContext>();
 
             _project = project;
@@ -93,7 +91,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
                 Items =
                 {
                     _saveButton, null,
-                    _buildButton
+                    _buildButton, _publishButton
                 }
             };
 
