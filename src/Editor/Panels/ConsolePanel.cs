@@ -125,7 +125,7 @@ namespace RhinoCodeEditor.Editor.Panels
       }
 
     #region options
-    OptionsScope IOptionsControl.OptionsScope { get; } = OptionsScope.Any;
+    OptionsScope IOptionsControl.OptionsScope { get; }
 
     void IOptionsControl.UpdateOptions(RCE rce)
       {
@@ -137,7 +137,7 @@ namespace RhinoCodeEditor.Editor.Panels
     #endregion
 
     #region view
-    StateScope IStatedControl.StateScope { get; } = StateScope.Any;
+    StateScope IStatedControl.StateScope { get; }
 
     void IStatedControl.UpdateState(RCE rce)
       {
