@@ -270,11 +270,13 @@ public class ProjectJobsTests : IDisposable
     public void RunningAnItemPrintsToTheTerminal()
     {
         var (editor, _, _) = ToolsWithScript("x.py", "print('x')\n");
+        Trigger(editor, "editor.toggleConsole");
         HeadlessConsole.Click("x.py");
+        WaitFor(@"\* .*x\.py\n");
 
         Trigger(editor, "editor.projectRunItem");
 
-        WaitFor(@"\| x\n");
+        WaitFor(@"label: Terminal\n.*text area.*\n *\| x\n");
     }
 
     /// <summary>Whether the project tray shows its modified dot (drawn, so not on the console).</summary>
