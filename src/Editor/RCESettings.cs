@@ -341,7 +341,7 @@ namespace RhinoCodeEditor.Editor
     private const string ConfigSchemaV1 = "https://schemas.example/rhinocode/editor.schema.v1.json";
     public static Options DefaultOptions { get; } = Options.Default;
     public static Options SharedOptions { get; private set; } = Options.Default;
-    public static PublishersRegistry Publishers { get; set; }
+    public static PublishersRegistry Publishers { get; set; } = new PublishersRegistry();
     /// <summary>
     /// Stores first, then notifies synchronously on the UI thread.
     /// </summary>
@@ -709,18 +709,8 @@ namespace RhinoCodeEditor.Editor
     }
     public static async Task<bool> IsInternetConnectedAsync()
     {
-      // Waits at most 1000 ms. Any failure, including a timeout, returns false, and only status
-      // 200 counts as connected.
-      using (HttpClient client = new HttpClient() { Timeout = TimeSpan.FromMilliseconds(1000) })
-      {
-        try
-        {
-          var response = await client.GetAsync("https://www.google.com");
-          return response.StatusCode == HttpStatusCode.OK;
-        }
-        catch { }
-      }
-      return false;
+      // Answered from this machine's network interfaces, without a request to the network.
+      return await Task.Run(System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable);
     }
     #endregion
   }

@@ -350,7 +350,8 @@ public static class HeadlessConsole
             return;
         if (b.Collapsed && control is not (Container or TabControl))
             return;
-        var enabled = control.Enabled;
+        // As on the desktop, a control inside a disabled container is disabled too.
+        var enabled = control.Enabled && control.Parents.OfType<Control>().All(p => p.Enabled);
         switch (control)
         {
             case TabControl tabs:
@@ -596,9 +597,13 @@ public static class HeadlessConsole
         Reflect.Raise(tree, "OnCellEdited", new GridViewCellEventArgs(gridColumn, row, column, item));
     }
 
-    /// <summary>A click on a tree item selects it; an expandable item toggles, a leaf is activated.</summary>
+    /// <summary>
+    /// A click on a tree item selects it; an expandable item toggles, a leaf is activated. A click
+    /// on the leaf already selected is also the second click of a double click.
+    /// </summary>
     static void ClickTreeItem(TreeGridView tree, ITreeGridItem item)
     {
+        var again = ReferenceEquals(tree.SelectedItem, item);
         tree.SelectedItem = item;
         if (item.Expandable)
         {
@@ -612,5 +617,7 @@ public static class HeadlessConsole
             return;
         }
         Reflect.Raise(tree, "OnActivated", new TreeGridViewItemEventArgs(item));
+        if (again)
+            Reflect.Raise(tree, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Primary, Keys.None, Eto.Drawing.PointF.Empty));
     }
 }
