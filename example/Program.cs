@@ -59,7 +59,8 @@ while (true)
                 HeadlessConsole.Answer(rest);
                 break;
             default:
-                HeadlessConsole.Run(() => editor.TriggerCommand(line));
+                // A statement body: a command may open a modal dialog, and the line after it is its answer.
+                HeadlessConsole.Run(() => { editor.TriggerCommand(line); });
                 break;
         }
     }

@@ -91,7 +91,8 @@ public class WindowHandler : HeadlessHandler
         {
             // The first layout: every control of the window gets its size.
             laidOut = true;
-            LayOut(window.Content, window.ClientSize.Width);
+            // A window given only its outer size (a dialog's Size) lays out to that width.
+            LayOut(window.Content, window.ClientSize.Width > 0 ? window.ClientSize.Width : window.Size.Width);
         }
         var task = closed.Task;
         Reflect.Raise(window, "TriggerLoadComplete", EventArgs.Empty);

@@ -183,7 +183,8 @@ internal sealed class FolderEnviron : IPackageEnviron
 {
     /// <summary>
     /// The setting (an environment variable) naming the local folder packages are installed from.
-    /// It holds one entry a package, a folder or a file, named "id" or "id-version".
+    /// It holds one entry a package, a folder (whose contents are installed) or a file, named "id"
+    /// or "id-version".
     /// </summary>
     public const string SourceVariable = "RHINOCODE_PACKAGE_SOURCE";
 
@@ -257,7 +258,8 @@ internal sealed class FolderEnviron : IPackageEnviron
         if (File.Exists(found))
             File.Copy(found, Path.Combine(Location, spec.Id + Path.GetExtension(found)), true);
         else
-            CopyFolder(found, Path.Combine(Location, spec.Id));
+            // A folder is an unpacked distribution (greet-1.0/greet/__init__.py): its contents go in.
+            CopyFolder(found, Location);
         var lines = QueryPackages().Where(p => !string.Equals(p.Id, spec.Id, StringComparison.OrdinalIgnoreCase))
                                    .Select(p => new PackageSpec(p.Id, p.Version).ToString())
                                    .Append(new PackageSpec(spec.Id, version).ToString());
