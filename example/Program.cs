@@ -6,6 +6,8 @@ using Example;
 using Rhino.Runtime.Code;
 using RhinoCodeEditor;
 
+// The stand-ins of the system programs the editor starts (file browser, shell) come first on PATH.
+Environment.SetEnvironmentVariable("PATH", Path.Combine(AppContext.BaseDirectory, "tools") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 HeadlessConsole.Start();
 // The host's runtime has its languages loaded before the editor opens.
 RhinoCode.Start();

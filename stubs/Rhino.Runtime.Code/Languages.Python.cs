@@ -175,7 +175,15 @@ internal sealed class PythonLanguage : ScriptLanguage
         /// </summary>
         public override IEnumerable<Assembly> GetGeneratedAssemblies() => Array.Empty<Assembly>();
 
-        public override void Reset() => _language.CreateEngine();
+        /// <summary>
+        /// Purges the installed packages (the environment folders) and starts a fresh engine.
+        /// </summary>
+        public override void Reset()
+        {
+            if (_language.Environs is FolderEnvirons environs && Directory.Exists(Path.Combine(environs.Root, "envs")))
+                Directory.Delete(Path.Combine(environs.Root, "envs"), true);
+            _language.CreateEngine();
+        }
 
         public override void Reload()
         {

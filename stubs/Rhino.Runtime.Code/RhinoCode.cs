@@ -19,9 +19,20 @@ public static partial class RhinoCode
     /// The runtime's root folder: languages' environments, stage copies and the editor's settings
     /// live under it.
     /// </summary>
-    public static string Directory => Environment.GetEnvironmentVariable(RootVariable) is { Length: > 0 } root ? root : DefaultDirectory;
+    public static string Directory => s_directory ?? DefaultDirectory;
 
-    public static string DefaultDirectory => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".rhinocode");
+    /// <summary>
+    /// The root folder when the user set none: the RHINOCODE_ROOT setting, else ~/.rhinocode.
+    /// </summary>
+    public static string DefaultDirectory => Environment.GetEnvironmentVariable(RootVariable) is { Length: > 0 } root ? root : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".rhinocode");
+
+    /// <summary>
+    /// The root folder the user set (the host's settings of the runtime's plug-in, key "RootPath"),
+    /// read at the start.
+    /// </summary>
+    static string s_directory;
+
+    static readonly Guid s_pluginId = new("c9cba87a-23ce-4f15-a918-97645c05cde7");
 
     public static TargetOS TargetOS =>
         OperatingSystem.IsWindows() ? TargetOS.Windows :
@@ -31,7 +42,11 @@ public static partial class RhinoCode
     /// <summary>
     /// Starts the runtime for a host: loads the languages, which then report ready.
     /// </summary>
-    public static void Start() => StartLanguages();
+    public static void Start()
+    {
+        s_directory = Rhino.PersistentSettings.FromPlugInId(s_pluginId).TryGetString("RootPath", out var root) && !string.IsNullOrEmpty(root) ? root : null;
+        StartLanguages();
+    }
 
     static partial void StartLanguages();
 }

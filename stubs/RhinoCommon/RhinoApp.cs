@@ -13,7 +13,8 @@ public static class RhinoApp
 }
 
 /// <summary>
-/// A plug-in's settings: strings by key, in &lt;root&gt;/settings/&lt;plug-in id&gt;.json.
+/// A plug-in's settings: strings by key, in &lt;default root&gt;/settings/&lt;plug-in id&gt;.json (they stay put when the
+/// user moves the root folder).
 /// </summary>
 public class PersistentSettings
 {
@@ -23,7 +24,7 @@ public class PersistentSettings
     private PersistentSettings(string file) => _file = file;
 
     public static PersistentSettings FromPlugInId(Guid pluginId) =>
-        new(Path.Combine(Rhino.Runtime.Code.RhinoCode.Directory, "settings", pluginId.ToString("D") + ".json"));
+        new(Path.Combine(Rhino.Runtime.Code.RhinoCode.DefaultDirectory, "settings", pluginId.ToString("D") + ".json"));
 
     public bool TryGetString(string key, out string value)
     {

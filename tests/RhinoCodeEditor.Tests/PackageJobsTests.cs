@@ -1,5 +1,8 @@
 using System.Text.RegularExpressions;
 using Eto.Wpf;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Environments;
+using Rhino.Runtime.Code.Languages;
 using Xunit;
 
 namespace RhinoCodeEditor.Tests;
@@ -17,7 +20,40 @@ public class PackageJobsTests
         Directory.CreateDirectory(Path.Combine(source, "greet-1.0", "greet"));
         File.WriteAllText(Path.Combine(source, "greet-1.0", "greet", "__init__.py"), "def hi():\n    return 'hello from greet'\n");
         Environment.SetEnvironmentVariable("RHINOCODE_PACKAGE_SOURCE", source);
+        // The stand-ins of explorer.exe and powershell.exe (stubs/Tools) write what they were given here.
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(AppContext.BaseDirectory, "tools") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        Environment.SetEnvironmentVariable("RHINOCODE_TOOLS_LOG", ToolsLog);
     }
+
+    static readonly string ToolsLog = Path.Combine(TestEditor.Root, "tools.log");
+
+    /// <summary>What the system programs' stand-ins were started with, once they have written it.</summary>
+    static string ToolsSaid(string what)
+    {
+        for (var i = 0; i < 100 && !(File.Exists(ToolsLog) && File.ReadAllText(ToolsLog).Contains(what)); i++)
+            Thread.Sleep(50);
+        return File.Exists(ToolsLog) ? File.ReadAllText(ToolsLog) : "";
+    }
+
+    /// <summary>Triggers the command and answers the message boxes it shows with OK; returns what they said.</summary>
+    static string TriggerAnsweringBoxes(CodeEditor editor, string id)
+    {
+        var said = new StringWriter();
+        var (output, input) = (HeadlessConsole.Out, HeadlessConsole.ReadLine);
+        HeadlessConsole.Out = said;
+        HeadlessConsole.ReadLine = () => "OK";
+        try
+        {
+            Trigger(editor, id);
+        }
+        finally
+        {
+            (HeadlessConsole.Out, HeadlessConsole.ReadLine) = (output, input);
+        }
+        return said.ToString();
+    }
+
+    static IEnviron Python3Environ => RhinoCode.Languages.QueryLatest(LanguageSpec.Python3).Environs.OfIdentity("default");
 
     /// <summary>Triggers the command; returns when the UI is idle, or idle in a dialog it opened.</summary>
     static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
@@ -66,5 +102,103 @@ public class PackageJobsTests
         Assert.DoesNotContain("dialog: Install Package", HeadlessConsole.Screen());
         Assert.Contains("# r: greet\n", HeadlessConsole.Run(() => editor.ActiveCode.Text.ToString()));
         Assert.Contains("hello from greet", RunActive(editor));
+
+        // A DLL reference on a C# script is only recorded in the script.
+        editor = TestEditor.Open(TestEditor.WriteFile("refs.cs", "System.Console.WriteLine(1);\n"));
+        Trigger(editor, "editor.addPackage");
+        HeadlessConsole.Click("DLL Reference");
+        HeadlessConsole.Set(Number("text box"), "/libs/Library.dll");
+        HeadlessConsole.Click("Add Reference");
+        Assert.DoesNotContain("dialog: Install Package", HeadlessConsole.Screen());
+        Assert.StartsWith("// r: /libs/Library.dll\n", HeadlessConsole.Run(() => editor.ActiveCode.Text.ToString()));
+    }
+
+    [Fact]
+    public void ListsThePythonPackagesAndResetPurgesThem()
+    {
+        var editor = TestEditor.Open(TestEditor.WriteFile("a.py", "print(1)\n"));
+        Python3Environ.AddPackages(PackageSpecifierByText.QueryNuGetSpecs("greet"), null);
+
+        Trigger(editor, "editor.listInstalledPythonPackages");
+        Assert.Contains("=> Environ: \"default\"\n    | greet==1.0", HeadlessConsole.Screen());
+
+        Assert.Contains("Successfully Reset Python 3. Restart Rhino!", TriggerAnsweringBoxes(editor, "editor.resetCPythonRuntime"));
+        Assert.Empty(((IPackageEnviron)Python3Environ).QueryPackages());
+        Assert.False(Directory.Exists(Path.Combine(Python3Environ.Location, "greet")));
+    }
+
+    [Fact]
+    public void ReloadingTheEngineImportsAChangedModuleAfresh()
+    {
+        Directory.CreateDirectory(Python3Environ.Location);
+        var module = Path.Combine(Python3Environ.Location, "reloaded_mod.py");
+        File.WriteAllText(module, "value = 'first version'\n");
+        var editor = TestEditor.Open(TestEditor.WriteFile("b.py", "import reloaded_mod\nprint(reloaded_mod.value)\n"));
+        Assert.Contains("first version", RunActive(editor));
+
+        File.WriteAllText(module, "value = 'second version'\n");
+        Assert.DoesNotContain("second version", RunActive(editor));
+
+        Trigger(editor, "editor.reloadCPythonEngine");
+        Assert.Contains("label: Successfully Reloaded Python 3", HeadlessConsole.Screen());
+        Assert.Contains("second version", RunActive(editor));
+    }
+
+    [Fact]
+    public void ThePythonShellStartsWithTheEnvironmentOnItsPath()
+    {
+        var editor = TestEditor.Open();
+        Trigger(editor, "editor.openPythonShell");
+
+        var said = ToolsSaid("powershell.exe");
+        Assert.Contains("powershell.exe -NoLogo -NoExit", said);
+        Assert.Contains($"PATH={Path.Combine(RhinoCode.Directory, "languages", "python3")};", said);
+    }
+
+    [Fact]
+    public void ListsTheAssembliesACSharpRunGeneratedAndThePlatformsReferences()
+    {
+        var editor = TestEditor.Open(TestEditor.WriteFile("c.cs", "System.Console.WriteLine(\"from C#\");\n"));
+        Assert.Contains("from C#", RunActive(editor));
+
+        Trigger(editor, "editor.listGeneratedAssemblies");
+        Assert.Matches(@"> C# \d+ Generated assemblies\n\s+\| ℛ\*", HeadlessConsole.Screen());
+
+        Trigger(editor, "editor.listPlatformAssemblies");
+        Assert.Contains("Stubs.dll", HeadlessConsole.Screen());
+    }
+
+    [Fact]
+    public void TheRootPathIsStoredUsedAtTheNextStartAndReset()
+    {
+        var root = RhinoCode.Directory;
+        var moved = Directory.CreateDirectory(Path.Combine(TestEditor.Root, "moved-root")).FullName;
+        var settings = Rhino.PersistentSettings.FromPlugInId(new Guid("c9cba87a-23ce-4f15-a918-97645c05cde7"));
+        try
+        {
+            var editor = TestEditor.Open();
+            HeadlessConsole.Answer(moved);
+            Trigger(editor, "editor.setRhinoCodeRootPath");
+            Assert.Contains("label: Scripting root changed. Restart Rhino", HeadlessConsole.Screen());
+            Assert.True(settings.TryGetString("RootPath", out var stored));
+            Assert.Equal(moved, stored.TrimEnd('/'));
+            Assert.Equal(root, RhinoCode.Directory);
+
+            // The next start uses it: the cache folder shown is the new root.
+            editor = TestEditor.Open();
+            Assert.Equal(moved, RhinoCode.Directory.TrimEnd('/'));
+            Trigger(editor, "editor.openRhinoCodeCache");
+            Assert.Contains($"explorer.exe {RhinoCode.Directory}", ToolsSaid("explorer.exe"));
+
+            Trigger(editor, "editor.resetRhinoCodeRootPath");
+            Assert.False(settings.TryGetString("RootPath", out _));
+            TestEditor.Open();
+            Assert.Equal(root, RhinoCode.Directory);
+        }
+        finally
+        {
+            settings.SetString("RootPath", null);
+            RhinoCode.Start();
+        }
     }
 }
