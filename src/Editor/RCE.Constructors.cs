@@ -47,7 +47,9 @@ namespace RhinoCodeEditor.Editor
       InitLayout();
       InitLayoutEvents();
       InitWorkspace();
-      UpdateBindings();
+      // The controls bind to the editor when the window loads, so the workspace's first changes
+      // (its restored codes, active code, folders) are announced then.
+      LoadComplete += OnFirstLoadComplete;
       SetClientSize();
       SetLocation();
 
@@ -63,6 +65,13 @@ namespace RhinoCodeEditor.Editor
 
       EnableBindings = true;
       _isInitd.SetResult(true);
+    }
+
+    private void OnFirstLoadComplete(object sender, EventArgs e)
+    {
+      LoadComplete -= OnFirstLoadComplete;
+      if (_stateBinding is null)
+        UpdateBindings();
     }
   }
 }

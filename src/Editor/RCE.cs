@@ -298,7 +298,7 @@ namespace RhinoCodeEditor.Editor
     /// False while stored bounds are being applied, so the resulting move and resize events are not
     /// written back.
     /// </summary>
-    private bool _recordWindow;
+    private bool _recordWindow = true;
     #endregion
     #endregion
     #region workspaces
