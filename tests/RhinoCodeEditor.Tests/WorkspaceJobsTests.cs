@@ -61,4 +61,37 @@ public class WorkspaceJobsTests
         editor = OpenWith(new CodeEditorLaunchOptions { Id = id, Embedded = true });
         Assert.Empty(HeadlessConsole.Run(() => editor.Codes.ToArray()));
     }
+
+    static bool? Warnings(CodeEditor editor) => HeadlessConsole.Run(() => editor.GetEditingOptions().DiagnoseOptions.Warnings);
+
+    [Fact]
+    public void TwoEditorsShareTheirOptionsAndReadTheConfigsAgainWhenTheyChangeOnDisk()
+    {
+        var first = TestEditor.Open(TestEditor.WriteFile("one.py", "x = 1\n"));
+        var second = HeadlessConsole.Run(() => CodeEditor.Open(null, new CodeEditorLaunchOptions { Id = Guid.NewGuid() }));
+        HeadlessConsole.WaitIdle();
+        var before = Warnings(second);
+
+        Trigger(first, "editor.toggleWarnings");
+        Assert.Equal(!(before ?? false), Warnings(second) ?? false);
+
+        // The configs file written by another process is read again.
+        var configs = Path.Combine(RhinoCode.Directory, "editor.json");
+        var text = File.ReadAllText(configs);
+        var warningsOn = !(Warnings(first) ?? false);
+        File.WriteAllText(configs, text.Replace($"\"Warnings\": {(!warningsOn).ToString().ToLowerInvariant()}", $"\"Warnings\": {warningsOn.ToString().ToLowerInvariant()}"));
+        for (var i = 0; i < 100 && (Warnings(second) ?? false) != warningsOn; i++)
+            Thread.Sleep(50);
+        Assert.Equal(warningsOn, Warnings(second) ?? false);
+        Assert.Equal(warningsOn, Warnings(first) ?? false);
+
+        // A wrong $schema is logged and nothing of it is loaded.
+        // (The old text has the warnings the other way round.)
+        File.WriteAllText(configs, text.Replace("editor.schema.v1.json", "editor.schema.v9.json"));
+        for (var i = 0; i < 100 && !RhinoCode.Logger.Text.Contains("Unknown configs schema \"https://schemas.example/rhinocode/editor.schema.v9.json\""); i++)
+            Thread.Sleep(50);
+        HeadlessConsole.WaitIdle();
+        Assert.Contains("Unknown configs schema \"https://schemas.example/rhinocode/editor.schema.v9.json\"", RhinoCode.Logger.Text);
+        Assert.Equal(warningsOn, Warnings(second) ?? false);
+    }
 }
