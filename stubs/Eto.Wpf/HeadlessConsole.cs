@@ -407,6 +407,14 @@ public static class HeadlessConsole
             case NumericStepper stepper:
                 b.Line(indent, "number: " + stepper.Value, setText: t => stepper.Value = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture), label: "number", enabled: enabled);
                 return;
+            case FontPicker picker:
+                // Typing "Family Size" stands for choosing a font in the font dialog.
+                b.Line(indent, $"font picker: {picker.Value?.FamilyName} {picker.Value?.Size}", setText: t =>
+                {
+                    var at = t.Trim().LastIndexOf(' ');
+                    picker.Value = new Eto.Drawing.Font(t[..at].Trim(), float.Parse(t[(at + 1)..], System.Globalization.CultureInfo.InvariantCulture));
+                }, label: "font picker", enabled: enabled);
+                return;
             case ListControl list:
                 ListItems(b, list, indent, enabled);
                 return;

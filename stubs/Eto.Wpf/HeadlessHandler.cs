@@ -48,6 +48,10 @@ public class HeadlessHandler : DispatchProxy
             case "get_Height": return Size.Height;
             case "set_Height": Set("Size", new Size(Size.Width, (int)args[0])); return null;
             case "GetPreferredSize": return (SizeF)Size;
+            // As on the desktop, an index past a list's items selects nothing.
+            case "set_SelectedIndex" when Widget is ListControl list && (int)args[0] >= (list.DataStore?.Count() ?? 0):
+                Set("SelectedIndex", -1);
+                return null;
             case "Append" when args.Length == 2 && args[0] is string more:
                 Set("Text", Get<string>("Text") + more);
                 return null;

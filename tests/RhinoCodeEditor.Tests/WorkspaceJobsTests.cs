@@ -94,4 +94,33 @@ public class WorkspaceJobsTests
         Assert.Contains("Unknown configs schema \"https://schemas.example/rhinocode/editor.schema.v9.json\"", RhinoCode.Logger.Text);
         Assert.Equal(warningsOn, Warnings(second) ?? false);
     }
+
+    static string Configs => File.ReadAllText(Path.Combine(RhinoCode.Directory, "editor.json"));
+
+    [Fact]
+    public void TheEditorOptionsDialogAppliesAFontOnOkRestoresDefaultsAndCancelChangesNothing()
+    {
+        var editor = TestEditor.Open(TestEditor.WriteFile("f.py", "x = 1\n"));
+
+        Trigger(editor, "editor.editorOptions");
+        HeadlessConsole.Set("font picker", "Courier New 14");
+        HeadlessConsole.Click("OK");
+        Assert.DoesNotContain("dialog: Options", HeadlessConsole.Screen());
+        Assert.Contains("\"Family\": \"Courier New\",\n        \"Size\": 14", Configs);
+        Assert.Equal("Courier New", RhinoCodeEditor.Editor.RCE.SharedOptions.EditorTheme.Font.Value.Family);
+
+        Trigger(editor, "editor.editorOptions");
+        Assert.Contains("font picker: Courier New 14", HeadlessConsole.Screen());
+        HeadlessConsole.Set("font picker", "Arial 20");
+        HeadlessConsole.Click("Cancel");
+        Assert.Contains("\"Family\": \"Courier New\"", Configs);
+
+        Trigger(editor, "editor.editorOptions");
+        HeadlessConsole.Click("Restore Defaults");
+        Assert.Contains("font picker: Consolas 10", HeadlessConsole.Screen());
+        HeadlessConsole.Click("OK");
+        // The default font is stored as none, so the editor follows the default again.
+        Assert.DoesNotContain("Courier New", Configs);
+        Assert.Null(RhinoCodeEditor.Editor.RCE.SharedOptions.EditorTheme.Font);
+    }
 }
