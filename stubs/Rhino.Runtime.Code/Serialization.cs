@@ -241,7 +241,7 @@ namespace Rhino.Runtime.Code.Serialization
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             var ctors = type.GetConstructors(flags).Where(c => c.GetParameters().Length == 0).ToArray();
             var ctor = ctors.FirstOrDefault(c => c.GetCustomAttribute<DataConstructorAttribute>() is not null)
-                       ?? ctors.FirstOrDefault(c => c.IsPublic);
+                       ?? ctors.FirstOrDefault();
             return ctor is not null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
         }
     }

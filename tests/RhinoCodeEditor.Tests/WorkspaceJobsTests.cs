@@ -123,4 +123,28 @@ public class WorkspaceJobsTests
         Assert.DoesNotContain("Courier New", Configs);
         Assert.Null(RhinoCodeEditor.Editor.RCE.SharedOptions.EditorTheme.Font);
     }
+
+    [Fact]
+    public void ALanguagesModuleSearchPathIsStoredAndUsedByTheNextRun()
+    {
+        var modules = Path.GetDirectoryName(TestEditor.WriteFile("searched_mod.py", "where = 'found in the search path'\n"));
+        var editor = TestEditor.Open(TestEditor.WriteFile("uses_mod.py", "import searched_mod\nprint(searched_mod.where)\n"));
+
+        Trigger(editor, "editor.languageOptions");
+        var screen = HeadlessConsole.Screen();
+        Assert.Contains("dialog: Python 3.4 Options", screen);
+        Assert.Contains("label: Autocomplete\n    drop down:\n      [", screen);
+        Assert.Contains("* Not Supported (disabled)", screen);
+        HeadlessConsole.Answer(modules);
+        HeadlessConsole.Click("Add New Path");
+        HeadlessConsole.Click("OK");
+
+        Assert.Contains(modules, CodeEditor.Configs.GetSearchPaths(Rhino.Runtime.Code.Languages.LanguageSpec.Python3).Select(p => p.Path.TrimEnd('/')));
+        Trigger(editor, "editor.runCode");
+        for (var i = 0; i < 200 && HeadlessConsole.Run(() => editor.IsExecuting); i++)
+            Thread.Sleep(50);
+        if (!HeadlessConsole.Screen().Contains("label: Terminal"))
+            Trigger(editor, "editor.toggleConsole");
+        Assert.Contains("found in the search path", HeadlessConsole.Screen());
+    }
 }
