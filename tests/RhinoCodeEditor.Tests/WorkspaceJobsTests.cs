@@ -147,4 +147,38 @@ public class WorkspaceJobsTests
             Trigger(editor, "editor.toggleConsole");
         Assert.Contains("found in the search path", HeadlessConsole.Screen());
     }
+
+    [Fact]
+    public void AnEmbeddedEditorsLayoutTogglesChangeWhatShows()
+    {
+        var editor = OpenWith(new CodeEditorLaunchOptions { Id = Guid.NewGuid(), Embedded = true }, TestEditor.WriteFile("e.py", "x = 1\n"));
+        string[] toggles = ["editor.toggleDashboard", "editor.toggleCompactDashboard", "editor.toggleCompactScriptTabs", "editor.toggleCompactBrowser", "editor.toggleCompactConsole"];
+        try
+        {
+            // Embedded editors start compact: one script shows no tab strip, the browser and
+            // console selectors sit in the status bar.
+            var screen = HeadlessConsole.Screen();
+            Assert.Contains("button: Run active script", screen);
+            Assert.DoesNotContain("tab: e.py", screen);
+            Assert.Contains("button: Toggle search panel", screen);
+            Assert.Contains("button: Toggle terminal tray", screen);
+
+            Trigger(editor, "editor.toggleDashboard");
+            Assert.DoesNotContain("button: Run active script", HeadlessConsole.Screen());
+            Trigger(editor, "editor.toggleCompactDashboard");
+            Trigger(editor, "editor.toggleCompactScriptTabs");
+            Assert.Contains("tab: e.py", HeadlessConsole.Screen());
+            Trigger(editor, "editor.toggleCompactBrowser");
+            Assert.DoesNotContain("button: Toggle search panel", HeadlessConsole.Screen());
+            Trigger(editor, "editor.toggleCompactConsole");
+            Assert.DoesNotContain("button: Toggle terminal tray", HeadlessConsole.Screen());
+        }
+        finally
+        {
+            // The embedded layout is shared by every embedded editor: put it back.
+            foreach (var id in toggles)
+                Trigger(editor, id);
+        }
+        Assert.Contains("button: Run active script", HeadlessConsole.Screen());
+    }
 }

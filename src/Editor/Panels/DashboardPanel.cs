@@ -69,7 +69,7 @@ namespace RhinoCodeEditor.Editor.Panels
       }
 
     #region options
-    OptionsScope IOptionsControl.OptionsScope { get; }
+    OptionsScope IOptionsControl.OptionsScope { get; } = OptionsScope.LayoutOptions;
 
     void IOptionsControl.UpdateOptions(RCE rce)
       {
