@@ -181,4 +181,112 @@ public class WorkspaceJobsTests
         }
         Assert.Contains("button: Run active script", HeadlessConsole.Screen());
     }
+
+    /// <summary>A host's command: counts its runs and can cancel what it is bound to.</summary>
+    sealed class HostCommand : CodeEditorCommand
+    {
+        public HostCommand(string id, string title, bool cancel = false) : base(id)
+        {
+            Title = title;
+            Description = title + " (host)";
+            _cancel = cancel;
+        }
+
+        readonly bool _cancel;
+
+        public int Runs;
+
+        public override Task OnExecute(RhinoCodeEditor.Commands.CommandArgs args)
+        {
+            Runs++;
+            if (_cancel)
+                args.Cancel = true;
+            return Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public void TheHostBindsTriggersAndUnbindsCommands()
+    {
+        var editor = TestEditor.Open(TestEditor.WriteFile("h.py", "print('run by the built-in')\n"));
+        var run = new HostCommand("editor.runCode", "Host Run");
+        var extra = new HostCommand("host.extra", "Host Extra");
+
+        HeadlessConsole.Run(() => editor.BindCommand(run));
+        HeadlessConsole.Run(() => editor.BindCommand(extra));
+        var s0 = HeadlessConsole.Screen(); Assert.True(s0.Contains("button: Host Run (host)"), s0);
+        HeadlessConsole.Run(() => run.Enabled = false);
+        Assert.Contains("button: Host Run (host) (disabled)", HeadlessConsole.Screen());
+        HeadlessConsole.Run(() => run.Enabled = true);
+
+        Trigger(editor, "editor.runCode");
+        Trigger(editor, "host.extra");
+        Assert.Equal((1, 1), (run.Runs, extra.Runs));
+
+        // The picker lists the host's commands.
+        HeadlessConsole.Run(() => { editor.PromptPickCommandAsync([run, extra]); });
+        Assert.Contains("label: Host Extra", HeadlessConsole.Screen());
+        HeadlessConsole.Run(() => HeadlessConsole.Windows.Last().Close());
+
+        // Unbound, the id runs the built-in again.
+        HeadlessConsole.Run(() => editor.UnbindCommand("editor.runCode"));
+        Trigger(editor, "editor.runCode");
+        for (var i = 0; i < 200 && HeadlessConsole.Run(() => editor.IsExecuting); i++)
+            Thread.Sleep(50);
+        Trigger(editor, "editor.toggleConsole");
+        Assert.Contains("| run by the built-in\n", HeadlessConsole.Screen());
+        Assert.Equal(1, run.Runs);
+        HeadlessConsole.Run(() => editor.UnbindCommands());
+        Trigger(editor, "host.extra");
+        Assert.Equal(1, extra.Runs);
+    }
+
+    [Fact]
+    public void TheHostControlsTheWindowAndCanVetoClosing()
+    {
+        var editor = HeadlessConsole.Run(() =>
+        {
+            TestEditor.Open().EndEdit();
+            return new CodeEditor(null, new CodeEditorLaunchOptions { Id = Guid.NewGuid() });
+        });
+        var events = new List<string>();
+        HeadlessConsole.Run(() =>
+        {
+            editor.Stowed += (s, e) => events.Add("stowed");
+            editor.Closed += (s, e) => events.Add("closed");
+            editor.Moved += (s, e) => events.Add("moved");
+            editor.BeginEdit();
+        });
+        HeadlessConsole.WaitIdle();
+        Assert.True(HeadlessConsole.Run(() => editor.IsVisible));
+
+        HeadlessConsole.Run(() => editor.Bounds = new Rectangle(10, 20, 800, 600));
+        Assert.Equal(new Rectangle(10, 20, 800, 600), HeadlessConsole.Run(() => editor.Bounds));
+        Assert.Contains("moved", events);
+
+        // Closing a window begun for editing stows it.
+        HeadlessConsole.Run(() => HeadlessConsole.Windows.Single(w => w.Title == "Code Editor").Close());
+        Assert.False(HeadlessConsole.Run(() => editor.IsVisible));
+        Assert.Contains("stowed", events);
+
+        HeadlessConsole.Run(editor.Show);
+        HeadlessConsole.Run(editor.Focus);
+        Assert.True(HeadlessConsole.Run(() => editor.IsVisible));
+        HeadlessConsole.Run(editor.Hide);
+        Assert.False(HeadlessConsole.Run(() => editor.IsVisible));
+        HeadlessConsole.Run(editor.Show);
+
+        // A host command bound to closing the editor can keep it open.
+        var veto = new HostCommand("editor.closeEditor", "Keep Open", cancel: true);
+        HeadlessConsole.Run(() => editor.BindCommand(veto));
+        Trigger(editor, "editor.closeEditor");
+        Assert.Equal(1, veto.Runs);
+        Assert.True(HeadlessConsole.Run(() => editor.IsVisible));
+        Assert.DoesNotContain("closed", events);
+
+        HeadlessConsole.Run(() => editor.UnbindCommand("editor.closeEditor"));
+        HeadlessConsole.Run(editor.EndEdit);
+        Assert.Contains("closed", events);
+        Assert.DoesNotContain("window: Code Editor", HeadlessConsole.Screen());
+    }
 }

@@ -105,7 +105,7 @@ abstract class BaseCommand : RhinoCodeEditor.Commands.BaseCommand, IOptionsContr
         // Title, ToolTip and Enabled follow the bound command from now on, and the bound command's
         // Description serves as the tooltip.
         _boundBindings.Add(this.Bind(b => b.Title, boundCommand, c => c.Title));
-        _boundBindings.Add(this.Bind(b => b.ToolTip, boundCommand, c => c.Description));
+        _boundBindings.Add(this.Bind(b => b.Description, boundCommand, c => c.Description));
         _boundBindings.Add(this.Bind(b => b.Enabled, boundCommand, c => c.Enabled));
     }
 
