@@ -289,4 +289,38 @@ public class WorkspaceJobsTests
         Assert.Contains("closed", events);
         Assert.DoesNotContain("window: Code Editor", HeadlessConsole.Screen());
     }
+
+    /// <summary>A host's dashboard: a panel with a button, told the compact state it is shown in.</summary>
+    sealed class HostDashboard : CodeEditorDashboard
+    {
+        public HostDashboard() : base(new Eto.Forms.Panel { Content = new Eto.Forms.Button { Text = "Host Button" } })
+        {
+        }
+
+        public readonly List<bool> Refreshes = [];
+
+        protected override void OnRefresh(RhinoCodeEditor.Themes.Theme theme, bool compact) => Refreshes.Add(compact);
+    }
+
+    [Fact]
+    public void AHostPanelShowsInTheDashboardAndFollowsCompactMode()
+    {
+        var editor = OpenWith(new CodeEditorLaunchOptions { Id = Guid.NewGuid(), Embedded = true });
+        var dashboard = new HostDashboard();
+        HeadlessConsole.Run(() => editor.Dashboard = dashboard);
+
+        Assert.Contains("button: Host Button", HeadlessConsole.Screen());
+        Assert.Same(dashboard, HeadlessConsole.Run(() => editor.Dashboard));
+        var compact = dashboard.Refreshes.Last();
+
+        Trigger(editor, "editor.toggleCompactDashboard");
+        try
+        {
+            Assert.Equal(!compact, dashboard.Refreshes.Last());
+        }
+        finally
+        {
+            Trigger(editor, "editor.toggleCompactDashboard");
+        }
+    }
 }

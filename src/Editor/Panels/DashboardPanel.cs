@@ -152,7 +152,7 @@ namespace RhinoCodeEditor.Editor.Panels
     #endregion
 
     #region theme
-    StyleScope IStyledControl.StyleScope { get; }
+    StyleScope IStyledControl.StyleScope { get; } = StyleScope.Branding;
 
     void IStyledControl.UpdateStyle(RCE rce)
       {
