@@ -12,9 +12,14 @@ namespace Example;
 
 public sealed class HostTheme : Theme
 {
-    public HostTheme() : base("host", "Host")
+    public HostTheme(string id = "host", string title = "Host") : base(id, title)
     {
     }
+
+    /// <summary>
+    /// The host calls this when its dark mode changed: the editors restyle from this theme.
+    /// </summary>
+    public void AppearanceChanged() => OnThemeChanged();
 
     private Color Pick(Color light, Color dark) => IsDark ? dark : light;
 

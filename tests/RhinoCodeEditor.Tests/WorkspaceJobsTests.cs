@@ -323,4 +323,38 @@ public class WorkspaceJobsTests
             Trigger(editor, "editor.toggleCompactDashboard");
         }
     }
+
+    /// <summary>The background colours of the open editor window's controls.</summary>
+    static HashSet<Color> Backgrounds() => HeadlessConsole.Run(() =>
+        HeadlessConsole.Windows.Where(w => w.Title == "Code Editor").SelectMany(w => w.Children).Select(c => c.BackgroundColor).ToHashSet());
+
+    [Fact]
+    public void TheHostsThemeAndDarkModeRestyleTheOpenEditors()
+    {
+        TestEditor.Open(TestEditor.WriteFile("t.py", "x = 1\n"));
+        var lightTray = Color.FromRgb(0xf0f0f0);
+        var darkTray = Color.FromRgb(0x2d2d2d);
+        Assert.Contains(lightTray, Backgrounds());
+        Assert.DoesNotContain(darkTray, Backgrounds());
+        try
+        {
+            // Another theme registered and made active restyles the open editor (dark here).
+            Environment.SetEnvironmentVariable("RHINO_DARK_MODE", "1");
+            HeadlessConsole.Run(() => CodeEditor.ActiveTheme = new Example.HostTheme("host-other", "Other"));
+            Assert.Equal("host-other", HeadlessConsole.Run(() => CodeEditor.ActiveTheme.Id));
+            Assert.Contains(darkTray, Backgrounds());
+            Assert.DoesNotContain(lightTray, Backgrounds());
+
+            // The host's dark mode switched off: the active theme says so and the editor follows.
+            Environment.SetEnvironmentVariable("RHINO_DARK_MODE", null);
+            HeadlessConsole.Run(() => ((Example.HostTheme)CodeEditor.ActiveTheme).AppearanceChanged());
+            Assert.Contains(lightTray, Backgrounds());
+            Assert.DoesNotContain(darkTray, Backgrounds());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("RHINO_DARK_MODE", null);
+            HeadlessConsole.Run(() => CodeEditor.ActiveTheme = new Example.HostTheme());
+        }
+    }
 }
