@@ -65,6 +65,10 @@ public class LogsWindowTests : IDisposable
         Assert.Contains("[WARN] a line to keep", File.ReadAllText(path));
 
         HeadlessConsole.Click("Logs");
+        HeadlessConsole.Click("Copy Contents");
+        Assert.Contains("[WARN] a line to keep", HeadlessConsole.Run(() => Clipboard.Instance.Text));
+
+        HeadlessConsole.Click("Logs");
         HeadlessConsole.Click("Clear Logs");
         HeadlessConsole.WaitIdle();
         Assert.DoesNotContain("a line to keep", HeadlessConsole.Screen());

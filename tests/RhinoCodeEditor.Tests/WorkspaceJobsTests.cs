@@ -357,4 +357,33 @@ public class WorkspaceJobsTests
             HeadlessConsole.Run(() => CodeEditor.ActiveTheme = new Example.HostTheme());
         }
     }
+
+    static bool LogsButtonLit(CodeEditor editor) => HeadlessConsole.Run(() =>
+        ((RhinoCodeEditor.Editor.RCE)typeof(CodeEditor).GetField("_rce", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(editor)!).Status.HasLogs);
+
+    [Fact]
+    public void TheLogsWindowFollowsTheRuntimesLoggerAndTheLogsButtonLightsOnErrors()
+    {
+        var editor = TestEditor.Open(TestEditor.WriteFile("fails.py", "raise ValueError('it failed here')\n"));
+        Trigger(editor, "editor.openRhinoCodeLogs");
+        Assert.Contains("window: RhinoCode Logs", HeadlessConsole.Screen());
+        Assert.False(LogsButtonLit(editor));
+
+        // A failing run logs its error.
+        Trigger(editor, "editor.runCode");
+        for (var i = 0; i < 200 && HeadlessConsole.Run(() => editor.IsExecuting); i++)
+            Thread.Sleep(50);
+        HeadlessConsole.WaitIdle();
+        var logs = HeadlessConsole.Screen();
+        logs = logs[logs.LastIndexOf("window: RhinoCode Logs")..];
+        Assert.Matches(@"\[ERROR\] Error executing code [^\n]*\n[^\n]*\n[^\n]*ValueError: it failed here", logs);
+        Assert.True(LogsButtonLit(editor));
+
+        // Opening the logs clears the light; the host's own call opens another window.
+        Trigger(editor, "editor.openRhinoCodeLogs");
+        Assert.False(LogsButtonLit(editor));
+        var open = HeadlessConsole.Run(() => HeadlessConsole.Windows.Count(w => w.Title == "RhinoCode Logs"));
+        HeadlessConsole.Run(() => CodeEditor.OpenLogs(null));
+        Assert.Equal(open + 1, HeadlessConsole.Run(() => HeadlessConsole.Windows.Count(w => w.Title == "RhinoCode Logs")));
+    }
 }
