@@ -6,15 +6,8 @@ using Example;
 using Rhino.Runtime.Code;
 using RhinoCodeEditor;
 
-// The system file browser the editor starts (explorer.exe) is a stand-in script in stubs/Explorer.
-for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-{
-    if (Directory.Exists(Path.Combine(dir.FullName, "stubs", "Explorer")))
-    {
-        Environment.SetEnvironmentVariable("PATH", Path.Combine(dir.FullName, "stubs", "Explorer") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-        break;
-    }
-}
+// The stand-ins of the system programs the editor starts (file browser, shell) come first on PATH.
+Environment.SetEnvironmentVariable("PATH", Path.Combine(AppContext.BaseDirectory, "tools") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 HeadlessConsole.Start();
 // The host's runtime has its languages loaded before the editor opens.
 RhinoCode.Start();
@@ -74,7 +67,7 @@ while (true)
                 HeadlessConsole.Answer(rest);
                 break;
             default:
-                // A block, so that a command opening a modal dialog returns to this loop.
+                // A statement body: a command may open a modal dialog, and the line after it is its answer.
                 HeadlessConsole.Run(() => { editor.TriggerCommand(line); });
                 break;
         }

@@ -339,10 +339,10 @@ public class FileJobsTests
     {
         var a = TestEditor.WriteFile("a.py", "print(1)\n");
         var log = Path.Combine(TestEditor.Root, Guid.NewGuid().ToString("N") + ".log");
-        var explorer = Path.Combine(RepositoryRoot(), "stubs", "Explorer");
+        var explorer = Path.Combine(AppContext.BaseDirectory, "tools");
         var path = Environment.GetEnvironmentVariable("PATH");
         Environment.SetEnvironmentVariable("PATH", explorer + Path.PathSeparator + path);
-        Environment.SetEnvironmentVariable("EXPLORER_LOG", log);
+        Environment.SetEnvironmentVariable("RHINOCODE_TOOLS_LOG", log);
         try
         {
             var editor = TestEditor.Open(a);
@@ -356,16 +356,8 @@ public class FileJobsTests
         finally
         {
             Environment.SetEnvironmentVariable("PATH", path);
-            Environment.SetEnvironmentVariable("EXPLORER_LOG", null);
+            Environment.SetEnvironmentVariable("RHINOCODE_TOOLS_LOG", null);
         }
-    }
-
-    static string RepositoryRoot()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "Explorer")))
-            dir = dir.Parent;
-        return dir.FullName;
     }
 
     [Fact]

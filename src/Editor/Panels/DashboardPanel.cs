@@ -69,7 +69,7 @@ namespace RhinoCodeEditor.Editor.Panels
       }
 
     #region options
-    OptionsScope IOptionsControl.OptionsScope { get; }
+    OptionsScope IOptionsControl.OptionsScope { get; } = OptionsScope.LayoutOptions;
 
     void IOptionsControl.UpdateOptions(RCE rce)
       {
@@ -152,7 +152,7 @@ namespace RhinoCodeEditor.Editor.Panels
     #endregion
 
     #region theme
-    StyleScope IStyledControl.StyleScope { get; }
+    StyleScope IStyledControl.StyleScope { get; } = StyleScope.Branding;
 
     void IStyledControl.UpdateStyle(RCE rce)
       {
