@@ -59,7 +59,7 @@ while (true)
                 HeadlessConsole.Answer(rest);
                 break;
             default:
-                HeadlessConsole.Run(() => editor.TriggerCommand(line));
+                HeadlessConsole.Run(() => { editor.TriggerCommand(line); });
                 break;
         }
     }

@@ -855,6 +855,10 @@ namespace RhinoCodeEditor.Editor
           }
         }
       }
+      // Until the controls are bound the change is kept, so that their first update (when the
+      // window is shown) applies the launch overrides.
+      if (!EnableBindings)
+        return;
       rce.OnPropertyChanged(nameof(ActiveOptions));
       _lastOptionsChangeId = changeId;
 

@@ -498,7 +498,7 @@ public static class HeadlessConsole
                 parts.Add(value);
         }
         if (parts.Count == 0)
-            parts.Add(item is TreeGridItem t2 ? string.Join(" ", t2.Values ?? []) : item is IConsoleView v ? string.Join(" ", v.ConsoleItems.Select(c => c.Text)) : item?.ToString());
+            parts.Add(item is TreeGridItem t2 ? string.Join(" ", (t2.Values ?? []).Where(v => v is not Eto.Drawing.Image)) : item is IConsoleView v ? string.Join(" ", v.ConsoleItems.Select(c => c.Text)) : item?.ToString());
         return string.Join(" | ", parts);
     }
 
@@ -546,9 +546,13 @@ public static class HeadlessConsole
         }
     }
 
-    /// <summary>A click on a tree item selects it; an expandable item toggles, a leaf is activated.</summary>
+    /// <summary>
+    /// A click on a tree item selects it; an expandable item toggles, a leaf is activated. A click
+    /// on the leaf already selected is also the second click of a double click.
+    /// </summary>
     static void ClickTreeItem(TreeGridView tree, ITreeGridItem item)
     {
+        var again = ReferenceEquals(tree.SelectedItem, item);
         tree.SelectedItem = item;
         if (item.Expandable)
         {
@@ -562,5 +566,7 @@ public static class HeadlessConsole
             return;
         }
         Reflect.Raise(tree, "OnActivated", new TreeGridViewItemEventArgs(item));
+        if (again)
+            Reflect.Raise(tree, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Primary, Keys.None, Eto.Drawing.PointF.Empty));
     }
 }

@@ -211,7 +211,7 @@ public abstract partial class Template : ICode, ISerializable
     public virtual bool Equals(ICode other) => other is not null && other.Id == Id;
 
     public bool HasUri() => Uri is not null;
-    public bool HasText() => Text is not null;
+    public bool HasText() => !string.IsNullOrEmpty(Text);
     public bool HasTitle() => !string.IsNullOrEmpty(Title);
 
     public ILanguage GetLanguage()

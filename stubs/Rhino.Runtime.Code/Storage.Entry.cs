@@ -9,7 +9,7 @@ namespace Rhino.Runtime.Code.Storage;
 /// unless given). <see cref="CreateCode"/> loads the script from its storage, or uses the text
 /// when there is no stored file.
 /// </summary>
-public class StorageEntry : Template
+public class StorageEntry : Template, ICode
 {
     private readonly IStorage _storage;
 
@@ -78,6 +78,24 @@ public class StorageEntry : Template
     {
         LanguageSpec = LanguageSpec.Any;
         LanguageSpec = Uri is not null && RhinoCode.Languages.QueryLatest(this) is { } language ? language.Id : LanguageSpec.Any;
+    }
+
+    /// <summary>
+    /// The text carried, else the stored script's text as it is now (null when it can not be read).
+    /// </summary>
+    string ICode.Text => Text ?? LoadText();
+
+    private string LoadText()
+    {
+        try
+        {
+            var storage = _storage ?? (Uri is { IsAbsoluteUri: true } ? RhinoCode.StorageSites.CreateStorage(Uri) : null);
+            return storage is not null && RhinoCode.StorageSites.Exists(storage.Uri) ? storage.Load()?.Data?.GetCharacters() : null;
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or StorageException)
+        {
+            return null;
+        }
     }
 
     public override Code CreateCode()

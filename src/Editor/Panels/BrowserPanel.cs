@@ -125,7 +125,7 @@ namespace RhinoCodeEditor.Editor.Panels
     }
 
     #region RCE Panel Options
-    OptionsScope IOptionsControl.OptionsScope { get; }
+    OptionsScope IOptionsControl.OptionsScope { get; } = OptionsScope.LayoutOptions;
     void IOptionsControl.UpdateOptions(RCE rce)
     {
       TrayBar.Compact = rce.ActiveOptions.CompactBrowser;
@@ -133,7 +133,7 @@ namespace RhinoCodeEditor.Editor.Panels
     #endregion
 
     #region Editor State
-    StateScope IStatedControl.StateScope { get; }
+    StateScope IStatedControl.StateScope { get; } = StateScope.Editor;
     void IStatedControl.UpdateState(RCE rce)
     {
       var state = rce.ActiveState;

@@ -49,7 +49,7 @@ namespace RhinoCodeEditor.Editor.Panels
     }
 
     #region Editor State
-    StateScope IStatedControl.StateScope { get; }
+    StateScope IStatedControl.StateScope { get; } = StateScope.AnyState;
     void IStatedControl.UpdateState(RCE rce)
     {
       var state  = rce.ActiveState;

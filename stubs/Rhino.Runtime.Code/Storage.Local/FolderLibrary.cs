@@ -189,7 +189,7 @@ public class FolderLibrary : IStorageSiteMutableLibrary, IFastLibrary
 
     /// <summary>
     /// Lists one folder: sub-folders (those holding a match when filtered) and the files whose
-    /// names pass the filter. Names starting with a dot are left out.
+    /// paths, relative to the base, pass the filter. Names starting with a dot are left out.
     /// </summary>
     private Listing List(Uri key, ILibraryFilter filter)
     {
@@ -200,25 +200,27 @@ public class FolderLibrary : IStorageSiteMutableLibrary, IFastLibrary
             return listing;
         listing.Paths = System.IO.Directory.EnumerateDirectories(folder)
             .Where(d => !System.IO.Path.GetFileName(d).StartsWith('.'))
-            .Where(d => match.IsAny || HasMatch(d, match))
+            .Where(d => match.IsAny || HasMatch(d, match, Directory))
             .OrderBy(d => d, StringComparer.OrdinalIgnoreCase)
             .Select(d => new LibraryPath(Base.MakeRelativeUri(new Uri(d + "/"))))
             .ToArray();
         listing.Codes = System.IO.Directory.EnumerateFiles(folder)
             .Where(f => !System.IO.Path.GetFileName(f).StartsWith('.'))
-            .Where(f => match.Matches(System.IO.Path.GetFileName(f)))
+            .Where(f => match.Matches(Relative(f, Directory)))
             .OrderBy(f => f, StringComparer.OrdinalIgnoreCase)
             .Select(f => (ICode)new StorageEntry(new FileStorage(f)))
             .ToArray();
         return listing;
     }
 
-    private static bool HasMatch(string folder, LibraryFilter match)
+    private static string Relative(string path, string root) => System.IO.Path.GetRelativePath(root, path).Replace('\\', '/');
+
+    private static bool HasMatch(string folder, LibraryFilter match, string root)
     {
         try
         {
             return System.IO.Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories)
-                .Any(f => match.Matches(System.IO.Path.GetFileName(f)));
+                .Any(f => match.Matches(Relative(f, root)));
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {

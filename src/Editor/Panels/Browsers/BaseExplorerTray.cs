@@ -198,6 +198,8 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
 
       try
       {
+        // The folder is listed again with the tray's filter (the search term), then traversed.
+        (m_library as IFastLibrary)?.Expand(item.Path, filter);
         var shelf = m_library.Traverse(item.Path);
 
         foreach (var path in FilterPaths(shelf.GetPaths()))

@@ -78,7 +78,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
   /// <inheritdoc />
   public override BrowsersTray TrayType => BrowsersTray.Help;
 
-  StateScope IStatedControl.StateScope { get; }
+  StateScope IStatedControl.StateScope { get; } = StateScope.AnyState;
 
   public event HelpTrayTermChangedHandler SearchCriteriaChanged;
 
