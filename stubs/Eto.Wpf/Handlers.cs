@@ -96,7 +96,19 @@ public class WindowHandler : HeadlessHandler
         var task = closed.Task;
         Reflect.Raise(window, "TriggerLoadComplete", EventArgs.Empty);
         Reflect.Raise(window, "OnShown", EventArgs.Empty);
+        RaiseShown(window.Content);
         return task;
+    }
+
+    /// <summary>A window shown shows its visible controls: each gets its Shown event.</summary>
+    static void RaiseShown(Control control)
+    {
+        if (control is null || !control.Visible)
+            return;
+        Reflect.Raise(control, "OnShown", EventArgs.Empty);
+        if (control is Eto.Forms.Container container)
+            foreach (var child in container.Controls.ToList())
+                RaiseShown(child);
     }
 
     /// <summary>A container (not a drawn one) whose width was never set takes the window's width.</summary>

@@ -256,4 +256,31 @@ public class BrowserJobsTests
         HeadlessConsole.Run(editor.ClosePreview);
         Assert.DoesNotContain("y = 2", HeadlessConsole.Screen());
     }
+
+    [Fact]
+    public void H6_CommandPaletteFiltersToTheFormatCommandAndRunsIt()
+    {
+        var script = TestEditor.WriteFile("f.cs", "// #! csharp\nint  f( int x ){return x;}\n");
+        var editor = TestEditor.Open(script);
+
+        Trigger(editor, "editor.openCommandPrompt");
+        var screen = HeadlessConsole.Screen();
+        Assert.Contains("label: Open\n", screen);
+        Assert.DoesNotContain("label: Continue\n", screen);
+
+        HeadlessConsole.Set("Type to search", "format");
+        screen = HeadlessConsole.Screen();
+        Assert.Contains("label: Format\n", screen);
+        Assert.DoesNotContain("label: Open\n", screen);
+
+        // Enter in the search box runs the selected command.
+        HeadlessConsole.Run(() =>
+        {
+            var box = HeadlessConsole.Windows.Last().Children.OfType<Eto.Forms.TextBox>().First();
+            Reflect.Raise(box, "OnKeyDown", new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.Enter, Eto.Forms.KeyEventType.KeyDown));
+        });
+        HeadlessConsole.WaitIdle();
+        Assert.DoesNotContain("Type to search", HeadlessConsole.Screen());
+        Assert.NotEqual("// #! csharp\nint  f( int x ){return x;}\n", editor.ActiveCode.Text.ToString());
+    }
 }
