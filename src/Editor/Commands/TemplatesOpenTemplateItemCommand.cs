@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
 using RhinoCodeEditor.Attributes;
 
@@ -24,7 +25,8 @@ namespace RhinoCodeEditor.Editor.Commands
             {
                 try
                 {
-                    OpenItem(rce, template, new AddOptions { AddToRecent = false });
+                    // The stored file itself, not the copy a stored template creates.
+                    OpenItem(rce, new StorageEntry(template.Uri), new AddOptions { AddToRecent = false });
                 }
                 catch (Exception ex)
                 {

@@ -1,0 +1,157 @@
+using System.Text.RegularExpressions;
+using Eto.Wpf;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Languages;
+using Xunit;
+
+namespace RhinoCodeEditor.Tests;
+
+/// <summary>
+/// The templates and examples trays on folders of scripts, run as the example host runs them.
+/// </summary>
+public class TemplateJobsTests
+{
+    private const string Hello = "print(\"hello template\")\n";
+
+    /// <summary>A folder holding hello.py.</summary>
+    private static string MakeTemplates() => Path.GetDirectoryName(TestEditor.WriteFile("hello.py", Hello))!;
+
+    private static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
+
+    /// <summary>The number of the first screen line that contains <paramref name="text"/>.</summary>
+    private static string Number(string text)
+    {
+        var line = HeadlessConsole.Screen().Split('\n').First(l => l.Contains(text));
+        return Regex.Match(line, @"\[(\d+)\]").Groups[1].Value;
+    }
+
+    /// <summary>The screen once it shows what <paramref name="done"/> looks for (or after 5 s).</summary>
+    private static string WaitFor(Func<string, bool> done)
+    {
+        var screen = HeadlessConsole.Screen();
+        for (var i = 0; i < 50 && !done(screen); i++)
+        {
+            Thread.Sleep(100);
+            HeadlessConsole.WaitIdle();
+            screen = HeadlessConsole.Screen();
+        }
+        return screen;
+    }
+
+    /// <summary>Clicks the tree item (not a code tab) of that name, once the tree lists it.</summary>
+    private static void ClickItem(string name)
+    {
+        var line = WaitFor(s => Regex.IsMatch(s, $@"\] (\* )?  {Regex.Escape(name)}\n")).Split('\n').First(l => Regex.IsMatch(l + "\n", $@"\] (\* )?  {Regex.Escape(name)}\n"));
+        HeadlessConsole.Click(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+    }
+
+    /// <summary>An editor showing the templates tray on the folder.</summary>
+    private static CodeEditor OpenOnTemplates(string dir)
+    {
+        var editor = TestEditor.Open();
+        Trigger(editor, "editor.toggleTemplatesTray");
+        HeadlessConsole.Answer(dir);
+        Trigger(editor, "editor.templatesChangeDir");
+        return editor;
+    }
+
+    [Fact]
+    public void T1_ATemplateOpensAsAnUntitledCopyThatSavesElsewhere()
+    {
+        var dir = MakeTemplates();
+        var editor = OpenOnTemplates(dir);
+
+        HeadlessConsole.Click("hello.py");
+        Trigger(editor, "editor.templatesOpenItem");
+        var copy = editor.ActiveCode;
+        Assert.Equal(Hello, copy.Text.ToString());
+        Assert.False(copy.HasStorage);
+
+        copy.Text.Set("print(\"changed\")\n");
+        var target = Path.Combine(Path.GetDirectoryName(TestEditor.WriteFile("x.txt", ""))!, "mine.py");
+        HeadlessConsole.Answer(target);
+        Trigger(editor, "editor.saveCode");
+        Assert.Equal("print(\"changed\")\n", File.ReadAllText(target));
+        Assert.Equal(Hello, File.ReadAllText(Path.Combine(dir, "hello.py")));
+    }
+
+    [Fact]
+    public void T2_TheTemplatesFolderIsChosenClearedAndTheClearUndone()
+    {
+        var dir = MakeTemplates();
+        var editor = OpenOnTemplates(dir);
+        Assert.Contains("  hello.py", HeadlessConsole.Screen());
+
+        Trigger(editor, "editor.templatesClearDir");
+        Assert.Contains("label: Templates\n", HeadlessConsole.Screen());
+        Assert.DoesNotContain("hello.py", HeadlessConsole.Screen());
+
+        Trigger(editor, "editor.undoLastAction");
+        Assert.Contains("  hello.py", HeadlessConsole.Screen());
+    }
+
+    [Fact]
+    public void T3_TheTemplateFileItselfOpensAndSavesInPlace()
+    {
+        var dir = MakeTemplates();
+        var editor = OpenOnTemplates(dir);
+
+        HeadlessConsole.Click("hello.py");
+        Trigger(editor, "editor.templatesOpenTemplateItem");
+        Assert.Equal(Path.Combine(dir, "hello.py"), editor.ActiveCode.Uri.LocalPath);
+        editor.ActiveCode.Text.Set("print(\"edited\")\n");
+        Trigger(editor, "editor.saveCode");
+        Assert.Equal("print(\"edited\")\n", File.ReadAllText(Path.Combine(dir, "hello.py")));
+    }
+
+    [Fact]
+    public void T4_TemplatesAreAddedRenamedAndRemoved()
+    {
+        var dir = MakeTemplates();
+        var editor = OpenOnTemplates(dir);
+
+        Trigger(editor, "editor.templatesAddItem");
+        HeadlessConsole.Click("Python 3");
+        HeadlessConsole.Set(Number("text box: \"untitled\""), "greet");
+        HeadlessConsole.Click("Ok");
+        Assert.True(File.Exists(Path.Combine(dir, "greet.py")));
+
+        ClickItem("greet.py");
+        Trigger(editor, "editor.templatesRenameItem");
+        HeadlessConsole.Set(Number("text box: \"greet.py\""), "hi.py");
+        HeadlessConsole.Click("Ok");
+        Assert.True(File.Exists(Path.Combine(dir, "hi.py")));
+        Assert.False(File.Exists(Path.Combine(dir, "greet.py")));
+
+        ClickItem("hi.py");
+        HeadlessConsole.Answer("Yes");
+        Trigger(editor, "editor.templatesRemoveItem");
+        Assert.False(File.Exists(Path.Combine(dir, "hi.py")));
+    }
+
+    [Fact]
+    public void T5_T6_TheHostsExamplesAreListedOpenedAddedAndRemoved()
+    {
+        var dir = Path.GetDirectoryName(TestEditor.WriteFile("one.py", "print(\"example one\")\n"))!;
+        var editor = TestEditor.Open();
+        var uri = new Uri(dir + "/");
+        HeadlessConsole.Run(() => editor.ExamplesLibrary = RhinoCode.StorageSites.OfUri(uri).First().QueryFast(uri, LanguageSpec.Any));
+        Trigger(editor, "editor.toggleExamplesTray");
+        WaitFor(s => s.Contains("one.py"));
+
+        HeadlessConsole.Click("one.py");
+        HeadlessConsole.Click("one.py");
+        Assert.Equal("print(\"example one\")\n", editor.ActiveCode.Text.ToString());
+
+        Trigger(editor, "editor.examplesAddItem");
+        HeadlessConsole.Click("Python 3");
+        HeadlessConsole.Set(Number("text box: \"untitled\""), "two");
+        HeadlessConsole.Click("Ok");
+        Assert.True(File.Exists(Path.Combine(dir, "two.py")));
+
+        ClickItem("two.py");
+        HeadlessConsole.Answer("Yes");
+        Trigger(editor, "editor.examplesRemoveItem");
+        Assert.False(File.Exists(Path.Combine(dir, "two.py")));
+    }
+}
