@@ -7,6 +7,9 @@ using Rhino.Runtime.Code;
 using RhinoCodeEditor;
 
 HeadlessConsole.Start();
+// The desktop's URL opener is stood in for by stubs/UrlOpener/xdg-open, which prints the URL.
+Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/UrlOpener"))
+    + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 // The host's runtime has its languages loaded before the editor opens.
 RhinoCode.Start();
 while (RhinoCode.Languages.Any(l => !l.Status.IsComplete))

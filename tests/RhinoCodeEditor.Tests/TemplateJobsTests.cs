@@ -154,4 +154,39 @@ public class TemplateJobsTests
         Trigger(editor, "editor.examplesRemoveItem");
         Assert.False(File.Exists(Path.Combine(dir, "two.py")));
     }
+
+    [Fact]
+    public void H1_HelpLinksGoToTheSystemsUrlOpener()
+    {
+        var log = Path.Combine(TestEditor.Root, "urls-" + Guid.NewGuid().ToString("N") + ".txt");
+        var opener = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/UrlOpener"));
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", opener + Path.PathSeparator + path);
+        Environment.SetEnvironmentVariable("RHINOCODE_URL_LOG", log);
+        try
+        {
+            var editor = TestEditor.Open();
+            Trigger(editor, "editor.openHelpTopics");
+            HeadlessConsole.Run(() => CodeEditor.OpenUrl("https://example.org/page"));
+            for (var i = 0; i < 50 && (!File.Exists(log) || File.ReadAllLines(log).Length < 2); i++)
+                Thread.Sleep(100);
+            Assert.Equal(["https://developer.vendor.example/api/RhinoScriptSyntax/", "https://example.org/page"], File.ReadAllLines(log).Order());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            Environment.SetEnvironmentVariable("RHINOCODE_URL_LOG", null);
+        }
+    }
+
+    [Fact]
+    public void H7_TheLanguageStatusPanelHasARowPerLanguage()
+    {
+        var editor = TestEditor.Open();
+        Trigger(editor, "editor.openLanguageStatusPanel");
+        var screen = HeadlessConsole.Screen();
+        Assert.Contains("dialog: Language Status", screen);
+        var rows = Regex.Matches(screen, @"label: (.+)\n\s*label: Language Successfully Initialized").Select(m => m.Groups[1].Value);
+        Assert.Equal(RhinoCode.Languages.Select(l => l.Id.ToString()).Order(), rows.Order());
+    }
 }
