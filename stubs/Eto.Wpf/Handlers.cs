@@ -101,7 +101,7 @@ public class WindowHandler : HeadlessHandler
     }
 
     /// <summary>A window shown shows its visible controls: each gets its Shown event.</summary>
-    static void RaiseShown(Control control)
+    internal static void RaiseShown(Control control)
     {
         if (control is null || !control.Visible)
             return;

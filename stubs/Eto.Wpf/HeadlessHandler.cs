@@ -55,6 +55,12 @@ public class HeadlessHandler : DispatchProxy
                 Set("SelectedText", Get<string>("Text"), false);
                 return null;
             case "get_TextLength": return Get<string>("Text")?.Length ?? 0;
+            case "set_Content" when args[0] is Control content && Widget is Control panel:
+                // Content put into a window that is shown is shown with it.
+                Set("Content", content);
+                if (panel.ParentWindow is Window window && window.Visible && Platform.OpenWindows.Contains(window))
+                    Forms.WindowHandler.RaiseShown(content);
+                return null;
         }
         if (name.StartsWith("get_") && args.Length == 0)
             return Get(name[4..], method.ReturnType);

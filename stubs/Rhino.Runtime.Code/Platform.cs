@@ -113,13 +113,13 @@ public interface IPlatform
 
 /// <summary>
 /// The stand-in host: ready from the start; gives scripts the core libraries and the runtime as
-/// references; has no help libraries of its own.
+/// references; its help libraries are HostHelpLibraries.
 /// </summary>
 internal sealed class HostPlatform : IPlatform
 {
     public PlatformIdentity Id { get; } = new("host", new Version(1, 0));
     public PlatformStatus Status { get; } = new() { IsReady = true };
-    public IEnumerable<EditorLibrary> EditorLibraries => Array.Empty<EditorLibrary>();
+    public IEnumerable<EditorLibrary> EditorLibraries => HostHelpLibraries.All;
     public PlatformTelemetry Telemetry { get; } = new();
 
     public IEnumerable<PlatformReference> References { get; } = new[]
