@@ -189,4 +189,39 @@ public class TemplateJobsTests
         var rows = Regex.Matches(screen, @"label: (.+)\n\s*label: Language Successfully Initialized").Select(m => m.Groups[1].Value);
         Assert.Equal(RhinoCode.Languages.Select(l => l.Id.ToString()).Order(), rows.Order());
     }
+
+    /// <summary>Clicks the first item of that text and waits for the tray to settle.</summary>
+    private static string ClickAndWait(string text, Func<string, bool> done)
+    {
+        HeadlessConsole.Click(text);
+        return WaitFor(done);
+    }
+
+    [Fact]
+    public void H2_H3_H4_TheHelpTrayBrowsesSearchesAndAddsTheLegacyLibraries()
+    {
+        var editor = TestEditor.Open();
+        Trigger(editor, "editor.toggleHelpTray");
+        var screen = WaitFor(s => s.Contains("> Rhino.Runtime.Code (1.0)"));
+        Assert.DoesNotContain("Rhino (0.9)", screen);
+
+        ClickAndWait("Rhino.Runtime.Code (1.0)", s => s.Contains("> Rhino.Runtime.Code.Display"));
+        ClickAndWait("Rhino.Runtime.Code.Display", s => s.Contains("  UriSet"));
+        screen = ClickAndWait("UriSet", s => s.Contains("tab: UriSet"));
+        Assert.Contains("tab: UriSet", screen);
+
+        HeadlessConsole.Set("Search", "UriSe");
+        screen = WaitFor(s => !s.Contains("Rhino.Runtime.Code.Editing"));
+        Assert.Contains("> Rhino.Runtime.Code.Display", screen);
+        Assert.DoesNotContain("Rhino.Runtime.Code.Editing", screen);
+
+        HeadlessConsole.Set("Search", "(");
+        WaitFor(s => s.Contains("No matches found"));
+        Trigger(editor, "editor.toggleHelpRegex");
+        screen = WaitFor(s => s.Contains("Regular Expression is invalid"));
+        Assert.Contains("label: Regular Expression is invalid for search term", screen);
+
+        Trigger(editor, "editor.toggleLegacyHelpTray");
+        Assert.Contains("Rhino (0.9)", WaitFor(s => s.Contains("Rhino (0.9)")));
+    }
 }
