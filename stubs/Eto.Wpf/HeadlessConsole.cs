@@ -528,7 +528,7 @@ public static class HeadlessConsole
                 parts.Add(value);
         }
         if (parts.Count == 0)
-            parts.Add(item is TreeGridItem t2 ? string.Join(" ", t2.Values ?? []) : item is IConsoleView v ? string.Join(" ", v.ConsoleItems.Select(c => c.Text)) : item?.ToString());
+            parts.Add(item is TreeGridItem t2 ? string.Join(" ", (t2.Values ?? []).Where(v => v is not Eto.Drawing.Image)) : item is IConsoleView v ? string.Join(" ", v.ConsoleItems.Select(c => c.Text)) : item?.ToString());
         return string.Join(" | ", parts);
     }
 

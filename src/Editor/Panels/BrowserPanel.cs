@@ -125,7 +125,7 @@ namespace RhinoCodeEditor.Editor.Panels
     }
 
     #region RCE Panel Options
-    OptionsScope IOptionsControl.OptionsScope { get; }
+    OptionsScope IOptionsControl.OptionsScope { get; } = OptionsScope.LayoutOptions;
     void IOptionsControl.UpdateOptions(RCE rce)
     {
       TrayBar.Compact = rce.ActiveOptions.CompactBrowser;
