@@ -63,11 +63,14 @@ namespace RhinoCodeEditor.Editor
 			if (other is null) return false;
 
 			// Workspaces on the same project are equal whatever their title, options or style.
-			// Otherwise the title is compared ignoring case, then options, state and style.
+			// Otherwise two workspaces of different ids are different ones, or the shared set would
+			// drop a new workspace that looks like one it holds. For one id the title is compared
+			// ignoring case, then options, state and style.
 			if (State.Project is Uri project && other.State.Project is Uri otherProject)
 			{
 				if (project == otherProject) return true;
 			}
+			if (Id != other.Id) return false;
 
 			if (Title is null)
 			{

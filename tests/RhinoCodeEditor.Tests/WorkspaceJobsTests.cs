@@ -30,6 +30,23 @@ public class WorkspaceJobsTests
     static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
 
     [Fact]
+    public void TwoNewEditorsKeepAWorkspaceEachThoughTheyLookAlike()
+    {
+        TestEditor.Open().EndEdit();
+        var (first, second) = (Guid.NewGuid(), Guid.NewGuid());
+
+        HeadlessConsole.Run(() =>
+        {
+            RhinoCodeEditor.Editor.RCE.BorrowWorkspace(first);
+            RhinoCodeEditor.Editor.RCE.BorrowWorkspace(second);
+        });
+
+        var editors = RhinoCodeEditor.Editor.RCE.GetWorkspaces().Select(w => w.LastEditor.Id).ToList();
+        Assert.Contains(first, editors);
+        Assert.Contains(second, editors);
+    }
+
+    [Fact]
     public void ClosingAndStartingAgainRestoresTheWorkspace()
     {
         var id = Guid.NewGuid();
