@@ -224,4 +224,23 @@ public class TemplateJobsTests
         Trigger(editor, "editor.toggleLegacyHelpTray");
         Assert.Contains("Rhino (0.9)", WaitFor(s => s.Contains("Rhino (0.9)")));
     }
+
+    [Fact]
+    public void H5_SelectingAHelpEntryShowsItsCardInTheConsoleAndTheToggleHidesIt()
+    {
+        var editor = TestEditor.Open(TestEditor.WriteFile("card.py", "print(1)\n"));
+        Trigger(editor, "editor.toggleHelpTray");
+        WaitFor(s => s.Contains("> Rhino.Runtime.Code (1.0)"));
+        ClickAndWait("Rhino.Runtime.Code (1.0)", s => s.Contains("> Rhino.Runtime.Code.Display"));
+        ClickAndWait("Rhino.Runtime.Code.Display", s => s.Contains("  UriSet"));
+        var screen = ClickAndWait("UriSet", s => s.Contains("| class Rhino.Runtime.Code.Display.UriSet"));
+        Assert.Contains("tab: Help *", screen);
+        Assert.Contains("| UriSet\n    | class Rhino.Runtime.Code.Display.UriSet", screen);
+        var rce = (RhinoCodeEditor.Editor.RCE)typeof(CodeEditor).GetField("_rce", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(editor)!;
+        Assert.Equal("Help (Rhino.Runtime.Code)", rce.Console.HelpCard.Title);
+
+        Trigger(editor, "editor.toggleHelpCardTray");
+        Trigger(editor, "editor.toggleHelpCardTray");
+        Assert.DoesNotContain("| class Rhino.Runtime.Code.Display.UriSet", HeadlessConsole.Screen());
+    }
 }
