@@ -26,6 +26,7 @@ internal sealed class PythonLanguage : ScriptLanguage
     private readonly PythonRuntime _runtime;
     private ScriptEngine _engine;
     private string[] _basePaths = Array.Empty<string>();
+    private readonly Dictionary<string, EditorLibrary> _libraries = new();
 
     private PythonLanguage(LanguageIdentity id, string folder)
         : base(id,
@@ -55,6 +56,51 @@ internal sealed class PythonLanguage : ScriptLanguage
         {
             _engine = engine;
             _basePaths = engine.GetSearchPaths().ToArray();
+        }
+    }
+
+    /// <summary>
+    /// The help library of a module the engine holds: its builtins (name null) or the module of
+    /// that name if the engine can import it (else null). One entry a public name of the module,
+    /// its __doc__ the description; each card's page is an HTML file under the root's help folder.
+    /// </summary>
+    protected override EditorLibrary GetLibrary(string name)
+    {
+        lock (_runLock)
+        {
+            if (_engine is not { } engine)
+                return null;
+            var module = name ?? "builtins";
+            if (_libraries.TryGetValue(module, out var built))
+                return built;
+            ScriptScope scope;
+            try
+            {
+                scope = name is null ? IronPython.Hosting.Python.GetBuiltinModule(engine) : IronPython.Hosting.Python.ImportModule(engine, name);
+            }
+            catch (ImportException)
+            {
+                return _libraries[module] = null;
+            }
+            var folder = Path.Combine(RhinoCode.Directory, "help", Id.Name, module);
+            Directory.CreateDirectory(folder);
+            var library = new EditorLibrary(name ?? Id.Name, new Uri(folder + Path.DirectorySeparatorChar), Id.Spec) { Version = Id.Version };
+            var ops = engine.Operations;
+            string Doc(object value) => ops.TryGetMember(value, "__doc__", out object doc) && doc is string { Length: > 0 } text ? text.Trim() : null;
+            var moduleDescription = (scope.TryGetVariable("__doc__", out object moduleDoc) && moduleDoc is string { Length: > 0 } text ? text.Trim() : null) ?? $"module {module}";
+            var names = scope.GetVariableNames().Where(n => !n.StartsWith('_')).Order(StringComparer.Ordinal).ToArray();
+            var path = new EditorLibraryPath(new Uri(module + "/", UriKind.Relative), module,
+                new EditorLibraryCard(module, moduleDescription, Platform.HostHelpLibraries.Page(folder, module, moduleDescription, names)));
+            foreach (var n in names)
+            {
+                object value = scope.GetVariable(n);
+                var kind = value is null ? "NoneType" : ops.GetMember<string>(ops.GetMember(value, "__class__"), "__name__");
+                var description = Doc(value) ?? $"{kind} {n}";
+                var members = value is IronPython.Runtime.Types.PythonType ? ops.GetMemberNames(value).Where(m => !m.StartsWith('_')).Order(StringComparer.Ordinal) : Enumerable.Empty<string>();
+                path.Add(new EditorLibraryEntry(library, new EditorLibraryCard(n, description, Platform.HostHelpLibraries.Page(folder, n, description, members)), default));
+            }
+            library.Root.Add(path);
+            return _libraries[module] = library;
         }
     }
 

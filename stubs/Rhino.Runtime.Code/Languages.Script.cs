@@ -21,7 +21,7 @@ internal abstract class ScriptLanguage : ILanguage
         Id = id;
         Status = new LanguageStatus(this);
         Capabilities = capabilities;
-        Support = new LanguageSupport(capabilities, FormatText);
+        Support = new LanguageSupport(capabilities, FormatText, GetLibrary);
         CommentMark = commentMark;
         Environs = environs;
         StorageFilters = filters;
@@ -31,6 +31,11 @@ internal abstract class ScriptLanguage : ILanguage
     /// The language's formatter; a language without one has no CanFormat.
     /// </summary>
     protected virtual string FormatText(string text, FormatOptions options) => text;
+
+    /// <summary>
+    /// The language's help library (name null) or a named one; a language without any has null.
+    /// </summary>
+    protected virtual Editing.EditorLibrary GetLibrary(string name) => null;
 
     public LanguageIdentity Id { get; }
     public LanguageStatus Status { get; }

@@ -265,11 +265,13 @@ public class LanguageCapabilities
 public class LanguageSupport
 {
     private readonly Func<string, FormatOptions, string> _formatter;
+    private readonly Func<string, EditorLibrary> _library;
 
-    public LanguageSupport(LanguageCapabilities capabilities, Func<string, FormatOptions, string> formatter = null)
+    public LanguageSupport(LanguageCapabilities capabilities, Func<string, FormatOptions, string> formatter = null, Func<string, EditorLibrary> library = null)
     {
         Capabilities = capabilities;
         _formatter = formatter;
+        _library = library;
     }
 
     public LanguageCapabilities Capabilities { get; }
@@ -283,14 +285,14 @@ public class LanguageSupport
             : throw new LanguageFeatureNotSupportedException("Language does not support formatting");
 
     /// <summary>
-    /// The language's help library; the stand-in has none (null).
+    /// The language's help library (null when the language has none).
     /// </summary>
-    public EditorLibrary GetLibrary() => null;
+    public EditorLibrary GetLibrary() => _library?.Invoke(null);
 
     /// <summary>
-    /// A named help library of the language; the stand-in has none (null).
+    /// A named help library of the language (null when the language has none of that name).
     /// </summary>
-    public EditorLibrary GetLibrary(string name) => null;
+    public EditorLibrary GetLibrary(string name) => _library?.Invoke(name);
 }
 
 /// <summary>

@@ -52,7 +52,7 @@ internal static class HostHelpLibraries
         type.IsInterface ? "interface" : type.IsEnum ? "enum" : type.IsValueType ? "struct" : typeof(Delegate).IsAssignableFrom(type) ? "delegate" : "class";
 
     /// <summary>Writes the help page of one card; both appearances show the same page.</summary>
-    private static UriSet Page(string folder, string name, string description, IEnumerable<string> items)
+    internal static UriSet Page(string folder, string name, string description, IEnumerable<string> items)
     {
         var file = Path.Combine(folder, name.Replace('`', '_') + ".html");
         var list = string.Concat(items.Select(i => $"<li>{WebUtility.HtmlEncode(i)}</li>"));

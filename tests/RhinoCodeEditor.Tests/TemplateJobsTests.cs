@@ -202,8 +202,10 @@ public class TemplateJobsTests
     {
         var editor = TestEditor.Open();
         Trigger(editor, "editor.toggleHelpTray");
-        var screen = WaitFor(s => s.Contains("> Rhino.Runtime.Code (1.0)"));
+        var screen = WaitFor(s => s.Contains("> Rhino.Runtime.Code (1.0)") && s.Contains("> IronPython (2.7)"));
         Assert.DoesNotContain("Rhino (0.9)", screen);
+        ClickAndWait("IronPython (2.7)", s => s.Contains("> builtins"));
+        Assert.Contains("  print\n", ClickAndWait("builtins", s => s.Contains("  print\n")));
 
         ClickAndWait("Rhino.Runtime.Code (1.0)", s => s.Contains("> Rhino.Runtime.Code.Display"));
         ClickAndWait("Rhino.Runtime.Code.Display", s => s.Contains("  UriSet"));
@@ -216,7 +218,7 @@ public class TemplateJobsTests
         Assert.DoesNotContain("Rhino.Runtime.Code.Editing", screen);
 
         HeadlessConsole.Set("Search", "(");
-        WaitFor(s => s.Contains("No matches found"));
+        WaitFor(s => s.Contains("No matches found") && !s.Contains("> Rhino.Runtime.Code.Display"));
         Trigger(editor, "editor.toggleHelpRegex");
         screen = WaitFor(s => s.Contains("Regular Expression is invalid"));
         Assert.Contains("label: Regular Expression is invalid for search term", screen);
