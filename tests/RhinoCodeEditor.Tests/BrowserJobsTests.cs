@@ -2,6 +2,7 @@ using System.Text.RegularExpressions;
 using Eto.Wpf;
 using Rhino.Runtime.Code;
 using Xunit;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 
@@ -23,42 +24,12 @@ public class BrowserJobsTests
         return dir;
     }
 
-    /// <summary>As TestEditor.Open, with launch options of the test's own.</summary>
-    private static CodeEditor Open(CodeEditorLaunchOptions options, params string[] files)
-    {
-        TestEditor.Open();
-        var editor = HeadlessConsole.Run(() =>
-        {
-            foreach (var window in HeadlessConsole.Windows.ToList())
-                window.Close();
-            var opened = CodeEditor.Open(null, options);
-            foreach (var file in files)
-                opened.AddCode(new Uri(file));
-            return opened;
-        });
-        HeadlessConsole.WaitIdle();
-        return editor;
-    }
-
     /// <summary>The screen once the editor's delayed work (search boxes, previews) is done.</summary>
     private static string ScreenAfterDelay(int ms = 900)
     {
         Thread.Sleep(ms);
         HeadlessConsole.WaitIdle();
         return HeadlessConsole.Screen();
-    }
-
-    /// <summary>The screen once it shows what <paramref name="done"/> looks for (or after 5 s).</summary>
-    private static string WaitFor(Func<string, bool> done)
-    {
-        var screen = HeadlessConsole.Screen();
-        for (var i = 0; i < 50 && !done(screen); i++)
-        {
-            Thread.Sleep(100);
-            HeadlessConsole.WaitIdle();
-            screen = HeadlessConsole.Screen();
-        }
-        return screen;
     }
 
     /// <summary>Clicks a folder of the tree and waits for it to be listed.</summary>
@@ -104,16 +75,6 @@ public class BrowserJobsTests
     /// <summary>The text of the browser's tray title (the label under the tab strip).</summary>
     private static string Tray(string screen) =>
         screen.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l is "label: Explorer" or "label: Search" or "label: Templates" or "label: Examples" or "label: Help") ?? "hidden";
-
-    /// <summary>Triggers the command as the host does; returns when it is done or waits in a dialog.</summary>
-    private static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
-
-    /// <summary>The number of the first screen line that contains <paramref name="text"/>.</summary>
-    private static string Number(string text)
-    {
-        var line = HeadlessConsole.Screen().Split('\n').First(l => l.Contains(text));
-        return Regex.Match(line, @"\[(\d+)\]").Groups[1].Value;
-    }
 
     [Fact]
     public void B1_TrayTogglesShowTheirTrayAndTheShownOneHidesThePanel()

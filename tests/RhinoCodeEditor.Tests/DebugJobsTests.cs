@@ -5,6 +5,7 @@ using Rhino.Runtime.Code.Execution.Debugging;
 using RhinoCodeEditor.Editor;
 using Xunit;
 using static RhinoCodeEditor.Tests.RunJobsTests;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 

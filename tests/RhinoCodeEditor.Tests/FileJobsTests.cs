@@ -2,6 +2,7 @@ using System.Text.RegularExpressions;
 using Eto.Wpf;
 using Rhino.Runtime.Code;
 using Xunit;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 
@@ -11,20 +12,6 @@ namespace RhinoCodeEditor.Tests;
 /// </summary>
 public class FileJobsTests
 {
-    // Commands run as a block, so a command that opens a modal dialog returns here.
-    static void Trigger(CodeEditor editor, string id)
-    {
-        HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
-        HeadlessConsole.WaitIdle();
-    }
-
-    /// <summary>The number of the first screen line holding <paramref name="text"/>.</summary>
-    static string Number(string text)
-    {
-        var line = HeadlessConsole.Screen().Split('\n').First(l => l.Contains(text));
-        return Regex.Match(line, @"\[(\d+)\]").Groups[1].Value;
-    }
-
     /// <summary>Waits (the UI loop running) until the condition holds, for what the file watcher reports.</summary>
     static void Eventually(Func<bool> condition)
     {

@@ -4,6 +4,7 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Languages;
 using Xunit;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 
@@ -54,9 +55,6 @@ public class PackageJobsTests
     }
 
     static IEnviron Python3Environ => RhinoCode.Languages.QueryLatest(LanguageSpec.Python3).Environs.OfIdentity("default");
-
-    /// <summary>Triggers the command; returns when the UI is idle, or idle in a dialog it opened.</summary>
-    static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
 
     /// <summary>The number the screen gives the first item of the kind (e.g. "text box").</summary>
     static string Number(string kind) => Regex.Match(HeadlessConsole.Screen(), $@"\[(\d+)\] {Regex.Escape(kind)}").Groups[1].Value;

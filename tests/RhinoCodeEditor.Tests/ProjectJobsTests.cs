@@ -9,6 +9,7 @@ using RhinoCodeEditor.Editor;
 using RhinoCodeEditor.Editor.Commands;
 using RhinoCodeEditor.Extensions;
 using Xunit;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 
@@ -23,9 +24,6 @@ public class ProjectJobsTests : IDisposable
         foreach (var window in HeadlessConsole.Windows.ToList())
             window.Close();
     });
-
-    /// <summary>Triggers the command as the host's command line does (dialogs it opens stay open).</summary>
-    private static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
 
     /// <summary>A new empty folder of the root.</summary>
     private static string NewFolder() => Directory.CreateDirectory(Path.Combine(TestEditor.Root, Guid.NewGuid().ToString("N"))).FullName;

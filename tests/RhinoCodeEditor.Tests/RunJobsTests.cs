@@ -10,6 +10,7 @@ using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.Editor;
 using RhinoCodeEditor.Controls;
 using Xunit;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 
@@ -255,27 +256,6 @@ public class RunJobsTests
             Runs++;
             return Task.CompletedTask;
         }
-    }
-
-    private static CodeEditor Open(CodeEditorLaunchOptions options, params string[] files)
-    {
-        var editor = TestEditor.Open();
-        var opened = HeadlessConsole.Run(() =>
-        {
-            editor.EndEdit();
-            var opened = CodeEditor.Open(null, options);
-            foreach (var file in files)
-                opened.AddCode(new Uri(file));
-            return opened;
-        });
-        HeadlessConsole.WaitIdle();
-        return opened;
-    }
-
-    internal static void Trigger(CodeEditor editor, string id)
-    {
-        HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
-        HeadlessConsole.WaitIdle();
     }
 
     internal static RCE Rce(CodeEditor editor) =>

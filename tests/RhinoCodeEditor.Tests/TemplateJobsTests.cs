@@ -3,6 +3,7 @@ using Eto.Wpf;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Languages;
 using Xunit;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 
@@ -15,28 +16,6 @@ public class TemplateJobsTests
 
     /// <summary>A folder holding hello.py.</summary>
     private static string MakeTemplates() => Path.GetDirectoryName(TestEditor.WriteFile("hello.py", Hello))!;
-
-    private static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
-
-    /// <summary>The number of the first screen line that contains <paramref name="text"/>.</summary>
-    private static string Number(string text)
-    {
-        var line = HeadlessConsole.Screen().Split('\n').First(l => l.Contains(text));
-        return Regex.Match(line, @"\[(\d+)\]").Groups[1].Value;
-    }
-
-    /// <summary>The screen once it shows what <paramref name="done"/> looks for (or after 5 s).</summary>
-    private static string WaitFor(Func<string, bool> done)
-    {
-        var screen = HeadlessConsole.Screen();
-        for (var i = 0; i < 50 && !done(screen); i++)
-        {
-            Thread.Sleep(100);
-            HeadlessConsole.WaitIdle();
-            screen = HeadlessConsole.Screen();
-        }
-        return screen;
-    }
 
     /// <summary>Clicks the tree item (not a code tab) of that name, once the tree lists it.</summary>
     private static void ClickItem(string name)

@@ -2,6 +2,7 @@ using Eto.Drawing;
 using Eto.Wpf;
 using Rhino.Runtime.Code;
 using Xunit;
+using static RhinoCodeEditor.Tests.TestEditor;
 
 namespace RhinoCodeEditor.Tests;
 
@@ -10,25 +11,6 @@ namespace RhinoCodeEditor.Tests;
 /// </summary>
 public class WorkspaceJobsTests
 {
-    /// <summary>Opens an editor of the options as TestEditor.Open does; every other window is closed.</summary>
-    static CodeEditor OpenWith(CodeEditorLaunchOptions options, params string[] files)
-    {
-        TestEditor.Open().EndEdit();
-        var editor = HeadlessConsole.Run(() =>
-        {
-            foreach (var window in HeadlessConsole.Windows.ToList())
-                window.Close();
-            var opened = CodeEditor.Open(null, options);
-            foreach (var file in files)
-                opened.AddCode(new Uri(file));
-            return opened;
-        });
-        HeadlessConsole.WaitIdle();
-        return editor;
-    }
-
-    static void Trigger(CodeEditor editor, string id) => HeadlessConsole.Run(() => { editor.TriggerCommand(id); });
-
     [Fact]
     public void TwoNewEditorsKeepAWorkspaceEachThoughTheyLookAlike()
     {
@@ -53,7 +35,7 @@ public class WorkspaceJobsTests
         var a = TestEditor.WriteFile("a.py", "print('a')\n");
         var b = TestEditor.WriteFile("b.py", "print('b')\n");
         var folder = Path.GetDirectoryName(TestEditor.WriteFile("in_folder.py", ""));
-        var editor = OpenWith(new CodeEditorLaunchOptions { Id = id }, a, b);
+        var editor = Open(new CodeEditorLaunchOptions { Id = id }, a, b);
         HeadlessConsole.Run(() => editor.AddCode(RhinoCode.CreateCode("print('unsaved')\n")));
         HeadlessConsole.Run(() => editor.AddCode(editor.Codes.First()));
         HeadlessConsole.Answer(folder);
@@ -62,7 +44,7 @@ public class WorkspaceJobsTests
         HeadlessConsole.Run(() => editor.Bounds = new Rectangle(40, 50, 900, 700));
         HeadlessConsole.Run(editor.EndEdit);
 
-        editor = OpenWith(new CodeEditorLaunchOptions { Id = id });
+        editor = Open(new CodeEditorLaunchOptions { Id = id });
 
         var screen = HeadlessConsole.Screen();
         Assert.Equal(["a.py", "b.py", "untitled"], HeadlessConsole.Run(() => editor.Codes.Select(c => c.Title).ToArray()));
@@ -75,7 +57,7 @@ public class WorkspaceJobsTests
         Assert.Equal(new Rectangle(40, 50, 900, 700), HeadlessConsole.Run(() => editor.Bounds));
 
         // An embedded editor of the same id starts empty.
-        editor = OpenWith(new CodeEditorLaunchOptions { Id = id, Embedded = true });
+        editor = Open(new CodeEditorLaunchOptions { Id = id, Embedded = true });
         Assert.Empty(HeadlessConsole.Run(() => editor.Codes.ToArray()));
     }
 
@@ -168,7 +150,7 @@ public class WorkspaceJobsTests
     [Fact]
     public void AnEmbeddedEditorsLayoutTogglesChangeWhatShows()
     {
-        var editor = OpenWith(new CodeEditorLaunchOptions { Id = Guid.NewGuid(), Embedded = true }, TestEditor.WriteFile("e.py", "x = 1\n"));
+        var editor = Open(new CodeEditorLaunchOptions { Id = Guid.NewGuid(), Embedded = true }, TestEditor.WriteFile("e.py", "x = 1\n"));
         string[] toggles = ["editor.toggleDashboard", "editor.toggleCompactDashboard", "editor.toggleCompactScriptTabs", "editor.toggleCompactBrowser", "editor.toggleCompactConsole"];
         try
         {
@@ -322,7 +304,7 @@ public class WorkspaceJobsTests
     [Fact]
     public void AHostPanelShowsInTheDashboardAndFollowsCompactMode()
     {
-        var editor = OpenWith(new CodeEditorLaunchOptions { Id = Guid.NewGuid(), Embedded = true });
+        var editor = Open(new CodeEditorLaunchOptions { Id = Guid.NewGuid(), Embedded = true });
         var dashboard = new HostDashboard();
         HeadlessConsole.Run(() => editor.Dashboard = dashboard);
 
