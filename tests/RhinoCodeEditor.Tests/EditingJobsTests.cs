@@ -58,9 +58,9 @@ public class EditingJobsTests
         Assert.Equal("one\none\n", editor.ActiveCode.Text.ToString());
         Assert.Equal("two\n", HeadlessConsole.Run(() => new Clipboard().Text));
 
-        // Select All has an empty body: the selection stays as it was.
         Trigger(editor, "editor.selectAll");
-        Assert.False(ed.HasSelection);
+        Trigger(editor, "editor.copySelected");
+        Assert.Equal("one\none\n", HeadlessConsole.Run(() => new Clipboard().Text));
     }
 
     [Fact]

@@ -189,6 +189,12 @@ public class RunJobsTests
         Assert.Contains("invalid syntax (PY16) 2:1", screen);
         HeadlessConsole.Click("invalid syntax (PY16) 2:1");
         Assert.Contains("caret 2:1", HeadlessConsole.Screen());
+
+        Assert.Contains("<- error", screen);
+        Trigger(editor, "editor.toggleDiagnostics");
+        Assert.DoesNotContain("<- error", HeadlessConsole.Screen());
+        Trigger(editor, "editor.toggleDiagnostics");
+        Assert.Contains("<- error", HeadlessConsole.Screen());
     }
 
     [Fact]

@@ -7,8 +7,7 @@ using System.Threading.Tasks;
 namespace RhinoCodeEditor.Editor.Commands
 {
     /// <summary>
-    /// Select All has no action of its own here; ExecuteWith completes immediately, so this command
-    /// only drives the enabled state.
+    /// Selects the whole text of the active script's editor.
     /// </summary>
     [CommandId("editor.selectAll", Keys.A, true, false)]
     sealed class SelectAllCommand : WithCodeCommand
@@ -21,8 +20,11 @@ namespace RhinoCodeEditor.Editor.Commands
 
         #region Overrides
 
-        public override Task ExecuteWith(RCE rce) =>
-            Task.CompletedTask;
+        public override Task ExecuteWith(RCE rce)
+        {
+            rce.Codes.Editors.SelectAll();
+            return Task.CompletedTask;
+        }
 
         public override void UpdateState(RCE rce)
         {

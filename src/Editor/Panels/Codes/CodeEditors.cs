@@ -947,6 +947,11 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
             ActiveEditContext?.GetWidget<Ed.Eto.Ed>()?.Paste();
         }
 
+        public void SelectAll()
+        {
+            ActiveEditContext?.GetWidget<Ed.Eto.Ed>()?.SelectAll();
+        }
+
         #endregion ICodeEditor
 
         protected override void Dispose(bool disposing)

@@ -90,6 +90,7 @@ internal sealed class MonacoEditContext : ICodeEditContext, IEditContextPreview
         _editor.NestedCompletion = options?.CompleteOptions?.Nested ?? true;
         _editor.SnippetCompletion = options?.CompleteOptions?.Snippets ?? true;
         _editor.Diagnostics = options?.Diagnostics ?? true;
+        Diagnose();
         _editor.Invalidate();
     }
 
@@ -106,11 +107,11 @@ internal sealed class MonacoEditContext : ICodeEditContext, IEditContextPreview
     }
 
     /// <summary>
-    /// Marks the line of the code's first error.
+    /// Marks the line of the code's first error, unless diagnostics are off.
     /// </summary>
     public void Diagnose()
     {
-        var error = Code.Diagnostics.FirstOrDefault(d => d.Severity == DiagnosticSeverity.Error && d.HasReference);
+        var error = _options?.Diagnostics == false ? null : Code.Diagnostics.FirstOrDefault(d => d.Severity == DiagnosticSeverity.Error && d.HasReference);
         if (error is not null)
             _editor.MarkLine(error.Reference.Position.Line, true, error.Message);
         else if (_editor.MarkedLineIsError)
