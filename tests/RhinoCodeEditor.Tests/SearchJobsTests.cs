@@ -36,6 +36,13 @@ public class SearchJobsTests
         Assert.Equal((2, 10), ActiveEd().Caret);
         Assert.Equal("foo", ActiveEd().SelectedText);
 
+        // After Go To Line moved the caret, a result still selects its match.
+        Trigger(editor, "editor.gotoCodeLine");
+        HeadlessConsole.Set("Type to search", "1\n");
+        HeadlessConsole.Click("1:1 foo");
+        Assert.Equal("foo", ActiveEd().SelectedText);
+        Assert.Equal((1, 4), ActiveEd().Caret);
+
         HeadlessConsole.Set("Replace", "bar");
         Trigger(editor, "editor.replaceNext");
         Assert.Single(code.Text.ToString().Split("bar")[1..]);
@@ -44,11 +51,15 @@ public class SearchJobsTests
         Trigger(editor, "editor.replaceAll");
         Assert.Equal("bar = 1\nprint(bar)\n", code.Text.ToString());
         Assert.Equal("x = 'bar'\n", editor.Codes.Single(c => c.Uri.LocalPath == b).Text.ToString());
+        var results = TestEditor.WaitFor(s => !s.Contains("1:6 foo") && !s.Contains("1:1 foo") && !s.Contains("2:7 foo"));
+        Assert.DoesNotContain("1:6 foo", results);
+        Assert.DoesNotContain("1:1 foo", results);
+        Assert.DoesNotContain("2:7 foo", results);
 
         // Undo is per script: it restores the active script's text before Replace All.
         Trigger(editor, "editor.undoLastCodeAction");
-        Assert.Equal("foo = 1\nprint(bar)\n", code.Text.ToString());
-        Assert.Contains("| print(bar)", HeadlessConsole.Screen());
+        Assert.Equal("bar = 1\nprint(foo)\n", code.Text.ToString());
+        Assert.Contains("| print(foo)", HeadlessConsole.Screen());
     }
 
     [Fact]

@@ -183,7 +183,9 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
   {
     if (FastRefreshNext)
     {
-      Refresh(rce, id);
+      // A replace may have edited several scripts in one batched change that names only the
+      // last one, so the whole tray is searched again.
+      Refresh(rce);
       FastRefreshNext = false;
     }
     else

@@ -28,6 +28,7 @@ internal sealed class MonacoEditContext : ICodeEditContext, IEditContextPreview
     private readonly Ed.Eto.Ed _editor;
     private readonly HashSet<int> _foldedLines = new();
     private EditorOptions _options;
+    private TextSearchCriteria _findCriteria;
     private bool _syncing;
 
     public MonacoEditContext(EditorIdentity identity, Code code, EditorOptions options, EditorTheme theme)
@@ -123,6 +124,7 @@ internal sealed class MonacoEditContext : ICodeEditContext, IEditContextPreview
     /// </summary>
     public Task Find(TextSearchCriteria criteria)
     {
+        _findCriteria = criteria;
         var matches = Code.Text.Search(criteria).ToArray();
         var caret = GetCaret();
         var match = matches.FirstOrDefault(m => m.Position > caret) ?? matches.FirstOrDefault();
@@ -139,11 +141,11 @@ internal sealed class MonacoEditContext : ICodeEditContext, IEditContextPreview
     }
 
     /// <summary>
-    /// Goes to a match of the find box and selects the searched text there.
+    /// Goes to a match of the criteria last given to Find and selects the searched text there.
     /// </summary>
     public Task GotoFind(TextPosition position)
     {
-        var match = Code.Text.Search(new TextSearchCriteria(GetSelectedText(), true)).FirstOrDefault(m => m.Position == position);
+        var match = Code.Text.Search(_findCriteria ?? new TextSearchCriteria(GetSelectedText(), true)).FirstOrDefault(m => m.Position == position);
         if (match is not null)
             SelectMatch(match.Position, match.Text);
         else
