@@ -23,6 +23,7 @@ public class DebugJobsTests
         var editor = TestEditor.Open(TestEditor.WriteFile("dbg.py", Script));
         HeadlessConsole.Click("5 | y = twice(x)");
         Assert.Contains("5 | y = twice(x)   (breakpoint)", HeadlessConsole.Screen());
+        Assert.Contains("button: Debug active script", HeadlessConsole.Screen());
 
         Trigger(editor, "editor.debugCode");
 
@@ -34,7 +35,10 @@ public class DebugJobsTests
 
         Trigger(editor, "editor.toggleBreakpointsTray");
         Assert.Contains("dbg.py:5", HeadlessConsole.Screen());
-        Trigger(editor, "editor.continue");
+        // The dashboard's run button is the Continue button while paused.
+        var paused = TestEditor.WaitFor(s => s.Contains("button: Continue debugging"));
+        Assert.True(paused.Contains("button: Continue debugging") && !paused.Contains("Debug active script"), paused);
+        HeadlessConsole.Click("Continue debugging");
         WaitFor(() => !editor.IsExecuting);
     }
 

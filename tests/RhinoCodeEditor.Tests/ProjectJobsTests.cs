@@ -334,6 +334,7 @@ public class ProjectJobsTests : IDisposable
         var publish = NewFolder();
         Environment.SetEnvironmentVariable(LocalProjectServer.PublishVariable, publish);
         var (editor, file, _) = ToolsWithScript("a.py", "print('a')\n");
+        Assert.Contains("button: Publish active project", HeadlessConsole.Screen());
 
         Trigger(editor, "editor.projectPublish");
         var screen = WaitFor(@"\* Zip Package\n(.*\n)*.*button: Build Package\n");

@@ -157,13 +157,13 @@ public class WorkspaceJobsTests
             // Embedded editors start compact: one script shows no tab strip, the browser and
             // console selectors sit in the status bar.
             var screen = HeadlessConsole.Screen();
-            Assert.Contains("button: Run active script", screen);
+            Assert.Contains("button: Debug active script", screen);
             Assert.DoesNotContain("tab: e.py", screen);
             Assert.Contains("button: Toggle search panel", screen);
             Assert.Contains("button: Toggle terminal tray", screen);
 
             Trigger(editor, "editor.toggleDashboard");
-            Assert.DoesNotContain("button: Run active script", HeadlessConsole.Screen());
+            Assert.DoesNotContain("button: Debug active script", HeadlessConsole.Screen());
             Trigger(editor, "editor.toggleCompactDashboard");
             Trigger(editor, "editor.toggleCompactScriptTabs");
             Assert.Contains("tab: e.py", HeadlessConsole.Screen());
@@ -178,7 +178,7 @@ public class WorkspaceJobsTests
             foreach (var id in toggles)
                 Trigger(editor, id);
         }
-        Assert.Contains("button: Run active script", HeadlessConsole.Screen());
+        Assert.Contains("button: Debug active script", HeadlessConsole.Screen());
     }
 
     /// <summary>A host's command: counts its runs and can cancel what it is bound to.</summary>
@@ -207,7 +207,7 @@ public class WorkspaceJobsTests
     [Fact]
     public void TheHostBindsTriggersAndUnbindsCommands()
     {
-        var editor = TestEditor.Open(TestEditor.WriteFile("h.py", "print('run by the built-in')\n"));
+        var editor = TestEditor.Open(TestEditor.WriteFile("h.cs", "Console.WriteLine(\"run by the built-in\");\n"));
         var run = new HostCommand("editor.runCode", "Host Run");
         var extra = new HostCommand("host.extra", "Host Extra");
 

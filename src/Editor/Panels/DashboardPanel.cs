@@ -124,7 +124,8 @@ namespace RhinoCodeEditor.Editor.Panels
     #endregion
 
     #region view
-    StateScope IStatedControl.StateScope { get; }
+    StateScope IStatedControl.StateScope { get; } = StateScope.CurrentStateChange | StateScope.ActiveCodeChange |
+      StateScope.CodeDebuggerChange | StateScope.AnyProjectChange;
 
     void IStatedControl.UpdateState(RCE rce)
       {
