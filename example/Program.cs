@@ -1,6 +1,7 @@
 // The host's part: creates the Eto application on the stand-in platform, starts the runtime, opens the
 // editor with the files named on the command line, then reads standard input one line at a time:
-// ":" lines go to the console stand-in (":enter N TEXT" types TEXT in box N and presses Enter), "quit" closes the editor and ends, any other line is a command id.
+// ":" lines go to the console stand-in (":enter N TEXT" types TEXT in box N and presses Enter, ":rclick N" right-clicks
+// item N, ":drag N M" drags item N onto item M), "quit" closes the editor and ends, any other line is a command id.
 using Eto.Wpf;
 using Example;
 using Rhino.Runtime.Code;
@@ -62,6 +63,13 @@ while (true)
             case ":enter":
                 var at = rest.IndexOf(' ');
                 HeadlessConsole.Set(at < 0 ? rest : rest[..at], (at < 0 ? "" : rest[(at + 1)..]) + "\n");
+                break;
+            case ":rclick":
+                HeadlessConsole.RightClick(rest);
+                break;
+            case ":drag":
+                var onto = rest.IndexOf(' ');
+                HeadlessConsole.Drag(rest[..onto], rest[(onto + 1)..]);
                 break;
             case ":answer":
                 HeadlessConsole.Answer(rest);

@@ -131,7 +131,10 @@ namespace RhinoCodeEditor.Controls {
 
     #region Constructors
 
-    public TabTray() : base(true, false, false, false) {
+    public TabTray() : this(false, false) {
+    }
+
+    protected TabTray(bool closable, bool movable) : base(true, false, closable, movable) {
       SelectedItemIndex = 0;
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the desktop's screen, mouse and keyboard: a text console over the headless WPF
 // platform. It prints the open windows as an indented tree of their visible controls (clickable and
-// editable ones numbered), clicks items, sets field texts and answers message boxes and file dialogs.
+// editable ones numbered), clicks items, sets field texts and answers message boxes and file dialogs;
+// items that say where they lie on their control can be right-clicked and dragged with the mouse.
 using System.Text;
 using Eto.Forms;
 using Eto.Wpf.Forms;
@@ -20,23 +21,26 @@ public interface IConsoleView
 /// <summary>One line of a console view: its text, indented by <see cref="Indent"/> levels.</summary>
 public class ConsoleItem
 {
-    public ConsoleItem(string text, Action click = null, Action<string> setText = null, int indent = 0)
+    public ConsoleItem(string text, Action click = null, Action<string> setText = null, int indent = 0, Eto.Drawing.PointF? mouse = null)
     {
         Text = text;
         Click = click;
         SetText = setText;
         Indent = indent;
+        Mouse = mouse;
     }
 
     public string Text { get; }
     public Action Click { get; }
     public Action<string> SetText { get; }
     public int Indent { get; }
+    /// <summary>Where the item lies on its control, for a right click or a drag of the mouse.</summary>
+    public Eto.Drawing.PointF? Mouse { get; }
 }
 
 public static class HeadlessConsole
 {
-    sealed record Entry(string Label, Action Click, Action<string> SetText, bool Enabled);
+    sealed record Entry(string Label, Action Click, Action<string> SetText, bool Enabled, Control Control = null, Eto.Drawing.PointF? At = null);
 
     static readonly object startLock = new();
     static readonly Queue<string> answers = new();
@@ -172,6 +176,27 @@ public static class HeadlessConsole
         entry.Click();
     });
 
+    /// <summary>Right-clicks the numbered (or named) item: presses and releases the secondary button on it.</summary>
+    public static void RightClick(string numberOrText) => UiLoop.Run(() =>
+    {
+        var entry = Find(numberOrText, e => e.At != null);
+        PressAndRelease(entry.Control, MouseButtons.Alternate, entry.At.Value, entry.At.Value);
+    });
+
+    /// <summary>Drags the numbered (or named) item with the primary button onto another item of its control.</summary>
+    public static void Drag(string numberOrText, string ontoNumberOrText) => UiLoop.Run(() =>
+    {
+        var from = Find(numberOrText, e => e.At != null);
+        var onto = Find(ontoNumberOrText, e => e.At != null && e.Control == from.Control);
+        PressAndRelease(from.Control, MouseButtons.Primary, from.At.Value, onto.At.Value);
+    });
+
+    static void PressAndRelease(Control control, MouseButtons button, Eto.Drawing.PointF down, Eto.Drawing.PointF up)
+    {
+        Reflect.Raise(control, "OnMouseDown", new MouseEventArgs(button, Keys.None, down));
+        Reflect.Raise(control, "OnMouseUp", new MouseEventArgs(button, Keys.None, up));
+    }
+
     /// <summary>Sets the text of the numbered field, as typing it would.</summary>
     public static void Set(int number, string text) => Set(number.ToString(), text);
 
@@ -218,12 +243,12 @@ public static class HeadlessConsole
         /// <summary>Inside a collapsed splitter panel only its tab strips show.</summary>
         public bool Collapsed;
 
-        public void Line(int indent, string text, Action click = null, Action<string> setText = null, string label = null, bool enabled = true)
+        public void Line(int indent, string text, Action click = null, Action<string> setText = null, string label = null, bool enabled = true, Control control = null, Eto.Drawing.PointF? at = null)
         {
             Text.Append(' ', indent * 2);
             if (click != null || setText != null)
             {
-                Entries.Add(new Entry(label ?? text, click, setText, enabled));
+                Entries.Add(new Entry(label ?? text, click, setText, enabled, control, at));
                 Text.Append('[').Append(Entries.Count).Append("] ");
             }
             Text.Append((text ?? "").Replace("\r", "").Replace("\n", "\n" + new string(' ', indent * 2 + 2)));
@@ -263,7 +288,7 @@ public static class HeadlessConsole
     static bool ViewItems(Builder b, IConsoleView view, int indent)
     {
         foreach (var item in view.ConsoleItems ?? [])
-            b.Line(indent + item.Indent, item.Text, item.Click, item.SetText, enabled: (view as Control)?.Enabled ?? true);
+            b.Line(indent + item.Indent, item.Text, item.Click, item.SetText, enabled: (view as Control)?.Enabled ?? true, control: view as Control, at: item.Mouse);
         return view.ConsoleReplacesContent;
     }
 

@@ -199,11 +199,11 @@ public class BrowserJobsTests
 
         HeadlessConsole.Click("a.py");
         var screen = WaitFor(s => s.Contains("print(\"a\")"));
-        Assert.Contains("tab: a.py\n  editor: python (read-only)", screen);
+        Assert.Contains("close: a.py\n  editor: python (read-only)", screen);
         Expand("utils");
         HeadlessConsole.Click("b.py");
         screen = WaitFor(s => s.Contains("x = 1"));
-        Assert.Contains("tab: b.py\n  editor: python (read-only)", screen);
+        Assert.Contains("close: b.py\n  editor: python (read-only)", screen);
         Assert.DoesNotContain("print(\"a\")", screen);
         Assert.Equal(["x.py"], editor.Codes.Select(c => c.Title));
 

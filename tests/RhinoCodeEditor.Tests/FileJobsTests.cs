@@ -207,8 +207,17 @@ public class FileJobsTests
         Assert.Equal("saved\n", File.ReadAllText(b));
         Assert.Equal(["c.py"], editor.Codes.Select(Title));
 
+        Type("closed\n");
         HeadlessConsole.Run(() => editor.AddCode(new Uri(a)));
         HeadlessConsole.Run(() => editor.AddCode(new Uri(b)));
+        // A tab's close button closes its script, active or not, asking to save it when changed.
+        HeadlessConsole.Answer("Cancel");
+        HeadlessConsole.Click("close: c.py");
+        Assert.Equal(3, editor.Codes.Count());
+        HeadlessConsole.Answer("No");
+        HeadlessConsole.Click("close: c.py");
+        Assert.Equal(["a.py", "b.py"], editor.Codes.Select(Title));
+        Assert.Equal("print('c')\n", File.ReadAllText(c));
         Trigger(editor, "editor.closeOtherCodes");
         Assert.Equal(["b.py"], editor.Codes.Select(Title));
 
@@ -218,7 +227,7 @@ public class FileJobsTests
     }
 
     [Fact]
-    public void TabsActivateOnClickAndTheirOrderIsKeptAfterARestart()
+    public void TabsActivateOnClickMoveByDragAndTheirOrderIsKeptAfterARestart()
     {
         var files = new[] { "a.py", "b.py", "c.py" }.Select(n => TestEditor.WriteFile(n, $"# {n}\n")).ToArray();
         var options = new CodeEditorLaunchOptions { Id = Guid.NewGuid() };
@@ -232,6 +241,7 @@ public class FileJobsTests
         });
         HeadlessConsole.WaitIdle();
 
+        HeadlessConsole.Drag("tab: c.py", "tab: a.py");
         HeadlessConsole.Click("tab: b.py");
         Assert.Equal("b.py", Title(editor.ActiveCode));
         Assert.Contains("# b.py", HeadlessConsole.Screen());
@@ -243,8 +253,15 @@ public class FileJobsTests
         });
         HeadlessConsole.WaitIdle();
 
-        Assert.Equal(["a.py", "b.py", "c.py"], editor.Codes.Select(Title));
+        Assert.Equal(["c.py", "a.py", "b.py"], editor.Codes.Select(Title));
         Assert.Equal("b.py", Title(editor.ActiveCode));
+
+        // A right click on a tab opens the script menu, whose items act on that tab's script.
+        HeadlessConsole.RightClick("tab: a.py");
+        Assert.Matches(@"context menu:\n.*Save.*\n.*Revert\n.*Close .*\n(.*\n)*.*Rename\n.*Delete\n", HeadlessConsole.Screen());
+        HeadlessConsole.Click("Close");
+        HeadlessConsole.WaitIdle();
+        Assert.Equal(["c.py", "b.py"], editor.Codes.Select(Title));
     }
 
     [Fact]

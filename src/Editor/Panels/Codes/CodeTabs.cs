@@ -1,15 +1,19 @@
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Storage;
 
+using Eto.Forms;
+
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Editor.Commands;
+using RhinoCodeEditor.Editor.Panels.Codes.Menus;
 
 namespace RhinoCodeEditor.Editor.Panels.Codes
 {
   /// <summary>
   /// One tab per open code, in the editor's order, with the active code selected; an unsaved code
-  /// is marked with a star. Selecting a tab activates its code. A preview shows as an extra tab at
-  /// the end.
+  /// is marked with a star. Selecting a tab activates its code, its close button closes it, dragging
+  /// it reorders the codes and a right click opens the code menu on it. A preview shows as an extra
+  /// tab at the end.
   /// </summary>
   internal sealed class CodeTabs : TabTray, IStatedControl, IOptionsControl
   {
@@ -21,12 +25,14 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
     }
 
     private readonly RCE _rce;
+    private readonly CodeContextMenu _menu;
     private CodeTab _previewTab;
     private bool _updating;
 
-    public CodeTabs(RCE rce)
+    public CodeTabs(RCE rce) : base(true, true)
     {
       _rce = rce;
+      _menu = new CodeContextMenu(rce);
       DockLocation = Rhino.UI.Internal.TabPanels.ControlBarDockLocation.Top;
     }
 
@@ -90,6 +96,36 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
         return;
       if (_rce.ActiveState.ActiveCode?.Code.Id != tab.CodeId)
         _rce.ActiveCommands.Find<CodeActivateCommand>().Execute(new CodeIdArgs(tab.CodeId));
+    }
+
+    protected override void OnItemClosing(Rhino.UI.Internal.TabPanels.Controls.BaseTabControlItem item)
+    {
+      base.OnItemClosing(item);
+      if (ReferenceEquals(item, _previewTab))
+        _rce.ActiveCommands.Find<ClosePreviewCommand>().Execute();
+      else if (item is CodeTab tab)
+        _rce.ActiveCommands.Find<CodeCloseCommand>().Execute(new CodeIdArgs(tab.CodeId));
+    }
+
+    protected override void OnItemMoved(Rhino.UI.Internal.TabPanels.Controls.BaseTabControlItem item, int oldIndex, int newIndex)
+    {
+      base.OnItemMoved(item, oldIndex, newIndex);
+      // The preview is the last tab: a code dropped on it goes last.
+      if (item is CodeTab tab)
+        _rce.ActiveCommands.Find<CodeReorderCommand>().Execute(
+          new CodeReorderCommand.CodeReorderArgs(tab.CodeId, oldIndex, Math.Min(newIndex, _rce.ActiveState.Codes.Count() - 1)));
+    }
+
+    protected override void OnMouseUp(MouseEventArgs e)
+    {
+      base.OnMouseUp(e);
+      // A right click first selects the tab under the cursor, so the menu acts on its code rather
+      // than on the earlier active one.
+      if (e.Buttons.HasFlag(MouseButtons.Alternate) && ItemAt(e.Location) is CodeTab tab && !ReferenceEquals(tab, _previewTab))
+      {
+        SelectedItem = tab;
+        _menu.Show(this);
+      }
     }
   }
 }
