@@ -1,6 +1,6 @@
 // Stand-in for Eto.Wpf's handlers where behaviour matters: application, windows and dialogs, timers,
 // tabs, grids and trees, context menus, clipboard, message boxes, file dialogs, screens, fonts,
-// bitmaps, icons and graphics. Everything else is HeadlessHandler's property store.
+// bitmaps, icons, graphics and web views. Everything else is HeadlessHandler's property store.
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -142,6 +142,34 @@ public class WindowHandler : HeadlessHandler
         Reflect.Raise(Widget, "OnClosed", EventArgs.Empty);
         closed.TrySetResult(true);
         return true;
+    }
+}
+
+/// <summary>Web views: a page set by its URL loads (the loaded events follow); scripts give no value.</summary>
+public class WebViewHandler : HeadlessHandler
+{
+    protected override object Call(MethodInfo method, string name, object[] args)
+    {
+        switch (name)
+        {
+            case "set_Url":
+                var uri = (Uri)args[0];
+                var loading = new WebViewLoadingEventArgs(uri, true);
+                Reflect.Raise(Widget, "OnDocumentLoading", loading);
+                if (loading.Cancel)
+                    return null;
+                Set("Url", uri);
+                // As in a browser, the page loads after the call.
+                UiLoop.Post(() =>
+                {
+                    Reflect.Raise(Widget, "OnNavigated", new WebViewLoadedEventArgs(uri));
+                    Reflect.Raise(Widget, "OnDocumentLoaded", new WebViewLoadedEventArgs(uri));
+                });
+                return null;
+            case "ExecuteScript": return null;
+            case "ExecuteScriptAsync": return Task.FromResult<string>(null);
+        }
+        return base.Call(method, name, args);
     }
 }
 

@@ -21,6 +21,7 @@ public class Platform : Eto.Platform
         (typeof(ListControl.IHandler), typeof(ListControlHandler)),
         (typeof(ContextMenu.IHandler), typeof(ContextMenuHandler)),
         (typeof(Scrollable.IHandler), typeof(ScrollableHandler)),
+        (typeof(WebView.IHandler), typeof(WebViewHandler)),
         (typeof(IDataObject), typeof(DataObjectHandler)),
         (typeof(MessageBox.IHandler), typeof(MessageBoxHandler)),
         (typeof(CommonDialog.IHandler), typeof(CommonDialogHandler)),

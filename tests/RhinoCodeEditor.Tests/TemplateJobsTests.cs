@@ -188,8 +188,9 @@ public class TemplateJobsTests
 
         ClickAndWait("Rhino.Runtime.Code (1.0)", s => s.Contains("> Rhino.Runtime.Code.Display"));
         ClickAndWait("Rhino.Runtime.Code.Display", s => s.Contains("  UriSet"));
-        screen = ClickAndWait("UriSet", s => s.Contains("tab: UriSet"));
+        screen = ClickAndWait("UriSet", s => s.Contains("web view: "));
         Assert.Contains("tab: UriSet", screen);
+        Assert.Contains("web view: " + new Uri(Path.Combine(Root, "help", "Rhino.Runtime.Code", "Rhino.Runtime.Code.Display.UriSet.html")), screen);
 
         HeadlessConsole.Set("Search", "UriSe");
         screen = WaitFor(s => !s.Contains("Rhino.Runtime.Code.Editing"));
