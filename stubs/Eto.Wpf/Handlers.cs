@@ -42,6 +42,9 @@ public class WindowHandler : HeadlessHandler
     bool open, laidOut;
     TaskCompletionSource<bool> closed;
 
+    /// <summary>The window that has the focus: the one last shown or brought up.</summary>
+    static Window focused;
+
     public bool IsOpen => open;
 
     protected override object Call(MethodInfo method, string name, object[] args)
@@ -69,12 +72,29 @@ public class WindowHandler : HeadlessHandler
                         Set("WindowState", WindowState.Normal);
                     Platform.OpenWindows.Remove((Window)Widget);
                     Platform.OpenWindows.Add((Window)Widget);
+                    Activate();
                 }
                 return null;
+            case "get_HasFocus":
+                return focused == Widget;
             case "get_Screen":
                 return Screen.PrimaryScreen;
             case "set_Visible" when open && args[0] is false:
                 Set("Visible", false);
+                Deactivate();
+                return null;
+            // The headless window has no frame: its client area is the whole window.
+            case "get_ClientSize":
+                return Size;
+            case "set_ClientSize":
+                Set("Size", args[0]);
+                return null;
+            case "get_Bounds":
+                return new Rectangle(Get<Point>("Location"), Size);
+            case "set_Bounds":
+                var bounds = (Rectangle)args[0];
+                Set("Location", bounds.Location);
+                Set("Size", bounds.Size);
                 return null;
         }
         return base.Call(method, name, args);
@@ -101,7 +121,32 @@ public class WindowHandler : HeadlessHandler
         Reflect.Raise(window, "TriggerLoadComplete", EventArgs.Empty);
         Reflect.Raise(window, "OnShown", EventArgs.Empty);
         RaiseShown(window.Content);
+        Activate();
         return task;
+    }
+
+    // A window is not visible until it is shown.
+    protected override object DefaultValue(string name, Type type) =>
+        name == "Visible" && type == typeof(bool) ? open : base.DefaultValue(name, type);
+
+    /// <summary>Gives the window the focus: the window that had it loses it.</summary>
+    void Activate()
+    {
+        if (focused == Widget)
+            return;
+        var previous = focused;
+        focused = (Window)Widget;
+        Reflect.Raise(previous, "OnLostFocus", EventArgs.Empty);
+        Reflect.Raise(Widget, "OnGotFocus", EventArgs.Empty);
+    }
+
+    /// <summary>A window hidden or closed loses the focus.</summary>
+    void Deactivate()
+    {
+        if (focused != Widget)
+            return;
+        focused = null;
+        Reflect.Raise(Widget, "OnLostFocus", EventArgs.Empty);
     }
 
     /// <summary>A window shown shows its visible controls: each gets its Shown event.</summary>
@@ -139,6 +184,7 @@ public class WindowHandler : HeadlessHandler
         open = false;
         Platform.OpenWindows.Remove((Window)Widget);
         Set("Visible", false, false);
+        Deactivate();
         Reflect.Raise(Widget, "OnClosed", EventArgs.Empty);
         closed.TrySetResult(true);
         return true;

@@ -254,6 +254,9 @@ public class WorkspaceJobsTests
             editor.Stowed += (s, e) => events.Add("stowed");
             editor.Closed += (s, e) => events.Add("closed");
             editor.Moved += (s, e) => events.Add("moved");
+            editor.Resized += (s, e) => events.Add($"resized {e.Size.Width}x{e.Size.Height}");
+            editor.GotFocus += (s, e) => events.Add("got focus");
+            editor.LostFocus += (s, e) => events.Add("lost focus");
             editor.BeginEdit();
         });
         HeadlessConsole.WaitIdle();
@@ -262,6 +265,7 @@ public class WorkspaceJobsTests
         HeadlessConsole.Run(() => editor.Bounds = new Rectangle(10, 20, 800, 600));
         Assert.Equal(new Rectangle(10, 20, 800, 600), HeadlessConsole.Run(() => editor.Bounds));
         Assert.Contains("moved", events);
+        Assert.Contains("resized 800x600", events);
 
         // Closing a window begun for editing stows it.
         HeadlessConsole.Run(() => HeadlessConsole.Windows.Single(w => w.Title == "Code Editor").Close());
@@ -271,6 +275,8 @@ public class WorkspaceJobsTests
         HeadlessConsole.Run(editor.Show);
         HeadlessConsole.Run(editor.Focus);
         Assert.True(HeadlessConsole.Run(() => editor.IsVisible));
+        // Shown it has the focus, stowed it loses it, shown again it has it back.
+        Assert.Equal(["got focus", "lost focus", "got focus"], events.Where(e => e.EndsWith("focus")));
         HeadlessConsole.Run(editor.Hide);
         Assert.False(HeadlessConsole.Run(() => editor.IsVisible));
         HeadlessConsole.Run(editor.Show);
