@@ -1,6 +1,6 @@
 // Stand-in for Eto.Wpf's handlers where behaviour matters: application, windows and dialogs, timers,
 // tabs, grids and trees, context menus, clipboard, message boxes, file dialogs, screens, fonts,
-// bitmaps, icons and graphics. Everything else is HeadlessHandler's property store.
+// bitmaps, icons, graphics and web views. Everything else is HeadlessHandler's property store.
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -42,6 +42,9 @@ public class WindowHandler : HeadlessHandler
     bool open, laidOut;
     TaskCompletionSource<bool> closed;
 
+    /// <summary>The window that has the focus: the one last shown or brought up.</summary>
+    static Window focused;
+
     public bool IsOpen => open;
 
     protected override object Call(MethodInfo method, string name, object[] args)
@@ -69,12 +72,29 @@ public class WindowHandler : HeadlessHandler
                         Set("WindowState", WindowState.Normal);
                     Platform.OpenWindows.Remove((Window)Widget);
                     Platform.OpenWindows.Add((Window)Widget);
+                    Activate();
                 }
                 return null;
+            case "get_HasFocus":
+                return focused == Widget;
             case "get_Screen":
                 return Screen.PrimaryScreen;
             case "set_Visible" when open && args[0] is false:
                 Set("Visible", false);
+                Deactivate();
+                return null;
+            // The headless window has no frame: its client area is the whole window.
+            case "get_ClientSize":
+                return Size;
+            case "set_ClientSize":
+                Set("Size", args[0]);
+                return null;
+            case "get_Bounds":
+                return new Rectangle(Get<Point>("Location"), Size);
+            case "set_Bounds":
+                var bounds = (Rectangle)args[0];
+                Set("Location", bounds.Location);
+                Set("Size", bounds.Size);
                 return null;
         }
         return base.Call(method, name, args);
@@ -101,7 +121,32 @@ public class WindowHandler : HeadlessHandler
         Reflect.Raise(window, "TriggerLoadComplete", EventArgs.Empty);
         Reflect.Raise(window, "OnShown", EventArgs.Empty);
         RaiseShown(window.Content);
+        Activate();
         return task;
+    }
+
+    // A window is not visible until it is shown.
+    protected override object DefaultValue(string name, Type type) =>
+        name == "Visible" && type == typeof(bool) ? open : base.DefaultValue(name, type);
+
+    /// <summary>Gives the window the focus: the window that had it loses it.</summary>
+    void Activate()
+    {
+        if (focused == Widget)
+            return;
+        var previous = focused;
+        focused = (Window)Widget;
+        Reflect.Raise(previous, "OnLostFocus", EventArgs.Empty);
+        Reflect.Raise(Widget, "OnGotFocus", EventArgs.Empty);
+    }
+
+    /// <summary>A window hidden or closed loses the focus.</summary>
+    void Deactivate()
+    {
+        if (focused != Widget)
+            return;
+        focused = null;
+        Reflect.Raise(Widget, "OnLostFocus", EventArgs.Empty);
     }
 
     /// <summary>A window shown shows its visible controls: each gets its Shown event.</summary>
@@ -139,9 +184,38 @@ public class WindowHandler : HeadlessHandler
         open = false;
         Platform.OpenWindows.Remove((Window)Widget);
         Set("Visible", false, false);
+        Deactivate();
         Reflect.Raise(Widget, "OnClosed", EventArgs.Empty);
         closed.TrySetResult(true);
         return true;
+    }
+}
+
+/// <summary>Web views: a page set by its URL loads (the loaded events follow); scripts give no value.</summary>
+public class WebViewHandler : HeadlessHandler
+{
+    protected override object Call(MethodInfo method, string name, object[] args)
+    {
+        switch (name)
+        {
+            case "set_Url":
+                var uri = (Uri)args[0];
+                var loading = new WebViewLoadingEventArgs(uri, true);
+                Reflect.Raise(Widget, "OnDocumentLoading", loading);
+                if (loading.Cancel)
+                    return null;
+                Set("Url", uri);
+                // As in a browser, the page loads after the call.
+                UiLoop.Post(() =>
+                {
+                    Reflect.Raise(Widget, "OnNavigated", new WebViewLoadedEventArgs(uri));
+                    Reflect.Raise(Widget, "OnDocumentLoaded", new WebViewLoadedEventArgs(uri));
+                });
+                return null;
+            case "ExecuteScript": return null;
+            case "ExecuteScriptAsync": return Task.FromResult<string>(null);
+        }
+        return base.Call(method, name, args);
     }
 }
 
