@@ -546,6 +546,9 @@ namespace RhinoCodeEditor.Editor
     protected override async void OnClosing(CancelEventArgs e)
     {
       ActiveState.TriggerEndDebug();
+      // The stopped run detaches on the UI thread; the session is over before the workspace closes.
+      while (ActiveState.CurrentState == EditorState.DebuggingCode)
+        Application.Instance.RunIteration();
 
       var closeEditorCommand = ActiveCommands.Find<CloseEditorCommand>();
       if (closeEditorCommand.HasBoundCommand)
