@@ -209,6 +209,9 @@ namespace RhinoCodeEditor.Debugger.Views
 
         public override void View(Code code, IDebugControls controls)
         {
+            // Results with no runs (reset) leave no frame to show.
+            if (controls.Results.GetRunCount() == 0)
+                m_currentFrame = m_previousFrame = ExecFrame.Empty;
             Refresh(code, m_currentFrame, m_previousFrame);
         }
 
