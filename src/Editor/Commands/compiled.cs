@@ -42,7 +42,7 @@ internal abstract class ConsoleTrayToggleCommand : BaseCommand, ICommandWithArgs
     // Switching to a different tray never hides the console: it is forced visible so the newly
     // selected tray shows. Only pressing the tray that is already active uses the toggle or
     // requested value.
-    if (rce.ActiveState.ActiveConsole != Tray)
+    if (rce.Console.ActiveTray != Tray)
     {
       if (!rce.ActiveOptions.ShowConsole)
         rce.ActiveOptions.ShowConsole = true;
