@@ -23,7 +23,7 @@ internal sealed class CSharpLanguage : ScriptLanguage
 
     public CSharpLanguage()
         : base(new LanguageIdentity("csharp", "C#", new Version(14, 0)),
-               new LanguageCapabilities { EditorKind = EditorKind.Native, CanExecute = true, CanDebug = true, CanDiagnose = true, CanFormat = true },
+               new LanguageCapabilities { EditorKind = EditorKind.Native, CanExecute = true, CanDiagnose = true, CanFormat = true },
                "//",
                NuGetEnvirons.User,
                new StorageExtensionFilter("C# Scripts", "cs"))
