@@ -221,7 +221,6 @@ public class TemplateJobsTests
         Assert.Equal("Help (Rhino.Runtime.Code)", rce.Console.HelpCard.Title);
 
         Trigger(editor, "editor.toggleHelpCardTray");
-        Trigger(editor, "editor.toggleHelpCardTray");
         Assert.DoesNotContain("| class Rhino.Runtime.Code.Display.UriSet", HeadlessConsole.Screen());
     }
 }
