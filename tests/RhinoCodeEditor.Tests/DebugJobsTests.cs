@@ -31,6 +31,9 @@ public class DebugJobsTests
         Assert.Contains("tab: Variables *", screen);
         Assert.Contains("x | 1 | int", screen);
         Assert.Equal(EditorState.DebuggingCode, Rce(editor).ActiveState.CurrentState);
+        // The debugger switched to Variables: the Terminal shortcut switches back, it does not hide.
+        Trigger(editor, "editor.toggleTerminalTray");
+        Assert.Contains("label: Terminal", HeadlessConsole.Screen());
 
         Trigger(editor, "editor.toggleBreakpointsTray");
         Assert.Contains("dbg.py:5", HeadlessConsole.Screen());
@@ -70,6 +73,16 @@ public class DebugJobsTests
         Trigger(editor, "editor.disconnect");
         WaitFor(() => !editor.IsExecuting);
         Assert.Equal("2\n", Terminal(editor));
+
+        // Closing the editor while paused ends the run first; the breakpoints come back.
+        var id = Guid.NewGuid();
+        editor = Open(new CodeEditorLaunchOptions { Id = id }, TestEditor.WriteFile("close.py", Script));
+        HeadlessConsole.Click("5 | y = twice(x)");
+        Trigger(editor, "editor.debugCode");
+        WaitFor(() => HeadlessConsole.Screen().Contains("<- paused"));
+        HeadlessConsole.Run(editor.EndEdit);
+        Open(new CodeEditorLaunchOptions { Id = id });
+        Assert.Contains("5 | y = twice(x)   (breakpoint)", HeadlessConsole.Screen());
     }
 
     [Fact]
@@ -208,6 +221,9 @@ public class DebugJobsTests
     public void ResetClearsTheDebuggerTraysAndDisablesItself()
     {
         var editor = PausedAtLine5();
+        Trigger(editor, "editor.toggleVariableWatchTray");
+        Trigger(editor, "editor.addWatchExpression");
+        HeadlessConsole.Set("cell", "x*2");
         Trigger(editor, "editor.continue");
         WaitFor(() => !editor.IsExecuting);
         Trigger(editor, "editor.toggleCallStackTray");
@@ -216,6 +232,10 @@ public class DebugJobsTests
         Trigger(editor, "editor.resetDebuggerResults");
 
         Assert.DoesNotContain("Call Stack (1 Items)", HeadlessConsole.Screen());
+        Trigger(editor, "editor.toggleVariablesTray");
+        Assert.DoesNotContain("x | 1 | int", HeadlessConsole.Screen());
+        Trigger(editor, "editor.toggleVariableWatchTray");
+        Assert.DoesNotContain("x*2 | 2 | int", HeadlessConsole.Screen());
         Assert.False(Rce(editor).ActiveCommands.Find("editor.resetDebuggerResults").Enabled);
     }
 

@@ -39,6 +39,9 @@ public class RunJobsTests
         var editor = TestEditor.Open(TestEditor.WriteFile("b.cs", "Console.WriteLine(6*7);\n"));
         Trigger(editor, "editor.runCode");
         WaitFor(() => Terminal(editor) == "42\n");
+        // C# cannot debug: no debug trays, no Debug command.
+        Assert.DoesNotContain("tab: Variables", HeadlessConsole.Screen());
+        Assert.False(Rce(editor).ActiveCommands.Find("editor.debugCode").Enabled);
 
         // A run-time error: the notification, the line marked and the exception in the terminal.
         editor = TestEditor.Open(TestEditor.WriteFile("c.py", "x = 1\ny = 1/0\n"));
@@ -46,6 +49,8 @@ public class RunJobsTests
         WaitFor(() => Terminal(editor).Contains("ZeroDivisionError"));
         var screen = HeadlessConsole.Screen();
         Assert.Contains(">2 | y = 1/0   <- error: Traceback", screen);
+        Assert.Contains("tab: Variables", screen);
+        Assert.True(Rce(editor).ActiveCommands.Find("editor.debugCode").Enabled);
         Assert.Equal(ControlTrayMessageKind.Error, Rce(editor).ActiveState.ActiveNotification.NotificationKind);
 
         // A syntax error: the compile error the same way.
