@@ -1,9 +1,11 @@
 // Stand-in for the host's code runtime (Rhino.Runtime.Code.Languages): the base of the stand-in's
-// languages (identity, status, capabilities, environments, code factory) and their folder libraries.
+// languages (identity, status, capabilities, environments, code factory); their libraries are folder libraries.
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Projects.Local;
 using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Storage.Local;
 using Rhino.Runtime.Code.Text;
 
 namespace Rhino.Runtime.Code.Languages;
@@ -65,7 +67,7 @@ internal abstract class ScriptLanguage : ILanguage
     public Code CreateCode(Guid id, string text) => new(this, id, text);
     public Code CreateCode(Guid id, IStorage storage) => new(this, id, storage);
 
-    public ILanguageLibrary CreateLibrary(Uri uri) => new FolderLanguageLibrary(this, uri);
+    public ILanguageLibrary CreateLibrary(Uri uri) => new LocalProject.FolderLanguageLibrary(RhinoCode.StorageSites.OfType<LocalStorageSite>().First(), uri, Id, uri.GetEndpointTitle());
 
     /// <summary>
     /// Loads the language once; its status reports the progress and ends ready (or failed).
@@ -127,61 +129,4 @@ internal abstract class ScriptLanguage : ILanguage
     }
 
     public override string ToString() => Id.ToString();
-}
-
-/// <summary>
-/// A folder of a language's codes, as a library.
-/// </summary>
-internal sealed class FolderLanguageLibrary : ILanguageLibrary
-{
-    private readonly ScriptLanguage _language;
-
-    public FolderLanguageLibrary(ScriptLanguage language, Uri uri)
-    {
-        _language = language;
-        Base = uri;
-        Name = uri.GetEndpointTitle();
-    }
-
-    public string Name { get; }
-    public Uri Base { get; }
-    public LanguageSpec LanguageSpec => _language.Id;
-
-    public IEnumerable<ILibraryPath> GetPaths() => new[] { new RootPath(Base) };
-
-    public IEnumerable<ICode> GetCodes()
-    {
-        var folder = Base.ToPath();
-        if (!Directory.Exists(folder))
-            return Array.Empty<ICode>();
-        var extensions = _language.StorageFilters.OfType<IStorageExtensionFilter>().SelectMany(f => f.Extensions).ToArray();
-        return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
-                        .Where(f => extensions.Contains(Path.GetExtension(f).TrimStart('.'), StringComparer.OrdinalIgnoreCase))
-                        .Select(f => (ICode)new LibraryCode(_language, f))
-                        .ToArray();
-    }
-
-    private sealed class RootPath : ILibraryPath
-    {
-        public RootPath(Uri uri) => Uri = uri;
-
-        public Uri Uri { get; }
-    }
-
-    private sealed class LibraryCode : Template
-    {
-        private readonly ScriptLanguage _language;
-
-        public LibraryCode(ScriptLanguage language, string path)
-        {
-            _language = language;
-            Id = Guid.NewGuid();
-            Uri = new Uri(path);
-            Title = Path.GetFileName(path);
-            LanguageSpec = language.Id;
-            Text = File.ReadAllText(path);
-        }
-
-        public override Code CreateCode() => _language.CreateCode(Guid.NewGuid(), Uri.GetStorage());
-    }
 }

@@ -444,7 +444,7 @@ public sealed class LocalProject : IProject
         return new FolderLanguageLibrary(site, uri, spec, name);
     }
 
-    private sealed class FolderLanguageLibrary : FolderLibrary, ILanguageLibrary
+    internal sealed class FolderLanguageLibrary : FolderLibrary, ILanguageLibrary
     {
         public FolderLanguageLibrary(LocalStorageSite site, Uri directory, LanguageSpec spec, string name) : base(site, directory, spec) => Name = name;
 

@@ -192,6 +192,12 @@ public class ProjectJobsTests : IDisposable
 
         WaitFor(@"v .*Libraries\n.*helpers\n.*v .*Shared\n.*one\.png\n.*two\.png\n");
         Assert.Equal(library, editor.ActiveProject.Libraries.Single().Base.LocalPath.TrimEnd('/'));
+        // Expanding the library lists its scripts; a double click opens one.
+        HeadlessConsole.Click("helpers");
+        WaitFor(@"v .*helpers\n.*util\.py\n");
+        HeadlessConsole.Click("util.py");
+        HeadlessConsole.Click("util.py");
+        Assert.Equal(Path.Combine(library, "util.py"), editor.ActiveCode?.Uri.LocalPath);
         Trigger(editor, "editor.projectSave");
         Assert.Equal(2, Read(file)["resources"]!.AsArray().Count);
     }
