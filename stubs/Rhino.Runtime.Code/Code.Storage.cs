@@ -63,8 +63,10 @@ public partial class Code
     {
         if (Storage is null)
             throw new CodeException($"Code \"{Title}\" has no storage");
-        Text.Set(Storage.Load().Data.GetCharacters());
-        _storedText = Text;
+        var text = Storage.Load().Data.GetCharacters();
+        // Kept before the text change is announced, so that its listeners see the code saved.
+        _storedText = text;
+        Text.Set(text);
         Title = Storage.Title;
     }
 

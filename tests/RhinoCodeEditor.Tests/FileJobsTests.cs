@@ -319,6 +319,8 @@ public class FileJobsTests
         Trigger(editor, "editor.saveCode");
         File.WriteAllText(a, "outside\n");
         Eventually(() => editor.ActiveCode.Text.ToString() == "outside\n");
+        // Reloaded, the tab shows no modified mark (only the mark of the selected tab).
+        Assert.Contains("tab: a.py *\n", HeadlessConsole.Screen());
     }
 
     [Fact]
