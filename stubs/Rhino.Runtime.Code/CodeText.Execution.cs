@@ -77,8 +77,10 @@ public partial class CodeText
                 continue;
             }
             var lastSpec = lines.Take(headerEnd).ToList().FindLastIndex(l => IsSpecLine(l, out _));
-            // After the other specs, else after a first "#!" line, else at the top.
-            var at = lastSpec >= 0 ? lastSpec + 1 : lines.Count > 0 && lines[0].TrimStart().StartsWith("#!", StringComparison.Ordinal) ? 1 : 0;
+            // After the other specs, else after a first language line ("#! python3", "// #! csharp"), else at the top.
+            var first = lines[0].TrimStart();
+            var languageLine = first.StartsWith("#!", StringComparison.Ordinal) || first.StartsWith(mark, StringComparison.Ordinal) && first[mark.Length..].TrimStart().StartsWith("#!", StringComparison.Ordinal);
+            var at = lastSpec >= 0 ? lastSpec + 1 : languageLine ? 1 : 0;
             lines.Insert(at, line);
             headerEnd++;
         }

@@ -120,11 +120,14 @@ public interface IEnvirons
 }
 
 /// <summary>
-/// The environments of a language, folders under its root folder: &lt;root&gt;/envs/&lt;id&gt;.
+/// The environments of a language, folders under its root folder: &lt;root&gt;/envs/&lt;id&gt;; the
+/// search paths are kept in &lt;root&gt;/searchpaths.txt, one a line.
 /// </summary>
 public class FolderEnvirons : IEnvirons
 {
     public const string DefaultId = "default";
+
+    private const string SearchPathsFile = "searchpaths.txt";
 
     private readonly Func<string> _root;
     private string[] _searchPaths = Array.Empty<string>();
@@ -143,11 +146,27 @@ public class FolderEnvirons : IEnvirons
     internal string Root => _root();
 
     /// <summary>
-    /// The extra module search paths set by the user; a language reads them at each run.
+    /// The extra module search paths set by the user, kept in the language's folder; a language
+    /// reads them at each run.
     /// </summary>
     internal IReadOnlyList<string> SearchPaths => _searchPaths;
 
-    public IEnumerable<PackageSpec> QueryPackageSpecs(string text) => PackageSpecifierByText.QueryNuGetSpecs(text);
+    /// <summary>
+    /// Makes the language's environment folder and reads back the search paths kept in it; the
+    /// language calls this when it loads.
+    /// </summary>
+    internal void Load()
+    {
+        Directory.CreateDirectory(Root);
+        var file = Path.Combine(Root, SearchPathsFile);
+        if (File.Exists(file))
+            _searchPaths = File.ReadAllLines(file).Where(p => !string.IsNullOrWhiteSpace(p)).ToArray();
+    }
+
+    /// <summary>
+    /// Package specs separated by new lines, semicolons or commas: "name" or "name==1.0".
+    /// </summary>
+    public virtual IEnumerable<PackageSpec> QueryPackageSpecs(string text) => PackageSpecifierByText.QueryNuGetSpecs(text?.Replace(',', ';'));
 
     public IEnumerable<IEnviron> QueryEnvirons()
     {
@@ -158,7 +177,12 @@ public class FolderEnvirons : IEnvirons
 
     public IEnviron OfIdentity(string id) => new FolderEnviron(string.IsNullOrEmpty(id) ? DefaultId : id, Path.Combine(Root, "envs", string.IsNullOrEmpty(id) ? DefaultId : id));
 
-    public void SetSearchPaths(string[] paths) => _searchPaths = (paths ?? Array.Empty<string>()).Where(p => !string.IsNullOrWhiteSpace(p)).ToArray();
+    public void SetSearchPaths(string[] paths)
+    {
+        _searchPaths = (paths ?? Array.Empty<string>()).Where(p => !string.IsNullOrWhiteSpace(p)).ToArray();
+        Directory.CreateDirectory(Root);
+        File.WriteAllLines(Path.Combine(Root, SearchPathsFile), _searchPaths);
+    }
 }
 
 /// <summary>
@@ -171,6 +195,8 @@ public class NuGetEnvirons : FolderEnvirons
     }
 
     public static NuGetEnvirons User { get; } = new();
+
+    public override IEnumerable<PackageSpec> QueryPackageSpecs(string text) => PackageSpecifierByText.QueryNuGetSpecs(text);
 
     public IEnviron Shared => OfIdentity(DefaultId);
 }

@@ -79,6 +79,7 @@ internal abstract class ScriptLanguage : ILanguage
         try
         {
             Status.Report(new ProgressReport($"Loading {Id.Name}", 0f), false);
+            (Environs as FolderEnvirons)?.Load();
             Load();
             Status.Report(new ProgressReport($"{Id.Name} is ready", 1f, true), true);
             RhinoCode.Logger.Info($"Language loaded: {Id}");

@@ -14,12 +14,14 @@ namespace RhinoCodeEditor.Tests;
 /// </summary>
 public class PackageJobsTests
 {
-    /// <summary>A package source holding greet-1.0 (a Python package).</summary>
+    /// <summary>A package source holding greet-1.0 and shout-1.0 (Python packages).</summary>
     static PackageJobsTests()
     {
         var source = Path.Combine(TestEditor.Root, "package-source");
         Directory.CreateDirectory(Path.Combine(source, "greet-1.0", "greet"));
         File.WriteAllText(Path.Combine(source, "greet-1.0", "greet", "__init__.py"), "def hi():\n    return 'hello from greet'\n");
+        Directory.CreateDirectory(Path.Combine(source, "shout-1.0", "shout"));
+        File.WriteAllText(Path.Combine(source, "shout-1.0", "shout", "__init__.py"), "def hi():\n    return 'HELLO FROM SHOUT'\n");
         Environment.SetEnvironmentVariable("RHINOCODE_PACKAGE_SOURCE", source);
         // The stand-ins of explorer.exe and powershell.exe (stubs/Tools) write what they were given here.
         Environment.SetEnvironmentVariable("PATH", Path.Combine(AppContext.BaseDirectory, "tools") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
@@ -78,7 +80,7 @@ public class PackageJobsTests
     [Fact]
     public void InstallsAPackageIntoTheScriptsEnvironmentAndRecordsIt()
     {
-        var script = TestEditor.WriteFile("uses_greet.py", "import greet\nprint(greet.hi())\n");
+        var script = TestEditor.WriteFile("uses_greet.py", "import greet, shout\nprint(greet.hi(), shout.hi())\n");
         var editor = TestEditor.Open(script);
 
         Trigger(editor, "editor.addPackage");
@@ -93,22 +95,23 @@ public class PackageJobsTests
         WaitFor(() => HeadlessConsole.Screen().Contains("label: Package \"nosuchpackage\" is not in"));
         Assert.Contains("label: Package \"nosuchpackage\" is not in", HeadlessConsole.Screen());
 
-        HeadlessConsole.Set(Number("text box"), "greet");
+        // A list separated by commas is several packages, as the dialog's example shows.
+        HeadlessConsole.Set(Number("text box"), "greet, shout");
         HeadlessConsole.Click("Install");
         WaitFor(() => !HeadlessConsole.Screen().Contains("dialog: Install Package"));
 
         Assert.DoesNotContain("dialog: Install Package", HeadlessConsole.Screen());
-        Assert.Contains("# r: greet\n", HeadlessConsole.Run(() => editor.ActiveCode.Text.ToString()));
-        Assert.Contains("hello from greet", RunActive(editor));
+        Assert.StartsWith("# r: greet\n# r: shout\n", HeadlessConsole.Run(() => editor.ActiveCode.Text.ToString()));
+        Assert.Contains("hello from greet HELLO FROM SHOUT", RunActive(editor));
 
-        // A DLL reference on a C# script is only recorded in the script.
-        editor = TestEditor.Open(TestEditor.WriteFile("refs.cs", "System.Console.WriteLine(1);\n"));
+        // A DLL reference on a C# script is only recorded in the script, below its language line.
+        editor = TestEditor.Open(TestEditor.WriteFile("refs.cs", "// #! csharp\nSystem.Console.WriteLine(1);\n"));
         Trigger(editor, "editor.addPackage");
         HeadlessConsole.Click("DLL Reference");
         HeadlessConsole.Set(Number("text box"), "/libs/Library.dll");
         HeadlessConsole.Click("Add Reference");
         Assert.DoesNotContain("dialog: Install Package", HeadlessConsole.Screen());
-        Assert.StartsWith("// r: /libs/Library.dll\n", HeadlessConsole.Run(() => editor.ActiveCode.Text.ToString()));
+        Assert.StartsWith("// #! csharp\n// r: /libs/Library.dll\n", HeadlessConsole.Run(() => editor.ActiveCode.Text.ToString()));
     }
 
     [Fact]
@@ -118,7 +121,8 @@ public class PackageJobsTests
         Python3Environ.AddPackages(PackageSpecifierByText.QueryNuGetSpecs("greet"), null);
 
         Trigger(editor, "editor.listInstalledPythonPackages");
-        Assert.Contains("=> Environ: \"default\"\n    | greet==1.0", HeadlessConsole.Screen());
+        // Listed with the packages other tests installed.
+        Assert.Matches(@"=> Environ: ""default""\n(    \| .*\n)*    \| greet==1\.0\n", HeadlessConsole.Screen());
 
         Assert.Contains("Successfully Reset Python 3. Restart Rhino!", TriggerAnsweringBoxes(editor, "editor.resetCPythonRuntime"));
         Assert.Empty(((IPackageEnviron)Python3Environ).QueryPackages());
