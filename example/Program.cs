@@ -4,6 +4,7 @@
 using Eto.Wpf;
 using Example;
 using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor;
 
 // The stand-ins of the system programs the editor starts (file browser, shell, URL opener) come first on PATH.
@@ -24,6 +25,12 @@ var editor = HeadlessConsole.Run(() =>
     // The first file named is the active one.
     if (opened.Codes.FirstOrDefault(c => uris.Count > 0 && c.Uri == uris[0]) is Code first)
         opened.AddCode(first);
+    // The host's examples (the Examples tray): the folder named by RHINOCODE_EXAMPLES.
+    if (Environment.GetEnvironmentVariable("RHINOCODE_EXAMPLES") is { Length: > 0 } examples)
+    {
+        var folder = new Uri(Path.GetFullPath(examples).TrimEnd('/') + "/");
+        opened.ExamplesLibrary = RhinoCode.StorageSites.OfUri(folder).First().QueryFast(folder, LanguageSpec.Any);
+    }
     return opened;
 });
 
