@@ -121,6 +121,7 @@ public class FileJobsTests
         Trigger(editor, "editor.explorerChangeDir");
         // What the explorer shows: the utils folder expanded.
         HeadlessConsole.Click("utils");
+        TestEditor.WaitFor(s => s.Contains("b.py"));
         Trigger(editor, "editor.openFilePrompt");
         var screen = HeadlessConsole.Screen();
         Assert.Contains("item: a.py\n", screen);
