@@ -270,8 +270,8 @@ namespace RhinoCodeEditor.Controls
         i++;
       }
 
-      // A negative index, or no eligible entry, clears the selection.
-      if (newIndex >= 0 && visibleIndices.Any())
+      // A negative explicit index, or no eligible entry, clears the selection.
+      if ((newIndex >= 0 || rollDirection != 0) && visibleIndices.Any())
       {
         // Stops are the indices of entries that are both visible and selectable.
         var roller = new IndexRoller(newIndex, visibleIndices)
