@@ -62,7 +62,7 @@ namespace RhinoCodeEditor.Controls
           var restoreState = _stack.Items.Zip(
             _preFocusCollapseState, (t, c) => new { t, c });
 
-          foreach (var pair in restoreState)
+          foreach (var pair in restoreState.OrderBy(p => p.c))
           {
             if (pair.c)
             {
