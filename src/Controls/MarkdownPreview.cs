@@ -55,11 +55,13 @@ public class MarkdownPreview : WebView
 
   protected override void OnDocumentLoading(WebViewLoadingEventArgs e)
   {
+    base.OnDocumentLoading(e);
     var uri = e.Uri;
     // Links containing the base "open?" address carry spec, title and text query values describing
     // code to open.
     if (uri is not null && uri.AbsoluteUri.Contains(_markdownOpenUri.AbsoluteUri))
     {
+      e.Cancel = true;
       try
       {
         var parameters = HttpUtility.ParseQueryString(uri.Query);
