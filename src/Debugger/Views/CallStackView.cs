@@ -141,7 +141,7 @@ namespace RhinoCodeEditor.Debugger.Views
     private void OnThreadOrFrameDeselected() => StackFrameSelectionChanged?.Invoke(ExecThread.Empty, ExecFrame.Empty);
 
     /// <summary>
-    /// Yields a context once for each thread and condition that matches. The conditions are: no
+    /// Yields a context once when any of its threads matches a condition. The conditions are: no
     /// frames at all, a single Empty frame, or a frame whose reference points at this code's uri.
     /// </summary>
     private static IEnumerable<ContextIdentity> GetCodeContexts(IDebugData results, int runs, IEnumerable<ContextIdentity> contexts, Rhino.Runtime.Code.Code code)
@@ -153,15 +153,15 @@ namespace RhinoCodeEditor.Debugger.Views
         {
           // No frames means there is data to display, but the content doesn't exist after sandbox execution.
           if (thread.Frames.Length == 0)
-            yield return context;
+          { yield return context; break; }
 
           // A ExecFrame.Empty frame signifies empty execution transactions with only an initial state run.
           if (thread.Frames.Length == 1 && thread.CurrentFrame == ExecFrame.Empty)
-            yield return context;
+          { yield return context; break; }
 
           // Match transaction contexts by uri references.
           if (thread.Frames.Any(f => f.Reference.References(code.Uri)))
-            yield return context;
+          { yield return context; break; }
         }
       }
     }
