@@ -381,7 +381,7 @@ namespace RhinoCodeEditor.Dialogs
     {
       Process(() =>
       {
-        if (runSelected)
+        if (runSelected && m_getValueSelector!.CanSelect(m_inputBox.Text ?? string.Empty).Success)
         {
           m_getValueSelector!.Select(m_inputBox.Text);
         }
