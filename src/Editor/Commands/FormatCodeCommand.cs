@@ -25,7 +25,7 @@ internal sealed class FormatCodeCommand : WithCodeCommand
   }
 
   /// <summary>
-  /// With no active code this closes the editor instead of formatting.
+  /// With no active code this does nothing.
   /// </summary>
   public override async Task ExecuteWith(RCE rce)
   {
@@ -45,10 +45,6 @@ internal sealed class FormatCodeCommand : WithCodeCommand
         RhinoCode.Logger.Error($"Error formatting code | {e}");
         rce.NotifyError(Localization.LocalizeString("Error formatting code", 171));
       }
-    }
-    else
-    {
-      rce.Close();
     }
   }
 
