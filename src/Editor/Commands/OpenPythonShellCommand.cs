@@ -66,7 +66,7 @@ sealed class OpenPythonShellCommand : WithEditorReadyNotEmbeddedCommand {
 
 
   /// <summary>
-  /// This text is embedded in a command-line argument. Quote characters added here would change how
+  /// This text is embedded in a command-line argument. Double quote characters added here would change how
   /// it is parsed.
   /// </summary>
   const string SHELL_MESSAGE =
@@ -79,13 +79,13 @@ Run pip that ships with Rhino:
     pip
 
 List already installed packages, in an environment run:
-    pip list --path "./site-env/<environment-name>"
+    pip list --path './site-env/<environment-name>'
 
 List already installed packages under libs/site-packages, run:
     pip list
 
 Install a package into any of package environments under /site-env, run:
-    pip install <package-name> --target "./site-env/<environment-name>"
+    pip install <package-name> --target './site-env/<environment-name>'
 
 Install a package under libs/site-packages, run:
     pip install <package-name>
