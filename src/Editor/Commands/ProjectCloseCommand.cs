@@ -25,11 +25,11 @@ sealed class ProjectCloseCommand : WithProjectCommand
                                  true,
                                  showCancel: true))
       {
-        // The project is closed even if the save did not complete, because the save command's
-        // result is not checked.
+        // The project is closed only if the stored status shows the save completed.
         case DialogResult.Yes:
           await rce.ActiveCommands.Execute<ProjectSaveCommand>();
-          rce.ActiveState.CloseProject();
+          if (project.LastStoredStatus >= StorageStatus.Saved)
+            rce.ActiveState.CloseProject();
           break;
         case DialogResult.No:
           rce.ActiveState.CloseProject();
