@@ -36,7 +36,7 @@ internal sealed class ToggleSelectedBreakpointsCommand : WithCodeCommand
     if (selectedBp is not null)
     {
       // NB: It is possible to get a notification - but an object was released.
-      var code = rce.ActiveState?.ActiveCode.Code;
+      var code = rce.ActiveState?.ActiveCode?.Code;
 
       if (code is not null && code.HasDebugControls)
       {
