@@ -22,7 +22,7 @@ sealed class ProjectBuildTargetSelector : ProjectDropDown
   {
     // Null until targets load, or when the selected key matches no target title; the title is the
     // lookup key.
-    get => _targets.FirstOrDefault(bt => bt.Title == SelectedKey);
+    get => _targets?.FirstOrDefault(bt => bt.Title == SelectedKey);
     set => SelectedKey = value.Title;
   }
 
