@@ -147,55 +147,55 @@ namespace RhinoCodeEditor.Editor.Controls
 
 		/// <summary>
 		/// Each handler copies one field into the model and replaces the model's ValidationResult
-		/// with that field's result alone. The model therefore carries the result of the field
-		/// edited last. Edited is raised only after the model is updated.
+		/// with the combined result of all fields. The model therefore carries the validity of the
+		/// whole identity. Edited is raised only after the model is updated.
 		/// </summary>
 		void EmailEdited(IValidatedContext field)
 		{
 			_vm.Email = _email.Text;
-			_vm.ValidationResult = _email.Result;
+			_vm.ValidationResult = Result;
 			Edited?.Invoke(this);
 		}
 
 		void NameEdited(IValidatedContext field)
 		{
 			_vm.Name = _name.Text;
-			_vm.ValidationResult = _name.Result;
+			_vm.ValidationResult = Result;
 			Edited?.Invoke(this);
 		}
 
 		void CompanyEdited(IValidatedContext field)
 		{
 			_vm.Company = _company.Text;
-			_vm.ValidationResult = _company.Result;
+			_vm.ValidationResult = Result;
 			Edited?.Invoke(this);
 		}
 
 		void PhoneEdited(IValidatedContext field)
 		{
 			_vm.Phone = _phone.Text;
-			_vm.ValidationResult = _phone.Result;
+			_vm.ValidationResult = Result;
 			Edited?.Invoke(this);
 		}
 
 		void AddressEdited(IValidatedContext field)
 		{
 			_vm.Address = _address.Text;
-			_vm.ValidationResult = _address.Result;
+			_vm.ValidationResult = Result;
 			Edited?.Invoke(this);
 		}
 
 		void CountryEdited(IValidatedContext field)
 		{
 			_vm.Country = _country.Text;
-			_vm.ValidationResult = _country.Result;
+			_vm.ValidationResult = Result;
 			Edited?.Invoke(this);
 		}
 
 		void WebsiteEdited(IValidatedContext field)
 		{
 			_vm.Url = _website.Url;
-			_vm.ValidationResult = _website.Result;
+			_vm.ValidationResult = Result;
 			Edited?.Invoke(this);
 		}
 
