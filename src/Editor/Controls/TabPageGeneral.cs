@@ -145,7 +145,7 @@ sealed class TabPageGeneral : BaseTabPageOptions
     if (_embedded)
     {
       // Null from a selector is stored as is, leaving that layout choice to the default.
-      RCE.SharedOptions.EmbeddedOptions.EditorLayout = new(RCE.SharedOptions.EditorLayout)
+      RCE.SharedOptions.EmbeddedOptions.EditorLayout = new(RCE.SharedOptions.EmbeddedOptions.EditorLayout)
       {
         ShowDashboard = _showDashboard.Get(),
         CompactDashboard = _compactDashboard.Get(),
