@@ -336,7 +336,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
         )
             : this(rce, lang, templates)
         {
-            // Code without a uri leaves _baseUri null.
+            // Code without a uri uses the library base as _baseUri.
             if (code.HasUri())
             {
                 var parentUri = code.Uri.GetParentUri();
@@ -352,6 +352,10 @@ namespace RhinoCodeEditor.Editor.Dialogs
                     UpdateFileNameHeader(relativeUri);
 
                 _baseUri = parentUri;
+            }
+            else
+            {
+                _baseUri = library.Base;
             }
 
             _filePathBox.Text = code.Title;
