@@ -16,7 +16,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers;
 internal abstract class BaseBrowserTreeTray : BaseBrowserTray
 {
     public event EventHandler SelectionChanged;
-    public override bool HasContent => m_treeControl.DataStore.Count > 0;
+    public override bool HasContent => m_treeControl.DataStore?.Count > 0;
 
     #region Variables
     protected readonly ControlTree m_treeControl = new()
