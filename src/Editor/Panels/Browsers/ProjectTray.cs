@@ -309,11 +309,16 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
                 {
                     Enabled = false;
 
-                    // The filter is passed to the expansion so the library lists only entries that
-                    // match it.
-                    await Task.Run(() => {fastLib.Expand(item.Path, filter);});
-
-                    Enabled = true;
+                    try
+                    {
+                        // The filter is passed to the expansion so the library lists only entries that
+                        // match it.
+                        await Task.Run(() => {fastLib.Expand(item.Path, filter);});
+                    }
+                    finally
+                    {
+                        Enabled = true;
+                    }
                 }
 
                 var shelf = lib.Traverse(item.Path);
