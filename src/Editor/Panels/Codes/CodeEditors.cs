@@ -694,6 +694,11 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
             var edit = _editContexts.FirstOrDefault(c => c.Code.Id == id);
             if (edit is not null)
             {
+                if (ReferenceEquals(ActiveEditContext, edit))
+                {
+                    ActiveEditContext = null;
+                }
+
                 // The panel content is cleared only when the removed editor is the one on screen.
                 // Other removals leave the visible editor in place.
                 if (ReferenceEquals(Content, edit.GetWidget<Control>()))
