@@ -164,11 +164,14 @@ namespace RhinoCodeEditor.Editor.Panels
 
         case EditorState.EditingCode:
           // Markdown code always switches to tray 1, whatever the compact setting.
-          SetLeftTray(LanguageSpec.Markdown.Matches(code.Language.Id) ? 1 : GetTrayIndex());
+          SetLeftTray(code is not null && LanguageSpec.Markdown.Matches(code.Language.Id) ? 1 : GetTrayIndex());
           ClearColor();
           ClearProgress();
           UpdateNotification(state.ActiveNotification);
-          UpdateStatusLanguage(code);
+          if (code is not null)
+            UpdateStatusLanguage(code);
+          else
+            ClearStatusLanguage();
           break;
 
         case EditorState.RestoringCode:
