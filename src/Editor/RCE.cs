@@ -539,6 +539,7 @@ namespace RhinoCodeEditor.Editor
       }
     }
     public event EventHandler<EventArgs> HideOnClosed;
+    private bool _closeConfirmed;
     /// <summary>
     /// Debugging ends before anything else, so a debugged script is not left attached to a closing
     /// editor. The close command can veto the close through args.Cancel.
@@ -550,17 +551,25 @@ namespace RhinoCodeEditor.Editor
       while (ActiveState.CurrentState == EditorState.DebuggingCode)
         Application.Instance.RunIteration();
 
-      var closeEditorCommand = ActiveCommands.Find<CloseEditorCommand>();
-      if (closeEditorCommand.HasBoundCommand)
+      bool confirmed = _closeConfirmed;
+      _closeConfirmed = false;
+      var closeEditorCommand = confirmed ? null : ActiveCommands.Find<CloseEditorCommand>();
+      if (closeEditorCommand != null && closeEditorCommand.HasBoundCommand)
       {
+        e.Cancel = true;
         var args = new CommandArgs();
         await closeEditorCommand.BoundCommand.ExecuteWithArgs(this, args);
 
         if (args.Cancel)
         {
-          e.Cancel = true;
           return;
         }
+
+        // Closing again from inside the closing handler is not allowed, so the confirmed close
+        // runs afterwards on the UI thread.
+        _closeConfirmed = true;
+        Application.Instance.InvokeAsync(Close);
+        return;
       }
 
       // When hiding instead of closing, the close is cancelled and Hide runs afterwards on the UI
