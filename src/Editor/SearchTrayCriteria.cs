@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Editor
 	{
 		/// <summary>
 		/// Wrapped around a term to turn it into a whole-word pattern; a literal term gets its
-		/// backslashes doubled first.
+		/// regex metacharacters escaped first.
 		/// </summary>
 		private const string REGEX_WORD_BOUNDARY = @"\b";
 
@@ -294,7 +294,7 @@ namespace RhinoCodeEditor.Editor
 			{
 				isRegex = true;
 				searchTerm = REGEX_WORD_BOUNDARY +
-					(IsRegex ? searchTerm : searchTerm.Replace("\\", "\\\\")) + REGEX_WORD_BOUNDARY;
+					(IsRegex ? searchTerm : Regex.Escape(searchTerm)) + REGEX_WORD_BOUNDARY;
 			}
 
 			return searchTerm;
