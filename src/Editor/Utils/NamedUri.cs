@@ -24,13 +24,13 @@ namespace RhinoCodeEditor.Editor.Utils
       Uri  = new Uri(uri);
     }
 
-    public bool Equals(NamedUri other) => Name == other.Name && Uri.Equals(other.Uri);
+    public bool Equals(NamedUri other) => Name == other.Name && object.Equals(Uri, other.Uri);
 
     public override bool Equals(object obj) { return obj is NamedUri other && Equals(other); }
 
     /// <summary>
     /// Hashes only the Uri. Values that are equal share a Uri, so equal values get equal hashes.
     /// </summary>
-    public override int GetHashCode() => Uri.GetHashCode();
+    public override int GetHashCode() => Uri?.GetHashCode() ?? 0;
   }
 }
