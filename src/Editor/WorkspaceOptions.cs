@@ -118,13 +118,16 @@ namespace RhinoCodeEditor.Editor
 		}
 
 		/// <summary>
-		/// Equality compares combined hashes. BrowserFilters is not part of the hash, so it is
+		/// Equality compares the three flags and combined hashes. BrowserFilters is not part of the hash, so it is
 		/// ignored when comparing.
 		/// </summary>
 		public bool Equals(WorkspaceOptions other)
 		{
 			if (other is null) return false;
-			return GetHashCode() == other.GetHashCode();
+			return ShowBrowser == other.ShowBrowser
+				&& ShowConsole == other.ShowConsole
+				&& AutoOpenExternEditors == other.AutoOpenExternEditors
+				&& GetHashCode() == other.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
