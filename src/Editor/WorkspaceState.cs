@@ -113,7 +113,7 @@ namespace RhinoCodeEditor.Editor
       else if (other.Project is null || Project != other.Project)
         return false;
 
-      if (Codes.Except(other.Codes).Any())
+      if (!_codes.SetEquals(other._codes))
         return false;
 
       if (!ExplorerFolder.TryEquals(other.ExplorerFolder)) return false;
