@@ -41,14 +41,14 @@ namespace RhinoCodeEditor.Extensions
         /// </summary>
         public static bool PassesWCAGContrast(this Color color, Color other, bool smallText = true, bool enhanced = true)
         {
-            // With enhanced off, the thresholds drop to 3.0 for small text and 4.5 otherwise.
+            // With enhanced off, the thresholds drop to 4.5 for small text and 3.0 otherwise.
             var minContrastAA = enhanced ? 4.5 : 3.0;
             var minContrastAAA = enhanced ? 7.0 : 4.5;
             var actualContrast = color.ComputeContrast(other);
 
-            // Small text is checked against the lower threshold and other text against the higher
+            // Small text is checked against the higher threshold and other text against the lower
             // one.
-            return smallText ? actualContrast >= minContrastAA : actualContrast >= minContrastAAA;
+            return smallText ? actualContrast >= minContrastAAA : actualContrast >= minContrastAA;
         }
 
         /// <summary>
@@ -294,7 +294,8 @@ namespace RhinoCodeEditor.Extensions
                 bmp.Save(memory, ImageFormat.Tiff);
                 memory.Position = 0;
 
-                return new System.Drawing.Bitmap(memory);
+                using var loaded = new System.Drawing.Bitmap(memory);
+                return new System.Drawing.Bitmap(loaded);
             }
             else
                 return null;
