@@ -33,7 +33,7 @@ internal sealed class ToggleBreakpointsCommand : WithCodeCommand
   public override Task ExecuteWith(RCE rce)
   {
     // NB: It is possible to get a notification - but an object was released.
-    var code = rce.ActiveState?.ActiveCode.Code;
+    var code = rce.ActiveState?.ActiveCode?.Code;
 
     // Code without debug controls has no breakpoints to toggle, so the command does nothing for
     // it.

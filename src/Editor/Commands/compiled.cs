@@ -481,7 +481,7 @@ internal sealed class ClearBreakpointsCommand : WithCodeCommand
     
   public override Task ExecuteWith(RCE rce)
   {
-    var code = rce.ActiveState?.ActiveCode.Code;
+    var code = rce.ActiveState?.ActiveCode?.Code;
     if (code is { HasDebugControls: true })
     {
       code.DebugControls.Breakpoints.RemoveBreakpoints(code);
@@ -672,7 +672,7 @@ internal sealed class DebugDisconnectCommand : WithDebugCodeCommand
   {
     // Stop, disconnect and clear act only when the active code exposes debug controls; otherwise
     // they do nothing.
-    var code = rce.ActiveState?.ActiveCode.Code;
+    var code = rce.ActiveState?.ActiveCode?.Code;
     if (code is { HasDebugControls: true })
     {
       code.DebugControls.Disconnect();
@@ -824,7 +824,7 @@ internal sealed class DebugStopCommand : WithDebugCodeCommand
   }
   public override Task ExecuteWith(RCE rce)
   {
-    var code = rce.ActiveState?.ActiveCode.Code;
+    var code = rce.ActiveState?.ActiveCode?.Code;
     if (code is { HasDebugControls: true })
     {
       code.DebugControls.Stop();
