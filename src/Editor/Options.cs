@@ -70,7 +70,8 @@ namespace RhinoCodeEditor.Editor
 		public static bool operator ==(LayoutOptions left, LayoutOptions right) => left is null ? right is null : left.Equals(right);
 		public static bool operator !=(LayoutOptions left, LayoutOptions right) => !(left == right);
 
-		public bool Equals(LayoutOptions other) => other is not null && GetHashCode() == other.GetHashCode();
+		public bool Equals(LayoutOptions other) => other is not null && ShowDashboard == other.ShowDashboard && CompactDashboard == other.CompactDashboard
+			&& CompactTabs == other.CompactTabs && CompactBrowser == other.CompactBrowser && CompactConsole == other.CompactConsole;
 		public override bool Equals(object obj) => Equals(obj as LayoutOptions);
 		public override int GetHashCode() => HashCode.Combine(ShowDashboard, CompactDashboard, CompactTabs, CompactBrowser, CompactConsole);
 
