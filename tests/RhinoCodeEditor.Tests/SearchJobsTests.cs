@@ -91,6 +91,13 @@ public class SearchJobsTests
 
         HeadlessConsole.Set("Search", "f.o");
         WaitFor(() => matches() == 0);
+        // A literal term's dot is no pattern, whole words or not.
+        Trigger(editor, "editor.toggleWholeWord");
+        HeadlessConsole.Set("Search", "fao");
+        WaitFor(() => matches() == 1);
+        HeadlessConsole.Set("Search", "f.o");
+        WaitFor(() => matches() == 0);
+        Trigger(editor, "editor.toggleWholeWord");
         Trigger(editor, "editor.toggleRegex");
         WaitFor(() => matches() == 4);
 

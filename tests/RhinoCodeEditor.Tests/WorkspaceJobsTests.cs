@@ -41,8 +41,15 @@ public class WorkspaceJobsTests
         HeadlessConsole.Answer(folder);
         Trigger(editor, "editor.explorerChangeDir");
         Trigger(editor, "editor.toggleConsole");
+        Trigger(editor, "editor.toggleDashboard");
         HeadlessConsole.Run(() => editor.Bounds = new Rectangle(40, 50, 900, 700));
         HeadlessConsole.Run(editor.EndEdit);
+        // The next process reads the layout from the configs file.
+        using (var configs = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(RhinoCode.Directory, "editor.json"))))
+        {
+            var stored = configs.RootElement.GetProperty("workspaces").EnumerateArray().Single(w => w.GetProperty("lastEditor").GetProperty("id").GetString() == id.ToString());
+            Assert.False(stored.GetProperty("options").GetProperty("editorLayout").GetProperty("showDashboard").GetBoolean());
+        }
 
         editor = Open(new CodeEditorLaunchOptions { Id = id });
 
@@ -54,6 +61,7 @@ public class WorkspaceJobsTests
         Assert.Contains("print('a')", screen);
         Assert.Contains("in_folder.py", screen);
         Assert.Contains("label: Terminal", screen);
+        Assert.DoesNotContain("button: Edit new script", screen);
         Assert.Equal(new Rectangle(40, 50, 900, 700), HeadlessConsole.Run(() => editor.Bounds));
 
         // An embedded editor of the same id starts empty.
