@@ -325,6 +325,16 @@ public class ProjectJobsTests : IDisposable
         Assert.NotNull(editor.ActiveProject);
         Assert.Contains("tab: Project *", HeadlessConsole.Screen());
 
+        // A save that fails keeps the project open.
+        var text = File.ReadAllText(file);
+        File.Delete(file);
+        Directory.CreateDirectory(file);
+        HeadlessConsole.Answer("Yes");
+        Trigger(editor, "editor.projectClose");
+        Assert.NotNull(editor.ActiveProject);
+        Directory.Delete(file);
+        File.WriteAllText(file, text);
+
         HeadlessConsole.Answer("No");
         Trigger(editor, "editor.projectClose");
         Assert.Null(editor.ActiveProject);
