@@ -203,12 +203,15 @@ public class WorkspaceJobsTests
 
         public int Runs;
 
-        public override Task OnExecute(RhinoCodeEditor.Commands.CommandArgs args)
+        public bool Later;
+
+        public override async Task OnExecute(RhinoCodeEditor.Commands.CommandArgs args)
         {
             Runs++;
+            if (Later)
+                await Task.Yield();
             if (_cancel)
                 args.Cancel = true;
-            return Task.CompletedTask;
         }
     }
 
@@ -296,6 +299,13 @@ public class WorkspaceJobsTests
         Assert.Equal(1, veto.Runs);
         Assert.True(HeadlessConsole.Run(() => editor.IsVisible));
         Assert.DoesNotContain("closed", events);
+
+        // Also when it answers later, as a host asking the user does, and the close box is used.
+        veto.Later = true;
+        HeadlessConsole.Run(() => HeadlessConsole.Windows.Single(w => w.Title == "Code Editor").Close());
+        HeadlessConsole.WaitIdle();
+        Assert.Equal(2, veto.Runs);
+        Assert.True(HeadlessConsole.Run(() => editor.IsVisible));
 
         HeadlessConsole.Run(() => editor.UnbindCommand("editor.closeEditor"));
         HeadlessConsole.Run(editor.EndEdit);
