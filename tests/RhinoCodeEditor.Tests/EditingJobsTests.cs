@@ -9,7 +9,7 @@ using Xunit;
 namespace RhinoCodeEditor.Tests;
 
 /// <summary>
-/// The editing jobs (E1–E10): command ids handed to the editor act on the active script in its
+/// The editing jobs: command ids handed to the editor act on the active script in its
 /// editor control, and the screen follows.
 /// </summary>
 public class EditingJobsTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace RhinoCodeEditor.Tests;
 
 /// <summary>
-/// The logs window (G1, G2) on the stand-in platform: it shows what the runtime's logger wrote,
+/// The logs window on the stand-in platform: it shows what the runtime's logger wrote,
 /// follows new lines, and saves and clears its contents from its "Logs" menu.
 /// </summary>
 public class LogsWindowTests : IDisposable

@@ -9,7 +9,7 @@ using static RhinoCodeEditor.Tests.TestEditor;
 namespace RhinoCodeEditor.Tests;
 
 /// <summary>
-/// Packages, language runtimes and the runtime's root folder (K1–K6, O4, H8): packages come from
+/// Packages, language runtimes and the runtime's root folder: packages come from
 /// a local source folder named by RHINOCODE_PACKAGE_SOURCE.
 /// </summary>
 public class PackageJobsTests

@@ -14,7 +14,7 @@ using static RhinoCodeEditor.Tests.TestEditor;
 namespace RhinoCodeEditor.Tests;
 
 /// <summary>
-/// The project jobs (P1–P13): projects created, opened, edited, filled, run, saved, closed and
+/// The project jobs: projects created, opened, edited, filled, run, saved, closed and
 /// published through the editor's commands and dialogs, on the runtime stand-in's project server.
 /// </summary>
 public class ProjectJobsTests : IDisposable
@@ -41,7 +41,7 @@ public class ProjectJobsTests : IDisposable
 
     private static readonly PublisherIdentity Ann = new("ann@example.com", "Ann", null, null, null, null, null);
 
-    /// <summary>Creates the project Tools in a new folder through P1, saving its Edit Project dialog (an author is known).</summary>
+    /// <summary>Creates the project Tools in a new folder through the create command, saving its Edit Project dialog (an author is known).</summary>
     private static (CodeEditor Editor, string File) CreateTools(params string[] files)
     {
         RCE.Publishers.Register(Ann);
@@ -202,7 +202,7 @@ public class ProjectJobsTests : IDisposable
         Assert.Equal(2, Read(file)["resources"]!.AsArray().Count);
     }
 
-    /// <summary>Tools with the script <paramref name="name"/> added (P5) and saved, its tab closed and the scripts folder expanded.</summary>
+    /// <summary>Tools with the script <paramref name="name"/> added and saved, its tab closed and the scripts folder expanded.</summary>
     private static (CodeEditor Editor, string File, string Script) ToolsWithScript(string name, string text)
     {
         var script = TestEditor.WriteFile(name, text);

@@ -5,7 +5,7 @@ using static RhinoCodeEditor.Tests.EditingJobsTests;
 namespace RhinoCodeEditor.Tests;
 
 /// <summary>
-/// The search jobs (S1–S2): the search tray finds and replaces over the open scripts and its
+/// The search jobs: the search tray finds and replaces over the open scripts and its
 /// options narrow the results.
 /// </summary>
 public class SearchJobsTests

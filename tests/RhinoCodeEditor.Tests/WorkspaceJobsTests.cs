@@ -7,7 +7,7 @@ using static RhinoCodeEditor.Tests.TestEditor;
 namespace RhinoCodeEditor.Tests;
 
 /// <summary>
-/// Workspace, options, themes and the host's window and commands (W1–W2, O1–O3, O5, X2, X4, X6).
+/// Workspace, options, themes and the host's window and commands.
 /// </summary>
 public class WorkspaceJobsTests
 {
