@@ -140,7 +140,7 @@ namespace RhinoCodeEditor.Controls
         foreach (var ci in _control.Items)
         {
           // Compares by reference.
-          if (ci.Control == (Control)item)
+          if (ci.Control == item)
           {
             return i;
           }
@@ -185,7 +185,7 @@ namespace RhinoCodeEditor.Controls
       {
         foreach (var item in _control.Items)
         {
-          yield return (TListItem)(object)item.Control;
+          yield return (TListItem)item.Control;
         }
       }
     }
