@@ -793,7 +793,7 @@ namespace RhinoCodeEditor.Controls
             {
                 base.UpdateTheme();
                 // Only items that implement IThemeable are updated; other controls are skipped.
-                foreach (var t in Items.Select(i => i as IThemeable).OfType<IThemeable>())
+                foreach (var t in Items.OfType<IThemeable>())
                 {
                     t.UpdateTheme();
                 }
@@ -801,7 +801,7 @@ namespace RhinoCodeEditor.Controls
 
             public virtual void ToggleLabelColors(bool state)
             {
-                foreach (var t in Items.Select(i => i as TrayLabel).OfType<TrayLabel>())
+                foreach (var t in Items.OfType<TrayLabel>())
                 {
                     t.Highlighted = state;
                 }
