@@ -45,7 +45,7 @@ namespace RhinoCodeEditor.Debugger.Views
         DisabledMarker = iconDisabled;
       }
 
-      ((object[])Values)[0] = Breakpoint.IsActive ? ActiveMarker : DisabledMarker;
+      Values[0] = Breakpoint.IsActive ? ActiveMarker : DisabledMarker;
     }
   }
 
