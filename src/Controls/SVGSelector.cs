@@ -76,8 +76,8 @@ public partial class SVGSelector : BasePanel
     _lightIconSelector.RegisterContextMenu(lightContext);
 
     var darkContext = new ContextMenu();
-    darkContext.Items.Add((editDark));
-    darkContext.Items.Add((removeDark));
+    darkContext.Items.Add(editDark);
+    darkContext.Items.Add(removeDark);
     _darkIconSelector.RegisterContextMenu(darkContext);
 
     // Non-SVG images become Svg.Empty, so Svgs always holds SVGs.
