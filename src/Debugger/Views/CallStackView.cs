@@ -77,8 +77,6 @@ namespace RhinoCodeEditor.Debugger.Views
         return;
       }
 
-      var state = controls.State;
-
       // Contexts come out in reverse of their natural ordering, so the highest-ordered context is
       // listed first.
       var allContexts = results.GetContexts(runCount).OrderBy(c => c).Reverse().ToArray();
