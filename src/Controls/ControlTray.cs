@@ -636,8 +636,7 @@ namespace RhinoCodeEditor.Controls
         {
             int m = Theme.LayoutSpacing * 2;
             var w = Size.Width - m; // the magic value here is the margin of the right tray container
-            var t = RightMessageTray.Message;
-            RightMessageTray.Text = RightMessageTray.FitMessage(w, t);
+            RightMessageTray.Text = RightMessageTray.FitMessage(w, RightMessageTray.Message);
         }
 
         /// <summary>
