@@ -23,14 +23,14 @@ namespace RhinoCodeEditor.Forms
             this.UseRhinoStyle();
         }
 
-        bool _largeTitleBar = false;
+        bool _compactTitleBar = false;
         public bool CompactTitleBar
         {
             set
             {
-                _largeTitleBar = value;
+                _compactTitleBar = value;
             }
-            get { return _largeTitleBar; }
+            get { return _compactTitleBar; }
         }
 
         bool _transparentTitleBar = false;
