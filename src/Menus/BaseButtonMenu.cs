@@ -18,7 +18,7 @@ namespace RhinoCodeEditor.Menus
     #region Private properties
 
     protected readonly IconSet m_iconSet;
-    protected bool m_isHigh;
+    protected bool m_isHighlighted;
 
     #endregion
 
@@ -26,9 +26,9 @@ namespace RhinoCodeEditor.Menus
 
     public bool Highlighted
     {
-      get => m_isHigh;
+      get => m_isHighlighted;
       set {
-        m_isHigh = value;
+        m_isHighlighted = value;
         UpdateImage();
       }
     }
@@ -76,7 +76,7 @@ namespace RhinoCodeEditor.Menus
 
     private void UpdateImage()
     {
-      var style = m_isHigh ? IconStyle.Highlighted : IconStyle.Default;
+      var style = m_isHighlighted ? IconStyle.Highlighted : IconStyle.Default;
       style |= Enabled ? style : IconStyle.Disabled;
       Image = m_iconSet.GetIcon(style);
     }
