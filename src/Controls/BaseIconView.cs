@@ -46,10 +46,10 @@ public abstract class BaseIconView : ImageView, IThemeable
 
   public bool Highlighted
   {
-    get => m_isHigh;
+    get => m_isHighlighted;
     set
     {
-      m_isHigh = value;
+      m_isHighlighted = value;
       UpdateImage();
     }
   }
@@ -70,7 +70,7 @@ public abstract class BaseIconView : ImageView, IThemeable
 
   protected readonly IconSet m_iconSet;
 
-  protected bool m_isHigh;
+  protected bool m_isHighlighted;
   protected bool m_isHover;
 
   #endregion
@@ -113,7 +113,7 @@ public abstract class BaseIconView : ImageView, IThemeable
   /// </summary>
   protected virtual void UpdateImage()
   {
-    var state = m_isHigh ? IconStyle.Highlighted : IconStyle.Default;
+    var state = m_isHighlighted ? IconStyle.Highlighted : IconStyle.Default;
     state |= m_isHover ? IconStyle.Hover : state;
 
     state |= Enabled ? state : IconStyle.Disabled;
