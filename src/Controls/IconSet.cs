@@ -13,9 +13,9 @@ public sealed class IconSet : IThemeable
 
   private Icon? m_icon;
   private Icon? m_iconHover;
-  private Icon? m_iconHigh;
-  private Icon? m_iconHighHover;
-  private Icon? m_iconDis;
+  private Icon? m_iconHighlighted;
+  private Icon? m_iconHighlightedHover;
+  private Icon? m_iconDisabled;
 
   #endregion
 
@@ -58,17 +58,17 @@ public sealed class IconSet : IThemeable
         }
       case IconStyle.Highlighted:
         {
-          icon = m_iconHigh;
+          icon = m_iconHighlighted;
           return true;
         }
       case IconStyle.Highlighted | IconStyle.Hover:
         {
-          icon = m_iconHighHover;
+          icon = m_iconHighlightedHover;
           return true;
         }
       case IconStyle.Disabled:
         {
-          icon = m_iconDis;
+          icon = m_iconDisabled;
           return true;
         }
     }
@@ -79,7 +79,7 @@ public sealed class IconSet : IThemeable
 
   public Icon? GetIcon(IconStyle iconStyle)
   {
-    return TryGetIcon(iconStyle, out var ic) ? ic : null;
+    return TryGetIcon(iconStyle, out var icon) ? icon : null;
   }
 
   /// <summary>
@@ -97,13 +97,13 @@ public sealed class IconSet : IThemeable
       m_iconHover = icon;
 
     if (theme.TryGetIcon(IconId, out icon, IconStyle.Highlighted, Size))
-      m_iconHigh = icon;
+      m_iconHighlighted = icon;
 
     if (theme.TryGetIcon(IconId, out icon, IconStyle.Highlighted | IconStyle.Hover, Size))
-      m_iconHighHover = icon;
+      m_iconHighlightedHover = icon;
 
     if (theme.TryGetIcon(IconId, out icon, IconStyle.Disabled, Size))
-      m_iconDis = icon;
+      m_iconDisabled = icon;
   }
 
   #endregion
