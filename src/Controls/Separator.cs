@@ -13,7 +13,7 @@ public sealed class Separator : BaseDrawable
   private const int _thickness = 1;
 
   private int _separatorOffset;
-  private Color _separator = Colors.Black;
+  private Color _separatorColor = Colors.Black;
   private Size _separatorSize = Size.Empty;
   private bool _compact;
 
@@ -39,7 +39,7 @@ public sealed class Separator : BaseDrawable
   public override void UpdateTheme()
   {
     var theme = ThemeRegistry.ActiveTheme;
-    _separator = theme.BorderColor;
+    _separatorColor = theme.BorderColor;
     _separatorSize = theme.GetIconSize(_compact ? IconSize.Compact : IconSize.Default);
     _separatorOffset = _compact ? 2 : 4;
 
@@ -56,7 +56,7 @@ public sealed class Separator : BaseDrawable
     var height = _separatorSize.Height - 2 * _separatorOffset;
     var y = (Height - height) / 2f;
 
-    using var pen = new Pen(_separator, _thickness);
+    using var pen = new Pen(_separatorColor, _thickness);
     e.Graphics.DrawLine(pen, x, y, x, y + height);
   }
 }
