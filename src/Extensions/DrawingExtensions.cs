@@ -231,14 +231,14 @@ namespace RhinoCodeEditor.Extensions
 
             // Returns the same icon when it is at least as large as the target in both dimensions;
             // a larger icon is never cropped.
-            bool isEqualSize = icon.Width >= size.Width && icon.Height >= size.Height;
-            if (isEqualSize)
+            bool coversSize = icon.Width >= size.Width && icon.Height >= size.Height;
+            if (coversSize)
                 return icon;
 
             var frames = new System.Collections.Generic.List<IconFrame>();
             foreach (var frame in icon.Frames)
             {
-                var size_ = frame.PixelSize;
+                var pixelSize = frame.PixelSize;
                 // The offset is half the logical size difference scaled to pixels; a 16x16 icon
                 // centred in 24x24 at scale 2 gets 8 pixels on each side.
                 var offset = new Padding(
@@ -254,9 +254,9 @@ namespace RhinoCodeEditor.Extensions
                 using (var src = frame.Bitmap.Lock())
                 using (var dest = bmp.Lock())
                 {
-                    for (int x = 0; x < size_.Width; x++)
+                    for (int x = 0; x < pixelSize.Width; x++)
                     {
-                        for (int y = 0; y < size_.Height; y++)
+                        for (int y = 0; y < pixelSize.Height; y++)
                         {
                             var pixel = src.GetPixel(x, y);
 
