@@ -200,17 +200,17 @@ namespace RhinoCodeEditor.Controls
         /// for example 0.25 on a 400 px tray fills 100 px.
         /// </summary>
         private float _progressValue = -1;
-        private bool _isIProg;
+        private bool _isRunningBar;
         /// <summary>
         /// Horizontal start of the running bar. It moves forward by ProgressBarSpeed on every paint
         /// and wraps back to 0 once it reaches the width.
         /// </summary>
-        private int _iProgOffset;
+        private int _runningBarOffset;
         /// <summary>
         /// With an interval of 0 the timer only asks for a repaint; the animation step itself
         /// happens in OnTrayPaint.
         /// </summary>
-        private readonly UITimer _iprogTimer = new UITimer { Interval = 0 };
+        private readonly UITimer _runningBarTimer = new UITimer { Interval = 0 };
 
         public event EventHandler<MouseEventArgs> Clicked;
 
@@ -251,7 +251,7 @@ namespace RhinoCodeEditor.Controls
             SetRightTray(RightTrayIndex);
             _trayBG.Content = layout;
             _trayBG.Paint += OnTrayPaint;
-            _iprogTimer.Elapsed += (s, e) =>
+            _runningBarTimer.Elapsed += (s, e) =>
             {
                 _trayBG.Invalidate();
             };
@@ -318,35 +318,35 @@ namespace RhinoCodeEditor.Controls
                 g.DrawLine(l, new PointF(0, 0), new PointF(0, c.Height - BottomBorderThickness));
                 g.DrawLine(ri, new PointF(c.Width - RightBorderThickness, 0), new PointF(c.Width - RightBorderThickness, c.Height - BottomBorderThickness));
             }
-            if (_isIProg)
+            if (_isRunningBar)
             {
                 // The bar length is taken from the pixel width if set, otherwise from the ratio,
                 // otherwise half the width. For example, a 400 px tray with no setting gives 200
                 // px.
                 float l = ProgressBarWidth ?? c.Width * (ProgressBarWidthRatio ?? 0.5f);
-                var w = c.Width - _iProgOffset;
+                var w = c.Width - _runningBarOffset;
                 // The part of the bar that runs past the right edge. It is drawn again from x = 0
                 // so the bar wraps around. With width 400, offset 300 and length 200: w = 100 and
                 // r = 100.
                 var r = l - w;
                 // The wrap check runs after w and r are worked out, so those values still use the
                 // old offset on this frame.
-                if (_iProgOffset >= c.Width)
+                if (_runningBarOffset >= c.Width)
                 {
-                    _iProgOffset = 0;
+                    _runningBarOffset = 0;
                 }
                 RectangleF rect;
                 RectangleF remainder;
                 switch (ProgressBarLocation)
                 {
                     case TrayLocation.Top:
-                        rect = new RectangleF(_iProgOffset, 0, l, ProgressBarHeight);
+                        rect = new RectangleF(_runningBarOffset, 0, l, ProgressBarHeight);
                         remainder = new RectangleF(0, 0, r, ProgressBarHeight);
                         break;
                     case TrayLocation.Bottom:
                     default:
                         float y = c.Height - ProgressBarHeight;
-                        rect = new RectangleF(_iProgOffset, y, l, ProgressBarHeight);
+                        rect = new RectangleF(_runningBarOffset, y, l, ProgressBarHeight);
                         remainder = new RectangleF(0, y, r, ProgressBarHeight);
                         break;
                 }
@@ -357,7 +357,7 @@ namespace RhinoCodeEditor.Controls
                 }
                 // Advancing inside paint ties the speed to how often the tray repaints, in pixels
                 // per paint.
-                _iProgOffset += ProgressBarSpeed;
+                _runningBarOffset += ProgressBarSpeed;
             }
         }
 
@@ -560,14 +560,14 @@ namespace RhinoCodeEditor.Controls
         {
             if (!IsShowingProgress)
             {
-                _isIProg = true;
-                _iProgOffset = 0;
+                _isRunningBar = true;
+                _runningBarOffset = 0;
                 IsShowingProgress = true;
             }
             _progressColor = color;
             ToggleLabelColorsOnProgress(true);
             _trayBG.Invalidate();
-            _iprogTimer.Start();
+            _runningBarTimer.Start();
         }
 
         public void ClearMessage()
@@ -590,13 +590,13 @@ namespace RhinoCodeEditor.Controls
         public void ClearProgress()
         {
             _progressValue = -1;
-            _isIProg = false;
-            _iProgOffset = 0;
+            _isRunningBar = false;
+            _runningBarOffset = 0;
             IsShowingProgress = false;
             _progressColor = Colors.Transparent;
             ToggleLabelColorsOnProgress(false);
             HideMessageTray();
-            _iprogTimer.Stop();
+            _runningBarTimer.Stop();
             _trayBG.Invalidate();
         }
 
@@ -649,7 +649,7 @@ namespace RhinoCodeEditor.Controls
             if (Size != Size.Empty && !IsShowingColor)
             {
                 int halfHeight = Size.Height / 2;
-                if (_isIProg && ProgressBarHeight < halfHeight)
+                if (_isRunningBar && ProgressBarHeight < halfHeight)
                 {
                     return;
                 }
@@ -657,8 +657,8 @@ namespace RhinoCodeEditor.Controls
                 // message tray. For example, width 400 and message tray 120 needs a value of at
                 // least 0.7. The left labels follow the state every time.
                 var w = Size.Width * _progressValue;
-                var r = w >= Size.Width - RightMessageTray.Width;
-                ToggleLabelColors(state, true, r);
+                var reachesMessageTray = w >= Size.Width - RightMessageTray.Width;
+                ToggleLabelColors(state, true, reachesMessageTray);
             }
         }
 
