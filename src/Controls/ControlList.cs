@@ -242,10 +242,10 @@ namespace RhinoCodeEditor.Controls
           var after = RotateStops ? First() : Last();
 
           // Determine in and out stops
-          var forStop = Stops.Where(s => s <= Position).DefaultIfEmpty(before).Max();
-          var aftStop = Stops.Where(s => s >= Position).DefaultIfEmpty(after).Min();
+          var stopAtOrBefore = Stops.Where(s => s <= Position).DefaultIfEmpty(before).Max();
+          var stopAtOrAfter = Stops.Where(s => s >= Position).DefaultIfEmpty(after).Min();
 
-          Position = Reverse ? forStop : aftStop;
+          Position = Reverse ? stopAtOrBefore : stopAtOrAfter;
         }
 
         return Position;
