@@ -60,20 +60,20 @@ namespace RhinoCodeEditor.Controls
           // Pairs items with saved states by position, so adding or removing items while focused
           // misaligns them, and Zip stops at the shorter sequence.
           var restoreState = _stack.Items.Zip(
-            _preFocusCollapseState, (t, c) => new { t, c });
+            _preFocusCollapseState, (stackItem, collapsed) => new { stackItem, collapsed });
 
-          foreach (var pair in restoreState.OrderBy(p => p.c))
+          foreach (var pair in restoreState.OrderBy(p => p.collapsed))
           {
-            if (pair.c)
+            if (pair.collapsed)
             {
-              _stack.CollapseItem(pair.t);
+              _stack.CollapseItem(pair.stackItem);
             }
             else
             {
-              _stack.ExpandItem(pair.t);
+              _stack.ExpandItem(pair.stackItem);
             }
 
-            pair.t.Focused = false;
+            pair.stackItem.Focused = false;
           }
 
           return true;
