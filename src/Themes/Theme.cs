@@ -255,8 +255,8 @@ namespace RhinoCodeEditor.Themes
       var t = s_themes.FirstOrDefault(t => t.Id == id);
       if (t != null)
       {
-        var c = ActiveTheme;
-        if (c != null && c.Id == id)
+        var active = ActiveTheme;
+        if (active != null && active.Id == id)
           return true;
 
         Activate(t);
@@ -271,8 +271,8 @@ namespace RhinoCodeEditor.Themes
 
     private static void OnThemeChanged(Theme theme)
     {
-      var at = ActiveTheme;
-      if (at != null && at.Id == theme.Id)
+      var active = ActiveTheme;
+      if (active != null && active.Id == theme.Id)
         ActiveThemeChanged?.Invoke();
     }
 
