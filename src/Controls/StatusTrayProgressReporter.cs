@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Controls
 
     private readonly StatusTray _statusTray;
     private bool _enabled;
-    private string _last = string.Empty;
+    private string _lastMessage = string.Empty;
 
     #endregion
 
@@ -51,7 +51,7 @@ namespace RhinoCodeEditor.Controls
 
       _enabled = true;
       BeginRestoreProgress();
-      UpdateStatusBar(_last);
+      UpdateStatusBar(_lastMessage);
     }
 
     public override void Report(ProgressReport report)
@@ -68,7 +68,7 @@ namespace RhinoCodeEditor.Controls
       else if (_enabled)
         UpdateStatusBar(report.Message);
       else
-        _last = report.Message;
+        _lastMessage = report.Message;
     }
 
     private void BeginRestoreProgress()
