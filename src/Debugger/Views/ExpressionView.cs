@@ -22,7 +22,7 @@ namespace RhinoCodeEditor.Debugger.Views
     {
         public sealed class ViewRootItem : TreeGridItem, IExpressionsViewItem<TResult>
         {
-            public TResult m_result { get; }
+            public TResult Result { get; }
 
             public IEnumerable<IExpressionsViewItem<TResult>> Expandables
                 => Children.OfType<IExpressionsViewItem<TResult>> (  );
