@@ -37,19 +37,19 @@ namespace RhinoCodeEditor.Debugger.Views
 
     public void RefreshLocksVisibility(bool showLocks)
     {
-      foreach (DebugContextItem cti in m_root.Children.OfType<DebugContextItem>())
+      foreach (DebugContextItem contextItem in m_root.Children.OfType<DebugContextItem>())
       {
-        cti.IsShowingContextLock = showLocks;
+        contextItem.IsShowingContextLock = showLocks;
       }
     }
 
     public void RefreshLocks(IEnumerable<ContextIdentity> lockedContexts, bool showLocks)
     {
-      foreach (DebugContextItem cti in m_root.Children.OfType<DebugContextItem>())
+      foreach (DebugContextItem contextItem in m_root.Children.OfType<DebugContextItem>())
       {
-        cti.IsShowingContextLock = showLocks;
+        contextItem.IsShowingContextLock = showLocks;
         // lockedContexts is enumerated once per context row.
-        cti.IsLockedContext = lockedContexts.Contains(cti.Context);
+        contextItem.IsLockedContext = lockedContexts.Contains(contextItem.Context);
       }
     }
 
@@ -82,8 +82,8 @@ namespace RhinoCodeEditor.Debugger.Views
       var allContexts = results.GetContexts(runCount).OrderBy(c => c).Reverse().ToArray();
       foreach (ContextIdentity context in GetCodeContexts(results, runCount, allContexts, code))
       {
-        DebugContextItem cti = CreateItem(controls.State, results, context, results.GetThreads(runCount, context).ToArray());
-        m_root.Children.Add(cti);
+        DebugContextItem contextItem = CreateItem(controls.State, results, context, results.GetThreads(runCount, context).ToArray());
+        m_root.Children.Add(contextItem);
       }
 
       ReloadData();
@@ -552,9 +552,9 @@ namespace RhinoCodeEditor.Debugger.Views
           isBold = ti.IsCurrent && ti.State < DebugTaskState.CompletedErrored;
 
           // Add the lock icon if this context is paused.
-          if (ti is DebugContextItem dci)
+          if (ti is DebugContextItem contextItem)
           {
-            if (DebugTaskState.Paused == dci.State || DebugTaskState.PausedOnBreakPoint == dci.State)
+            if (DebugTaskState.Paused == contextItem.State || DebugTaskState.PausedOnBreakPoint == contextItem.State)
             {
               if (IsShowingLock)
               {
@@ -570,18 +570,18 @@ namespace RhinoCodeEditor.Debugger.Views
               }
             }
 
-            if (dci is DebugContextThreadItem tdci && tdci.Thread != ExecThread.Empty)
+            if (contextItem is DebugContextThreadItem threadContextItem && threadContextItem.Thread != ExecThread.Empty)
             {
               // The thread name is right-aligned. With a width of 200, a spacing of 4 and a name
               // 50 wide, it starts at 200 - 4 - 4 - 50 = 142.
               int w = size.Width - iconSpacing;
 
-              string threadName = DebugThreadItem.GetThreadName(tdci.Thread.Id);
-              var tnFont = isBold ? SystemFonts.Bold() : SystemFonts.Default();
-              var tnSize = (Size)g.MeasureString(tnFont, threadName);
-              w = w - iconSpacing - tnSize.Width;
-              var ty = (size.Height - tnSize.Height) / 2.0f;
-              g.DrawText(tnFont, _isSelected ? s_accentTextColor : s_textColor, w, ty, threadName);
+              string threadName = DebugThreadItem.GetThreadName(threadContextItem.Thread.Id);
+              var threadNameFont = isBold ? SystemFonts.Bold() : SystemFonts.Default();
+              var threadNameSize = (Size)g.MeasureString(threadNameFont, threadName);
+              w = w - iconSpacing - threadNameSize.Width;
+              var ty = (size.Height - threadNameSize.Height) / 2.0f;
+              g.DrawText(threadNameFont, _isSelected ? s_accentTextColor : s_textColor, w, ty, threadName);
             }
           }
         }
