@@ -46,9 +46,9 @@ namespace RhinoCodeEditor
         {
             inspected = null;
 
-            var epTitle = path.Uri.GetEndpointTitle();
+            var endpointTitle = path.Uri.GetEndpointTitle();
 
-            if (Expression.IsMatch(epTitle))
+            if (Expression.IsMatch(endpointTitle))
             {
                 inspected = path;
 
