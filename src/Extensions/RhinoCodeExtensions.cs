@@ -84,10 +84,10 @@ namespace RhinoCodeEditor.Extensions
             {
                 // A typeface is looked up by its name matching the display font's style; when none
                 // matches, the plain family is used.
-                foreach (var fontFamily in new Eto.Drawing.FontFamily(font.Family).Typefaces)
+                foreach (var typeface in new Eto.Drawing.FontFamily(font.Family).Typefaces)
                 {
-                    if (fontFamily.Name == font.Style)
-                        return new Eto.Drawing.Font(fontFamily, font.Size);
+                    if (typeface.Name == font.Style)
+                        return new Eto.Drawing.Font(typeface, font.Size);
                 }
             }
 
