@@ -30,7 +30,7 @@ namespace RhinoCodeEditor.Dialogs
     /// <summary>
     /// Created in Show and completed and cleared by Process. Yield must not be called before Show.
     /// </summary>
-    private TaskCompletionSource<bool>? _isProcessed;
+    private TaskCompletionSource<bool>? _processedSource;
     /// <summary>
     /// Guards against running Process again while a selection is still being handled.
     /// </summary>
@@ -57,7 +57,7 @@ namespace RhinoCodeEditor.Dialogs
     public Task<bool> Yield()
     {
       // The task completes after the prompt has handled a selection or been dismissed.
-      return _isProcessed!.Task;
+      return _processedSource!.Task;
     }
 
     private Prompt(Window owner) : base(owner)
@@ -212,7 +212,7 @@ namespace RhinoCodeEditor.Dialogs
     {
       // A new completion source is made on each show, so Yield after a reopen waits for that
       // session only.
-      _isProcessed = new TaskCompletionSource<bool>();
+      _processedSource = new TaskCompletionSource<bool>();
       _isProcessing = false;
       Resize();
 
@@ -222,7 +222,7 @@ namespace RhinoCodeEditor.Dialogs
 
     public void Show(string? searchTerm)
     {
-      _isProcessed = new TaskCompletionSource<bool>();
+      _processedSource = new TaskCompletionSource<bool>();
       Resize();
 
       // Show without an argument also resets the processing flag. This overload does not.
@@ -425,9 +425,9 @@ namespace RhinoCodeEditor.Dialogs
         Close();
       }
 
-      _isProcessed?.SetResult(true);
+      _processedSource?.SetResult(true);
       // The source is cleared so a second Process without a new Show cannot complete it twice.
-      _isProcessed = null;
+      _processedSource = null;
       _isProcessing = false;
     }
   }
