@@ -11,7 +11,7 @@ namespace RhinoCodeEditor.Editor.Controls
   {
     public StyleScope StyleScope { get; } = StyleScope.Theme;
     public CommandButton(Commands.BaseCommand command, bool compact = false) : base(command, compact) { }
-    public void UpdateStyle(RCE b) => UpdateTheme();
+    public void UpdateStyle(RCE rce) => UpdateTheme();
   }
 
   internal class CommandToolItem : RhinoCodeEditor.Controls.CommandToolItem, IStyledControl

@@ -23,7 +23,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
 
         public StyleScope StyleScope { get; protected set; } = StyleScope.Theme;
 
-        public virtual void UpdateStyle(RCE b)
+        public virtual void UpdateStyle(RCE rce)
         {
             UpdateTheme();
         }

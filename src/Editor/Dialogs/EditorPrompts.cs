@@ -38,7 +38,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
       UpdateStyle(rce);
     }
 
-    private void UpdateStyle(RCE b)
+    private void UpdateStyle(RCE rce)
     {
       UpdateTheme();
     }
@@ -61,7 +61,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
       UpdateStyle(rce);
     }
 
-    private void UpdateStyle(RCE b)
+    private void UpdateStyle(RCE rce)
     {
       UpdateTheme();
     }
@@ -83,7 +83,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
       UpdateStyle(rce);
     }
 
-    private void UpdateStyle(RCE b)
+    private void UpdateStyle(RCE rce)
     {
       UpdateTheme();
     }

@@ -16,7 +16,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
         /// <summary>
         /// The RCE argument is not used here; each page reads and writes the shared static options.
         /// </summary>
-        public TabPageLanguage(RCE b, ILanguage language)
+        public TabPageLanguage(RCE rce, ILanguage language)
         {
             _opts = new LanguageOptionsPanel(language);
             Text = language.Id.GetTitle();
