@@ -62,8 +62,7 @@ sealed class ProjectBuildTargetSelector : ProjectDropDown
     try
     {
       // Targets are queried on a worker thread; the code after the await writes to the control.
-      var targets = await Task.Run(() => project.BuildTargets.ToArray());
-      _targets = targets;
+      _targets = await Task.Run(() => project.BuildTargets.ToArray());
       Items.Clear();
       foreach (var target in _targets)
         Items.Add(target.Title, target.Title);

@@ -32,7 +32,6 @@ namespace RhinoCodeEditor.Editor.Controls
     public override void UpdateTheme()
     {
       base.UpdateTheme();
-      Theme theme = ThemeRegistry.ActiveTheme;
     }
   }
 

@@ -238,8 +238,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
                     Snippets = SnippetCompletion.Get()
                 }
             };
-            var spec = opts;
-            RCE.SharedOptions.SetLanguageOptions(spec);
+            RCE.SharedOptions.SetLanguageOptions(opts);
 
             // Search paths are saved even if the Environs check failed at construction. In that
             // case the list is empty and an empty set is applied.
