@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System;
+using System.Linq;
 
 using Eto.Drawing;
 using Eto.Forms;
@@ -182,7 +183,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
         /// </summary>
         private void OnFieldsEdited()
         {
-            foreach (var result in System.Linq.Enumerable.OfType<Result>(System.Linq.Enumerable.Select(_validatedFields, (f) => f.Result)))
+            foreach (var result in _validatedFields.Select(f => f.Result).OfType<Result>())
             {
                 if (!result.Success)
                 {
