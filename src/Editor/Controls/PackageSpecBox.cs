@@ -199,7 +199,7 @@ namespace RhinoCodeEditor.Editor.Controls
             RhinoCode.Logger.Error(string.Format(LocalizeString(
               "Error opening assembly file | {0}", 644), ex));
             Result = Result.Fail(
-              string.Format(LocalizeString("Error opening file", 645)));
+              LocalizeString("Error opening file", 645));
             OnEdited();
           }
         }

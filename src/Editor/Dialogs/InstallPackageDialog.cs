@@ -155,7 +155,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
 
             DefaultButton = _installButton;
 
-            Title = string.Format(Localization.LocalizeString("Install Package", 547));
+            Title = Localization.LocalizeString("Install Package", 547);
 
             // Checks connectivity up front and reports the result in the status tray.
             EnsureInternetAccess(_statusTray);

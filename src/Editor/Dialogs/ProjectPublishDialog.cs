@@ -127,7 +127,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
             this.DefaultButton = _buildButton;
             this.DefaultButton.Focus();
 
-            this.Title = string.Format(Localization.LocalizeString("Publish Project", 521));
+            this.Title = Localization.LocalizeString("Publish Project", 521);
 
             // Check internet access.
             BaseRCEDialog.EnsureInternetAccess(_statusTray);
