@@ -16,8 +16,8 @@ namespace RhinoCodeEditor.Editor.Dialogs
     internal sealed class ProjectEditDialog : BaseRCEDialog, IStyledControl
     {
         private readonly IProject m_project;
-        private readonly ProjectIdentityBox _pident;
-        private readonly Control _pbuttons;
+        private readonly ProjectIdentityBox _identityBox;
+        private readonly Control _buttonRow;
         private readonly Button _saveButton;
         private readonly DialogStatusTray _statusTray;
 
@@ -38,10 +38,10 @@ namespace RhinoCodeEditor.Editor.Dialogs
             m_rce = rce;
             m_project = project;
 
-            _pident = new ProjectIdentityBox(m_rce, m_project);
-            _pident.Edited += OnFieldEdited;
+            _identityBox = new ProjectIdentityBox(m_rce, m_project);
+            _identityBox.Edited += OnFieldEdited;
 
-            _pbuttons = new StackLayout()
+            _buttonRow = new StackLayout()
             {
                 Style = "dialogs.stackContent",
                 HorizontalContentAlignment = HorizontalAlignment.Right,
@@ -58,8 +58,8 @@ namespace RhinoCodeEditor.Editor.Dialogs
             {
                 Rows =
                 {
-                    _pident,
-                    _pbuttons,
+                    _identityBox,
+                    _buttonRow,
                     _statusTray
                 }
             };
@@ -71,7 +71,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
             this.UpdateStyle(rce);
 
             // Validates the initial identity so Save starts disabled when it is invalid.
-            OnFieldEdited(_pident);
+            OnFieldEdited(_identityBox);
 
             this.DefaultButton = _saveButton;
             this.DefaultButton.Focus();
@@ -82,7 +82,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
             base.UpdateStyle(rce);
 
             _statusTray.UpdateTheme();
-            _pident.UpdateStyle(rce);
+            _identityBox.UpdateStyle(rce);
         }
 
         private void OnFieldEdited(IValidatedContext field)
@@ -91,12 +91,12 @@ namespace RhinoCodeEditor.Editor.Dialogs
             {
                 _statusTray.ClearMessage();
                 // The whole button row, and with it Save, follows the validation result.
-                _pbuttons.Enabled = true;
+                _buttonRow.Enabled = true;
             }
             else
             { 
                 _statusTray.ShowMessage(field.Result.Message, ControlTrayMessageKind.Error);
-                _pbuttons.Enabled = false;
+                _buttonRow.Enabled = false;
             }
         }
 
@@ -104,7 +104,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
         {
             // The identity box writes its fields into the project only here; closing any other way
             // discards them.
-            _pident.UpdateProject();
+            _identityBox.UpdateProject();
             Submit();
         }
     }

@@ -25,9 +25,9 @@ namespace RhinoCodeEditor.Editor.Dialogs
     internal sealed class ProjectPublishDialog : BaseRCEDialog, IProgress<ProgressReport>
     {
         private readonly IProject _project;
-        private readonly ProjectIdentityBox _pident;
-        private readonly ProjectBuildInfoBox _pbuildInfo;
-        private readonly Control _pbuttons;
+        private readonly ProjectIdentityBox _identityBox;
+        private readonly ProjectBuildInfoBox _buildInfoBox;
+        private readonly Control _buttonRow;
         private readonly Button _saveButton;
         private readonly Button _buildButton;
         private readonly Button _publishButton;
@@ -74,15 +74,15 @@ namespace RhinoCodeEditor.Editor.Dialogs
                 ct.Width = 75;
             });
 
-            _pident = new ProjectIdentityBox(m_rce, _project);
-            _validatedFields.Add(_pident);
+            _identityBox = new ProjectIdentityBox(m_rce, _project);
+            _validatedFields.Add(_identityBox);
 
-            _pbuildInfo = new ProjectBuildInfoBox(m_rce, _project);
-            _validatedFields.Add(_pbuildInfo.BuildTargets);
-            _validatedFields.Add(_pbuildInfo.PublishTargets);
+            _buildInfoBox = new ProjectBuildInfoBox(m_rce, _project);
+            _validatedFields.Add(_buildInfoBox.BuildTargets);
+            _validatedFields.Add(_buildInfoBox.PublishTargets);
 
             _statusTray = new DialogStatusTray(rce, true);
-            _pbuttons = new StackLayout()
+            _buttonRow = new StackLayout()
             {
                 Style = "dialogs.stackContent",
                 HorizontalContentAlignment = HorizontalAlignment.Right,
@@ -100,9 +100,9 @@ namespace RhinoCodeEditor.Editor.Dialogs
             {
                 Rows =
                 {
-                    new TableRow { Cells = { _pident }, ScaleHeight = true },
-                    _pbuildInfo, 
-                    _pbuttons,
+                    new TableRow { Cells = { _identityBox }, ScaleHeight = true },
+                    _buildInfoBox, 
+                    _buttonRow,
                     _statusTray
                 }
             };
@@ -111,9 +111,9 @@ namespace RhinoCodeEditor.Editor.Dialogs
             _buildButton.Click += OnBuildClick;
             _publishButton.Click += OnPublishClick;
 
-            _pident.Edited += c => OnFieldsEdited();
-            _pbuildInfo.BuildTargets.Edited += c => OnFieldsEdited();
-            _pbuildInfo.PublishTargets.Edited += c => OnFieldsEdited();
+            _identityBox.Edited += c => OnFieldsEdited();
+            _buildInfoBox.BuildTargets.Edited += c => OnFieldsEdited();
+            _buildInfoBox.PublishTargets.Edited += c => OnFieldsEdited();
 
             this.Size = new Size(650, 550);
             this.MinimumSize = new Size(550, 550);
@@ -141,7 +141,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
             base.UpdateStyle(rce);
 
             _statusTray.UpdateTheme();
-            _pident.UpdateStyle(rce);
+            _identityBox.UpdateStyle(rce);
         }
 
 
@@ -187,7 +187,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
             {
                 if (!result.Success)
                 {
-                    _pbuttons.Enabled = false;
+                    _buttonRow.Enabled = false;
                     
                     if (!string.IsNullOrEmpty(result.Message))
                         _statusTray.ShowMessage(result.Message, ControlTrayMessageKind.Error);
@@ -197,10 +197,10 @@ namespace RhinoCodeEditor.Editor.Dialogs
             }
 
             var targetsSelected = 
-                _pbuildInfo.BuildTargets.Initialized &&
-                _pbuildInfo.PublishTargets.Initialized;
+                _buildInfoBox.BuildTargets.Initialized &&
+                _buildInfoBox.PublishTargets.Initialized;
 
-            _pbuttons.Enabled = targetsSelected;
+            _buttonRow.Enabled = targetsSelected;
             _statusTray.ClearMessage();
         }
         private void OnSave(object sender, System.EventArgs e)
@@ -239,13 +239,13 @@ namespace RhinoCodeEditor.Editor.Dialogs
                 UpdateProject();
                 ToggleControls(false);
 
-                var btarget = _pbuildInfo.BuildTargets.SelectedTarget;
+                var buildTarget = _buildInfoBox.BuildTargets.SelectedTarget;
 
                 // Store and Build run off the UI thread so the dialog stays responsive; progress
                 // comes back through Report.
                 await Task.Run(() => {
                     _project.Store();
-                    _project.Build(m_rce.LaunchOptions.EditorHost, btarget, this);
+                    _project.Build(m_rce.LaunchOptions.EditorHost, buildTarget, this);
                 });
             }
             catch (ProjectReadOnlyStorageException ex)
@@ -278,14 +278,14 @@ namespace RhinoCodeEditor.Editor.Dialogs
                 UpdateProject();
                 ToggleControls(false);
 
-                var btarget = _pbuildInfo.BuildTargets.SelectedTarget;
-                var ptarget = _pbuildInfo.PublishTargets.SelectedTarget;
+                var buildTarget = _buildInfoBox.BuildTargets.SelectedTarget;
+                var publishTarget = _buildInfoBox.PublishTargets.SelectedTarget;
 
                 await Task.Run(() => {
                     _project.Store();
-                    _project.Build(m_rce.LaunchOptions.EditorHost, btarget, this);
+                    _project.Build(m_rce.LaunchOptions.EditorHost, buildTarget, this);
                     // Publish runs only when Build returned without throwing.
-                    _project.Publish(m_rce.LaunchOptions.EditorHost, ptarget, this);
+                    _project.Publish(m_rce.LaunchOptions.EditorHost, publishTarget, this);
                 });
             }
             catch (ProjectReadOnlyStorageException ex)
@@ -337,14 +337,14 @@ namespace RhinoCodeEditor.Editor.Dialogs
         /// </summary>
         private void UpdateProject()
         {
-            _pident.UpdateProject();
-            _pbuildInfo.UpdateProject();
+            _identityBox.UpdateProject();
+            _buildInfoBox.UpdateProject();
         }
         private void ToggleControls(bool state)
         {
-            _pident.Enabled = state;
-            _pbuildInfo.Enabled = state;
-            _pbuttons.Enabled = state;
+            _identityBox.Enabled = state;
+            _buildInfoBox.Enabled = state;
+            _buttonRow.Enabled = state;
         }
     }
 }

@@ -29,8 +29,8 @@ namespace RhinoCodeEditor.Editor.Dialogs
 
 
         private readonly PublisherListBox _publisherList;
-        private readonly PublisherIdentityBox _publisherId;
-        private readonly Control _pbuttons;
+        private readonly PublisherIdentityBox _identityBox;
+        private readonly Control _buttonRow;
         private readonly Button _okButton;
         private readonly Button _cancelbutton;
         private readonly DialogStatusTray _statusTray;
@@ -38,19 +38,19 @@ namespace RhinoCodeEditor.Editor.Dialogs
         public PublishersEditDialog(RCE rce) : base(rce)
         {
             _publisherList = new PublisherListBox();
-            _publisherId = new PublisherIdentityBox();
+            _identityBox = new PublisherIdentityBox();
 
             _okButton = new Button { Text = Localization.LocalizeString("OK", 491), Width = 100, Style = "dialogs.button" };
             _cancelbutton = new Button { Style = "dialogs.button", Text = Localization.LocalizeString("Cancel", 687), Width = 80 };
 
             // The identity box edits whichever publisher is selected in the list.
-            _publisherId.Bind(
+            _identityBox.Bind(
                 pid => pid.Publisher,
                 _publisherList, pl => pl.SelectedPublisher
             );
-            _publisherId.Edited += OnFieldEdited;
+            _identityBox.Edited += OnFieldEdited;
 
-            _pbuttons = new StackLayout()
+            _buttonRow = new StackLayout()
             {
                 Style = "dialogs.stackContent",
                 HorizontalContentAlignment = HorizontalAlignment.Right,
@@ -87,7 +87,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
                                             Style = "dialogs.tableLayout",
                                             Rows =
                                             {
-                                                _publisherId
+                                                _identityBox
                                             }
                                         }
                                     }
@@ -95,7 +95,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
                             }
                         }
                     },
-                    _pbuttons,
+                    _buttonRow,
                     _statusTray
                 }
             };
@@ -108,7 +108,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
             this.UpdateStyle(rce);
 
             // Validates once before showing, so OK and the list start in the right state.
-            OnFieldEdited(_publisherId);
+            OnFieldEdited(_identityBox);
 
             this.DefaultButton = _okButton;
             this.DefaultButton.Focus();
@@ -119,7 +119,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
             base.UpdateStyle(rce);
 
             _publisherList.UpdateStyle(rce);
-            _publisherId.UpdateStyle(rce);
+            _identityBox.UpdateStyle(rce);
             _statusTray.UpdateTheme();
         }
 
