@@ -45,8 +45,8 @@ namespace RhinoCodeEditor.Editor.Controls
     /// </summary>
     protected readonly List<Uri> m_paths = new List<Uri>();
     protected readonly ListBox m_itemsBox = new ListBox();
-    private readonly IconButton _addItemCmd;
-    private readonly IconButton _removeItemCmd;
+    private readonly IconButton _addItemButton;
+    private readonly IconButton _removeItemButton;
     private readonly IconButton _moveItemUp;
     private readonly IconButton _moveItemDown;
     private readonly IconButton _openItem;
@@ -62,12 +62,12 @@ namespace RhinoCodeEditor.Editor.Controls
       m_header.LeftBorderThickness = 1;
       m_header.RightBorderThickness = 1;
 
-      _addItemCmd = new IconButton("editor.controls.addItem")
+      _addItemButton = new IconButton("editor.controls.addItem")
       {
         ToolTip = LocalizeString("Add New Path", 706),
       };
 
-      _removeItemCmd = new IconButton("editor.controls.removeItem")
+      _removeItemButton = new IconButton("editor.controls.removeItem")
       {
         ToolTip = LocalizeString("Remove Path", 707)
       };
@@ -89,13 +89,13 @@ namespace RhinoCodeEditor.Editor.Controls
         ToolTip = LocalizeString("Reveal Path in File Explorer", 711),
       };
 
-      _addItemCmd.Click += OnItemAdded;
-      _removeItemCmd.Click += OnItemRemoved;
+      _addItemButton.Click += OnItemAdded;
+      _removeItemButton.Click += OnItemRemoved;
       _moveItemUp.Click += OnItemMovedUp;
       _moveItemDown.Click += OnItemMovedDown;
       _openItem.Click += OnItemOpen;
-      m_header.RightTray.AddToTray(_addItemCmd, false);
-      m_header.RightTray.AddToTray(_removeItemCmd, false);
+      m_header.RightTray.AddToTray(_addItemButton, false);
+      m_header.RightTray.AddToTray(_removeItemButton, false);
       m_header.RightTray.AddToTray(_moveItemUp, false);
       m_header.RightTray.AddToTray(_moveItemDown, false);
       m_header.RightTray.AddToTray(_openItem, false);
@@ -110,8 +110,8 @@ namespace RhinoCodeEditor.Editor.Controls
       UpdateTheme();
       Theme t = ThemeRegistry.ActiveTheme;
       m_headerLabel.TextColor = t.ActiveTextColor;
-      _addItemCmd.UpdateStyle(rce);
-      _removeItemCmd.UpdateStyle(rce);
+      _addItemButton.UpdateStyle(rce);
+      _removeItemButton.UpdateStyle(rce);
       _moveItemUp.UpdateStyle(rce);
       _moveItemDown.UpdateStyle(rce);
       _openItem.UpdateStyle(rce);

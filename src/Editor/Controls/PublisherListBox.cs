@@ -49,8 +49,8 @@ namespace RhinoCodeEditor.Editor.Controls
 		#region Fields
 
 		readonly PublishersCollection _publishers;
-		readonly IconButton _addItemCmd;
-		readonly IconButton _removeItemCmd;
+		readonly IconButton _addItemButton;
+		readonly IconButton _removeItemButton;
 		readonly ListBox _publishersList;
 
 		#region INotifyPropertyChanged
@@ -71,8 +71,8 @@ namespace RhinoCodeEditor.Editor.Controls
 		public void UpdateStyle(RCE rce)
 		{
 			UpdateTheme();
-			_addItemCmd.UpdateStyle(rce);
-			_removeItemCmd.UpdateStyle(rce);
+			_addItemButton.UpdateStyle(rce);
+			_removeItemButton.UpdateStyle(rce);
 		}
 
 		#endregion
@@ -90,12 +90,12 @@ namespace RhinoCodeEditor.Editor.Controls
 			foreach (var publisher in RCE.Publishers)
 				_publishers.Add(new PublisherViewModel(publisher));
 
-			_addItemCmd = new IconButton("editor.controls.addItem") { ToolTip = "Add Author".Localize() };
-			_removeItemCmd = new IconButton("editor.controls.removeItem") { ToolTip = "Remove Author".Localize() };
-			_addItemCmd.Click += OnAddItem;
-			_removeItemCmd.Click += OnRemoveItem;
-			m_header.RightTray.AddToTray(_addItemCmd, false);
-			m_header.RightTray.AddToTray(_removeItemCmd, false);
+			_addItemButton = new IconButton("editor.controls.addItem") { ToolTip = "Add Author".Localize() };
+			_removeItemButton = new IconButton("editor.controls.removeItem") { ToolTip = "Remove Author".Localize() };
+			_addItemButton.Click += OnAddItem;
+			_removeItemButton.Click += OnRemoveItem;
+			m_header.RightTray.AddToTray(_addItemButton, false);
+			m_header.RightTray.AddToTray(_removeItemButton, false);
 
 			_publishersList = new ListBox
 			{
