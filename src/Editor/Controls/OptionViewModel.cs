@@ -57,9 +57,9 @@ sealed class OptionViewModel : ObservableCollection<IListItem>
       // Only the enabled list has a default entry at index 0; when disabled that slot holds the
       // disabled text instead.
       if (Enabled)
-        if (Items.ElementAt(0) is { } ili)
+        if (Items.ElementAt(0) is { } item)
         {
-          ili.Text = GetDefaultText();
+          item.Text = GetDefaultText();
           // A Reset is raised because changing an item's text alone does not notify the bound
           // control.
           OnCollectionChanged(new(NotifyCollectionChangedAction.Reset));
@@ -77,9 +77,9 @@ sealed class OptionViewModel : ObservableCollection<IListItem>
       if (value is null) return;
       _yesText = value;
       if (Enabled)
-        if (Items.ElementAt(1) is { } ili)
+        if (Items.ElementAt(1) is { } item)
         {
-          ili.Text = _yesText;
+          item.Text = _yesText;
           OnCollectionChanged(new(NotifyCollectionChangedAction.Reset));
         }
     }
@@ -94,9 +94,9 @@ sealed class OptionViewModel : ObservableCollection<IListItem>
       if (value is null) return;
       _noText = value;
       if (Enabled)
-        if (Items.ElementAt(2) is { } ili)
+        if (Items.ElementAt(2) is { } item)
         {
-          ili.Text = _noText;
+          item.Text = _noText;
           OnCollectionChanged(new(NotifyCollectionChangedAction.Reset));
         }
     }
@@ -115,7 +115,7 @@ sealed class OptionViewModel : ObservableCollection<IListItem>
       if (value is null) return;
       _disabledText = value;
       if (!Enabled)
-        if (Items.ElementAt(0) is { } ili) ili.Text = _disabledText;
+        if (Items.ElementAt(0) is { } item) item.Text = _disabledText;
     }
   }
 

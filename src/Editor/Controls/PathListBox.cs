@@ -190,15 +190,15 @@ namespace RhinoCodeEditor.Editor.Controls
 
       if (index > -1)
       {
-        int idx = index - 1;
+        int newIndex = index - 1;
 
         // The first item cannot move further up.
-        if (idx < 0) return;
+        if (newIndex < 0) return;
 
         Uri path = m_paths.ElementAt(index);
         m_paths.RemoveAt(index);
-        m_paths.Insert(idx, path);
-        Refresh(idx);
+        m_paths.Insert(newIndex, path);
+        Refresh(newIndex);
       }
     }
 
@@ -208,15 +208,15 @@ namespace RhinoCodeEditor.Editor.Controls
 
       if (index > -1)
       {
-        int idx = index + 1;
+        int newIndex = index + 1;
 
         // The last item cannot move further down.
-        if (idx >= m_paths.Count) return;
+        if (newIndex >= m_paths.Count) return;
 
         Uri path = m_paths.ElementAt(index);
         m_paths.RemoveAt(index);
-        m_paths.Insert(idx, path);
-        Refresh(idx);
+        m_paths.Insert(newIndex, path);
+        Refresh(newIndex);
       }
     }
 

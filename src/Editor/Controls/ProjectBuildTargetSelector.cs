@@ -71,19 +71,19 @@ sealed class ProjectBuildTargetSelector : ProjectDropDown
       // The control stays disabled if the project reports no targets.
       Enabled = Items.Any();
 
-      if (project.Settings.BuildTarget is { } pbtarget)
+      if (project.Settings.BuildTarget is { } savedTarget)
       {
-        if (_targets.Contains(pbtarget))
+        if (_targets.Contains(savedTarget))
         {
-          SelectedTarget = pbtarget;
+          SelectedTarget = savedTarget;
           return;
         }
 
         // Without an exact match, falls back to a target with the same host name and major
         // version.
-        if (_targets.FirstOrDefault(t => t.Host.Name == pbtarget.Host.Name && t.Host.Version.Major == pbtarget.Host.Version.Major) is { } e)
+        if (_targets.FirstOrDefault(t => t.Host.Name == savedTarget.Host.Name && t.Host.Version.Major == savedTarget.Host.Version.Major) is { } sameMajorTarget)
         {
-          SelectedTarget = e;
+          SelectedTarget = sameMajorTarget;
           return;
         }
 

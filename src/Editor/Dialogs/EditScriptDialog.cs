@@ -371,7 +371,7 @@ namespace RhinoCodeEditor.Editor.Dialogs
 
             // Blank input falls back to the default title and the base folder.
             var title = Code.DefaultTitle;
-            var path = string.Empty;
+            var templateText = string.Empty;
             var uri = _baseUri;
 
             if (!string.IsNullOrWhiteSpace(text))
@@ -400,11 +400,11 @@ namespace RhinoCodeEditor.Editor.Dialogs
 
             var template = _templates.FirstOrDefault(t => t.Title == _templatesSelector.SelectedKey);
             if (template is object)
-                path = template.Text;
+                templateText = template.Text;
 
             //save the values
             Script.Title = title;
-            Script.Text = path;
+            Script.Text = templateText;
             // The title includes the extension, so the uri points at the final file name.
             Script.Uri = new Uri(uri, Script.Title);
 
