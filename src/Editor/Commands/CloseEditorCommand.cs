@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// <summary>
     /// Closing casts the editor to an Eto Window, so this only works while RCE is a Window.
     /// </summary>
-    [CommandId("editor.closeEditor", 0, true, false)]
+    [CommandId("editor.closeEditor", Keys.None, true, false)]
     sealed class CloseEditorCommand : WithInitCommand
     {
         public CloseEditorCommand()

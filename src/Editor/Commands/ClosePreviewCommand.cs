@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// <summary>
     /// Closes the preview tab through ActiveState; enabled state comes from WithInitCommand.
     /// </summary>
-    [CommandId("editor.closePreview", 0, true, false)]
+    [CommandId("editor.closePreview", Keys.None, true, false)]
     sealed class ClosePreviewCommand : WithInitCommand
     {
         public ClosePreviewCommand()

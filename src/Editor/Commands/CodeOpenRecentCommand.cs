@@ -7,7 +7,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-  [CommandId("editor.openRecentCode", (Keys) 4116, true, true)]
+  [CommandId("editor.openRecentCode", Keys.Shift | Keys.T, true, true)]
   sealed class CodeOpenRecentCommand : WithEditorReadyNotEmbeddedCommand
   {
     public CodeOpenRecentCommand()

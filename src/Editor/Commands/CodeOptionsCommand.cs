@@ -5,7 +5,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-  [CommandId("editor.languageOptions", (Keys) 4184, true, true)]
+  [CommandId("editor.languageOptions", Keys.Shift | Keys.Comma, true, true)]
   sealed class CodeOptionsCommand : WithCodeCommand
   {
     public CodeOptionsCommand()

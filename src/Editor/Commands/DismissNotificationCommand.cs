@@ -10,7 +10,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// Clears only the active notification in ActiveState; enabled state comes from
     /// WithInitCommand.
     /// </summary>
-    [CommandId("editor.dismissNotification", 0, true, true)]
+    [CommandId("editor.dismissNotification", Keys.None, true, true)]
     sealed class DismissNotificationCommand : WithInitCommand
     {
         public DismissNotificationCommand()

@@ -6,7 +6,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleCompletions", 0, true, true)]
+    [CommandId("editor.toggleCompletions", Keys.None, true, true)]
     sealed class ToggleCompletionsCommand : WithCodeCommand
     {
         public ToggleCompletionsCommand()

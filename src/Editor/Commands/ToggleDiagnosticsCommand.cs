@@ -6,7 +6,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleDiagnostics", 0, true, true)]
+    [CommandId("editor.toggleDiagnostics", Keys.None, true, true)]
     sealed class ToggleDiagnosticsCommand : WithCodeCommand
     {
         public ToggleDiagnosticsCommand()

@@ -5,7 +5,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleLineNumbers", 0, true, true)]
+    [CommandId("editor.toggleLineNumbers", Eto.Forms.Keys.None, true, true)]
     sealed class ToggleLineNumbersCommand : WithCodeCommand
     {
         public ToggleLineNumbersCommand()

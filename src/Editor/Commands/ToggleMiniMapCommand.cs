@@ -6,7 +6,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleMinimap", 0, true, true)]
+    [CommandId("editor.toggleMinimap", Keys.None, true, true)]
     sealed class ToggleMiniMapCommand : WithCodeCommand
     {
         public ToggleMiniMapCommand()

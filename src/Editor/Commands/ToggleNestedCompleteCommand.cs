@@ -6,7 +6,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleNestedComplete", 0, true, true)]
+    [CommandId("editor.toggleNestedComplete", Keys.None, true, true)]
     sealed class ToggleNestedCompleteCommand : WithCodeCommand
     {
         public ToggleNestedCompleteCommand()

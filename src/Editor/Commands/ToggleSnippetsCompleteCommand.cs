@@ -6,7 +6,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleSnippetsComplete", 0, true, true)]
+    [CommandId("editor.toggleSnippetsComplete", Keys.None, true, true)]
     sealed class ToggleSnippetsCompleteCommand : WithCodeCommand
     {
         public ToggleSnippetsCompleteCommand()

@@ -6,7 +6,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleWhitespaces", 0, true, true)]
+    [CommandId("editor.toggleWhitespaces", Keys.None, true, true)]
     sealed class ToggleWhiteSpacesCommand : WithCodeCommand
     {
         public ToggleWhiteSpacesCommand()

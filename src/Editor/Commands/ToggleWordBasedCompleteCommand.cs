@@ -6,7 +6,7 @@ using static Rhino.UI.Localization;
 
 namespace RhinoCodeEditor.Editor.Commands
 {
-    [CommandId("editor.toggleWordBasedComplete", 0, true, true)]
+    [CommandId("editor.toggleWordBasedComplete", Keys.None, true, true)]
     sealed class ToggleWordBasedCompleteCommand : WithCodeCommand
     {
         public ToggleWordBasedCompleteCommand()

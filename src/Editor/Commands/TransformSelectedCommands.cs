@@ -11,7 +11,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// Each casing command rewrites only the selection in the active script and does nothing when
     /// no script is active.
     /// </summary>
-    [CommandId("editor.transformSelectedToCamel", 0, true, true)]
+    [CommandId("editor.transformSelectedToCamel", Keys.None, true, true)]
     sealed class TransformSelectedToCamelCommand : WithCodeCommand
     {
         public TransformSelectedToCamelCommand()
@@ -39,7 +39,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// <summary>
     /// Lowercase transform; the selection is rewritten through TextCasing.Lower.
     /// </summary>
-    [CommandId("editor.transformSelectedToLower", 0, true, true)]
+    [CommandId("editor.transformSelectedToLower", Keys.None, true, true)]
     sealed class TransformSelectedToLowerCommand : WithCodeCommand
     {
         public TransformSelectedToLowerCommand()
@@ -64,7 +64,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// <summary>
     /// Snake case transform of the current selection.
     /// </summary>
-    [CommandId("editor.transformSelectedToSnake", 0, true, true)]
+    [CommandId("editor.transformSelectedToSnake", Keys.None, true, true)]
     sealed class TransformSelectedToSnakeCommand : WithCodeCommand
     {
         public TransformSelectedToSnakeCommand()
@@ -86,7 +86,7 @@ namespace RhinoCodeEditor.Editor.Commands
         #endregion
     }
 
-    [CommandId("editor.transformSelectedToTitle", 0, true, true)]
+    [CommandId("editor.transformSelectedToTitle", Keys.None, true, true)]
     sealed class TransformSelectedToTitleCommand : WithCodeCommand
     {
         public TransformSelectedToTitleCommand()
@@ -116,7 +116,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// <summary>
     /// Uppercase transform of the current selection.
     /// </summary>
-    [CommandId("editor.transformSelectedToUpper", 0, true, true)]
+    [CommandId("editor.transformSelectedToUpper", Keys.None, true, true)]
     sealed class TransformSelectedToUpperCommand : WithCodeCommand
     {
         public TransformSelectedToUpperCommand()

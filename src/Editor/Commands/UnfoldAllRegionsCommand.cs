@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// <summary>
     /// Expands every folded block at all nesting levels, not just marked regions.
     /// </summary>
-    [CommandId("editor.unfoldAllLevels", 0, true, true)]
+    [CommandId("editor.unfoldAllLevels", Keys.None, true, true)]
     sealed class UnfoldAllLevelsCommand : WithCodeCommand
     {
         public UnfoldAllLevelsCommand()
@@ -37,7 +37,7 @@ namespace RhinoCodeEditor.Editor.Commands
     /// <summary>
     /// Unfolds only marked regions, leaving other folds as they are.
     /// </summary>
-    [CommandId("editor.unfoldAllMarkedRegions", 0, true, true)]
+    [CommandId("editor.unfoldAllMarkedRegions", Keys.None, true, true)]
     sealed class UnfoldAllMarkedRegionsCommand : WithCodeCommand
     {
         public UnfoldAllMarkedRegionsCommand()
