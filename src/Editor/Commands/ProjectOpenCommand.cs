@@ -24,7 +24,7 @@ sealed class ProjectOpenCommand : WithEditorReadyNotEmbeddedCommand, ICommandWit
     return false;
   }
 
-  public static void UpdateFromDragArgs(RCE b, DragEventArgs e)
+  public static void UpdateFromDragArgs(RCE rce, DragEventArgs e)
   {
     // Always reports a move effect, even for data this check does not recognise.
     e.Effects = DragEffects.Move;
