@@ -25,10 +25,10 @@ namespace RhinoCodeEditor.Editor.Commands
         {
             var language = rce.Codes.Editors.ActiveEditContext.Code.Language.Id;
             var currentOptions = rce.ActiveOptions.GetEditorOptions(language);
-            var val = currentOptions.Completion;
-            // "!val ?? false" negates the nullable value first, so an unset option (null) ends up
+            var completion = currentOptions.Completion;
+            // "!completion ?? false" negates the nullable value first, so an unset option (null) ends up
             // off, not on.
-            rce.ActiveOptions.ToggleCompletion(!val ?? false);
+            rce.ActiveOptions.ToggleCompletion(!completion ?? false);
             return Task.CompletedTask;
         }
 

@@ -25,10 +25,10 @@ namespace RhinoCodeEditor.Editor.Commands
         {
             var language = rce.Codes.Editors.ActiveEditContext.Code.Language.Id;
             var currentOptions = rce.ActiveOptions.GetEditorOptions(language);
-            var val = currentOptions.Diagnostics;
+            var diagnostics = currentOptions.Diagnostics;
             // Null stays null after negation and then becomes false, so an unset value turns
             // diagnostics off.
-            rce.ActiveOptions.ToggleDiagnostics(!val ?? false);
+            rce.ActiveOptions.ToggleDiagnostics(!diagnostics ?? false);
             return Task.CompletedTask;
         }
 

@@ -28,10 +28,10 @@ namespace RhinoCodeEditor.Editor.Commands
             // With no active script the command does nothing.
             if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // An unset LineNumbers value turns off here, while SetHighlighted shows unset as
                 // on, so a first toggle of a displayed-on setting turns it off.
-                rce.ActiveOptions.ToggleLineNumbers(!co.LineNumbers ?? false);
+                rce.ActiveOptions.ToggleLineNumbers(!editorOptions.LineNumbers ?? false);
             }
             return Task.CompletedTask;
         }
@@ -54,11 +54,11 @@ namespace RhinoCodeEditor.Editor.Commands
         /// </summary>
         void SetHighlighted(RCE rce)
         {
-            if(rce.ActiveState.ActiveCode?.Code is { } c)
+            if(rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(c.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // Unset line numbers count as shown (true).
-                Highlighted = co.LineNumbers ?? true;
+                Highlighted = editorOptions.LineNumbers ?? true;
             }
         }
 

@@ -27,9 +27,9 @@ namespace RhinoCodeEditor.Editor.Commands
         {
             if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // Null becomes false, which matches SetHighlighted treating unset as shown.
-                rce.ActiveOptions.ToggleMiniMap(!co.MiniMap ?? false);
+                rce.ActiveOptions.ToggleMiniMap(!editorOptions.MiniMap ?? false);
             }
             return Task.CompletedTask;
         }
@@ -51,11 +51,11 @@ namespace RhinoCodeEditor.Editor.Commands
         /// </summary>
         void SetHighlighted(RCE rce)
         {
-            if (rce.ActiveState.ActiveCode?.Code is { } c)
+            if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(c.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // An unset minimap counts as shown (true).
-                Highlighted = co.MiniMap ?? true;
+                Highlighted = editorOptions.MiniMap ?? true;
             }
         }
 

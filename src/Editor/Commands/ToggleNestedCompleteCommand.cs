@@ -24,10 +24,10 @@ namespace RhinoCodeEditor.Editor.Commands
         {
             if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // Nested completion is read from CompleteOptions; an unset value is written as
                 // false.
-                rce.ActiveOptions.ToggleNestedComplete(!co.CompleteOptions.Nested ?? false);
+                rce.ActiveOptions.ToggleNestedComplete(!editorOptions.CompleteOptions.Nested ?? false);
             }
             return Task.CompletedTask;
         }
@@ -49,12 +49,12 @@ namespace RhinoCodeEditor.Editor.Commands
         /// </summary>
         void SetHighlighted(RCE rce)
         {
-            if (rce.ActiveState.ActiveCode?.Code is { } c)
+            if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(c.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // An unset value is treated as off, so the first toggle from an unset state writes
                 // false and the highlight stays off.
-                Highlighted = co.CompleteOptions.Nested ?? false;
+                Highlighted = editorOptions.CompleteOptions.Nested ?? false;
             }
         }
 

@@ -24,9 +24,9 @@ namespace RhinoCodeEditor.Editor.Commands
         {
             if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // An unset Snippets value is negated to null and written as false.
-                rce.ActiveOptions.ToggleSnippetsComplete(!co.CompleteOptions.Snippets ?? false);
+                rce.ActiveOptions.ToggleSnippetsComplete(!editorOptions.CompleteOptions.Snippets ?? false);
             }
             return Task.CompletedTask;
         }
@@ -48,12 +48,12 @@ namespace RhinoCodeEditor.Editor.Commands
         /// </summary>
         void SetHighlighted(RCE rce)
         {
-            if (rce.ActiveState.ActiveCode?.Code is { } c)
+            if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(c.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // An unset value is shown as off; the first toggle also writes false, so it takes
                 // two toggles to turn on.
-                Highlighted = co.CompleteOptions.Snippets ?? false;
+                Highlighted = editorOptions.CompleteOptions.Snippets ?? false;
             }
         }
 

@@ -24,9 +24,9 @@ namespace RhinoCodeEditor.Editor.Commands
         {
             if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // An unset WhiteSpaces value becomes false, so whitespace display turns off.
-                rce.ActiveOptions.ToggleWhiteSpaces(!co.WhiteSpaces ?? false);
+                rce.ActiveOptions.ToggleWhiteSpaces(!editorOptions.WhiteSpaces ?? false);
             }
             return Task.CompletedTask;
         }
@@ -48,11 +48,11 @@ namespace RhinoCodeEditor.Editor.Commands
         /// </summary>
         void SetHighlighted(RCE rce)
         {
-            if (rce.ActiveState.ActiveCode?.Code is { } c)
+            if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(c.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // Unset whitespace display counts as shown (true).
-                Highlighted = co.WhiteSpaces ?? true;
+                Highlighted = editorOptions.WhiteSpaces ?? true;
             }
         }
 

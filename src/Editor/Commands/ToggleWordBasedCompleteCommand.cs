@@ -24,9 +24,9 @@ namespace RhinoCodeEditor.Editor.Commands
         {
             if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // An unset WordBased value is written as false.
-                rce.ActiveOptions.ToggleWordBasedComplete(!co.CompleteOptions.WordBased ?? false);
+                rce.ActiveOptions.ToggleWordBasedComplete(!editorOptions.CompleteOptions.WordBased ?? false);
             }
             return Task.CompletedTask;
         }
@@ -48,11 +48,11 @@ namespace RhinoCodeEditor.Editor.Commands
         /// </summary>
         void SetHighlighted(RCE rce)
         {
-            if (rce.ActiveState.ActiveCode?.Code is { } c)
+            if (rce.ActiveState.ActiveCode?.Code is { } code)
             {
-                var co = rce.ActiveOptions.GetEditorOptions(c.Language.Id);
+                var editorOptions = rce.ActiveOptions.GetEditorOptions(code.Language.Id);
                 // Unset word-based completion is shown as off.
-                Highlighted = co.CompleteOptions.WordBased ?? false;
+                Highlighted = editorOptions.CompleteOptions.WordBased ?? false;
             }
         }
 
