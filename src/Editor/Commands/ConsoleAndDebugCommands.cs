@@ -68,8 +68,8 @@ internal abstract class ConsoleTrayToggleCommand : BaseCommand, ICommandWithArgs
   {
     var state = rce.ActiveState;
     var change = state.CurrentChange;
-    var it = state.CurrentState;
-    if (it is EditorState.Uninitialized or EditorState.Initializing)
+    var currentState = state.CurrentState;
+    if (currentState is EditorState.Uninitialized or EditorState.Initializing)
     {
       Enabled = false;
     }
@@ -223,8 +223,8 @@ internal sealed class ToggleConsoleCommand : BaseCommand
     
   public override void UpdateState(RCE rce)
   {
-    var it = rce.ActiveState.CurrentState;
-    if (it is EditorState.Uninitialized or EditorState.Initializing)
+    var currentState = rce.ActiveState.CurrentState;
+    if (currentState is EditorState.Uninitialized or EditorState.Initializing)
     {
       Enabled = false;
     }
@@ -324,8 +324,8 @@ internal sealed class ToggleInfosCommand : WithCodeCommand
   {
     // A fresh copy is built and assigned back, rather than mutating the shared instance, so the
     // setter and OnSharedOptionsChanged see a replaced object.
-    var oldOptions = new Rhino.Runtime.Code.Editing.EditorOptions(RCE.SharedOptions.EditorOptions);
-    var flags = oldOptions.DiagnoseOptions;
+    var newOptions = new Rhino.Runtime.Code.Editing.EditorOptions(RCE.SharedOptions.EditorOptions);
+    var flags = newOptions.DiagnoseOptions;
     var toggledFlags = new Rhino.Runtime.Code.Languages.DiagnoseOptions
                        {
                          Infos = !rce.ActiveOptions.GetEditorOptions().DiagnoseOptions.Infos
@@ -333,8 +333,8 @@ internal sealed class ToggleInfosCommand : WithCodeCommand
     // XOR keeps every other diagnose flag as it was and sets Infos to the negated current value
     // from the active options; the shared options are copied first so the edit is applied as one
     // assignment.
-    oldOptions.DiagnoseOptions = flags ^ toggledFlags;
-    RCE.SharedOptions.EditorOptions = oldOptions;
+    newOptions.DiagnoseOptions = flags ^ toggledFlags;
+    RCE.SharedOptions.EditorOptions = newOptions;
     // Listeners are notified only after the new options are stored, so they read the updated
     // flags.
     RCE.OnSharedOptionsChanged();
@@ -385,16 +385,16 @@ internal sealed class ToggleWarningsCommand : WithCodeCommand
 
   public override Task ExecuteWith(RCE rce)
   {
-    var oldOptions = new Rhino.Runtime.Code.Editing.EditorOptions(RCE.SharedOptions.EditorOptions);
-    var flags = oldOptions.DiagnoseOptions;
+    var newOptions = new Rhino.Runtime.Code.Editing.EditorOptions(RCE.SharedOptions.EditorOptions);
+    var flags = newOptions.DiagnoseOptions;
     var toggledFlags = new Rhino.Runtime.Code.Languages.DiagnoseOptions
                        {
                          Warnings = !rce.ActiveOptions.GetEditorOptions().DiagnoseOptions.Warnings
                        };
     // XOR keeps every other diagnose flag as it was and sets Warnings to the negated current value
     // from the active options.
-    oldOptions.DiagnoseOptions = flags ^ toggledFlags;
-    RCE.SharedOptions.EditorOptions = oldOptions;
+    newOptions.DiagnoseOptions = flags ^ toggledFlags;
+    RCE.SharedOptions.EditorOptions = newOptions;
     RCE.OnSharedOptionsChanged();
     SetHighlight(rce);
     return Task.CompletedTask;
@@ -455,8 +455,8 @@ internal sealed class AddWatchExpressionCommand : BaseCommand
   public override void UpdateState(RCE rce)
   {
 
-    var it = rce.ActiveState.CurrentState;
-    if (it is EditorState.Uninitialized or EditorState.Initializing)
+    var currentState = rce.ActiveState.CurrentState;
+    if (currentState is EditorState.Uninitialized or EditorState.Initializing)
     {
       Enabled = false;
     }
@@ -530,8 +530,8 @@ internal sealed class ClearWatchExpressionsItem : BaseCommand
 
   public override void UpdateState(RCE rce)
   {
-    var it = rce.ActiveState.CurrentState;
-    if (it is EditorState.Uninitialized or EditorState.Initializing)
+    var currentState = rce.ActiveState.CurrentState;
+    if (currentState is EditorState.Uninitialized or EditorState.Initializing)
     {
       Enabled = false;
     }
@@ -567,8 +567,8 @@ internal sealed class CollapseVariablesTrayCommand : BaseCommand
 
   public override void UpdateState(RCE rce)
   {
-    var it = rce.ActiveState.CurrentState;
-    if (it is EditorState.Uninitialized or EditorState.Initializing)
+    var currentState = rce.ActiveState.CurrentState;
+    if (currentState is EditorState.Uninitialized or EditorState.Initializing)
     {
       Enabled = false;
       return;
@@ -576,7 +576,7 @@ internal sealed class CollapseVariablesTrayCommand : BaseCommand
 
     // While debugging, collapse is always allowed even if the view reports no items yet; otherwise
     // it needs at least one item.
-    if (it == EditorState.DebuggingCode)
+    if (currentState == EditorState.DebuggingCode)
     {
       Enabled = true;
       return;
@@ -610,8 +610,8 @@ internal sealed class CollapseWatchTrayCommand : BaseCommand
 
   public override void UpdateState(RCE rce)
   {
-    var it = rce.ActiveState.CurrentState;
-    if (it is EditorState.Uninitialized or EditorState.Initializing)
+    var currentState = rce.ActiveState.CurrentState;
+    if (currentState is EditorState.Uninitialized or EditorState.Initializing)
     {
       Enabled = false;
       return;
@@ -619,7 +619,7 @@ internal sealed class CollapseWatchTrayCommand : BaseCommand
 
     // Same rule as the variables tray: always allowed while debugging, otherwise only with items
     // in the watch view.
-    if (it == EditorState.DebuggingCode)
+    if (currentState == EditorState.DebuggingCode)
     {
       Enabled = true;
       return;
