@@ -40,11 +40,11 @@ namespace RhinoCodeEditor.Editor.Commands
     public override async Task ExecuteWith(RCE rce)
     {
       // Enumerate built-in languages
-      IEnumerable<BaseCodeOfLangInitCommand> enumerableO =
+      IEnumerable<BaseCodeOfLangInitCommand> languageCommands =
         RCE.EditableLanguages.Select(l => new CodeNewOfLanguageCommand(l.Id));
 
       // Enumerate templates
-      var c = enumerableO
+      var commands = languageCommands
         .Concat<BaseCodeOfLangInitCommand>(rce.Browser.Templates.ScriptTemplates
           .Select(t => new CodeNewOfTemplateCommand(t, string.Empty, GetTemplateDescription(t))))
         .Concat<BaseCodeOfLangInitCommand>(rce.Browser.Templates.QueryTemplates()
@@ -56,7 +56,7 @@ namespace RhinoCodeEditor.Editor.Commands
       // languages come before template entries when keys are equal, because OrderBy keeps the
       // original order for ties.
       IOrderedEnumerable<BaseCodeOfLangInitCommand> commandsByOrder =
-        c.OrderByDescending(i => i.LanguageSpec, comparer);
+        commands.OrderByDescending(i => i.LanguageSpec, comparer);
       await rce.PromptPickDynamicCommandAsync(commandsByOrder);
     }
 

@@ -39,20 +39,20 @@ namespace RhinoCodeEditor.Editor.Commands
 
         case EditorState.EditingCode:
           // Starts disabled so a missing active code leaves the command off.
-          var current = false;
+          var canRun = false;
           var codeState = rce.ActiveState.ActiveCode;
           if (codeState != null)
           {
             var code = codeState.Code;
-            current = code.CanRun;
+            canRun = code.CanRun;
 
             // When the code belongs to the active project, the project can veto execution as well
             // as the code.
-            var codeProject = rce.ActiveState.ActiveProject?.Project.Find(code.Id);
-            if (codeProject != null)
-              current &= codeProject.CanExecute;
+            var projectCode = rce.ActiveState.ActiveProject?.Project.Find(code.Id);
+            if (projectCode != null)
+              canRun &= projectCode.CanExecute;
           }
-          Enabled = current && !activeState.HasPreview;
+          Enabled = canRun && !activeState.HasPreview;
           break;
 
         case EditorState.RestoringCode:
@@ -166,24 +166,24 @@ namespace RhinoCodeEditor.Editor.Commands
         {
           // The timer is disposed at the end of the using scope, after the finally block has
           // stopped it.
-          using var tm = new Eto.Forms.UITimer { Interval = 0.5 };
+          using var timer = new Eto.Forms.UITimer { Interval = 0.5 };
           try
           {
             // setup a timer to show progress in case it does not complete quickly
             var reporter = m_rce.Status.CreateProgressReporter(false);
             // Fires only if the restore takes longer than half a second. It announces the restore
             // once and then stops, so fast restores show no progress.
-            tm.Elapsed += (s, e) =>
+            timer.Elapsed += (s, e) =>
             {
               TriggerBeginRestore();
               reporter.Begin();
 
-              if (tm?.IsDisposed == true)
+              if (timer?.IsDisposed == true)
                 return;
 
-              tm.Stop();
+              timer.Stop();
             };
-            tm.Start();
+            timer.Start();
 
             // Packages are restored off the UI thread. The timer and the reporter stay on the UI
             // side.
@@ -203,7 +203,7 @@ namespace RhinoCodeEditor.Editor.Commands
             // restore ends it anyway, through TriggerEndRestoreError.
             if (endRestore)
               TriggerEndRestore();
-            tm.Stop();
+            timer.Stop();
           }
         }
 

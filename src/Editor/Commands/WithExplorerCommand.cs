@@ -23,10 +23,10 @@ namespace RhinoCodeEditor.Editor.Commands
   {
     public static void AddCode(RCE rce, IStorageSiteMutableLibrary storedLib, ILibraryPath path, ILanguage lang, Action<EditScriptDialog.ScriptData> addAction, IEnumerable<Template> templates = null)
     {
-      // With a null template list, tss stays null and the dialog gets no templates.
-      var tss = templates?.Where(c => c.LanguageSpec.Matches(lang.Id)).Select(c => new TemplateScript(c)).ToArray();
+      // With a null template list, templateScripts stays null and the dialog gets no templates.
+      var templateScripts = templates?.Where(c => c.LanguageSpec.Matches(lang.Id)).Select(c => new TemplateScript(c)).ToArray();
 
-      var dialog = new EditScriptDialog(rce, lang, storedLib, path, tss)
+      var dialog = new EditScriptDialog(rce, lang, storedLib, path, templateScripts)
       {
         Title = string.Format(Rhino.UI.Localization.LocalizeString("Add New {0}", 58), lang.Id.GetTitle()),
         AllowRelativePath = true
@@ -73,8 +73,8 @@ namespace RhinoCodeEditor.Editor.Commands
 
     public static void RemovePath(RCE rce, IStorageSiteMutableLibrary storedLib, ILibraryPath path)
     {
-      var dr = rce.PromptQuestion(string.Format(Rhino.UI.Localization.LocalizeString("Are you sure you want to delete \"{0}\"?", 318), path.Uri), MessageBoxType.Question);
-      if (dr != DialogResult.Yes)
+      var answer = rce.PromptQuestion(string.Format(Rhino.UI.Localization.LocalizeString("Are you sure you want to delete \"{0}\"?", 318), path.Uri), MessageBoxType.Question);
+      if (answer != DialogResult.Yes)
         return;
 
       if (!storedLib.Remove(path.Uri))
@@ -108,8 +108,8 @@ namespace RhinoCodeEditor.Editor.Commands
       if (storedLib is null)
         return;
 
-      var dr = rce.PromptQuestion(string.Format(Rhino.UI.Localization.LocalizeString("Are you sure you want to delete \"{0}\"?", 62), code.Title), MessageBoxType.Question);
-      if (dr != DialogResult.Yes)
+      var answer = rce.PromptQuestion(string.Format(Rhino.UI.Localization.LocalizeString("Are you sure you want to delete \"{0}\"?", 62), code.Title), MessageBoxType.Question);
+      if (answer != DialogResult.Yes)
         return;
 
       if (!storedLib.Remove(code.Uri))
