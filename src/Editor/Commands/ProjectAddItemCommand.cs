@@ -33,10 +33,10 @@ sealed class ProjectAddItemCommand : WithProjectCommand, ICommandWithArgs<Projec
     if (library != null) 
     {
       var site = await rce.SelectStorageSiteOfUriAsync(library.Base);
-      var list = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
+      var mutableLibrary = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
       // Nothing happens if the library's base cannot be queried as a mutable library site.
-      if (list != null)
-        rce.ActiveCommands.Find<ExplorerAddItemCommand>().Execute(new ExplorerCommandArgs(list));
+      if (mutableLibrary != null)
+        rce.ActiveCommands.Find<ExplorerAddItemCommand>().Execute(new ExplorerCommandArgs(mutableLibrary));
 
     }
     else

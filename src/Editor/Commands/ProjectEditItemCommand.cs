@@ -22,9 +22,9 @@ sealed class ProjectEditItemCommand : WithProjectCommand
     if (item != null && rce.Browser.Project.SelectedLibrary is { } library)
     {
       var site = await rce.SelectStorageSiteOfUriAsync(library.Base);
-      var list = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
-      if (list != null)
-        rce.ActiveCommands.Find<ExplorerRenameItemCommand>().Execute(new ExplorerItemCommandArgs(list, item));
+      var mutableLibrary = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
+      if (mutableLibrary != null)
+        rce.ActiveCommands.Find<ExplorerRenameItemCommand>().Execute(new ExplorerItemCommandArgs(mutableLibrary, item));
     }
     else
     {

@@ -30,17 +30,17 @@ sealed class ProjectRemoveItemCommand : WithProjectCommand
     {
       // A library item is removed through the explorer command, on the library's own storage site.
       var site = await rce.SelectStorageSiteOfUriAsync(library.Base);
-      var list = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
-      if (list != null)
-        rce.ActiveCommands.Find<ExplorerRemoveItemCommand>().Execute(new ExplorerItemCommandArgs(list, item));
+      var mutableLibrary = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
+      if (mutableLibrary != null)
+        rce.ActiveCommands.Find<ExplorerRemoveItemCommand>().Execute(new ExplorerItemCommandArgs(mutableLibrary, item));
       return;
     }
 
-    var library0 = rce.Browser.Project.SelectedLibrary;
-    if (library0 != null)
+    var selectedLibrary = rce.Browser.Project.SelectedLibrary;
+    if (selectedLibrary != null)
     {
       // Assumes an active project here; the enabled state only checks the selection.
-      project.Libraries.Remove(library0);
+      project.Libraries.Remove(selectedLibrary);
       return;
     }
 
