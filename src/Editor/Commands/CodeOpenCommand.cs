@@ -18,10 +18,10 @@ namespace RhinoCodeEditor.Editor.Commands
 
     public override async Task ExecuteWith(RCE rce)
     {
-      IStorageSite storage = await rce.SelectStorageSiteWhereCanOpenAsync<Eto.Forms.Form>();
+      IStorageSite site = await rce.SelectStorageSiteWhereCanOpenAsync<Eto.Forms.Form>();
       // Cancelling the site picker returns null, so nothing opens. A failed load opens nothing
       // either.
-      if (storage is not null && TryLoadCode(rce, storage, out var file))
+      if (site is not null && TryLoadCode(rce, site, out var file))
       {
         try
         {

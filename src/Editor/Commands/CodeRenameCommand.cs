@@ -33,7 +33,7 @@ namespace RhinoCodeEditor.Editor.Commands
     {
       ICode? icode = null;
       Uri? storageUri = null;
-      IStorageSite? storage = null;
+      IStorageSite? site = null;
       ILanguage? language = null;
       // Explicit arguments take priority over the active script. A target without a URI is
       // rejected with a warning.
@@ -44,7 +44,7 @@ namespace RhinoCodeEditor.Editor.Commands
         if (icode.Uri is Uri uri)
         {
           storageUri = uri;
-          storage = Rhino.Runtime.Code.RhinoCode.StorageSites.OfUri(uri).FirstOrDefault();
+          site = Rhino.Runtime.Code.RhinoCode.StorageSites.OfUri(uri).FirstOrDefault();
         }
         else
         {
@@ -64,12 +64,12 @@ namespace RhinoCodeEditor.Editor.Commands
         icode = code;
         language = code.Language;
         storageUri = code.Storage.Uri;
-        storage = Rhino.Runtime.Code.RhinoCode.StorageSites.OfUri(storageUri).FirstOrDefault();
+        site = Rhino.Runtime.Code.RhinoCode.StorageSites.OfUri(storageUri).FirstOrDefault();
       }
 
       // Stops when no storage site claims the URI, and also when there are neither arguments nor
       // an active script.
-      if (storage is null)
+      if (site is null)
         return Task.CompletedTask;
 
       EditScriptDialog dialog;
@@ -103,7 +103,7 @@ namespace RhinoCodeEditor.Editor.Commands
         Uri newUri = new Uri(Path.Combine(Path.GetDirectoryName(storageUri!.ToPath()), dialog.Script.Title));
         // A failed move is logged with both names and reported. The editor state is not rolled
         // back.
-        storage.Move(storageUri!, newUri);
+        site.Move(storageUri!, newUri);
       }
       catch (Exception e)
       {
