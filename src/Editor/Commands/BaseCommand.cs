@@ -132,8 +132,8 @@ abstract class BaseCommand : RhinoCodeEditor.Commands.BaseCommand, IOptionsContr
         // For a template already open in the editor, its live code is returned so edits are kept;
         // otherwise a fresh code is created from the item.
         if (icode is Template template) {
-            var scripStatus = rce.ActiveState.FindCode(template.Id);
-            var code = scripStatus?.Code;
+            var stateCode = rce.ActiveState.FindCode(template.Id);
+            var code = stateCode?.Code;
             if (code is not null) { return code; }
         }
         return icode.CreateCode();

@@ -277,9 +277,9 @@ sealed class ExplorerAddItemCommand : WithExplorerCommand, ICommandWithArgs<Expl
             storedLib = addArgs.StoredLibrary;
             return true;
         }
-        else if (rce.Browser.Explorer.Library is IStorageSiteMutableLibrary storeLib)
+        else if (rce.Browser.Explorer.Library is IStorageSiteMutableLibrary explorerLib)
         {
-            storedLib = storeLib;
+            storedLib = explorerLib;
             return true;
         }
         return false;
@@ -472,12 +472,12 @@ sealed class ExplorerOpenItemCommand : WithExplorerCommand, ICommandWithArgs<Cod
 
         // Without CodeOpenArgs the selection is opened, and placement uses AddOptions defaults
         // unless dropped args set it.
-        Template? example = rce.Browser.Explorer.SelectedCode;
-        if (example is not null)
+        Template? selected = rce.Browser.Explorer.SelectedCode;
+        if (selected is not null)
         {
             try
             {
-                OpenItem(rce, example, options);
+                OpenItem(rce, selected, options);
             }
             catch(Exception ex)
             {

@@ -252,8 +252,8 @@ sealed class ListGeneratedAssemblies: WithInitCommand
                 // Each language block starts with a "> ... Generated assemblies" header and ends
                 // with a blank line.
                 builder.AppendLine( $"> {lang.Id.GetTitle( )} Generated assemblies" );
-                foreach( var a in lang.Runtime.GetGeneratedAssemblies( ) )
-                    builder.AppendLine( a.FullName );
+                foreach( var assembly in lang.Runtime.GetGeneratedAssemblies( ) )
+                    builder.AppendLine( assembly.FullName );
 
                 builder.AppendLine( );
             }

@@ -40,8 +40,8 @@ sealed class WorkspaceRenameCommand : WithWorkspaceAllowedCommand, ICommandWithA
   public override Task ExecuteWith (RCE rce) {
     var args = ((ICommandWithArgs<RenameWorkspaceArgs>) this).Arguments;
     if (args.HasValue) {
-      var w = args.Value;
-      RCE.RenameWorkspace (w.TargetWorkspace.Id, w.NewTitle);
+      var renameArgs = args.Value;
+      RCE.RenameWorkspace (renameArgs.TargetWorkspace.Id, renameArgs.NewTitle);
     }
 
     return Task.CompletedTask;
