@@ -91,7 +91,7 @@ internal abstract class ConsoleTrayToggleCommand : BaseCommand, ICommandWithArgs
     }
   }
 
-  Nullable<EditorLayoutToggleArgs> ICommandWithArgs<EditorLayoutToggleArgs>.Arguments { get; set; }
+  EditorLayoutToggleArgs? ICommandWithArgs<EditorLayoutToggleArgs>.Arguments { get; set; }
 
   /// <summary>
   /// The provider is disposed after the base Execute, so Arguments apply to this single run only.

@@ -41,9 +41,8 @@ sealed class ProjectAddItemCommand : WithProjectCommand, ICommandWithArgs<Projec
     }
     else
     {
-      var project = default(IProject);
       // Without arguments, the active project is used; if no site is chosen, nothing is added.
-      if (ProjectAddItemCommandArgs.TryGetProject(this, rce, out project)
+      if (ProjectAddItemCommandArgs.TryGetProject(this, rce, out var project)
           && await rce.SelectStorageSiteWhereCanOpenAsync<Form>() is { } siteToSave)
       {
         // The add menu is shown only when no arguments were given; explicit arguments add the item

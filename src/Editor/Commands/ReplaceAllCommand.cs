@@ -67,7 +67,7 @@ namespace RhinoCodeEditor.Editor.Commands
 
         public override Task ExecuteWith(RCE rce)
         {
-            var codes = default(System.Collections.Generic.IEnumerable<Code>)!;
+            System.Collections.Generic.IEnumerable<Code> codes;
 
             if (rce.ActiveState.ActiveSearchCriteria.IsActiveScriptOnly)
             {
@@ -83,7 +83,7 @@ namespace RhinoCodeEditor.Editor.Commands
             // one per script.
             using var batch = rce.ActiveState.BatchChange();
             rce.Browser.Search.FastRefreshNext = true;
-            foreach (var code in codes!)
+            foreach (var code in codes)
             {
                 // The snapshot must be taken before ReplaceAny, since that call edits the text in
                 // place.

@@ -72,8 +72,7 @@ namespace RhinoCodeEditor.Editor.Commands
             var criteria = rce.ActiveState.ActiveSearchCriteria.ToSearchReplaceCriteria();
             var replaced = default(bool);
             var match = default(TextSearchMatch);
-            var text = code.Text;// will not be modified here
-            var before = (string)text;
+            var before = (string)code.Text;
             rce.Browser.Search.FastRefreshNext = true;
             // A selected tray item replaces at its exact position; otherwise the first match from
             // the search criteria is used.

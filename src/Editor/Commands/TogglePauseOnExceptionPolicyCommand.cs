@@ -256,11 +256,10 @@ internal sealed class TogglePauseOnExceptionPolicyCommand : WithEditorReadyComma
   {
     base.UpdateState(rce);
     var state = rce.ActiveState;
-    var st = state.CurrentState;
 
     // The policy can only be changed while editing or debugging, when code exists, no preview is
     // shown and no group is running.
-    if (st is EditorState.EditingCode or EditorState.DebuggingCode)
+    if (state.CurrentState is EditorState.EditingCode or EditorState.DebuggingCode)
     {
       Enabled = !state.HasPreview && !state.IsGroupExecuting &&
                 state.HasCode;

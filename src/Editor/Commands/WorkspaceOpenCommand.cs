@@ -16,8 +16,7 @@ sealed class WorkspaceOpenCommand : WithWorkspaceArgsCommand {
   public override Task ExecuteWith (RCE rce) {
     var args = ((ICommandWithArgs<WithWorkspaceArgsCommand.WithWorkspaceArgs>) this).Arguments;
     if (args.HasValue) {
-      var w = args.Value;
-      rce.OpenWorkspace (w.TargetWorkspace);
+      rce.OpenWorkspace (args.Value.TargetWorkspace);
     }
 
     return Task.CompletedTask;
