@@ -33,17 +33,16 @@ sealed class ProjectAddItemCommand : WithProjectCommand, ICommandWithArgs<Projec
     if (library != null) 
     {
       var site = await rce.SelectStorageSiteOfUriAsync(library.Base);
-      var list = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
+      var mutableLibrary = site?.QueryFast(library.Base, library.LanguageSpec) as IStorageSiteMutableLibrary;
       // Nothing happens if the library's base cannot be queried as a mutable library site.
-      if (list != null)
-        rce.ActiveCommands.Find<ExplorerAddItemCommand>().Execute(new ExplorerCommandArgs(list));
+      if (mutableLibrary != null)
+        rce.ActiveCommands.Find<ExplorerAddItemCommand>().Execute(new ExplorerCommandArgs(mutableLibrary));
 
     }
     else
     {
-      var project = default(IProject);
       // Without arguments, the active project is used; if no site is chosen, nothing is added.
-      if (ProjectAddItemCommandArgs.TryGetProject(this, rce, out project)
+      if (ProjectAddItemCommandArgs.TryGetProject(this, rce, out var project)
           && await rce.SelectStorageSiteWhereCanOpenAsync<Form>() is { } siteToSave)
       {
         // The add menu is shown only when no arguments were given; explicit arguments add the item
