@@ -175,12 +175,12 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       {
         // EditorLibraries is enumerated on a worker thread and copied to an array there, so the UI
         // thread never walks the enumeration itself.
-        foreach (EditorLibrary editorLibrary in await Task.Run((Func<EditorLibrary[]>)(() => platform.EditorLibraries.ToArray())))
+        foreach (EditorLibrary editorLibrary in await Task.Run(() => platform.EditorLibraries.ToArray()))
         {
           // Legacy libraries appear only when ShowLegacyLibraries is true; toggling it rebuilds
           // the whole root.
           if (!editorLibrary.IsLegacy || ShowLegacyLibraries)
-            _root.Children.Add((ITreeGridItem)new HelpTreeLibraryItem(editorLibrary));
+            _root.Children.Add(new HelpTreeLibraryItem(editorLibrary));
         }
       }
       catch (Exception ex)
@@ -263,12 +263,12 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
   private async Task Search()
   {
     EditorLibraryFilter searchFilter = GetLibraryFilter();
-    foreach (HelpTreePathItem pathItem in _root.Children.OfType<HelpTreePathItem>().Where<HelpTreePathItem>((Func<HelpTreePathItem, bool>) (pi => pi.Expanded)))
+    foreach (HelpTreePathItem pathItem in _root.Children.OfType<HelpTreePathItem>().Where(pi => pi.Expanded))
     {
       // Each item is reloaded only after a successful expansion, so the tree never redraws
       // half-filled children.
       if ((await ExpandItemAsync(pathItem, searchFilter)).Success)
-        m_treeControl.ReloadItem((ITreeGridItem) pathItem);
+        m_treeControl.ReloadItem(pathItem);
     }
   }
 
@@ -285,24 +285,24 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     {
       try
       {
-        EditorLibrary lib = await Task.Run((Func<EditorLibrary>) (() => python.Support.GetLibrary()));
+        EditorLibrary lib = await Task.Run(() => python.Support.GetLibrary());
         if (lib != null)
-          _root.Children.Add((ITreeGridItem) new HelpTreeLibraryItem(lib));
-        EditorLibrary rhinoscriptLibrary = await Task.Run((Func<EditorLibrary>) (() => python.Support.GetLibrary("rhinoscript")));
+          _root.Children.Add(new HelpTreeLibraryItem(lib));
+        EditorLibrary rhinoscriptLibrary = await Task.Run(() => python.Support.GetLibrary("rhinoscript"));
         if (rhinoscriptLibrary != null)
-          _root.Children.Add((ITreeGridItem) new HelpTreeLibraryItem("rhinoscriptsyntax", rhinoscriptLibrary));
-        EditorLibrary scriptcontextLibrary = await Task.Run((Func<EditorLibrary>) (() => python.Support.GetLibrary("scriptcontext")));
+          _root.Children.Add(new HelpTreeLibraryItem("rhinoscriptsyntax", rhinoscriptLibrary));
+        EditorLibrary scriptcontextLibrary = await Task.Run(() => python.Support.GetLibrary("scriptcontext"));
         if (scriptcontextLibrary != null)
-          _root.Children.Add((ITreeGridItem) new HelpTreeLibraryItem(scriptcontextLibrary));
-        EditorLibrary rhinocompatLibrary = await Task.Run((Func<EditorLibrary>) (() => python.Support.GetLibrary("rhinocompat")));
+          _root.Children.Add(new HelpTreeLibraryItem(scriptcontextLibrary));
+        EditorLibrary rhinocompatLibrary = await Task.Run(() => python.Support.GetLibrary("rhinocompat"));
         if (rhinocompatLibrary != null)
-          _root.Children.Add((ITreeGridItem) new HelpTreeLibraryItem(rhinocompatLibrary));
+          _root.Children.Add(new HelpTreeLibraryItem(rhinocompatLibrary));
       }
       catch (Exception ex)
       {
         // One failure here skips every Python library after it, since all four lookups share this
         // try.
-        RhinoCode.Logger.Error(string.Format("Error creating python 2 help | {0}", (object) ex));
+        RhinoCode.Logger.Error(string.Format("Error creating python 2 help | {0}", ex));
       }
     }
     else
@@ -319,7 +319,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       filter = EditorLibraryFilter.AnyEntry;
     if (!(await ExpandItemAsync(pitem, filter)).Success)
       return;
-    m_treeControl.ReloadItem((ITreeGridItem) pitem);
+    m_treeControl.ReloadItem(pitem);
   }
 
   private void OnSearchTermChangedVerify(object sender, EventArgs e)
@@ -346,7 +346,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     }
     catch (Exception ex)
     {
-      RhinoCode.Logger.Error(string.Format("Error updating help search criteria | {0}", (object) ex));
+      RhinoCode.Logger.Error(string.Format("Error updating help search criteria | {0}", ex));
     }
   }
 
@@ -379,7 +379,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
 
   private bool TryGetFilter(HelpTreePathItem path, bool useParentAnyFilter, out EditorLibraryFilter filter)
   {
-    filter = (EditorLibraryFilter) null;
+    filter = null;
     // A nested path inherits its parent's last filter; a top-level item always uses the current
     // search criteria.
     if (path.Parent is HelpTreePathItem parent)
@@ -422,7 +422,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     // Unsubscribed on the first ready status so the refresh runs once, and it is marshalled to the
     // UI thread because the status event may arrive on another thread.
     python.Status.StatusChanged -= new LanguageStatusEventHandler(OnPythonStatusChanged);
-    Application.Instance.AsyncInvoke((Action) (async() => await RefreshAsync()));
+    Application.Instance.AsyncInvoke(async() => await RefreshAsync());
   }
 
   private void OnPlatformRegistered(IPlatform item)
@@ -499,7 +499,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     {
       base.OnMouseLeave(e);
       this._filterButtonHover = false;
-      this.ToolTip = (string) null;
+      this.ToolTip = null;
       this.Invalidate();
     }
 
@@ -546,8 +546,8 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
           // The icon is square, using its width for both sides, and centred vertically.
           int iconY = Convert.ToInt32((size.Height - s_iconSize.Width) / 2);
           this.DrawItem(e, new Size(iconX - Theme.LayoutPadding, size.Height));
-          this._filterButtonRect = new RectangleF((float) iconX, (float) iconY, (float) s_iconSize.Width, (float) s_iconSize.Width);
-          graphics.DrawImage((Image) icon, this._filterButtonRect);
+          this._filterButtonRect = new RectangleF(iconX, iconY, s_iconSize.Width, s_iconSize.Width);
+          graphics.DrawImage(icon, this._filterButtonRect);
           return;
         }
         base.OnPaint(e);
@@ -598,7 +598,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       Icon icon;
       if (ThemeRegistry.ActiveTheme.TryGetIcon(library, path, out icon, IconStyle.Default, IconSize.Compact))
         this.Image = icon;
-      this.Values = new object[2]{ this.Image, (object) this.Title };
+      this.Values = new object[2]{ this.Image, this.Title };
     }
 
     public void ShowExpandMessage(EditorLibraryFilter filter)
@@ -620,32 +620,22 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       // LastFilter is set before the expansion finishes, so a paint in the meantime already shows
       // the new filter state.
       this.LastFilter = filter;
-      await Task.Run((Action) (() =>
+      await Task.Run(() =>
       {
         lock (this._expandLock)
           el.Expand(elp, filter);
-      }));
+      });
       List<BrowserTreeItem> items = new List<BrowserTreeItem>();
       foreach (EditorLibraryPath path in (IEnumerable<EditorLibraryPath>) elp.Paths)
-      {
-        List<BrowserTreeItem> browserTreeItemList = items;
-        EditorLibrary library = el;
-        EditorLibraryPath pathCopy = path;
-        browserTreeItemList.Add((BrowserTreeItem) new HelpTray.HelpTreePathItem(library, pathCopy));
-      }
+        items.Add(new HelpTray.HelpTreePathItem(el, path));
       foreach (EditorLibraryEntry entry in (IEnumerable<EditorLibraryEntry>) elp.Entries)
-      {
-        List<BrowserTreeItem> browserTreeItemList = items;
-        EditorLibrary library = el;
-        EditorLibraryEntry entryCopy = entry;
-        browserTreeItemList.Add((BrowserTreeItem) new HelpTray.HelpTreeEntryItem(library, entryCopy));
-      }
+        items.Add(new HelpTray.HelpTreeEntryItem(el, entry));
       // Existing children are replaced only when the expansion yielded something; with no results
       // under AnyEntry the previous children stay.
-      if (System.Linq.Enumerable.Any<BrowserTreeItem>((IEnumerable<BrowserTreeItem>) items))
+      if (items.Any())
       {
         this.Children.Clear();
-        this.Children.AddRange((IEnumerable<ITreeGridItem>) items);
+        this.Children.AddRange(items);
       }
       else
       {
@@ -670,27 +660,27 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     private static readonly Version s_emptyVer = new Version();
 
     public HelpTreeLibraryItem(EditorLibrary library)
-      : base(library, Enumerable.First<EditorLibraryPath>(library.Paths))
+      : base(library, library.Paths.First())
     {
       // The version is appended only when it differs from an empty Version, e.g. "Name (1.2)"
       // versus just "Name".
-      this.Title = library.Version == s_emptyVer ? library.Name : string.Format("{0} ({1})", (object) library.Name, (object) library.Version);
+      this.Title = library.Version == s_emptyVer ? library.Name : string.Format("{0} ({1})", library.Name, library.Version);
       Icon icon;
       // The icon is looked up with a bare entry of the library, giving the library-level icon
       // instead of the root path's.
       if (ThemeRegistry.ActiveTheme.TryGetIcon(library, new EditorLibraryEntry(library, (EditorLibraryCard) null, default(EditorLibraryAttribute)), out icon, IconStyle.Default, IconSize.Compact))
         this.Image = icon;
-      this.Values = new object[2]{ this.Image, (object) this.Title };
+      this.Values = new object[2]{ this.Image, this.Title };
     }
 
     public HelpTreeLibraryItem(string title, EditorLibrary library)
-      : base(library, Enumerable.First<EditorLibraryPath>(library.Paths))
+      : base(library, library.Paths.First())
     {
       this.Title = title;
       Icon icon;
       if (ThemeRegistry.ActiveTheme.TryGetIcon(library, new EditorLibraryEntry(library, (EditorLibraryCard) null, default(EditorLibraryAttribute)), out icon, IconStyle.Default, IconSize.Compact))
         this.Image = icon;
-      this.Values = new object[2]{ this.Image, (object) this.Title };
+      this.Values = new object[2]{ this.Image, this.Title };
     }
   }
 
@@ -707,7 +697,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       Icon icon;
       if (ThemeRegistry.ActiveTheme.TryGetIcon(library, entry, out icon, IconStyle.Default, IconSize.Compact))
         this.Image = icon;
-      this.Values = new object[2]{ this.Image, (object) this.Title };
+      this.Values = new object[2]{ this.Image, this.Title };
       this.Entry = entry;
     }
   }
@@ -727,36 +717,34 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       // current appearance.
       if (helpUrl != null && helpUrl.HasUri)
         this._uri = helpUrl.GetUri(ThemeRegistry.Appearance);
-      ButtonMenuItem buttonMenuItem = new ButtonMenuItem();
-      ((MenuItem) buttonMenuItem).Text = HelpTray.s_openInBrowserTitle;
-      ((MenuItem) buttonMenuItem).Enabled = false;
-      ButtonMenuItem menuItem = buttonMenuItem;
+      ButtonMenuItem menuItem = new ButtonMenuItem();
+      menuItem.Text = HelpTray.s_openInBrowserTitle;
+      menuItem.Enabled = false;
       bool flag = this._uri != null;
       if (flag)
       {
-        ((MenuItem) menuItem).Enabled = flag;
-        ((MenuItem) menuItem).ToolTip = flag ? this._uri.ToString() : (string) null;
-        ((MenuItem) menuItem).Click += new EventHandler<EventArgs>(this.OnOpenUrl);
+        menuItem.Enabled = flag;
+        menuItem.ToolTip = flag ? this._uri.ToString() : null;
+        menuItem.Click += new EventHandler<EventArgs>(this.OnOpenUrl);
       }
-      this.Items.Add((MenuItem) menuItem);
+      this.Items.Add(menuItem);
     }
 
     public HelpMenu(HelpTray tray, HelpTray.HelpTreePathItem pathItem)
-      : this(tray, (BrowserTreeItem) pathItem, pathItem.Path.Card)
+      : this(tray, pathItem, pathItem.Path.Card)
     {
       bool flag = pathItem.LastFilter != EditorLibraryFilter.AnyEntry;
-      ButtonMenuItem buttonMenuItem = new ButtonMenuItem();
-      ((MenuItem) buttonMenuItem).Text = flag ? HelpTray.s_disableSearchFilterTitle : HelpTray.s_enableSearchFilterTitle;
-      ((MenuItem) buttonMenuItem).ToolTip = flag ? HelpTray.s_disableSearchFilterTooltip : HelpTray.s_enableSearchFilterTooltip;
-      ButtonMenuItem menuItem = buttonMenuItem;
+      ButtonMenuItem menuItem = new ButtonMenuItem();
+      menuItem.Text = flag ? HelpTray.s_disableSearchFilterTitle : HelpTray.s_enableSearchFilterTitle;
+      menuItem.ToolTip = flag ? HelpTray.s_disableSearchFilterTooltip : HelpTray.s_enableSearchFilterTooltip;
       menuItem.Click += new EventHandler<EventArgs>(this.OnToggleSearchFilter);
       // The filter toggle is inserted at the top, above the open-in-browser item added by the
       // shared constructor.
-      this.Items.Insert(0, (MenuItem) menuItem);
+      this.Items.Insert(0, menuItem);
     }
 
     public HelpMenu(HelpTray tray, HelpTray.HelpTreeEntryItem entryItem)
-      : this(tray, (BrowserTreeItem) entryItem, entryItem.Entry.Card)
+      : this(tray, entryItem, entryItem.Entry.Card)
     {
     }
 
@@ -773,7 +761,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       }
       catch (Exception ex)
       {
-        RhinoCode.Logger.Error(string.Format("Error opening url: {0} | {1}", (object) this._uri, (object) ex));
+        RhinoCode.Logger.Error(string.Format("Error opening url: {0} | {1}", this._uri, ex));
       }
     }
   }
