@@ -350,7 +350,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     }
   }
 
-  private void SetInputBoxStates(RCE b)
+  private void SetInputBoxStates(RCE rce)
   {
   }
 
@@ -534,11 +534,11 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
         // next paint.
         this._hasFilter = item.LastFilter != EditorLibraryFilter.AnyEntry;
         bool showFilter = this.IsSelected || this._hasFilter;
-        IconStyle Style = this._hasFilter ? IconStyle.Selected : IconStyle.Default;
+        IconStyle iconStyle = this._hasFilter ? IconStyle.Selected : IconStyle.Default;
         if (this._filterButtonHover)
-          Style |= IconStyle.Hover;
+          iconStyle |= IconStyle.Hover;
         Icon icon;
-        if (showFilter && ItemDrawable.s_filterIcon.TryGetIcon(Style, out icon))
+        if (showFilter && ItemDrawable.s_filterIcon.TryGetIcon(iconStyle, out icon))
         {
           // The icon is right-aligned with one padding gap, and the item text is clipped one more
           // padding before it so the two never overlap.
@@ -720,11 +720,11 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       ButtonMenuItem menuItem = new ButtonMenuItem();
       menuItem.Text = HelpTray.s_openInBrowserTitle;
       menuItem.Enabled = false;
-      bool flag = this._uri != null;
-      if (flag)
+      bool hasUri = this._uri != null;
+      if (hasUri)
       {
-        menuItem.Enabled = flag;
-        menuItem.ToolTip = flag ? this._uri.ToString() : null;
+        menuItem.Enabled = hasUri;
+        menuItem.ToolTip = hasUri ? this._uri.ToString() : null;
         menuItem.Click += new EventHandler<EventArgs>(this.OnOpenUrl);
       }
       this.Items.Add(menuItem);
@@ -733,10 +733,10 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     public HelpMenu(HelpTray tray, HelpTray.HelpTreePathItem pathItem)
       : this(tray, pathItem, pathItem.Path.Card)
     {
-      bool flag = pathItem.LastFilter != EditorLibraryFilter.AnyEntry;
+      bool hasFilter = pathItem.LastFilter != EditorLibraryFilter.AnyEntry;
       ButtonMenuItem menuItem = new ButtonMenuItem();
-      menuItem.Text = flag ? HelpTray.s_disableSearchFilterTitle : HelpTray.s_enableSearchFilterTitle;
-      menuItem.ToolTip = flag ? HelpTray.s_disableSearchFilterTooltip : HelpTray.s_enableSearchFilterTooltip;
+      menuItem.Text = hasFilter ? HelpTray.s_disableSearchFilterTitle : HelpTray.s_enableSearchFilterTitle;
+      menuItem.ToolTip = hasFilter ? HelpTray.s_disableSearchFilterTooltip : HelpTray.s_enableSearchFilterTooltip;
       menuItem.Click += new EventHandler<EventArgs>(this.OnToggleSearchFilter);
       // The filter toggle is inserted at the top, above the open-in-browser item added by the
       // shared constructor.
