@@ -453,7 +453,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     public static void UpdateTheme()
     {
       LibraryItemDrawable<BrowserTreeItem>.UpdateTheme();
-      ItemDrawable.s_filterIcon.UpdateTheme();
+      s_filterIcon.UpdateTheme();
     }
 
     /// <inheritdoc />
@@ -490,7 +490,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       // screen.
       this._filterButtonHover = this._filterButtonRect.Contains(e.Location);
       if (this._filterButtonHover)
-        this.ToolTip = HelpTray.s_toggleSearchFilterTitle;
+        this.ToolTip = s_toggleSearchFilterTitle;
       this.Invalidate();
     }
 
@@ -538,7 +538,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
         if (this._filterButtonHover)
           iconStyle |= IconStyle.Hover;
         Icon icon;
-        if (showFilter && ItemDrawable.s_filterIcon.TryGetIcon(iconStyle, out icon))
+        if (showFilter && s_filterIcon.TryGetIcon(iconStyle, out icon))
         {
           // The icon is right-aligned with one padding gap, and the item text is clipped one more
           // padding before it so the two never overlap.
@@ -571,14 +571,14 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     protected override Control OnCreateCell(CellEventArgs args)
     {
       base.OnCreateCell(args);
-      HelpTray.ItemDrawable drawable = new HelpTray.ItemDrawable(this._action);
-      drawable.BindDataContext<HelpTray.ItemDrawable, BrowserTreeItem, BrowserTreeItem>(c => c.Item, m => m);
+      ItemDrawable drawable = new ItemDrawable(this._action);
+      drawable.BindDataContext<ItemDrawable, BrowserTreeItem, BrowserTreeItem>(c => c.Item, m => m);
       drawable.Bind(c => c.IsSelected, args, a => a.IsSelected);
       return drawable;
     }
   }
 
-  private class HelpTreePathItem : BaseBrowserLibraryTray<EditorLibrary, EditorLibraryFilter, EditorLibraryPath, ICode>.LibraryPathItem
+  private class HelpTreePathItem : LibraryPathItem
   {
     /// <summary>
     /// Serialises Expand calls on the library path, since a search and a filter toggle can expand
@@ -627,9 +627,9 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       });
       List<BrowserTreeItem> items = new List<BrowserTreeItem>();
       foreach (EditorLibraryPath path in (IEnumerable<EditorLibraryPath>) elp.Paths)
-        items.Add(new HelpTray.HelpTreePathItem(el, path));
+        items.Add(new HelpTreePathItem(el, path));
       foreach (EditorLibraryEntry entry in (IEnumerable<EditorLibraryEntry>) elp.Entries)
-        items.Add(new HelpTray.HelpTreeEntryItem(el, entry));
+        items.Add(new HelpTreeEntryItem(el, entry));
       // Existing children are replaced only when the expansion yielded something; with no results
       // under AnyEntry the previous children stay.
       if (items.Any())
@@ -655,7 +655,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     }
   }
 
-  private class HelpTreeLibraryItem : HelpTray.HelpTreePathItem
+  private class HelpTreeLibraryItem : HelpTreePathItem
   {
     private static readonly Version s_emptyVer = new Version();
 
@@ -684,7 +684,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
     }
   }
 
-  private class HelpTreeEntryItem : BaseBrowserLibraryTray<EditorLibrary, EditorLibraryFilter, EditorLibraryPath, ICode>.LibraryScriptItem
+  private class HelpTreeEntryItem : LibraryScriptItem
   {
     public EditorLibrary Library { get; }
 
@@ -718,7 +718,7 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       if (helpUrl != null && helpUrl.HasUri)
         this._uri = helpUrl.GetUri(ThemeRegistry.Appearance);
       ButtonMenuItem menuItem = new ButtonMenuItem();
-      menuItem.Text = HelpTray.s_openInBrowserTitle;
+      menuItem.Text = s_openInBrowserTitle;
       menuItem.Enabled = false;
       bool hasUri = this._uri != null;
       if (hasUri)
@@ -730,20 +730,20 @@ internal sealed class HelpTray : BaseBrowserLibraryTray<EditorLibrary, EditorLib
       this.Items.Add(menuItem);
     }
 
-    public HelpMenu(HelpTray tray, HelpTray.HelpTreePathItem pathItem)
+    public HelpMenu(HelpTray tray, HelpTreePathItem pathItem)
       : this(tray, pathItem, pathItem.Path.Card)
     {
       bool hasFilter = pathItem.LastFilter != EditorLibraryFilter.AnyEntry;
       ButtonMenuItem menuItem = new ButtonMenuItem();
-      menuItem.Text = hasFilter ? HelpTray.s_disableSearchFilterTitle : HelpTray.s_enableSearchFilterTitle;
-      menuItem.ToolTip = hasFilter ? HelpTray.s_disableSearchFilterTooltip : HelpTray.s_enableSearchFilterTooltip;
+      menuItem.Text = hasFilter ? s_disableSearchFilterTitle : s_enableSearchFilterTitle;
+      menuItem.ToolTip = hasFilter ? s_disableSearchFilterTooltip : s_enableSearchFilterTooltip;
       menuItem.Click += new EventHandler<EventArgs>(this.OnToggleSearchFilter);
       // The filter toggle is inserted at the top, above the open-in-browser item added by the
       // shared constructor.
       this.Items.Insert(0, menuItem);
     }
 
-    public HelpMenu(HelpTray tray, HelpTray.HelpTreeEntryItem entryItem)
+    public HelpMenu(HelpTray tray, HelpTreeEntryItem entryItem)
       : this(tray, entryItem, entryItem.Entry.Card)
     {
     }
