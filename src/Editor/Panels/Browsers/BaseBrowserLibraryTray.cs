@@ -416,8 +416,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
       var res = Result.Ok;
       if (treeitem is LibraryPathItem path)
       {
-        var lib = m_library;
-        if (lib is IFastLibrary fastLib && !fastLib.IsExpanded(path.Path))
+        if (m_library is IFastLibrary fastLib && !fastLib.IsExpanded(path.Path))
         {
           Enabled = false;
           BeginRefresh();
@@ -473,8 +472,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
         // Children are replaced with the placeholder message before the library unloads the
         // folder. The tree therefore never shows entries that are being released.
         path.Reset();
-        var lib = m_library;
-        if (lib is IFastLibrary fastLib && fastLib.IsExpanded(path.Path))
+        if (m_library is IFastLibrary fastLib && fastLib.IsExpanded(path.Path))
         {
           Enabled = false;
           BeginRefresh();

@@ -75,7 +75,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
             ((m_treeControl.SelectedItem as ProjectLibraryCodeItem)?.Parent is ProjectLibBase p ? p.Library : null);
         }
 
-        public ICode SelectedLibraryCode => (m_treeControl.SelectedItem as ProjectLibraryCodeItem)?.Code ?? null;
+        public ICode SelectedLibraryCode => (m_treeControl.SelectedItem as ProjectLibraryCodeItem)?.Code;
 
         public ProjectResource SelectedResource => (m_treeControl.SelectedItem as ProjectResourceItem)?.Resource;
 

@@ -25,7 +25,7 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
         {
             var layout = new TableLayout()
             {
-                Padding = new Padding((int)Theme.LayoutSpacing, (int)Theme.LayoutSpacing),
+                Padding = new Padding(Theme.LayoutSpacing, Theme.LayoutSpacing),
                 Rows = { _description }
             };
 
