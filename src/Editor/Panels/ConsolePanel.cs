@@ -24,7 +24,7 @@ namespace RhinoCodeEditor.Editor.Panels
   {
     #region fields
     private readonly Panel _activeTray;
-    private readonly ToggleConsoleCommand _toggleConsoleCommmand;
+    private readonly ToggleConsoleCommand _toggleConsoleCommand;
     private readonly ToggleTerminalTrayCommand _toggleTerminalTrayCommand;
     private readonly ToggleDiagnosticsTrayCommand _toggleDiagsTrayCommand;
     private readonly ToggleDebuggerBreakpointsTrayCommand _toggleDebugBreakpointsTrayCommand;
@@ -82,7 +82,7 @@ namespace RhinoCodeEditor.Editor.Panels
       var commands = rce.ActiveCommands;
       var options = rce.LaunchOptions;
 
-      _toggleConsoleCommmand = commands.Find<ToggleConsoleCommand>();
+      _toggleConsoleCommand = commands.Find<ToggleConsoleCommand>();
       _toggleTerminalTrayCommand = commands.Find<ToggleTerminalTrayCommand>();
       _toggleDiagsTrayCommand = commands.Find<ToggleDiagnosticsTrayCommand>();
       _toggleDebugBreakpointsTrayCommand = commands.Find<ToggleDebuggerBreakpointsTrayCommand>();
@@ -405,7 +405,7 @@ namespace RhinoCodeEditor.Editor.Panels
     /// </summary>
     private void OnTrayBarToggled(ConsoleTray tray)
       {
-      _toggleConsoleCommmand.Execute();
+      _toggleConsoleCommand.Execute();
       }
 
     private void SwapDebugTrays(IState state, IStateCode stateCode)

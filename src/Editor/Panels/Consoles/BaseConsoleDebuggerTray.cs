@@ -20,7 +20,7 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
 
         public TDebuggerTree DebugView => m_view;
 
-        protected BaseConsoleDebuggerTray(ICommands b, string header,CodeEditorLaunchOptions options, bool showCtxLabel = true) : base(header,options)
+        protected BaseConsoleDebuggerTray(ICommands cmds, string header,CodeEditorLaunchOptions options, bool showCtxLabel = true) : base(header,options)
         {
             m_view.SelectionChanged += OnTreeSelectionChanged;
             m_container.Content = m_view;

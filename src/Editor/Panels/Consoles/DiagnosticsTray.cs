@@ -143,10 +143,10 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
       if (e.Buttons.HasFlag(MouseButtons.Alternate))
       {
         var p = e.Location - m_container.Location;
-        var col = _treeControl.GetCellAt(p)?.Item as DiagnosticsTrayItem;
+        var item = _treeControl.GetCellAt(p)?.Item as DiagnosticsTrayItem;
 
-        if (col is not null)
-          _treeControl.SelectedItem = col;
+        if (item is not null)
+          _treeControl.SelectedItem = item;
 
         _ctxMenu.Show();
       }

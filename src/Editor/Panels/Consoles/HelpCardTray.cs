@@ -21,7 +21,7 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
 
         public override ConsoleTray TrayType { get; } = ConsoleTray.HelpCard;
 
-        public HelpCardTray(ICommands b, CodeEditorLaunchOptions options) : base(s_defaultHeader, options)
+        public HelpCardTray(ICommands cmds, CodeEditorLaunchOptions options) : base(s_defaultHeader, options)
         {
             var layout = new TableLayout()
             {
