@@ -24,7 +24,7 @@ namespace RhinoCodeEditor.Editor.Panels
   {
     private readonly Panel _activeTray;
 
-    private readonly ToggleBrowserCommand           _toggleBrowserCommmand;
+    private readonly ToggleBrowserCommand           _toggleBrowserCommand;
     private readonly ToggleProjectTrayCommand       _toggleProjectCommand;
     private readonly ToggleExplorerTrayCommand      _toggleExplorerCommand;
     private readonly ToggleSearchTrayCommand        _toggleSearchCommand;
@@ -85,7 +85,7 @@ namespace RhinoCodeEditor.Editor.Panels
       Embedded = rce.LaunchOptions.Embedded;
       var commands = rce.ActiveCommands;
 
-      _toggleBrowserCommmand = commands.Find<ToggleBrowserCommand>();
+      _toggleBrowserCommand = commands.Find<ToggleBrowserCommand>();
       _toggleProjectCommand = commands.Find<ToggleProjectTrayCommand>();
       _toggleExplorerCommand = commands.Find<ToggleExplorerTrayCommand>();
       _toggleSearchCommand = commands.Find<ToggleSearchTrayCommand>();
@@ -275,7 +275,7 @@ namespace RhinoCodeEditor.Editor.Panels
     /// </summary>
     private void OnTrayBarToggled(BrowsersTray tray)
     {
-      _toggleBrowserCommmand.Execute();
+      _toggleBrowserCommand.Execute();
     }
 
     #endregion

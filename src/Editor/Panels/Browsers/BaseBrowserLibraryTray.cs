@@ -101,10 +101,10 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
       }
       class MessageItem : BrowserTreeItem
       {
-        public MessageItem(string error)
+        public MessageItem(string message)
         {
           Uri = StorageExtensions.EmptyUri;
-          Values = [null, error];
+          Values = [null, message];
         }
       }
     }
@@ -582,7 +582,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
         });
       }
     }
-    protected virtual void OnLibraryChanged(ILibrary b)
+    protected virtual void OnLibraryChanged(ILibrary library)
     {
       // Each change restarts the 250 ms timer. For example, changes at 0, 100 and 200 ms produce a
       // single refresh at about 450 ms.

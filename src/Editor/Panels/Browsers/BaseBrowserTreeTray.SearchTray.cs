@@ -100,7 +100,7 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
   void IStatedControl.UpdateState(RCE rce)
   {
     IState state = rce.ActiveState;
-    IStateChange active = state.CurrentChange;
+    IStateChange change = state.CurrentChange;
 
     SetInputBoxStates(rce);
 
@@ -118,25 +118,25 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
       {
         // A code or text change only triggers a refresh when a search term exists. Guid.Empty
         // means the active script itself changed, so every listed script is searched again.
-        if (active.ActiveCodeChanged || active.Code.TextChanged)
+        if (change.ActiveCodeChanged || change.Code.TextChanged)
         {
           if (state.ActiveSearchCriteria.HasSearchTerm)
           {
             // The break skips the criteria handling below; a change that carries both new code and
             // new criteria is handled as a refresh only.
-            _ = TriggerRefreshAsyncOrFast(rce, active.ActiveCodeChanged ? Guid.Empty : active.Code.Id);
+            _ = TriggerRefreshAsyncOrFast(rce, change.ActiveCodeChanged ? Guid.Empty : change.Code.Id);
             break;
           }
         }
 
-        if (active.SearchCriteriaChanged)
+        if (change.SearchCriteriaChanged)
         {
           SearchTrayCriteria criteria = state.ActiveSearchCriteria;
           SetCriteriaOptions(criteria);
           SetInputBoxContents(criteria);
           // Criteria are copied into the boxes, but results are rebuilt here only on a reset;
           // other criteria edits reach this tray through code changes.
-          if (active.SearchCriteriaReset)
+          if (change.SearchCriteriaReset)
             Refresh(rce);
         }
       }
@@ -380,21 +380,21 @@ internal sealed class SearchTray : BaseBrowserTreeTray, IStatedControl
 
   public void SelectNext()
   {
-    if (m_treeControl.SelectedItem is SearchScriptItem sitem1)
+    if (m_treeControl.SelectedItem is SearchScriptItem scriptItem)
     {
-      SelectNext(sitem1);
+      SelectNext(scriptItem);
       return;
     }
 
-    if (m_treeControl.SelectedItem is SearchMatchItem { Parent: SearchScriptItem { } sitem2 })
+    if (m_treeControl.SelectedItem is SearchMatchItem { Parent: SearchScriptItem { } parentItem })
     {
-      SelectNext(sitem2);
+      SelectNext(parentItem);
       return;
     }
 
     // With nothing selected, stepping starts in the first script group.
-    if (_root.Children.OfType<SearchScriptItem>().FirstOrDefault() is { } sitem3)
-      SelectNext(sitem3);
+    if (_root.Children.OfType<SearchScriptItem>().FirstOrDefault() is { } firstItem)
+      SelectNext(firstItem);
   }
 
   public void SelectNext(Guid id)

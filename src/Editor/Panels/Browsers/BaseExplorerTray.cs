@@ -200,17 +200,17 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
       {
         // The folder is listed again with the tray's filter (the search term), then traversed.
         (m_library as IFastLibrary)?.Expand(item.Path, filter);
-        var shelf = m_library.Traverse(item.Path);
+        var folder = m_library.Traverse(item.Path);
 
-        foreach (var path in FilterPaths(shelf.GetPaths()))
+        foreach (var path in FilterPaths(folder.GetPaths()))
         {
           var pathItem = new ExplorerPathItem(m_library, path);
           item.Children.Add(pathItem);
         }
 
-        foreach (var node in FilterCodes(shelf.GetCodes()))
+        foreach (var code in FilterCodes(folder.GetCodes()))
         {
-          var codeItem = new ExplorerCodeItem(node);
+          var codeItem = new ExplorerCodeItem(code);
           item.Children.Add(codeItem);
         }
 

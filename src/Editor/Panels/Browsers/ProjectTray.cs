@@ -187,15 +187,15 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
             // instead of appending duplicates.
             item.Children.Clear();
 
-            Result e;
+            Result res;
 
             try
             {
-                e = await ExpandItemAsync((ITreeGridItem)item, filter);
+                res = await ExpandItemAsync((ITreeGridItem)item, filter);
 
-                if (e.Failure)
+                if (res.Failure)
                 {
-                    return e;
+                    return res;
                 }
 
                 // The Libraries and Shared groups are appended after the project's own folders and
@@ -219,10 +219,10 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
             {
                 RhinoCode.Logger.Error($"Error refreshing project item: {item} | {ex}");
 
-                e = Result.Fail(ex.Message, ex);
+                res = Result.Fail(ex.Message, ex);
             }
 
-            return e;
+            return res;
         }
 
         protected override async Task<Result> ExpandItemAsync(ITreeGridItem treeitem, ILibraryFilter filter)
@@ -262,9 +262,9 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
 
             try
             {
-                var shelf = m_library.Traverse(item.Path);
+                var folder = m_library.Traverse(item.Path);
 
-                foreach (ProjectPath p in FilterPaths(shelf.GetPaths()))
+                foreach (ProjectPath p in FilterPaths(folder.GetPaths()))
                 {
                     var pathItem = new ProjectPathItem(m_library, p);
 
@@ -278,7 +278,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
                     item.Children.Add(pathItem);
                 }
 
-                foreach (ProjectCode s in FilterCodes(shelf.GetCodes()))
+                foreach (ProjectCode s in FilterCodes(folder.GetCodes()))
                 {
                     item.Children.Add(new ProjectCodeItem(s));
                 }
@@ -321,15 +321,15 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
                     }
                 }
 
-                var shelf = lib.Traverse(item.Path);
+                var folder = lib.Traverse(item.Path);
 
-                foreach (ILibraryPath p in FilterPaths(shelf.GetPaths()))
+                foreach (ILibraryPath p in FilterPaths(folder.GetPaths()))
                 {
                     ProjectLibraryPathItem pathItem = new (lib, p);
                     item.Children.Add(pathItem);
                 }
 
-                foreach (ICode s in FilterLibraryCodes(shelf.GetCodes()))
+                foreach (ICode s in FilterLibraryCodes(folder.GetCodes()))
                 {
                     ProjectLibraryCodeItem codeItem = new (s);
                     item.Children.Add(codeItem);
@@ -356,24 +356,24 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
         {
             base.OnItemContextMenu(item);
 
-            if (item is ProjectPathItem ip)
+            if (item is ProjectPathItem pathItem)
             {
                 // A writable folder gets the add-script menu. A read-only collection gets only an
                 // open menu, and only when its Uri can become a storage entry; otherwise no menu
                 // is shown.
-                if (!ip.Path.IsReadOnlyCollection)
+                if (!pathItem.Path.IsReadOnlyCollection)
                 {
-                    new ProjectMenu(Library, ip.Path, _addItemCmd).Show();
+                    new ProjectMenu(Library, pathItem.Path, _addItemCmd).Show();
                 }
-                else if (StorageEntry.TryCreate(((LibraryPath)ip.Path).Uri, out var entry))
+                else if (StorageEntry.TryCreate(((LibraryPath)pathItem.Path).Uri, out var entry))
                 {
                     new ProjectPathMenu(_openItemCmd, entry).Show();
                 }
                 else return;
             }
-            else if (item is ProjectCodeItem ipi)
+            else if (item is ProjectCodeItem codeItem)
             {
-                new ProjectCodeMenu(_openItemCmd, _runItemCmd, ipi.Code).Show();
+                new ProjectCodeMenu(_openItemCmd, _runItemCmd, codeItem.Code).Show();
             }
             else if (item is ProjectLibrariesItem)
             {
@@ -594,16 +594,16 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
                 _runCmd = runCodeCmd;
                 _code = code;
 
-                ButtonMenuItem item1 = new()
+                ButtonMenuItem openItem = new()
                     { Text = Localization.LocalizeString("Open Script", 724) };
-                item1.Click += (s, e) => _openCmd.Execute(new CodeOpenArgs(_code));
+                openItem.Click += (s, e) => _openCmd.Execute(new CodeOpenArgs(_code));
 
-                ButtonMenuItem item2 = new()
+                ButtonMenuItem runItem = new()
                     { Text = Localization.LocalizeString("Run Script", 725) };
-                item2.Click += (s, e) => _runCmd.Execute(new CodeIdArgs(_code.Id));
+                runItem.Click += (s, e) => _runCmd.Execute(new CodeIdArgs(_code.Id));
 
-                Items.Add(item1);
-                Items.Add(item2);
+                Items.Add(openItem);
+                Items.Add(runItem);
             }
         }
 
@@ -689,11 +689,11 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
             {
                 base.OnCreateCell(args);
 
-                var d2d = new ItemDrawable();
-                d2d.BindDataContext(c => c.Item, (BrowserTreeItem m) => m, DualBindingMode.OneWay);
-                d2d.Bind(c => c.IsSelected, args, a => a.IsSelected, DualBindingMode.OneWay);
+                var drawable = new ItemDrawable();
+                drawable.BindDataContext(c => c.Item, (BrowserTreeItem m) => m, DualBindingMode.OneWay);
+                drawable.Bind(c => c.IsSelected, args, a => a.IsSelected, DualBindingMode.OneWay);
 
-                return d2d;
+                return drawable;
             }
         }
 
@@ -859,10 +859,10 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
 
             protected override void SetImage(ICode code)
             {
-                if (ThemeRegistry.ActiveTheme.TryGetIcon(code.LanguageSpec, out var credsIcon,
+                if (ThemeRegistry.ActiveTheme.TryGetIcon(code.LanguageSpec, out var icon,
                     IconStyle.Default))
                 {
-                    Image = credsIcon;
+                    Image = icon;
                     return;
                 }
 
