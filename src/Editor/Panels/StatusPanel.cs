@@ -128,15 +128,15 @@ namespace RhinoCodeEditor.Editor.Panels
 
     void IOptionsControl.UpdateOptions(RCE rce)
     {
-      bool showBrowser = rce.ActiveOptions.CompactBrowser;
-      bool showConsole = rce.ActiveOptions.CompactConsole;
+      bool compactBrowser = rce.ActiveOptions.CompactBrowser;
+      bool compactConsole = rce.ActiveOptions.CompactConsole;
 
       // The compact tray is used if either the browser or the console is compact.
-      _showCompactTray = showBrowser || showConsole;
+      _showCompactTray = compactBrowser || compactConsole;
 
       // Rebuild tray 2 before selecting the tray index, so the selection lands on the fresh
       // toggles.
-      CreateCompactTray(rce, showBrowser, showConsole);
+      CreateCompactTray(rce, compactBrowser, compactConsole);
       SetLeftTray(GetTrayIndex());
     }
 

@@ -586,10 +586,10 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
             if (notification is RunErrorNotification runError &&
                 runError.Reference != CodeReference.Empty)
             {
-                var editCtx0 = FindEditor(runError.Reference);
-                if (editCtx0 is not null)
+                var foundCtx = FindEditor(runError.Reference);
+                if (foundCtx is not null)
                 {
-                    editCtx = editCtx0;
+                    editCtx = foundCtx;
                     position = runError.Reference.Position;
                     message = runError.Message;
                     // A run error from a named context gets that name in front of the message, for

@@ -145,10 +145,10 @@ namespace RhinoCodeEditor.Editor.Panels.Splitters
     {
       base.OnPositionChangeCompleted(e);
 
-      var height = GetTabTrayMinSize();
+      var traySize = GetTabTrayMinSize();
       // Dropping within twice the tray size, e.g. 40 with a tray of 24, asks the owner to
       // collapse.
-      if (RelativePosition < height * 2) Reduced?.Invoke();
+      if (RelativePosition < traySize * 2) Reduced?.Invoke();
     }
 
     private void OnSplitterMoving(object sender, EventArgs e)

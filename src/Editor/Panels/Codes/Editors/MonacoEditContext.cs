@@ -301,14 +301,14 @@ internal sealed class MonacoEditContext : ICodeEditContext, IEditContextPreview
     private static string ToCase(string text, TextCasing casing)
     {
         var words = Regex.Matches(text, @"[A-Z]?[a-z0-9]+|[A-Z]+(?![a-z])").Select(m => m.Value.ToLowerInvariant()).ToArray();
-        var culture = CultureInfo.InvariantCulture.TextInfo;
+        var textInfo = CultureInfo.InvariantCulture.TextInfo;
         return casing switch
         {
             TextCasing.Lower => text.ToLowerInvariant(),
             TextCasing.Upper => text.ToUpperInvariant(),
-            TextCasing.Title => culture.ToTitleCase(text.ToLowerInvariant()),
+            TextCasing.Title => textInfo.ToTitleCase(text.ToLowerInvariant()),
             TextCasing.Snake => string.Join('_', words),
-            TextCasing.Camel => string.Concat(words.Select((w, i) => i == 0 ? w : culture.ToTitleCase(w))),
+            TextCasing.Camel => string.Concat(words.Select((w, i) => i == 0 ? w : textInfo.ToTitleCase(w))),
             _ => text,
         };
     }
