@@ -101,10 +101,10 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
       }
       class MessageItem : BrowserTreeItem
       {
-        public MessageItem(string error)
+        public MessageItem(string message)
         {
           Uri = StorageExtensions.EmptyUri;
-          Values = [null, error];
+          Values = [null, message];
         }
       }
     }
@@ -416,8 +416,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
       var res = Result.Ok;
       if (treeitem is LibraryPathItem path)
       {
-        var lib = m_library;
-        if (lib is IFastLibrary fastLib && !fastLib.IsExpanded(path.Path))
+        if (m_library is IFastLibrary fastLib && !fastLib.IsExpanded(path.Path))
         {
           Enabled = false;
           BeginRefresh();
@@ -473,8 +472,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
         // Children are replaced with the placeholder message before the library unloads the
         // folder. The tree therefore never shows entries that are being released.
         path.Reset();
-        var lib = m_library;
-        if (lib is IFastLibrary fastLib && fastLib.IsExpanded(path.Path))
+        if (m_library is IFastLibrary fastLib && fastLib.IsExpanded(path.Path))
         {
           Enabled = false;
           BeginRefresh();
@@ -584,7 +582,7 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
         });
       }
     }
-    protected virtual void OnLibraryChanged(ILibrary b)
+    protected virtual void OnLibraryChanged(ILibrary library)
     {
       // Each change restarts the 250 ms timer. For example, changes at 0, 100 and 200 ms produce a
       // single refresh at about 450 ms.

@@ -21,11 +21,11 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
 
         public override ConsoleTray TrayType { get; } = ConsoleTray.HelpCard;
 
-        public HelpCardTray(ICommands b, CodeEditorLaunchOptions options) : base(s_defaultHeader, options)
+        public HelpCardTray(ICommands cmds, CodeEditorLaunchOptions options) : base(s_defaultHeader, options)
         {
             var layout = new TableLayout()
             {
-                Padding = new Padding((int)Theme.LayoutSpacing, (int)Theme.LayoutSpacing),
+                Padding = new Padding(Theme.LayoutSpacing, Theme.LayoutSpacing),
                 Rows = { _description }
             };
 
