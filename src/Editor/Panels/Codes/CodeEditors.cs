@@ -963,8 +963,8 @@ namespace RhinoCodeEditor.Editor.Panels.Codes
         {
             if (disposing)
             {
-                // The handler on the markdown preview is detached here even though this class
-                // never attaches it. Only the code preview is disposed here.
+                // The handler the constructor attached to the markdown preview is detached. Only the
+                // code preview is disposed here.
                 _markdownPreview.OpenCode -= OnOpenCode;
                 _codePreview.Dispose();
             }
