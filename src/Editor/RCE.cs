@@ -731,13 +731,13 @@ namespace RhinoCodeEditor.Editor
           Binding.Property<RCE, IStyle>(this, rce => rce.ActiveStyle));
       }
     }
-    private static bool GetStyleState(BindableWidget c)
+    private static bool GetStyleState(BindableWidget control)
     {
-      return c.Properties.Get<bool>("is_style_applied");
+      return control.Properties.Get<bool>("is_style_applied");
     }
-    private static void SetStyleState(BindableWidget c)
+    private static void SetStyleState(BindableWidget control)
     {
-      c.Properties.Set("is_style_applied", true);
+      control.Properties.Set("is_style_applied", true);
     }
     /// <summary>
     /// The "is_style_applied" flag on the control keeps it from being bound twice when it is
@@ -765,7 +765,7 @@ namespace RhinoCodeEditor.Editor
 
       _commandsBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateCommands(rce, t)),
+        (rce, trigger) => UpdateCommands(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveCommands.TriggerProperty), DualBindingMode.OneWay);
 
       (this as ICommandsControl).UpdateCommands(this);
@@ -790,15 +790,15 @@ namespace RhinoCodeEditor.Editor
     {
       _optionsBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateOptions(rce, t)),
+        (rce, trigger) => UpdateOptions(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveOptions.TriggerProperty), DualBindingMode.OneWay);
       _stateBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateState(rce, t)),
+        (rce, trigger) => UpdateState(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveState.TriggerProperty), DualBindingMode.OneWay);
       _styleBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateStyle(rce, t)),
+        (rce, trigger) => UpdateStyle(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveStyle.TriggerProperty), DualBindingMode.OneWay);
     }
     /// <summary>
@@ -813,7 +813,7 @@ namespace RhinoCodeEditor.Editor
     /// Announces the change, records its id, then resets it. A later trigger with the same id
     /// returns early.
     /// </summary>
-    private void UpdateCommands(RCE rce, object t)
+    private void UpdateCommands(RCE rce, object trigger)
     {
       var activeCommands = ActiveCommands.CurrentChange as PropertyChange<CommandsScope>;
 
@@ -831,11 +831,11 @@ namespace RhinoCodeEditor.Editor
     /// <summary>
     /// A control updates only when the current change includes its scope.
     /// </summary>
-    private void UpdateCommands(ICommandsControl m, ICommands p)
+    private void UpdateCommands(ICommandsControl control, ICommands commands)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.CommandScope))
+      if (EnableBindings && commands.CurrentChange.HasScope(control.CommandScope))
       {
-        m.UpdateCommands(this);
+        control.UpdateCommands(this);
       }
     }
     /// <summary>
@@ -843,7 +843,7 @@ namespace RhinoCodeEditor.Editor
     /// command state that already reflects the new options. When a wrapping command does not handle
     /// its bound command, the update goes to the bound command instead.
     /// </summary>
-    private void UpdateOptions(RCE rce, object t)
+    private void UpdateOptions(RCE rce, object trigger)
     {
       var activeOptions = ActiveOptions.CurrentChange as PropertyChange<OptionsScope>;
 
@@ -878,14 +878,14 @@ namespace RhinoCodeEditor.Editor
 
       activeOptions.Reset();
     }
-    private void UpdateOptions(IOptionsControl m, IOptions p)
+    private void UpdateOptions(IOptionsControl control, IOptions options)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.OptionsScope))
+      if (EnableBindings && options.CurrentChange.HasScope(control.OptionsScope))
       {
-        m.UpdateOptions(this);
+        control.UpdateOptions(this);
       }
     }
-    private void UpdateState(RCE rce, object t)
+    private void UpdateState(RCE rce, object trigger)
     {
       var activeState = ActiveState.CurrentChange as PropertyChange<StateScope>;
 
@@ -918,14 +918,14 @@ namespace RhinoCodeEditor.Editor
 
       activeState.Reset();
     }
-    private void UpdateState(IStatedControl m, IState p)
+    private void UpdateState(IStatedControl control, IState state)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.StateScope))
+      if (EnableBindings && state.CurrentChange.HasScope(control.StateScope))
       {
-        m.UpdateState(this);
+        control.UpdateState(this);
       }
     }
-    private void UpdateStyle(RCE rce, object t)
+    private void UpdateStyle(RCE rce, object trigger)
     {
       var activeStyle = ActiveStyle.CurrentChange as PropertyChange<StyleScope>;
 
@@ -940,11 +940,11 @@ namespace RhinoCodeEditor.Editor
 
       activeStyle.Reset();
     }
-    private void UpdateStyle(IStyledControl m, IStyle p)
+    private void UpdateStyle(IStyledControl control, IStyle style)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.StyleScope))
+      if (EnableBindings && style.CurrentChange.HasScope(control.StyleScope))
       {
-        m.UpdateStyle(this);
+        control.UpdateStyle(this);
       }
     }
     /// <summary>
