@@ -815,9 +815,9 @@ namespace RhinoCodeEditor.Editor
     /// </summary>
     private void UpdateCommands(RCE rce, object trigger)
     {
-      var activeCommands = ActiveCommands.CurrentChange as PropertyChange<CommandsScope>;
+      var change = ActiveCommands.CurrentChange as PropertyChange<CommandsScope>;
 
-      Guid changeId = activeCommands.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastCommandChangeId)
       {
         return;
@@ -826,7 +826,7 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveCommands));
       _lastCommandChangeId = changeId;
 
-      activeCommands.Reset();
+      change.Reset();
     }
     /// <summary>
     /// A control updates only when the current change includes its scope.
@@ -845,9 +845,9 @@ namespace RhinoCodeEditor.Editor
     /// </summary>
     private void UpdateOptions(RCE rce, object trigger)
     {
-      var activeOptions = ActiveOptions.CurrentChange as PropertyChange<OptionsScope>;
+      var change = ActiveOptions.CurrentChange as PropertyChange<OptionsScope>;
 
-      Guid changeId = activeOptions.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastOptionsChangeId)
       {
         return;
@@ -856,7 +856,7 @@ namespace RhinoCodeEditor.Editor
       if (ActiveCommands is RCECommands commands)
       {
         IEnumerable<BaseCommand> optionsCommands = commands.Query<BaseCommand>()
-          .Where(c => activeOptions.HasScope(c.OptionsScope));
+          .Where(c => change.HasScope(c.OptionsScope));
         foreach (BaseCommand optionsCommand in optionsCommands)
         {
           if (!optionsCommand.HandlesBoundCommand && optionsCommand.HasBoundCommand)
@@ -876,7 +876,7 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveOptions));
       _lastOptionsChangeId = changeId;
 
-      activeOptions.Reset();
+      change.Reset();
     }
     private void UpdateOptions(IOptionsControl control, IOptions options)
     {
@@ -887,9 +887,9 @@ namespace RhinoCodeEditor.Editor
     }
     private void UpdateState(RCE rce, object trigger)
     {
-      var activeState = ActiveState.CurrentChange as PropertyChange<StateScope>;
+      var change = ActiveState.CurrentChange as PropertyChange<StateScope>;
 
-      Guid changeId = activeState.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastStateChangeId)
       {
         return;
@@ -900,7 +900,7 @@ namespace RhinoCodeEditor.Editor
         // Locked commands are skipped for state updates only. Options updates still reach them.
         IEnumerable<BaseCommand> stateCommands = commands
             .Where(c => !c.IsLocked)
-            .Where(c => activeState.HasScope(c.StateScope));
+            .Where(c => change.HasScope(c.StateScope));
         foreach (BaseCommand stateCommand in stateCommands)
         {
           if (!stateCommand.HandlesBoundCommand && stateCommand.HasBoundCommand)
@@ -916,7 +916,7 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveState));
       _lastStateChangeId = changeId;
 
-      activeState.Reset();
+      change.Reset();
     }
     private void UpdateState(IStatedControl control, IState state)
     {
@@ -927,9 +927,9 @@ namespace RhinoCodeEditor.Editor
     }
     private void UpdateStyle(RCE rce, object trigger)
     {
-      var activeStyle = ActiveStyle.CurrentChange as PropertyChange<StyleScope>;
+      var change = ActiveStyle.CurrentChange as PropertyChange<StyleScope>;
 
-      Guid changeId = activeStyle.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastStyleChangeId)
       {
         return;
@@ -938,7 +938,7 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveStyle));
       _lastStyleChangeId = changeId;
 
-      activeStyle.Reset();
+      change.Reset();
     }
     private void UpdateStyle(IStyledControl control, IStyle style)
     {
@@ -993,14 +993,14 @@ namespace RhinoCodeEditor.Editor
     {
       if (e.Diagnostic.HasReference)
       {
-        CodeReference r = e.Diagnostic.Reference;
+        CodeReference reference = e.Diagnostic.Reference;
         if (e.Diagnostic.HasReference)
         {
           Code code = ActiveState.FindCode(e.Diagnostic)?.Code;
           if (code != null)
           {
             ActiveState.ActivateCode(code.Id);
-            await Codes.Editors.Goto(code, r.Position);
+            await Codes.Editors.Goto(code, reference.Position);
           }
         }
       }
@@ -1114,14 +1114,14 @@ namespace RhinoCodeEditor.Editor
     }
     private void OnSearchSelectionChanged(object sender, EventArgs e)
     {
-      SearchTray.SearchMatchItem reference = Browser.Search.SelectedItem;
-      if (reference != null)
+      SearchTray.SearchMatchItem match = Browser.Search.SelectedItem;
+      if (match != null)
       {
-        Code code = ActiveState.FindCode(reference.Reference)?.Code;
+        Code code = ActiveState.FindCode(match.Reference)?.Code;
         if (code != null)
         {
           ActiveState.ActivateCode(code.Id);
-          Codes.Editors.GotoFind(code, reference.Reference.Position);
+          Codes.Editors.GotoFind(code, match.Reference.Position);
           // Focus goes back to the search tray, so keyboard navigation continues through the
           // results.
           Browser.Search.Focus();
@@ -1830,10 +1830,10 @@ namespace RhinoCodeEditor.Editor
         }
         else
         {
-          var site = new StorageSiteSelector(sites, prompt);
-          await PromptPickValueAsync(site);
+          var selector = new StorageSiteSelector(sites, prompt);
+          await PromptPickValueAsync(selector);
 
-          return site.GetSelectedSite();
+          return selector.GetSelectedSite();
         }
       }
       else
@@ -1869,10 +1869,10 @@ namespace RhinoCodeEditor.Editor
       }
       else
       {
-        var platform = new PlatformSelector(platforms, prompt);
-        await PromptPickValueAsync(platform);
+        var selector = new PlatformSelector(platforms, prompt);
+        await PromptPickValueAsync(selector);
 
-        return platform.GetSelectedSite();
+        return selector.GetSelectedSite();
       }
     }
     public Task<IProjectServer> SelectProjectServerAsync(string prompt = null)
@@ -1895,10 +1895,10 @@ namespace RhinoCodeEditor.Editor
       }
       else
       {
-        var platform = new ProjectServerSelector(servers, prompt);
-        await PromptPickValueAsync(platform);
+        var selector = new ProjectServerSelector(servers, prompt);
+        await PromptPickValueAsync(selector);
 
-        return platform.GetSelectedSite();
+        return selector.GetSelectedSite();
       }
     }
     #endregion model selectors
