@@ -1701,7 +1701,7 @@ namespace RhinoCodeEditor.Editor
       }
     }
     /// <summary>
-    /// Uses the same selection rules as StorageSiteSelector. GetSelectedSite here returns a
+    /// Uses the same selection rules as StorageSiteSelector. GetSelectedPlatform here returns a
     /// platform.
     /// </summary>
     private sealed class PlatformSelector : IPromptPickValueSelector
@@ -1723,7 +1723,7 @@ namespace RhinoCodeEditor.Editor
       {
         return _items;
       }
-      public IPlatform GetSelectedSite()
+      public IPlatform GetSelectedPlatform()
       {
         return _items.Where(i => i.IsSelected).FirstOrDefault()?.Platform;
       }
@@ -1754,7 +1754,7 @@ namespace RhinoCodeEditor.Editor
       }
     }
     /// <summary>
-    /// Uses the same selection rules as StorageSiteSelector. GetSelectedSite here returns a project
+    /// Uses the same selection rules as StorageSiteSelector. GetSelectedServer here returns a project
     /// server.
     /// </summary>
     private sealed class ProjectServerSelector : IPromptPickValueSelector
@@ -1776,7 +1776,7 @@ namespace RhinoCodeEditor.Editor
       {
         return _items;
       }
-      public IProjectServer GetSelectedSite()
+      public IProjectServer GetSelectedServer()
       {
         return _items.Where(i => i.IsSelected).FirstOrDefault()?.Server;
       }
@@ -1872,7 +1872,7 @@ namespace RhinoCodeEditor.Editor
         var selector = new PlatformSelector(platforms, prompt);
         await PromptPickValueAsync(selector);
 
-        return selector.GetSelectedSite();
+        return selector.GetSelectedPlatform();
       }
     }
     public Task<IProjectServer> SelectProjectServerAsync(string prompt = null)
@@ -1898,7 +1898,7 @@ namespace RhinoCodeEditor.Editor
         var selector = new ProjectServerSelector(servers, prompt);
         await PromptPickValueAsync(selector);
 
-        return selector.GetSelectedSite();
+        return selector.GetSelectedServer();
       }
     }
     #endregion model selectors
