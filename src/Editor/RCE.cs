@@ -1585,8 +1585,7 @@ namespace RhinoCodeEditor.Editor
     #region commands
     public async Task PromptPickCommandAsync<TCommand>() where TCommand : BaseCommand
     {
-      var stateCommands = ActiveCommands.OfType<TCommand>().ToArray();
-      await PromptPickCommandAsync(stateCommands);
+      await PromptPickCommandAsync(ActiveCommands.OfType<TCommand>().ToArray());
     }
     public async Task PromptPickCommandAsync<TCommand>(IEnumerable<TCommand> commands) where TCommand : BaseCommand
     {
@@ -1607,8 +1606,7 @@ namespace RhinoCodeEditor.Editor
       }
       else
       {
-        TCommand stateCommand = commands.FirstOrDefault();
-        stateCommand?.Execute();
+        commands.FirstOrDefault()?.Execute();
       }
     }
     /// <summary>
