@@ -34,7 +34,7 @@ namespace RhinoCodeEditor.Editor
     {
       LaunchOptions = options ?? new CodeEditorLaunchOptions();
       Actions = new EditorActionStack();
-      _isInitd = new TaskCompletionSource<bool>();
+      _initialized = new TaskCompletionSource<bool>();
 
       Title = string.IsNullOrEmpty(LaunchOptions.Title) ? "Code Editor" : LaunchOptions.Title;
       Resizable = true;
@@ -64,7 +64,7 @@ namespace RhinoCodeEditor.Editor
       }
 
       EnableBindings = true;
-      _isInitd.SetResult(true);
+      _initialized.SetResult(true);
     }
 
     private void OnFirstLoadComplete(object sender, EventArgs e)

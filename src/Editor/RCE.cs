@@ -493,7 +493,7 @@ namespace RhinoCodeEditor.Editor
     /// </summary>
     private Task<bool> Yield()
     {
-      return _isInitd.Task;
+      return _initialized.Task;
     }
     #endregion
     #region launch options
@@ -684,7 +684,7 @@ namespace RhinoCodeEditor.Editor
         }
       }
     }
-    private readonly TaskCompletionSource<bool> _isInitd;
+    private readonly TaskCompletionSource<bool> _initialized;
     #endregion
     #region bindings
     /// <summary>
