@@ -546,13 +546,13 @@ namespace RhinoCodeEditor.Editor
     {
       try
       {
-        var c = new Dictionary<string, object>() {
+        var configs = new Dictionary<string, object>() {
           { "$schema", ConfigSchemaV1 },
           { "options", SharedOptions },
           { "workspaces", GetWorkspaces() },
           { "publishers", Publishers },
         };
-        string data = JsonStream.Write(c, s_jsonOptions);
+        string data = JsonStream.Write(configs, s_jsonOptions);
 
         // The watcher is detached while writing, so this process's own write does not trigger a
         // reload.
