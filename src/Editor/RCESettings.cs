@@ -60,35 +60,35 @@ namespace RhinoCodeEditor.Editor
     {
       public ActionIdentity PeekUndo(Guid id)
       {
-        if (_codeActions.TryGetValue(id, out ActionStack codeAction))
+        if (_codeActions.TryGetValue(id, out ActionStack codeStack))
         {
-          return codeAction.PeekUndo();
+          return codeStack.PeekUndo();
         }
 
         return ActionIdentity.None;
       }
       public ActionIdentity PeekRedo(Guid id)
       {
-        if (_codeActions.TryGetValue(id, out ActionStack codeAction))
+        if (_codeActions.TryGetValue(id, out ActionStack codeStack))
         {
-          return codeAction.PeekRedo();
+          return codeStack.PeekRedo();
         }
 
         return ActionIdentity.None;
       }
       public void UndoLast(RCE rce, Guid id)
       {
-        if (_codeActions.TryGetValue(id, out ActionStack codeAction))
+        if (_codeActions.TryGetValue(id, out ActionStack codeStack))
         {
-          codeAction.UndoLast(rce);
+          codeStack.UndoLast(rce);
           OnStackChanged();
         }
       }
       public void RedoLast(RCE rce, Guid id)
       {
-        if (_codeActions.TryGetValue(id, out ActionStack codeAction))
+        if (_codeActions.TryGetValue(id, out ActionStack codeStack))
         {
-          codeAction.RedoLast(rce);
+          codeStack.RedoLast(rce);
           OnStackChanged();
         }
       }
@@ -106,9 +106,9 @@ namespace RhinoCodeEditor.Editor
       }
       public void Clear(Guid id)
       {
-        if (_codeActions.TryGetValue(id, out ActionStack codeAction))
+        if (_codeActions.TryGetValue(id, out ActionStack codeStack))
         {
-          codeAction.Clear();
+          codeStack.Clear();
           OnStackChanged();
         }
       }
