@@ -203,8 +203,7 @@ namespace RhinoCodeEditor.Editor
       _minimizeOnExec = rce.LaunchOptions.MinimizeOnExecute;
       _captureStdoutByLine = rce.LaunchOptions.CaptureOutputLineByLine;
 
-      var filters = rce.LaunchOptions.BrowserFilters;
-      _filters = filters ?? Enumerable.Empty<BrowserFilter>();
+      _filters = rce.LaunchOptions.BrowserFilters ?? Enumerable.Empty<BrowserFilter>();
 
       // Marks layout dirty so the first notification applies launch overrides.
       _change.LayoutOptionsChanged = true;
