@@ -1449,11 +1449,11 @@ namespace RhinoCodeEditor.Editor
     /// Only other workspaces in the same run group change IsGroupExecuting. This editor's own run
     /// is tracked through CurrentState.
     /// </summary>
-    private void OnGroupBeginExecute(Guid groupId, Guid editorId)
+    private void OnGroupBeginExecute(Guid groupId, Guid workspaceId)
     {
       if (EditorGroup == groupId)
       {
-        if (Workspace.Id == editorId)
+        if (Workspace.Id == workspaceId)
           return;
 
         _change.StateChanged = true;
@@ -1462,11 +1462,11 @@ namespace RhinoCodeEditor.Editor
       }
     }
 
-    private void OnGroupEndExecute(Guid groupId, Guid editorId)
+    private void OnGroupEndExecute(Guid groupId, Guid workspaceId)
     {
       if (EditorGroup == groupId)
       {
-        if (Workspace.Id == editorId)
+        if (Workspace.Id == workspaceId)
           return;
 
         _change.StateChanged = true;
@@ -1475,7 +1475,7 @@ namespace RhinoCodeEditor.Editor
       }
     }
 
-    private void OnPlatformsChanged(IPlatform b)
+    private void OnPlatformsChanged(IPlatform platform)
     {
       Trigger();
     }
@@ -2261,7 +2261,7 @@ namespace RhinoCodeEditor.Editor
         return true;
       }
 
-      private bool TryUnSetCodeParams(IProject b)
+      private bool TryUnSetCodeParams(IProject project)
       {
         Code.Inputs.Changed -= OnCodeParamsChanged;
         Code.Inputs.Set(RhinoCode.ProjectServers.GetArguments(Code.Language.Id));
@@ -2270,14 +2270,14 @@ namespace RhinoCodeEditor.Editor
         return true;
       }
 
-      private bool TryUnSetCodeLibraries(IProject b)
+      private bool TryUnSetCodeLibraries(IProject project)
       {
         Code.Libraries.Set(Array.Empty<ILanguageLibrary>());
 
         return true;
       }
 
-      private bool TryUnSetCodeTextReferences(ILanguageLibrary b)
+      private bool TryUnSetCodeTextReferences(ILanguageLibrary library)
       {
         Code.Text.References.Clear();
 
