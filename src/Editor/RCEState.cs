@@ -55,7 +55,7 @@ namespace RhinoCodeEditor.Editor
     private Notification? _activeNotification;
 
     private ExplorerTrayCriteria _explorerSearchCriteria = ExplorerTrayCriteria.None;
-    private SearchTrayCriteria _criteria = SearchTrayCriteria.None;
+    private SearchTrayCriteria _searchCriteria = SearchTrayCriteria.None;
     private HelpTrayCriteria _helpCriteria = HelpTrayCriteria.None;
 
     private CodeReference _activeReference = CodeReference.Empty;
@@ -242,14 +242,14 @@ namespace RhinoCodeEditor.Editor
           if (previousActive is not null && previousActive == stateCode)
           {
             // If removing an index above 0, then activate the one prior to it.
-            if (_codeStates.ElementAtOrDefault(index - 1) is { } code)
+            if (_codeStates.ElementAtOrDefault(index - 1) is { } previousCode)
             {
-              _change.ActiveCodeChanged = SetActiveCode(code);
+              _change.ActiveCodeChanged = SetActiveCode(previousCode);
             }
             // Otherwise, activate the one after, if above -1 index
-            else if (_codeStates.ElementAtOrDefault(index) is { } code2)
+            else if (_codeStates.ElementAtOrDefault(index) is { } nextCode)
             {
-              _change.ActiveCodeChanged = SetActiveCode(code2);
+              _change.ActiveCodeChanged = SetActiveCode(nextCode);
             }
           }
 
@@ -437,8 +437,8 @@ namespace RhinoCodeEditor.Editor
       var idx = _codeStates.IndexOf(stateCode);
       if (idx > -1)
       {
-        var currStateCode = _activeCode?.Code;
-        if (currStateCode is not null && currStateCode.Id == stateCode!.Code.Id)
+        var activeCode = _activeCode?.Code;
+        if (activeCode is not null && activeCode.Id == stateCode!.Code.Id)
           return false;
 
         _activeCode = stateCode;
@@ -579,7 +579,7 @@ namespace RhinoCodeEditor.Editor
 
     public ExplorerTrayCriteria ActiveExplorerSearchCriteria => _explorerSearchCriteria;
 
-    public SearchTrayCriteria ActiveSearchCriteria => _criteria;
+    public SearchTrayCriteria ActiveSearchCriteria => _searchCriteria;
 
     public HelpTrayCriteria ActiveHelpSearchCriteria => _helpCriteria;
 
@@ -594,7 +594,7 @@ namespace RhinoCodeEditor.Editor
 
     public void SetSearchCriteria(SearchTrayCriteria criteria, bool resetSearch)
     {
-      _criteria = criteria;
+      _searchCriteria = criteria;
 
       _change.SearchCriteriaChanged = true;
       _change.SearchCriteriaReset = resetSearch;
@@ -1388,15 +1388,15 @@ namespace RhinoCodeEditor.Editor
         }
       }
 
-      foreach (var codeState in Workspace.State.Codes)
+      foreach (var snapshot in Workspace.State.Codes)
       {
         // Codes whose language spec does not match this editor's are skipped, but they stay in the
         // saved workspace until the next UpdateWorkspace rewrites it.
-        if (LanguageSpec.Matches(codeState.LanguageSpec))
+        if (LanguageSpec.Matches(snapshot.LanguageSpec))
         {
           try
           {
-            var stateCode = new StateCode(this, codeState.CreateCode(DebugControls), false, false);
+            var stateCode = new StateCode(this, snapshot.CreateCode(DebugControls), false, false);
             AddStateCode(stateCode, false);
           }
           catch (Exception e)
@@ -1407,7 +1407,7 @@ namespace RhinoCodeEditor.Editor
         }
         else
         {
-          RhinoCode.Logger.Warn($"Code \"{codeState}\" does not match state language spec.");
+          RhinoCode.Logger.Warn($"Code \"{snapshot}\" does not match state language spec.");
           continue;
         }
       }
