@@ -209,8 +209,7 @@ namespace RhinoCodeEditor.Editor
 
     public void RemoveCodes()
     {
-      var array = _codeStates.ToArray();
-      RemoveStateCodes(array);
+      RemoveStateCodes(_codeStates.ToArray());
     }
 
     public void RemoveCodes(IEnumerable<Guid> codeIds)
@@ -862,8 +861,7 @@ namespace RhinoCodeEditor.Editor
       ClearPreviewCode();
 
       UpdateWorkspace();
-      var codeStates = _codeStates.ToArray();
-      foreach (var code in codeStates)
+      foreach (var code in _codeStates.ToArray())
         if (RemoveStateCode(code) > -1)
           _change.RemoveCode(code);
 
