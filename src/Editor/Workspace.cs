@@ -45,9 +45,9 @@ namespace RhinoCodeEditor.Editor
 			{
 				// This is the number of other open codes. For example, 3 codes give "Title (+ 2
 				// other)" and 1 code gives the title alone.
-				var codeIndexMin1 = State.Codes.Count() - 1;
-				if (codeIndexMin1 < 1) return snapshot.Title;
-				else return $"{snapshot.Title} (+ {codeIndexMin1} other)";
+				var otherCodes = State.Codes.Count() - 1;
+				if (otherCodes < 1) return snapshot.Title;
+				else return $"{snapshot.Title} (+ {otherCodes} other)";
 			}
 			else if (State.ExplorerFolder is Uri folder)
 			{
