@@ -58,13 +58,13 @@ namespace RhinoCodeEditor.Editor
 			adjustedScreen = null;
 			adjustedPoint = default;
 
-			var apt = (Point)screen.WorkingArea.TopLeft + location;
-			var desktop = Screen.Screens.FirstOrDefault(s => s.WorkingArea.Contains(apt));
+			var desktopPoint = (Point)screen.WorkingArea.TopLeft + location;
+			var desktop = Screen.Screens.FirstOrDefault(s => s.WorkingArea.Contains(desktopPoint));
 
 			if (desktop != null)
 			{
 				adjustedScreen = desktop;
-				adjustedPoint = apt;
+				adjustedPoint = desktopPoint;
 				return true;
 			}
 			else return false;
