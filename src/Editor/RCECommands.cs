@@ -192,11 +192,11 @@ namespace RhinoCodeEditor.Editor
       public override CommandsScope Scope { get; protected set; }
       public bool CommandsChanged
       {
-        get=> _commands;
+        get=> _commandsChanged;
         // Any assignment, even false, marks the change scope.
-        set { _commands = value; Scope |= CommandsScope.Any; }
+        set { _commandsChanged = value; Scope |= CommandsScope.Any; }
       }
-      private bool _commands;
+      private bool _commandsChanged;
 
       /// <summary>
       /// A fresh change starts at full scope, so the first notification refreshes everything.
@@ -206,7 +206,7 @@ namespace RhinoCodeEditor.Editor
       public override void Reset()
       {
         base.Reset();
-        _commands = false;
+        _commandsChanged = false;
       }
     }
 
