@@ -493,7 +493,7 @@ namespace RhinoCodeEditor.Editor
     /// </summary>
     private Task<bool> Yield()
     {
-      return _isInitd.Task;
+      return _initialized.Task;
     }
     #endregion
     #region launch options
@@ -684,7 +684,7 @@ namespace RhinoCodeEditor.Editor
         }
       }
     }
-    private readonly TaskCompletionSource<bool> _isInitd;
+    private readonly TaskCompletionSource<bool> _initialized;
     #endregion
     #region bindings
     /// <summary>
@@ -731,13 +731,13 @@ namespace RhinoCodeEditor.Editor
           Binding.Property<RCE, IStyle>(this, rce => rce.ActiveStyle));
       }
     }
-    private static bool GetStyleState(BindableWidget c)
+    private static bool GetStyleState(BindableWidget control)
     {
-      return c.Properties.Get<bool>("is_style_applied");
+      return control.Properties.Get<bool>("is_style_applied");
     }
-    private static void SetStyleState(BindableWidget c)
+    private static void SetStyleState(BindableWidget control)
     {
-      c.Properties.Set("is_style_applied", true);
+      control.Properties.Set("is_style_applied", true);
     }
     /// <summary>
     /// The "is_style_applied" flag on the control keeps it from being bound twice when it is
@@ -765,7 +765,7 @@ namespace RhinoCodeEditor.Editor
 
       _commandsBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateCommands(rce, t)),
+        (rce, trigger) => UpdateCommands(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveCommands.TriggerProperty), DualBindingMode.OneWay);
 
       (this as ICommandsControl).UpdateCommands(this);
@@ -790,15 +790,15 @@ namespace RhinoCodeEditor.Editor
     {
       _optionsBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateOptions(rce, t)),
+        (rce, trigger) => UpdateOptions(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveOptions.TriggerProperty), DualBindingMode.OneWay);
       _stateBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateState(rce, t)),
+        (rce, trigger) => UpdateState(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveState.TriggerProperty), DualBindingMode.OneWay);
       _styleBinding = this.Bind(Binding.Delegate<RCE, object>(
         null,
-        (rce, t) => UpdateStyle(rce, t)),
+        (rce, trigger) => UpdateStyle(rce, trigger)),
         Binding.Property<RCE, object>(this, rce => rce.ActiveStyle.TriggerProperty), DualBindingMode.OneWay);
     }
     /// <summary>
@@ -813,11 +813,11 @@ namespace RhinoCodeEditor.Editor
     /// Announces the change, records its id, then resets it. A later trigger with the same id
     /// returns early.
     /// </summary>
-    private void UpdateCommands(RCE rce, object t)
+    private void UpdateCommands(RCE rce, object trigger)
     {
-      var activeCommands = ActiveCommands.CurrentChange as PropertyChange<CommandsScope>;
+      var change = ActiveCommands.CurrentChange as PropertyChange<CommandsScope>;
 
-      Guid changeId = activeCommands.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastCommandChangeId)
       {
         return;
@@ -826,16 +826,16 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveCommands));
       _lastCommandChangeId = changeId;
 
-      activeCommands.Reset();
+      change.Reset();
     }
     /// <summary>
     /// A control updates only when the current change includes its scope.
     /// </summary>
-    private void UpdateCommands(ICommandsControl m, ICommands p)
+    private void UpdateCommands(ICommandsControl control, ICommands commands)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.CommandScope))
+      if (EnableBindings && commands.CurrentChange.HasScope(control.CommandScope))
       {
-        m.UpdateCommands(this);
+        control.UpdateCommands(this);
       }
     }
     /// <summary>
@@ -843,11 +843,11 @@ namespace RhinoCodeEditor.Editor
     /// command state that already reflects the new options. When a wrapping command does not handle
     /// its bound command, the update goes to the bound command instead.
     /// </summary>
-    private void UpdateOptions(RCE rce, object t)
+    private void UpdateOptions(RCE rce, object trigger)
     {
-      var activeOptions = ActiveOptions.CurrentChange as PropertyChange<OptionsScope>;
+      var change = ActiveOptions.CurrentChange as PropertyChange<OptionsScope>;
 
-      Guid changeId = activeOptions.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastOptionsChangeId)
       {
         return;
@@ -856,7 +856,7 @@ namespace RhinoCodeEditor.Editor
       if (ActiveCommands is RCECommands commands)
       {
         IEnumerable<BaseCommand> optionsCommands = commands.Query<BaseCommand>()
-          .Where(c => activeOptions.HasScope(c.OptionsScope));
+          .Where(c => change.HasScope(c.OptionsScope));
         foreach (BaseCommand optionsCommand in optionsCommands)
         {
           if (!optionsCommand.HandlesBoundCommand && optionsCommand.HasBoundCommand)
@@ -876,20 +876,20 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveOptions));
       _lastOptionsChangeId = changeId;
 
-      activeOptions.Reset();
+      change.Reset();
     }
-    private void UpdateOptions(IOptionsControl m, IOptions p)
+    private void UpdateOptions(IOptionsControl control, IOptions options)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.OptionsScope))
+      if (EnableBindings && options.CurrentChange.HasScope(control.OptionsScope))
       {
-        m.UpdateOptions(this);
+        control.UpdateOptions(this);
       }
     }
-    private void UpdateState(RCE rce, object t)
+    private void UpdateState(RCE rce, object trigger)
     {
-      var activeState = ActiveState.CurrentChange as PropertyChange<StateScope>;
+      var change = ActiveState.CurrentChange as PropertyChange<StateScope>;
 
-      Guid changeId = activeState.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastStateChangeId)
       {
         return;
@@ -900,7 +900,7 @@ namespace RhinoCodeEditor.Editor
         // Locked commands are skipped for state updates only. Options updates still reach them.
         IEnumerable<BaseCommand> stateCommands = commands
             .Where(c => !c.IsLocked)
-            .Where(c => activeState.HasScope(c.StateScope));
+            .Where(c => change.HasScope(c.StateScope));
         foreach (BaseCommand stateCommand in stateCommands)
         {
           if (!stateCommand.HandlesBoundCommand && stateCommand.HasBoundCommand)
@@ -916,20 +916,20 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveState));
       _lastStateChangeId = changeId;
 
-      activeState.Reset();
+      change.Reset();
     }
-    private void UpdateState(IStatedControl m, IState p)
+    private void UpdateState(IStatedControl control, IState state)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.StateScope))
+      if (EnableBindings && state.CurrentChange.HasScope(control.StateScope))
       {
-        m.UpdateState(this);
+        control.UpdateState(this);
       }
     }
-    private void UpdateStyle(RCE rce, object t)
+    private void UpdateStyle(RCE rce, object trigger)
     {
-      var activeStyle = ActiveStyle.CurrentChange as PropertyChange<StyleScope>;
+      var change = ActiveStyle.CurrentChange as PropertyChange<StyleScope>;
 
-      Guid changeId = activeStyle.Id;
+      Guid changeId = change.Id;
       if (changeId == _lastStyleChangeId)
       {
         return;
@@ -938,13 +938,13 @@ namespace RhinoCodeEditor.Editor
       rce.OnPropertyChanged(nameof(ActiveStyle));
       _lastStyleChangeId = changeId;
 
-      activeStyle.Reset();
+      change.Reset();
     }
-    private void UpdateStyle(IStyledControl m, IStyle p)
+    private void UpdateStyle(IStyledControl control, IStyle style)
     {
-      if (EnableBindings && p.CurrentChange.HasScope(m.StyleScope))
+      if (EnableBindings && style.CurrentChange.HasScope(control.StyleScope))
       {
-        m.UpdateStyle(this);
+        control.UpdateStyle(this);
       }
     }
     /// <summary>
@@ -993,14 +993,14 @@ namespace RhinoCodeEditor.Editor
     {
       if (e.Diagnostic.HasReference)
       {
-        CodeReference r = e.Diagnostic.Reference;
+        CodeReference reference = e.Diagnostic.Reference;
         if (e.Diagnostic.HasReference)
         {
           Code code = ActiveState.FindCode(e.Diagnostic)?.Code;
           if (code != null)
           {
             ActiveState.ActivateCode(code.Id);
-            await Codes.Editors.Goto(code, r.Position);
+            await Codes.Editors.Goto(code, reference.Position);
           }
         }
       }
@@ -1114,14 +1114,14 @@ namespace RhinoCodeEditor.Editor
     }
     private void OnSearchSelectionChanged(object sender, EventArgs e)
     {
-      SearchTray.SearchMatchItem reference = Browser.Search.SelectedItem;
-      if (reference != null)
+      SearchTray.SearchMatchItem match = Browser.Search.SelectedItem;
+      if (match != null)
       {
-        Code code = ActiveState.FindCode(reference.Reference)?.Code;
+        Code code = ActiveState.FindCode(match.Reference)?.Code;
         if (code != null)
         {
           ActiveState.ActivateCode(code.Id);
-          Codes.Editors.GotoFind(code, reference.Reference.Position);
+          Codes.Editors.GotoFind(code, match.Reference.Position);
           // Focus goes back to the search tray, so keyboard navigation continues through the
           // results.
           Browser.Search.Focus();
@@ -1585,8 +1585,7 @@ namespace RhinoCodeEditor.Editor
     #region commands
     public async Task PromptPickCommandAsync<TCommand>() where TCommand : BaseCommand
     {
-      var stateCommands = ActiveCommands.OfType<TCommand>().ToArray();
-      await PromptPickCommandAsync(stateCommands);
+      await PromptPickCommandAsync(ActiveCommands.OfType<TCommand>().ToArray());
     }
     public async Task PromptPickCommandAsync<TCommand>(IEnumerable<TCommand> commands) where TCommand : BaseCommand
     {
@@ -1607,8 +1606,7 @@ namespace RhinoCodeEditor.Editor
       }
       else
       {
-        TCommand stateCommand = commands.FirstOrDefault();
-        stateCommand?.Execute();
+        commands.FirstOrDefault()?.Execute();
       }
     }
     /// <summary>
@@ -1701,7 +1699,7 @@ namespace RhinoCodeEditor.Editor
       }
     }
     /// <summary>
-    /// Uses the same selection rules as StorageSiteSelector. GetSelectedSite here returns a
+    /// Uses the same selection rules as StorageSiteSelector. GetSelectedPlatform here returns a
     /// platform.
     /// </summary>
     private sealed class PlatformSelector : IPromptPickValueSelector
@@ -1723,7 +1721,7 @@ namespace RhinoCodeEditor.Editor
       {
         return _items;
       }
-      public IPlatform GetSelectedSite()
+      public IPlatform GetSelectedPlatform()
       {
         return _items.Where(i => i.IsSelected).FirstOrDefault()?.Platform;
       }
@@ -1754,7 +1752,7 @@ namespace RhinoCodeEditor.Editor
       }
     }
     /// <summary>
-    /// Uses the same selection rules as StorageSiteSelector. GetSelectedSite here returns a project
+    /// Uses the same selection rules as StorageSiteSelector. GetSelectedServer here returns a project
     /// server.
     /// </summary>
     private sealed class ProjectServerSelector : IPromptPickValueSelector
@@ -1776,7 +1774,7 @@ namespace RhinoCodeEditor.Editor
       {
         return _items;
       }
-      public IProjectServer GetSelectedSite()
+      public IProjectServer GetSelectedServer()
       {
         return _items.Where(i => i.IsSelected).FirstOrDefault()?.Server;
       }
@@ -1830,10 +1828,10 @@ namespace RhinoCodeEditor.Editor
         }
         else
         {
-          var site = new StorageSiteSelector(sites, prompt);
-          await PromptPickValueAsync(site);
+          var selector = new StorageSiteSelector(sites, prompt);
+          await PromptPickValueAsync(selector);
 
-          return site.GetSelectedSite();
+          return selector.GetSelectedSite();
         }
       }
       else
@@ -1869,10 +1867,10 @@ namespace RhinoCodeEditor.Editor
       }
       else
       {
-        var platform = new PlatformSelector(platforms, prompt);
-        await PromptPickValueAsync(platform);
+        var selector = new PlatformSelector(platforms, prompt);
+        await PromptPickValueAsync(selector);
 
-        return platform.GetSelectedSite();
+        return selector.GetSelectedPlatform();
       }
     }
     public Task<IProjectServer> SelectProjectServerAsync(string prompt = null)
@@ -1895,10 +1893,10 @@ namespace RhinoCodeEditor.Editor
       }
       else
       {
-        var platform = new ProjectServerSelector(servers, prompt);
-        await PromptPickValueAsync(platform);
+        var selector = new ProjectServerSelector(servers, prompt);
+        await PromptPickValueAsync(selector);
 
-        return platform.GetSelectedSite();
+        return selector.GetSelectedServer();
       }
     }
     #endregion model selectors

@@ -55,7 +55,7 @@ namespace RhinoCodeEditor.Editor
     private Notification? _activeNotification;
 
     private ExplorerTrayCriteria _explorerSearchCriteria = ExplorerTrayCriteria.None;
-    private SearchTrayCriteria _criteria = SearchTrayCriteria.None;
+    private SearchTrayCriteria _searchCriteria = SearchTrayCriteria.None;
     private HelpTrayCriteria _helpCriteria = HelpTrayCriteria.None;
 
     private CodeReference _activeReference = CodeReference.Empty;
@@ -209,8 +209,7 @@ namespace RhinoCodeEditor.Editor
 
     public void RemoveCodes()
     {
-      var array = _codeStates.ToArray();
-      RemoveStateCodes(array);
+      RemoveStateCodes(_codeStates.ToArray());
     }
 
     public void RemoveCodes(IEnumerable<Guid> codeIds)
@@ -242,14 +241,14 @@ namespace RhinoCodeEditor.Editor
           if (previousActive is not null && previousActive == stateCode)
           {
             // If removing an index above 0, then activate the one prior to it.
-            if (_codeStates.ElementAtOrDefault(index - 1) is { } code)
+            if (_codeStates.ElementAtOrDefault(index - 1) is { } previousCode)
             {
-              _change.ActiveCodeChanged = SetActiveCode(code);
+              _change.ActiveCodeChanged = SetActiveCode(previousCode);
             }
             // Otherwise, activate the one after, if above -1 index
-            else if (_codeStates.ElementAtOrDefault(index) is { } code2)
+            else if (_codeStates.ElementAtOrDefault(index) is { } nextCode)
             {
-              _change.ActiveCodeChanged = SetActiveCode(code2);
+              _change.ActiveCodeChanged = SetActiveCode(nextCode);
             }
           }
 
@@ -437,8 +436,8 @@ namespace RhinoCodeEditor.Editor
       var idx = _codeStates.IndexOf(stateCode);
       if (idx > -1)
       {
-        var currStateCode = _activeCode?.Code;
-        if (currStateCode is not null && currStateCode.Id == stateCode!.Code.Id)
+        var activeCode = _activeCode?.Code;
+        if (activeCode is not null && activeCode.Id == stateCode!.Code.Id)
           return false;
 
         _activeCode = stateCode;
@@ -579,7 +578,7 @@ namespace RhinoCodeEditor.Editor
 
     public ExplorerTrayCriteria ActiveExplorerSearchCriteria => _explorerSearchCriteria;
 
-    public SearchTrayCriteria ActiveSearchCriteria => _criteria;
+    public SearchTrayCriteria ActiveSearchCriteria => _searchCriteria;
 
     public HelpTrayCriteria ActiveHelpSearchCriteria => _helpCriteria;
 
@@ -594,7 +593,7 @@ namespace RhinoCodeEditor.Editor
 
     public void SetSearchCriteria(SearchTrayCriteria criteria, bool resetSearch)
     {
-      _criteria = criteria;
+      _searchCriteria = criteria;
 
       _change.SearchCriteriaChanged = true;
       _change.SearchCriteriaReset = resetSearch;
@@ -862,8 +861,7 @@ namespace RhinoCodeEditor.Editor
       ClearPreviewCode();
 
       UpdateWorkspace();
-      var codeStates = _codeStates.ToArray();
-      foreach (var code in codeStates)
+      foreach (var code in _codeStates.ToArray())
         if (RemoveStateCode(code) > -1)
           _change.RemoveCode(code);
 
@@ -1388,15 +1386,15 @@ namespace RhinoCodeEditor.Editor
         }
       }
 
-      foreach (var codeState in Workspace.State.Codes)
+      foreach (var snapshot in Workspace.State.Codes)
       {
         // Codes whose language spec does not match this editor's are skipped, but they stay in the
         // saved workspace until the next UpdateWorkspace rewrites it.
-        if (LanguageSpec.Matches(codeState.LanguageSpec))
+        if (LanguageSpec.Matches(snapshot.LanguageSpec))
         {
           try
           {
-            var stateCode = new StateCode(this, codeState.CreateCode(DebugControls), false, false);
+            var stateCode = new StateCode(this, snapshot.CreateCode(DebugControls), false, false);
             AddStateCode(stateCode, false);
           }
           catch (Exception e)
@@ -1407,7 +1405,7 @@ namespace RhinoCodeEditor.Editor
         }
         else
         {
-          RhinoCode.Logger.Warn($"Code \"{codeState}\" does not match state language spec.");
+          RhinoCode.Logger.Warn($"Code \"{snapshot}\" does not match state language spec.");
           continue;
         }
       }
@@ -1449,11 +1447,11 @@ namespace RhinoCodeEditor.Editor
     /// Only other workspaces in the same run group change IsGroupExecuting. This editor's own run
     /// is tracked through CurrentState.
     /// </summary>
-    private void OnGroupBeginExecute(Guid groupId, Guid editorId)
+    private void OnGroupBeginExecute(Guid groupId, Guid workspaceId)
     {
       if (EditorGroup == groupId)
       {
-        if (Workspace.Id == editorId)
+        if (Workspace.Id == workspaceId)
           return;
 
         _change.StateChanged = true;
@@ -1462,11 +1460,11 @@ namespace RhinoCodeEditor.Editor
       }
     }
 
-    private void OnGroupEndExecute(Guid groupId, Guid editorId)
+    private void OnGroupEndExecute(Guid groupId, Guid workspaceId)
     {
       if (EditorGroup == groupId)
       {
-        if (Workspace.Id == editorId)
+        if (Workspace.Id == workspaceId)
           return;
 
         _change.StateChanged = true;
@@ -1475,7 +1473,7 @@ namespace RhinoCodeEditor.Editor
       }
     }
 
-    private void OnPlatformsChanged(IPlatform b)
+    private void OnPlatformsChanged(IPlatform platform)
     {
       Trigger();
     }
@@ -2261,7 +2259,7 @@ namespace RhinoCodeEditor.Editor
         return true;
       }
 
-      private bool TryUnSetCodeParams(IProject b)
+      private bool TryUnSetCodeParams(IProject project)
       {
         Code.Inputs.Changed -= OnCodeParamsChanged;
         Code.Inputs.Set(RhinoCode.ProjectServers.GetArguments(Code.Language.Id));
@@ -2270,14 +2268,14 @@ namespace RhinoCodeEditor.Editor
         return true;
       }
 
-      private bool TryUnSetCodeLibraries(IProject b)
+      private bool TryUnSetCodeLibraries(IProject project)
       {
         Code.Libraries.Set(Array.Empty<ILanguageLibrary>());
 
         return true;
       }
 
-      private bool TryUnSetCodeTextReferences(ILanguageLibrary b)
+      private bool TryUnSetCodeTextReferences(ILanguageLibrary library)
       {
         Code.Text.References.Clear();
 
