@@ -30,14 +30,14 @@ namespace RhinoCodeEditor.Controls {
       public bool HasGroup => !string.IsNullOrEmpty(Group);
 
       protected Icon m_icon;
-      protected Icon m_highIcon;
+      protected Icon m_highlightedIcon;
 
-      protected bool m_isHigh;
+      protected bool m_isHighlighted;
       public virtual bool Highlighted {
-        get => m_isHigh;
+        get => m_isHighlighted;
         set {
-          m_isHigh = value;
-          Image = m_isHigh ? m_highIcon : m_icon;
+          m_isHighlighted = value;
+          Image = m_isHighlighted ? m_highlightedIcon : m_icon;
         }
       }
 
@@ -70,7 +70,7 @@ namespace RhinoCodeEditor.Controls {
             m_icon = icon;
 
           if (theme.TryGetIcon(_iconId, out icon, IconStyle.Highlighted))
-            m_highIcon = icon;
+            m_highlightedIcon = icon;
         }
         else {
 
@@ -78,7 +78,7 @@ namespace RhinoCodeEditor.Controls {
             m_icon = icon;
 
           if (theme.TryGetIcon(_iconId, size, out icon, IconStyle.Highlighted))
-            m_highIcon = icon;
+            m_highlightedIcon = icon;
         }
 
         // Resets to the normal icon even when the tab is highlighted; set Highlighted again after

@@ -619,8 +619,8 @@ namespace RhinoCodeEditor.Editor.Panels
           get => base.Highlighted;
           set
             {
-            m_isHigh = value;
-            if (m_isHigh)
+            m_isHighlighted = value;
+            if (m_isHighlighted)
               {
               base.ShowText = true;
               base.ShowBitmap = true;
@@ -633,7 +633,7 @@ namespace RhinoCodeEditor.Editor.Panels
 
             // The error icon falls back to the normal highlighted icon when no error icon was
             // given or it was not found in the theme.
-            Image = m_isHigh ? _errorIcon ?? m_highIcon : m_icon;
+            Image = m_isHighlighted ? _errorIcon ?? m_highlightedIcon : m_icon;
             }
           }
 
