@@ -506,7 +506,7 @@ internal sealed class ClearBreakpointsCommand : WithCodeCommand
 }
 
 [CommandId("editor.clearWatchExpressions")]
-internal sealed class ClearWatchExpressionsItem : BaseCommand
+internal sealed class ClearWatchExpressionsCommand : BaseCommand
 {
   public override OptionsScope OptionsScope { get; protected set; }
 
@@ -516,7 +516,7 @@ internal sealed class ClearWatchExpressionsItem : BaseCommand
 
   public override StateScope StateScope { get; protected set; } = StateScope.CurrentStateChange;
 
-  public ClearWatchExpressionsItem()
+  public ClearWatchExpressionsCommand()
   {
     Title       = Localization.LocalizeString("Remove All Watch Expressions", 731);
     Description = Localization.LocalizeString("Remove watch expressions from Watch panel", 732);

@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Editor.Panels.Consoles
             // Inserted at index 0, so the final order is private scope toggle, collapse,
             // separator, add, clear, separator.
             m_header.LeftTray.InsertSeparatorToTray(0, true);
-            m_header.LeftTray.InsertToTray(0, cmds.Find<ClearWatchExpressionsItem>().CreateButton(), false);
+            m_header.LeftTray.InsertToTray(0, cmds.Find<ClearWatchExpressionsCommand>().CreateButton(), false);
             m_header.LeftTray.InsertToTray(0, cmds.Find<AddWatchExpressionCommand>().CreateButton(), false);
 
             m_header.LeftTray.InsertSeparatorToTray(0, true);
