@@ -118,7 +118,7 @@ namespace RhinoCodeEditor.Editor
 		}
 
 		/// <summary>
-		/// Equality compares the three flags and combined hashes. BrowserFilters is not part of the hash, so it is
+		/// Equality compares the three flags, the nested option sets and combined hashes. BrowserFilters is not part of the hash, so it is
 		/// ignored when comparing.
 		/// </summary>
 		public bool Equals(WorkspaceOptions other)
@@ -127,6 +127,7 @@ namespace RhinoCodeEditor.Editor
 			return ShowBrowser == other.ShowBrowser
 				&& ShowConsole == other.ShowConsole
 				&& AutoOpenExternEditors == other.AutoOpenExternEditors
+				&& EditorOptions == other.EditorOptions && EditorTheme == other.EditorTheme && EditorLayout == other.EditorLayout
 				&& GetHashCode() == other.GetHashCode();
 		}
 
