@@ -44,12 +44,6 @@ public class WorkspaceJobsTests
         Trigger(editor, "editor.toggleDashboard");
         HeadlessConsole.Run(() => editor.Bounds = new Rectangle(40, 50, 900, 700));
         HeadlessConsole.Run(editor.EndEdit);
-        // The next process reads the layout from the configs file.
-        using (var configs = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(RhinoCode.Directory, "editor.json"))))
-        {
-            var stored = configs.RootElement.GetProperty("workspaces").EnumerateArray().Single(w => w.GetProperty("lastEditor").GetProperty("id").GetString() == id.ToString());
-            Assert.False(stored.GetProperty("options").GetProperty("editorLayout").GetProperty("showDashboard").GetBoolean());
-        }
 
         editor = Open(new CodeEditorLaunchOptions { Id = id });
 
@@ -67,6 +61,15 @@ public class WorkspaceJobsTests
         // An embedded editor of the same id starts empty.
         editor = Open(new CodeEditorLaunchOptions { Id = id, Embedded = true });
         Assert.Empty(HeadlessConsole.Run(() => editor.Codes.ToArray()));
+
+        // The dashboard turned off, and nothing else, reaches the configs file that the next process reads.
+        var dashboardOff = Guid.NewGuid();
+        editor = Open(new CodeEditorLaunchOptions { Id = dashboardOff });
+        Trigger(editor, "editor.toggleDashboard");
+        HeadlessConsole.Run(editor.EndEdit);
+        using var configs = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(RhinoCode.Directory, "editor.json")));
+        var stored = configs.RootElement.GetProperty("workspaces").EnumerateArray().Single(w => w.GetProperty("lastEditor").GetProperty("id").GetString() == dashboardOff.ToString());
+        Assert.False(stored.GetProperty("options").GetProperty("editorLayout").GetProperty("showDashboard").GetBoolean());
     }
 
     static bool? Warnings(CodeEditor editor) => HeadlessConsole.Run(() => editor.GetEditingOptions().DiagnoseOptions.Warnings);
