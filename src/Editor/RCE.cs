@@ -553,8 +553,8 @@ namespace RhinoCodeEditor.Editor
 
       bool confirmed = _closeConfirmed;
       _closeConfirmed = false;
-      var closeEditorCommand = confirmed ? null : ActiveCommands.Find<CloseEditorCommand>();
-      if (closeEditorCommand != null && closeEditorCommand.HasBoundCommand)
+      var closeEditorCommand = ActiveCommands.Find<CloseEditorCommand>();
+      if (!confirmed && closeEditorCommand.HasBoundCommand)
       {
         e.Cancel = true;
         var args = new CommandArgs();
