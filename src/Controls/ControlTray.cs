@@ -589,12 +589,12 @@ namespace RhinoCodeEditor.Controls
         /// </summary>
         public void ClearProgress()
         {
-            _progressValue = -1;
             _isRunningBar = false;
             _runningBarOffset = 0;
             IsShowingProgress = false;
             _progressColor = Colors.Transparent;
             ToggleLabelColorsOnProgress(false);
+            _progressValue = -1;
             HideMessageTray();
             _runningBarTimer.Stop();
             _trayBG.Invalidate();

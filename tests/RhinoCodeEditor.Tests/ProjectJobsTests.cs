@@ -368,6 +368,23 @@ public class ProjectJobsTests : IDisposable
     }
 
     [Fact]
+    public void ClearingAFullPublishProgressTurnsTheTrayLabelsBack()
+    {
+        HeadlessConsole.Start();
+        var (shown, cleared) = HeadlessConsole.Run(() =>
+        {
+            var tray = new RhinoCodeEditor.Controls.ControlTray { Size = new Eto.Drawing.Size(400, 24) };
+            var labels = tray.RightMessageTray.Items.OfType<RhinoCodeEditor.Controls.ControlTray.TrayLabel>().ToList();
+            tray.ShowProgress(1.0f, "Published", RhinoCodeEditor.Controls.ControlTrayMessageKind.Ok);
+            var shown = labels.All(l => l.Highlighted);
+            tray.ClearProgress();
+            return (shown, labels.Any(l => l.Highlighted));
+        });
+        Assert.True(shown);
+        Assert.False(cleared);
+    }
+
+    [Fact]
     public void AProjectWhoseFileIsGoneMustBeSavedBeforePublishing()
     {
         var (editor, file, _) = ToolsWithScript("a.py", "print('a')\n");
