@@ -155,17 +155,21 @@ namespace RhinoCodeEditor.Logger
       _logsTerminal.Listening = true;
     }
     /// <summary>
-    /// Closing is cancelled and the window is only hidden, so the same instance can be shown again.
-    /// Listening stops while it is hidden.
+    /// Each Open makes a new window, so a closed one is not kept: listening stops when it closes
+    /// and it is disposed once closed.
     /// </summary>
     protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
     {
       base.OnClosing(e);
-      Visible = false;
-      e.Cancel = true;
 
       if (_fixedContents) return;
       _logsTerminal.Listening = false;
+    }
+
+    protected override void OnClosed(EventArgs e)
+    {
+      base.OnClosed(e);
+      Dispose();
     }
 
     protected override void Dispose(bool disposing)

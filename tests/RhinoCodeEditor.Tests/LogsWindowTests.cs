@@ -52,6 +52,18 @@ public class LogsWindowTests : IDisposable
     }
 
     [Fact]
+    public void ClosingTheWindowReleasesIt()
+    {
+        OpenLogs();
+        var first = HeadlessConsole.Run(() => HeadlessConsole.Windows.Single(w => w.Title == "RhinoCode Logs"));
+        HeadlessConsole.Run(() => first.Close());
+        OpenLogs();
+
+        Assert.True(first.IsDisposed);
+        Assert.Single(HeadlessConsole.Run(() => HeadlessConsole.Windows.Where(w => w.Title == "RhinoCode Logs").ToList()));
+    }
+
+    [Fact]
     public void SavesAndClearsItsContents()
     {
         RhinoCode.Logger.Warn("a line to keep");
