@@ -1078,7 +1078,7 @@ namespace RhinoCodeEditor.Editor
     /// <summary>
     /// On a pause in another file, that file is opened as a locked, read-only dependency after the
     /// active code and made active so the frame can be shown. If the frame's reference cannot make
-    /// a code, dependencyCode stays null.
+    /// a code, the frame is shown in the paused code.
     /// </summary>
     private void TriggerDebuggerPaused(StateCode stateCode, ExecFrame frame)
     {
@@ -2357,6 +2357,8 @@ namespace RhinoCodeEditor.Editor
         Code.ProfilerSet -= OnCodeProfilerSet;
         if (Code.HasProfiler)
           UnsubscribeCodeProfiler(Code.Profiler);
+
+        Code.EnvironSet -= OnCodeEnvironSet;
       }
 
       private void UnsubscribeCodeStorage(IStorage storage)
@@ -2532,13 +2534,16 @@ namespace RhinoCodeEditor.Editor
       }
 
       /// <summary>
-      /// Unlike the debugger, every StateCode subscribed to the profiler reacts to Detached, not
-      /// only the attached one.
+      /// As with the debugger, only the attached StateCode reacts to Detached, so the profiled code
+      /// is the one whose execution ends.
       /// </summary>
       private void OnCodeProfilerDetached(IExecTracer _)
       {
-        IsAttached = false;
-        m_state.TriggerProfilerDetached(this);
+        if (IsAttached)
+        {
+          IsAttached = false;
+          m_state.TriggerProfilerDetached(this);
+        }
       }
 
       private void OnCodeProfilerReset(IProfiler _)

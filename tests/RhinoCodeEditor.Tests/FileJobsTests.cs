@@ -222,9 +222,12 @@ public class FileJobsTests
         Trigger(editor, "editor.closeOtherCodes");
         Assert.Equal(["b.py"], editor.Codes.Select(Title));
 
+        var closed = editor.Codes.Single();
         Trigger(editor, "editor.closeAllCodes");
         Assert.Empty(editor.Codes);
         Assert.Contains("button: Open Script", HeadlessConsole.Screen());
+        // A closed script's code no longer reaches the editor when its environment is set again.
+        HeadlessConsole.Run(() => closed.SetEnviron(new Rhino.Runtime.Code.Serialization.Snapshot(closed)));
     }
 
     [Fact]
