@@ -118,8 +118,8 @@ namespace RhinoCodeEditor.Editor
 		}
 
 		/// <summary>
-		/// Equality compares the three flags, the nested option sets and combined hashes. BrowserFilters is not part of the hash, so it is
-		/// ignored when comparing.
+		/// Equality compares the three flags, the nested option sets, the browser filters and combined
+		/// hashes. BrowserFilters is not part of the hash.
 		/// </summary>
 		public bool Equals(WorkspaceOptions other)
 		{
@@ -128,6 +128,7 @@ namespace RhinoCodeEditor.Editor
 				&& ShowConsole == other.ShowConsole
 				&& AutoOpenExternEditors == other.AutoOpenExternEditors
 				&& EditorOptions == other.EditorOptions && EditorTheme == other.EditorTheme && EditorLayout == other.EditorLayout
+				&& BrowserFilters.SequenceEqual(other.BrowserFilters)
 				&& GetHashCode() == other.GetHashCode();
 		}
 
